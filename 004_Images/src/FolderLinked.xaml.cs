@@ -1,0 +1,47 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Images {
+    /// <summary>
+    /// Interaction logic for FolderLinked.xaml
+    /// </summary>
+    public partial class FolderLinked : UserControl {
+        public static readonly DependencyProperty IsImageLoadedProperty =
+            DependencyProperty.Register("IsImageLoaded",
+                                            typeof(bool), typeof(FolderLinked),
+                                            new UIPropertyMetadata(false));
+
+        public bool IsImageLoaded {
+            get => (bool)GetValue(IsImageLoadedProperty);
+
+            set => SetValue(IsImageLoadedProperty,
+                        value);
+        }
+
+        public static readonly DependencyProperty ColourProperty =
+            DependencyProperty.Register("Colour",
+                                            typeof(Brush), typeof(FolderLinked),
+                                            new PropertyMetadata(Brushes.Black));
+
+        public Brush Colour {
+            get => (Brush)GetValue(ColourProperty);
+
+            set => SetValue(ColourProperty,
+                        value);
+        }
+
+        private static FolderLinked master;
+
+        public FolderLinked() {
+            IsImageLoaded = true;
+
+            if (master == null) {
+                InitializeComponent();
+                master = this;
+            } else {
+                Resources = master.Resources;
+            }
+        }
+    }
+}

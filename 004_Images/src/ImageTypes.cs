@@ -1,0 +1,44 @@
+namespace Images
+{
+    public enum ImageTypes
+    {
+        Folder,
+        FolderLocked,
+        FolderLinked,
+        FolderDeleted,
+        Appraisal,
+        AppraisalLocked,
+        AppraisalLinked,
+        AppraisalDeleted,
+        AppraisalTemplate,
+        AppraisalTemplateLocked,
+        AppraisalTemplateLinked,
+        AppraisalTemplateDeleted,
+        Unit,
+        UnitLocked,
+        UnitLinked,
+        UnitDeleted,
+        UnitTemplate,
+        UnitTemplateLocked,
+        UnitTemplateLinked,
+        UnitTemplateDeleted,
+        Consolidation,
+        ConsolidationLocked,
+        ConsolidationLinked,
+        ConsolidationDeleted,
+
+        Recent,
+        Trash,
+        Undo,
+        Redo,
+        Add,
+        Delete,
+        Edit,
+        Tick,
+        WarningImage,
+        Locked,
+        Linked,
+        UpImage,
+        DownImage
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+	public enum DeflationExemptionStatus
+	{
+		None,
+		Partial,
+		Exempt
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Interfaces
+{
+    public interface IHandoverOffset
+    {
+        int GetHandoverOffset();
+        DateTime GetHandoverDate();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Interfaces
+{
+    public interface ILHAInflation
+    {
+        int liYearStart { get; }
+        double liRate { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Interfaces
+{
+    public interface ILifeCycleCost
+    {
+        string Serialize();
+
+        decimal GetCostByYear(byte year);
+
+        // ========================
+
+        string Key { get; }
+    }
+}

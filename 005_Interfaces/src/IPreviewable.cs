@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Interfaces
+{
+    public interface IPreviewable
+    {
+        IEnumerable<KeyValuePair<string, object>> GetPreviewItems(int count);
+    }
+}

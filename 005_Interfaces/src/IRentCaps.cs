@@ -1,0 +1,7 @@
+namespace Interfaces
+{
+    public interface IRentCaps
+    {
+        double? GetRentCap(byte extraBedrooms, short year);
+    }
+}

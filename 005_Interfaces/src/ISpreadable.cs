@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace Interfaces
+{
+    public enum SpreadMethods
+    {
+        Different = -2,
+        None = -1,
+        Manual = 1,
+        Curve = 2,
+        ByPercent = 3
+    }
+
+    public enum SpreadingDateOptions
+    {
+        None = -1,
+        Date = 1,
+        Event = 2,
+        Month = 3,
+        Offset = 4
+    }
+
+    public interface ISpreadable
+    {
+        SpreadMethods GetSpreadMethod();
+        void SetSpreadMethod(SpreadMethods method);
+        IEnumerable<ICurve> GetCurves();
+        ICurve GetCurrentCurve();
+        void SetCurrentCurve(ICurve curve);
+        SpreadingDateOptions GetSpreadingFromOption();
+        void SetSpreadingFromOption(SpreadingDateOptions option);
+        SpreadingDateOptions GetSpreadingToOption();
+        void SetSpreadingToOption(SpreadingDateOptions option);
+        void Reset();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProValLS.BusinessRules
+{
+    public interface IDependencyPlotter
+    {
+        void SetData(DependencyGraphItems data);
+    }
+}

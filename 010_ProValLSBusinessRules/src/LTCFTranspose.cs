@@ -1,0 +1,112 @@
+namespace ProValLS.BusinessRules
+{
+    /// <summary>
+    /// A class to help rotate a single line of 100 LTCF values into a column.
+    /// Usefull for showing in a grid.
+    /// </summary>
+    public class LTCFTranspose
+    {
+        public string Title { get; set; }
+        public decimal Year1 { get; set; }
+        public decimal Year2 { get; set; }
+        public decimal Year3 { get; set; }
+        public decimal Year4 { get; set; }
+        public decimal Year5 { get; set; }
+        public decimal Year6 { get; set; }
+        public decimal Year7 { get; set; }
+        public decimal Year8 { get; set; }
+        public decimal Year9 { get; set; }
+        public decimal Year10 { get; set; }
+        public decimal Year11 { get; set; }
+        public decimal Year12 { get; set; }
+        public decimal Year13 { get; set; }
+        public decimal Year14 { get; set; }
+        public decimal Year15 { get; set; }
+        public decimal Year16 { get; set; }
+        public decimal Year17 { get; set; }
+        public decimal Year18 { get; set; }
+        public decimal Year19 { get; set; }
+        public decimal Year20 { get; set; }
+        public decimal Year21 { get; set; }
+        public decimal Year22 { get; set; }
+        public decimal Year23 { get; set; }
+        public decimal Year24 { get; set; }
+        public decimal Year25 { get; set; }
+        public decimal Year26 { get; set; }
+        public decimal Year27 { get; set; }
+        public decimal Year28 { get; set; }
+        public decimal Year29 { get; set; }
+        public decimal Year30 { get; set; }
+        public decimal Year31 { get; set; }
+        public decimal Year32 { get; set; }
+        public decimal Year33 { get; set; }
+        public decimal Year34 { get; set; }
+        public decimal Year35 { get; set; }
+        public decimal Year36 { get; set; }
+        public decimal Year37 { get; set; }
+        public decimal Year38 { get; set; }
+        public decimal Year39 { get; set; }
+        public decimal Year40 { get; set; }
+        public decimal Year41 { get; set; }
+        public decimal Year42 { get; set; }
+        public decimal Year43 { get; set; }
+        public decimal Year44 { get; set; }
+        public decimal Year45 { get; set; }
+        public decimal Year46 { get; set; }
+        public decimal Year47 { get; set; }
+        public decimal Year48 { get; set; }
+        public decimal Year49 { get; set; }
+        public decimal Year50 { get; set; }
+        public decimal Year51 { get; set; }
+        public decimal Year52 { get; set; }
+        public decimal Year53 { get; set; }
+        public decimal Year54 { get; set; }
+        public decimal Year55 { get; set; }
+        public decimal Year56 { get; set; }
+        public decimal Year57 { get; set; }
+        public decimal Year58 { get; set; }
+        public decimal Year59 { get; set; }
+        public decimal Year60 { get; set; }
+        public decimal Year61 { get; set; }
+        public decimal Year62 { get; set; }
+        public decimal Year63 { get; set; }
+        public decimal Year64 { get; set; }
+        public decimal Year65 { get; set; }
+        public decimal Year66 { get; set; }
+        public decimal Year67 { get; set; }
+        public decimal Year68 { get; set; }
+        public decimal Year69 { get; set; }
+        public decimal Year70 { get; set; }
+        public decimal Year71 { get; set; }
+        public decimal Year72 { get; set; }
+        public decimal Year73 { get; set; }
+        public decimal Year74 { get; set; }
+        public decimal Year75 { get; set; }
+        public decimal Year76 { get; set; }
+        public decimal Year77 { get; set; }
+        public decimal Year78 { get; set; }
+        public decimal Year79 { get; set; }
+        public decimal Year80 { get; set; }
+        public decimal Year81 { get; set; }
+        public decimal Year82 { get; set; }
+        public decimal Year83 { get; set; }
+        public decimal Year84 { get; set; }
+        public decimal Year85 { get; set; }
+        public decimal Year86 { get; set; }
+        public decimal Year87 { get; set; }
+        public decimal Year88 { get; set; }
+        public decimal Year89 { get; set; }
+        public decimal Year90 { get; set; }
+        public decimal Year91 { get; set; }
+        public decimal Year92 { get; set; }
+        public decimal Year93 { get; set; }
+        public decimal Year94 { get; set; }
+        public decimal Year95 { get; set; }
+        public decimal Year96 { get; set; }
+        public decimal Year97 { get; set; }
+        public decimal Year98 { get; set; }
+        public decimal Year99 { get; set; }
+        public decimal Year100 { get; set; }
+
+    } // end class LTCFTranspose
+}

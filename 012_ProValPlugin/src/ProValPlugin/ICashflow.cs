@@ -1,0 +1,9 @@
+using MibeTo;
+
+namespace ProValPlugin
+{
+    public interface ICashflow
+    {
+        event ItemChanged CashflowItemChanged;
+    }
+}

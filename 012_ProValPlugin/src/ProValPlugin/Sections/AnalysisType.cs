@@ -1,0 +1,10 @@
+namespace ProValPlugin.Sections
+{
+  public enum AnalysisType
+  {
+    Total,
+    Unit,
+    Person,
+    Notes
+  }
+}

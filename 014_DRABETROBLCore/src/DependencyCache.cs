@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace DRABETRO.BL.Core
+{
+	public class DependencyCache
+	{
+		public IDictionary<int, PropertyInfo> Properties = new Dictionary<int, PropertyInfo>();
+		public IDictionary<DependencyHelper, IThreadSafeLinkedList<MethodInstance>> Dependencies = new Dictionary<DependencyHelper, IThreadSafeLinkedList<MethodInstance>>();
+		public IDictionary<DependencyHelper, IThreadSafeLinkedList<MethodInstance>> Affects = new Dictionary<DependencyHelper, IThreadSafeLinkedList<MethodInstance>>();
+		public IThreadSafeLinkedList<MethodInstance> Calculations = new ThreadSafeLinkedList<MethodInstance>();
+	}
+
+}

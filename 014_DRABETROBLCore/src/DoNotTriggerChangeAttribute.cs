@@ -1,0 +1,11 @@
+using System;
+namespace DRABETRO.BL.Core
+{
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public sealed class DoNotTriggerChangeAttribute : Attribute
+    {
+        public DoNotTriggerChangeAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRABETRO.BL.Core
+{
+    public interface IAnswerSummaryBase
+    {
+        void SetAnswer(object answer);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRABETRO.BL.Core
+{
+    public interface INamed
+    {
+        string GetName();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRABETRO.BL.Core
+{
+    public interface IParseable
+    {
+        bool Parse(object source);
+    }
+}

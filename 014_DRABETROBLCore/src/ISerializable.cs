@@ -1,0 +1,9 @@
+using DRABETRO.Core;
+
+namespace DRABETRO.BL.Core
+{
+    public interface ISerializable
+    {
+        void Serialize(DRABETRO_XmlWriter writer, string nodeName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRABETRO.BL.Core
+{
+    public interface IUnits
+    {
+        int SafeUnits { get; }
+    }
+}

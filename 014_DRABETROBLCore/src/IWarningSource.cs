@@ -1,0 +1,7 @@
+namespace DRABETRO.BL.Core
+{
+    public interface IWarningSource
+    {
+        string SourceName { get; set; }
+    }
+}

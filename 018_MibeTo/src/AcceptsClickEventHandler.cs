@@ -1,0 +1,6 @@
+using System;
+
+namespace MibeTo
+{
+    public delegate void AcceptsClickEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,12 @@
+using System;
+using ProVal;
+
+namespace MibeTo
+{
+    public enum Action
+    {
+        Insert,
+        Delete,
+        Move
+    };
+}

@@ -1,0 +1,8 @@
+namespace MibeTo
+{
+    public enum ActionPerfomedType
+    {
+        Cut = 1,
+        Copy = 2
+    }
+}

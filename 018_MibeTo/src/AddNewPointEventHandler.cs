@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void AddNewPointEventHandler(object sender, PointEventArgs e);
+}

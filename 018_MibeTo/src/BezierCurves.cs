@@ -1,0 +1,9 @@
+namespace MibeTo
+{
+   public enum BezierCurves
+   {
+       Line,
+       Quadratic,
+       Cubic
+   }
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+   public delegate void CellChangedEventHandler(object sender, CellChangedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void ChangeMonthYearEventHandler(object sender, ChangeMonthYearEventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace MibeTo
+{
+   public delegate void ClearHistoryEventHandler(object sender, EventArgs e);
+}

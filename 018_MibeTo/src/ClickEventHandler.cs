@@ -1,0 +1,6 @@
+using System;
+
+namespace MibeTo
+{
+   public delegate void ClickEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void ColorChangedEventHandler(object sender, ColorChangedEventArgs e);
+}

@@ -1,0 +1,39 @@
+using LandscapeData;
+using System;
+using System.Data.Linq;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace MibeTo.Converters
+{
+    public class AddOneConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            if (tryConvert != null)
+            {
+                return tryConvert + 1;
+            }
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            if (tryConvert != null)
+            {
+                return tryConvert + 1;
+            }
+            return value;
+        }
+    }
+}

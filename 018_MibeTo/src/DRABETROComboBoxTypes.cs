@@ -1,0 +1,20 @@
+namespace MibeTo
+{
+    public enum DRABETROComboBoxTypes
+    {
+        ComboBox = 0,
+        Numeric = 1,
+        DatePicker = 2,
+        MonthPicker = 3,
+        CheckBox = 4,
+        Tree = 5,
+        ListView = 6,
+        Undoable = 7,
+        TextBox = 8,
+        TrafficLight = 9,
+        ComboBoxList = 10,
+        CustomComboRent = 11,
+        CustomComboAPR = 12,
+        URI = 13
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace MibeTo
+{
+    public delegate void DRABETROComboChanged(object sender, EventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void DRABETROComboOptionDeleted(object sender, OptionDeletedEventArgs e);
+}

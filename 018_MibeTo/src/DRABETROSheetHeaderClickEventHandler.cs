@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+   public delegate void DRABETROSheetHeaderClickEventHandler(object sender, DRABETROSheetHeaderClickEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void DRABETROSheetKeyPressedEventHandler(object sender, DRABETROSheetKeyPressedEventArgs e);
+}

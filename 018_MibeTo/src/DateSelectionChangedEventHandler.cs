@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void DateSelectionChangedEventHandler(object sender, DateSelectionChangedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void DeletePointEventHandler(object sender, PointEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace MibeTo
+{
+    public interface IAddNewPointEvent
+    {
+        event AddNewPointEventHandler AddNewPointEvent;
+    }
+}

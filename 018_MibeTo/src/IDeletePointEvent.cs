@@ -1,0 +1,7 @@
+namespace MibeTo
+{
+    public interface IDeletePointEvent
+    {
+        event DeletePointEventHandler DeletePointEvent;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MibeTo
+{
+    public interface IPointChangedEvent
+    {
+        event PointChangedEventHandler PointChangedEvent;
+    }
+}

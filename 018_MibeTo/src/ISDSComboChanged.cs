@@ -1,0 +1,7 @@
+namespace MibeTo
+{
+    public interface ISDSComboChanged
+    {
+        event DRABETROComboChanged DRABETROComboChanged;
+    }
+}

@@ -1,0 +1,7 @@
+namespace MibeTo
+{
+    public interface ISizeChangedEvent
+    {
+        event SizeChangedEventHandler SizeHasChangedEvent;
+    }
+}

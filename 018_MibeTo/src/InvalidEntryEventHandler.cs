@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+   public delegate void InvalidEntryEventHandler(object sender, InvalidEntryEventArgs e);
+}

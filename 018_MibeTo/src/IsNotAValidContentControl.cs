@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace MibeTo
+{
+    public interface IsNotAValidContentControl
+    {
+        bool IsValidContentControl();
+    }
+}

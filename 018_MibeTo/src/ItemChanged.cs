@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+   public delegate void ItemChanged(object sender, ItemChangedEventArgs e);
+}

@@ -1,0 +1,7 @@
+using System.Windows.Input;
+
+namespace MibeTo
+{
+    public delegate void KeyPressedEventHandler(object sender, KeyEventArgs e);
+
+}

@@ -1,0 +1,9 @@
+namespace MibeTo
+{
+    public enum MovementsAllowed
+    {
+        All,
+        Vertical,
+        Horizontal
+    }
+}

@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void PointChangedEventHandler(object sender, PointEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace MibeTo
+{
+    public enum PointType
+    {
+        Start,
+        End,
+        Normal
+    }
+}

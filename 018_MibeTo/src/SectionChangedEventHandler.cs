@@ -1,0 +1,6 @@
+using System;
+
+namespace MibeTo
+{
+    public delegate void SectionChangedEventHandler(object sender, EventArgs e);
+}

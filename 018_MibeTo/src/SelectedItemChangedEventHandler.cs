@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
+}

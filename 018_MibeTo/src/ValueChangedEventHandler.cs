@@ -1,0 +1,4 @@
+namespace MibeTo
+{
+    public delegate void ValueChangedEventHandler(object sender, ValueChangedEventArgs e);
+}

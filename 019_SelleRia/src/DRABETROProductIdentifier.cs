@@ -1,0 +1,9 @@
+using System.Resources;
+
+namespace SelleRia {
+	public enum DRABETROProductIdentifier {
+		ProValLS,
+		Sequel,
+		StockProfiler
+	}
+}

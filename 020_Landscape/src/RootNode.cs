@@ -1,0 +1,9 @@
+namespace Landscape
+{
+    public class RootNode 
+    {
+        public RootNode()
+        {
+        }
+    }
+}

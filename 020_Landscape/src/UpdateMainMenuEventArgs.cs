@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Landscape
+{
+    public class UpdateMainMenuEventArgs : EventArgs
+    {
+        public virtual List<Plugin.TreeNode> Nodes { get; set; }
+    }
+
+}

@@ -1,0 +1,26 @@
+using Theme.Controls;
+using LandscapeHelper;
+using Landscape;
+using System.Windows;
+using System.Windows.Controls;
+using drabetro = DRABETROProValBusinessRules.DRABETROPlugins.drabetro;
+using StoredFile = DRABETRO.BL.Core.StoredFile;
+using System.Windows.Media.Animation;
+using DRABETRO.BL.Core;
+using ssg = MibeTo.Globals;
+using ApprovalLS;
+using DRABETRO.UI.Controls;
+
+namespace Landscape
+{
+	/// <summary>
+	/// Interaction logic for wCommandLineArgumentsHelp.xaml
+	/// </summary>
+	public partial class wCommandLineArgumentsHelp : RootWindow
+	{
+		public wCommandLineArgumentsHelp()
+		{
+			this.InitializeComponent();
+		}
+	}
+}
