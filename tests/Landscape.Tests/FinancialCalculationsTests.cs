@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using FinancialCalculations;
+using Xunit;
+
+namespace Landscape.Tests
+{
+    public class FinancialCalculationsTests
+    {
+        static readonly DateTime Start = new DateTime(2020, 1, 1);
+
+        [Fact]
+        public void NpvAndIrrOfAnInvestment()
+        {
+            var flows = new Cashflow();
+            flows.AddFlow(Start, -1000m);
+            flows.AddFlow(Start.AddYears(1), 1100m);
+
+            // one year (366 days of 2020) at 10%: 1100 / 1.1^(366/365.2425) less the 1000 paid
+            decimal npv = Cashflow.FastNPV(0.10m, Start, null, flows.Flows);
+            Assert.InRange(npv, -0.3m, -0.1m);
+            Assert.Equal(100m, Cashflow.FastNPV(0m, Start, null, flows.Flows));
+
+            decimal? irr = flows.IRR(Start, null);
+            Assert.NotNull(irr);
+            Assert.InRange(irr.Value, 0.0995m, 0.1000m);
+        }
+
+        [Fact]
+        public void IrrNeedsMoneyInAndOut()
+        {
+            var flows = new Cashflow();
+            flows.AddFlow(Start, 500m);
+            flows.AddFlow(Start.AddYears(1), 600m);
+            Assert.Null(flows.IRR(Start, null));
+        }
+    }
+}
