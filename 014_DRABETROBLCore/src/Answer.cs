@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Bson;
-using DRABETRO.Interfaces;
 using SelleRia;
 using System;
 using System.Collections.Generic;

@@ -1883,7 +1883,7 @@ namespace DRABETRO.BL.Core
             {
                 string propertyName = Enum.GetName(typeof(DataLinkEnum.Questions), propID);
                 object oldVal = GetAnswer();
-                if (String.Format("{0}", newValue) != String.Format("{0}", oldVal) && !newValue.IsEquivalentTo(oldVal))
+                if (String.Format("{0}", newValue) != String.Format("{0}", oldVal) && !newValue.isEquivalentTo(oldVal))
                 {
                     HelperFuncs.Writeline(String.Format("Property {0} changed from {1} to {2}", propertyName, oldVal, newValue));
                 }

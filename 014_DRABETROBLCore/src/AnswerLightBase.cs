@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
 
 using Interfaces;
-using Questions;
 using LandscapeHelper;
 
 using Newtonsoft.Json;

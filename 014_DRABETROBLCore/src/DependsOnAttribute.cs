@@ -7,6 +7,8 @@ namespace DRABETRO.BL.Core
     {
         readonly int _property;
         readonly int _collection;
+        readonly int[] _path;
+        readonly string[] _names;
 
         /// <summary>
         /// Placed on <see cref="CalculatorBase"/> property that will 
@@ -30,7 +32,57 @@ namespace DRABETRO.BL.Core
             _property = propertyID;
         }
 
+        /// <summary>
+        /// Placed on <see cref="CalculatorBase"/> property that is watching the
+        /// PropIDs from a collection (or calculator) of this calculator down to a property.
+        /// </summary>
+        public DependsOnAttribute(int[] path)
+        {
+            _path = path;
+        }
+
+        /// <summary>
+        /// Placed on <see cref="CalculatorBase"/> property that will be triggered
+        /// when the named property (of this calculator, or of <paramref name="associatedType"/>
+        /// in one of its collections) changes.
+        /// </summary>
+        public DependsOnAttribute(string propertyName, bool balanceEffect = true, bool enabledEffect = true, bool behaviorEffect = true, Type associatedType = null, bool includeBindingList = false)
+        {
+            _names = new[] { propertyName };
+            AssociatedType = associatedType;
+        }
+
+        /// <summary>
+        /// Placed on <see cref="CalculatorBase"/> property that is watching the
+        /// named property within the named collection (or calculator).
+        /// </summary>
+        public DependsOnAttribute(string collectionName, string propertyName)
+        {
+            _names = new[] { collectionName, propertyName };
+        }
+
         public int PropertyID { get { return _property; } }
         public int CollectionID { get { return _collection; } }
+        public Type AssociatedType { get; private set; }
+
+        /// <summary>
+        /// The PropIDs from this calculator down to the watched property, or null when the attribute names them.
+        /// </summary>
+        public int[] Path
+        {
+            get
+            {
+                if (_path != null)
+                    return _path;
+                if (_names != null)
+                    return null;
+                return _collection == 0 ? new[] { _property } : new[] { _collection, _property };
+            }
+        }
+
+        /// <summary>
+        /// The property names from this calculator down to the watched property, or null.
+        /// </summary>
+        public string[] Names { get { return _names; } }
     }
 }

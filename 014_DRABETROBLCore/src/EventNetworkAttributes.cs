@@ -19,6 +19,13 @@ namespace DRABETRO.BL.Core
 			this._property = propertyID;
 		}
 
+		public AffectsAttribute(string propertyName, bool balanceEffect = true)
+		{
+			this.PropertyName = propertyName;
+		}
+
+		public string PropertyName { get; private set; }
+
 		public int PropertyID
 		{
 			get { return this._property; }

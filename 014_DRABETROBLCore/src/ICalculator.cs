@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DRABETRO.Core;
 
 namespace DRABETRO.BL.Core
 {
@@ -83,7 +82,7 @@ namespace DRABETRO.BL.Core
 
         string GetCacheID();
 
-        void RecalcDependents(int propID, object[] parameters);
+        void RecalcDependents(int propID, params object[] parameters);
 
         void RecalcAll(bool includeAll, bool now, bool includeChildren);
 

@@ -8,7 +8,16 @@ namespace DRABETRO.BL.Core
         Priority1Highest = 1,
         Priority2 = 2,
         Priority3 = 3,
-        Priority4Lowest = 4
+        Priority4Lowest = 4,
+        Critical = Priority1Highest,
+        PriorityQueueLevel1Item = Priority1Highest,
+        HIGH = Priority2,
+        Fast = Priority2,
+        OnLoanUpdated = Priority2,
+        Valuation = Priority3,
+        Questions = Priority3,
+        UI = Priority4Lowest,
+        NotNeedingCalculate = Priority4Lowest
     }
 
     public interface ICalculatorBase : ISerializable, IDisposable

@@ -1,4 +1,3 @@
-using DRABETRO.Core;
 
 namespace DRABETRO.BL.Core
 {

@@ -1,4 +1,4 @@
-using Questions;
+using System.Linq.Dynamic.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
