@@ -1,0 +1,177 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DRABETRO.BL.Core;
+using Xunit;
+
+namespace Landscape.Tests
+{
+    // Calculators shaped like the business rules of 010: answers with PropIDs, methods with [DependsOn].
+    public class EngineItem : CalculatorBase
+    {
+        public EngineItem(ICalculator parent, PropertyInfo parentProperty, int propID) : base(parent, parentProperty, propID) { }
+
+        [PropID(11)]
+        public AnswerLight<decimal> Amount { get; internal set; }
+    }
+
+    public class EngineItems : ThreadSafeCollection<EngineItem>
+    {
+        public EngineItems(ICalculator parent, PropertyInfo parentProperty, int propID) : base(parent, parentProperty, propID) { }
+    }
+
+    public class EngineCalc : CalculatorBase
+    {
+        public EngineCalc(CalculationWorker worker) : base(null, null, 1, worker) { }
+
+        [PropID(1)]
+        public Answer<decimal> Net { get; internal set; }
+
+        [PropID(2)]
+        public Answer<decimal> Gross { get; internal set; }
+
+        [PropID(3)]
+        public AnswerLight<string> Name { get; internal set; }
+
+        [PropID(10)]
+        public EngineItems Items { get; internal set; }
+
+        [PropID(12)]
+        public AnswerLight<decimal> Total { get; internal set; }
+
+        public QueueNode QueueNode_CalculateGross { get; set; }
+
+        [DependsOn(1)]
+        public void CalculateGross()
+        {
+            Gross.SetValue(Net.GetValue() * 1.2m);
+        }
+
+        [DependsOn(10)]
+        [DependsOn(10, 11)]
+        public void CalculateTotal()
+        {
+            Total.SetValue(Items.Sum(i => i.Amount.GetValue()));
+        }
+    }
+
+    public class EngineUndoRedo : UndoRedo
+    {
+        public EngineUndoRedo() : base(null, null, 0) { }
+
+        public int Record(AnswerLightBase target, object oldValue, object newValue)
+        {
+            return Do(target, oldValue, newValue, "tester", DateTime.Now);
+        }
+    }
+
+    public class CalculationEngineTests
+    {
+        [Fact]
+        public void AnswerChangeReachesItsDependentsThroughTheQueue()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
+
+            calc.Net.SetValue(100m);
+            Assert.Equal(0m, calc.Gross.GetValue()); // queued, not yet run
+            worker.ComputeSynchronously();
+
+            Assert.Equal(120m, calc.Gross.GetValue());
+        }
+
+        [Fact]
+        public void ItemOfACollectionReachesTheParentThroughTheCollectionID()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
+            var item = new EngineItem(calc.Items, null, 10);
+            item.Amount.SetValue(5m);
+            calc.Items.Add(item);
+            calc.Items.Add(new EngineItem(calc.Items, null, 10));
+            worker.ComputeSynchronously();
+            Assert.Equal(5m, calc.Total.GetValue());
+
+            calc.Items[1].Amount.SetValue(7m);
+            worker.ComputeSynchronously();
+            Assert.Equal(12m, calc.Total.GetValue());
+        }
+
+        [Fact]
+        public void UndoAndRedoOfAnAnswer()
+        {
+            var undo = new EngineUndoRedo();
+            var calc = new EngineCalc(null);
+            calc.Net.SetValue(10m);
+            undo.Record(calc.Net, 0m, 10m);
+            calc.Net.SetValue(25m);
+            undo.Record(calc.Net, 10m, 25m);
+            Assert.Equal(2, undo.UndoCount.GetValue());
+
+            Assert.True(undo.Undo());
+            Assert.Equal(10m, calc.Net.GetValue());
+            Assert.Equal(12m, calc.Gross.GetValue()); // no worker: the dependents run at once
+            Assert.True(undo.Undo());
+            Assert.Equal(0m, calc.Net.GetValue());
+            Assert.False(undo.Undo());
+
+            Assert.True(undo.Redo());
+            Assert.Equal(10m, calc.Net.GetValue());
+            Assert.Equal(1, undo.RedoCount.GetValue());
+        }
+
+        [Fact]
+        public void CalculatorIsWrittenAndReadBackThroughTheXmlWriterAndReader()
+        {
+            var calc = new EngineCalc(null);
+            calc.Net.SetValue(12.5m);
+            calc.Name.SetValue("Scheme <A> & \"B\"");
+            var item = new EngineItem(calc.Items, null, 10);
+            item.Amount.SetValue(3m);
+            calc.Items.Add(item);
+
+            string xml = calc.Serialise("EngineCalc");
+            var copy = new EngineCalc(null);
+            copy.Deserialise(xml);
+
+            Assert.Equal(12.5m, copy.Net.GetValue());
+            Assert.Equal(15m, copy.Gross.GetValue());
+            Assert.Equal("Scheme <A> & \"B\"", copy.Name.GetValue());
+            Assert.Single(copy.Items);
+            Assert.Same(copy.Items, copy.Items[0].ParentElement);
+            Assert.Equal(3m, copy.Items[0].Amount.GetValue());
+            Assert.Equal(3m, copy.Total.GetValue());
+        }
+
+        [Fact]
+        public void JobPoolRunsTheWorkerInTheBackgroundUntilDisabled()
+        {
+            JobPool.Disable = false;
+            var pool = new JobPool("test calculators", 2);
+            try
+            {
+                var worker = new CalculationWorker(pool);
+                var calc = new EngineCalc(worker);
+                calc.Net.SetValue(50m);
+
+                var watch = Stopwatch.StartNew();
+                while (calc.Gross.GetValue() != 60m && watch.ElapsedMilliseconds < 10000)
+                    Thread.Sleep(20);
+                Assert.Equal(60m, calc.Gross.GetValue());
+
+                JobPool.Disable = true;
+                Thread.Sleep(300);
+                calc.Net.SetValue(80m);
+                Thread.Sleep(1500);
+                Assert.Equal(60m, calc.Gross.GetValue());
+            }
+            finally
+            {
+                JobPool.Disable = true;
+                pool.Dispose();
+            }
+        }
+    }
+}
