@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.Linq;
 using System.Linq;
-using ThreadedCollections;
 using LandscapeHelper;
 using Landscape.Data;
 using Landscape.Helper.ThreadedCollections.old;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Linq;
 using System.Linq;
-using ThreadedCollections;
 using LandscapeHelper;
 using SelleRia;
 using LandscapeHelper.International;

@@ -4,7 +4,6 @@ using System.Data.Linq;
 using System.Linq;
 using System.Windows;
 using SelleRia;
-using ThreadedCollections;
 using LandscapeHelper;
 using LandscapeHelper.International;
 using Landscape.Base;

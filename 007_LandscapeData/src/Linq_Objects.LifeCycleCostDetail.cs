@@ -111,7 +111,7 @@ namespace Landscape.Data
 			this.DeleteOnSubmit(context);
 		}
 
-        [PropID(987348534)]
+        [global::Landscape.Helper.ThreadedCollections.old.PropID(987348534)]
         public double Total
         {
             get { return this.lccdQuantity.GetValueOrDefault() * this.lccdCurrentRate.GetValueOrDefault(); }
@@ -478,7 +478,7 @@ Update	dbo.LifeCycleCostDetails
 					{
 						Connection.ConnectionIsDown = true;
 					}
-					Helper.WriteToLog(sqlEx);
+					Converter.WriteToLog(sqlEx);
 					return null;
 				}
 			}
@@ -526,7 +526,7 @@ Update	dbo.LifeCycleCostDetails
 					{
 						Connection.ConnectionIsDown = true;
 					}
-					Helper.WriteToLog(sqlEx);
+					Converter.WriteToLog(sqlEx);
 					return null;
 				}
 			}

@@ -1,6 +1,5 @@
 using Landscape.Helper;
 using Landscape.Helper.ThreadedCollections.old;
-using DRABETRO.BL.Core;
 
 using System;
 using System.Data.Linq;

@@ -5,7 +5,7 @@ namespace Landscape.Data
 	using System.Data.Linq.Mapping;
 	using System.Text;
 	using System;
-	using Helper.ThreadedCollections.old;
+	using Landscape.Helper.ThreadedCollections.old;
 	using Interfaces;
 	using Landscape.Helper;
 	using DRABETROData.BL;

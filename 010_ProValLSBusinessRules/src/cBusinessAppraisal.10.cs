@@ -31,7 +31,7 @@ using static ProValLS.BusinessRules.Helpers.DevCashflowHelper;
 using static ProValLS.BusinessRules.LoanDefaults;
 using static DRABETRO.BL.Core.HelperFuncs;
 using static SelleRia.International;
-using Converter = LandscapeHelper.Converter;
+using Converter = System.Converter;
 
 namespace ProValLS.BusinessRules
 {

@@ -2,6 +2,7 @@ using Landscape.Business.Data;
 using Landscape.Data;
 using Landscape.Data.Helper;
 using LandscapeHelper;
+using DRABETRO.BL.Core;
 using LandscapePlugin;
 using MibeTo;
 using BrasaZa;
@@ -24,7 +25,6 @@ using MessageBox = LandscapeHelper.International.MessageBox;
 using Mouse = System.Windows.Input.Mouse;
 using System.Runtime.Remoting.Messaging;
 using System.Text;
-using LandscapeHelper.Annotations;
 using Application = System.Windows.Application;
 using Task = System.Threading.Tasks.Task;
 

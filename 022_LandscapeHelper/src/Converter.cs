@@ -83,11 +83,20 @@ namespace System
 
 		#region comparisons
 		/// <summary>
-		/// True when both values are equal (both null included); a setter uses it to skip a value that did not change.
+		/// True when both values are equivalent, by the rules of DRABETRO.BL.Core.HelperFuncs.isEquivalentTo
+		/// (decimals and doubles within 0.00001, strings trimmed, both null; null and a value never); a setter uses it to skip a value
+		/// that did not change.
 		/// </summary>
 		public static bool IsEquivalentTo<T>(T value1, T value2)
 		{
-			return EqualityComparer<T>.Default.Equals(value1, value2);
+			object o1 = value1, o2 = value2;
+			if ((o1 == null) != (o2 == null))
+				return false; // a value put in place of null (or taken away) is a change, even 0
+			if ((o1 is decimal || o2 is decimal) && (o1 == null || o1 is decimal) && (o2 == null || o2 is decimal))
+				return DRABETRO.BL.Core.HelperFuncs.isEquivalentTo((decimal?)o1, (decimal?)o2);
+			if ((o1 is double || o2 is double) && (o1 == null || o1 is double) && (o2 == null || o2 is double))
+				return DRABETRO.BL.Core.HelperFuncs.isEquivalentTo((double?)o1, (double?)o2);
+			return DRABETRO.BL.Core.HelperFuncs.isEquivalentTo(o1, o2);
 		}
 
 		public static bool IsEquivalentTo(this string value1, string value2, StringComparison comparison)

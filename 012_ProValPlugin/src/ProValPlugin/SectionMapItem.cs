@@ -10,7 +10,6 @@ using Landscape.Data;
 
 using LandscapeHelper;
 
-using DRABETRO.BL.Core;
 
 namespace ProValPlugin
 {
@@ -199,12 +198,12 @@ namespace ProValPlugin
                             if (aq != null)
                                 if (aq.FqNameHeader == "")
                                 {
-                                    if (!CalculatorBase.GetAnswerProperties(typeof(ProValLS.BusinessRules.cBusinessAppraisal)).ContainsKey(aq.FqNameProperty))
+                                    if (!DRABETRO.BL.Core.CalculatorBase.GetAnswerProperties(typeof(ProValLS.BusinessRules.cBusinessAppraisal)).ContainsKey(aq.FqNameProperty))
                                         continue;
                                 }
                                 else if (aq.FqNameHeader == "UnitType")
                                 {
-                                    if (!CalculatorBase.GetAnswerProperties(typeof(ProValLS.BusinessRules.cUnitType)).ContainsKey(aq.FqNameProperty))
+                                    if (!DRABETRO.BL.Core.CalculatorBase.GetAnswerProperties(typeof(ProValLS.BusinessRules.cUnitType)).ContainsKey(aq.FqNameProperty))
                                         continue;
                                 }
                         }

@@ -14,7 +14,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert + 1;
@@ -28,7 +28,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert + 1;

@@ -12,7 +12,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert + 1;
@@ -26,7 +26,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert - 1;

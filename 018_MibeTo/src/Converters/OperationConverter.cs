@@ -17,7 +17,7 @@ namespace MibeTo.Converters
                     {
                         if (value == null)
                             return null;
-                        decimal? baseDecimal = LandscapeHelper.Converter.TryConvert<decimal>(value);
+                        decimal? baseDecimal = System.Converter.TryConvert<decimal>(value);
 
                         if (baseDecimal != null)
                         {

@@ -159,9 +159,9 @@ namespace BelleRo.BusinessRules
 					if (typeof(T).IsAssignableFrom(o.GetType())) 
 						return (T)o;
 					else if (o is DRABETRO.BL.Core.AnswerLightBase)
-						return Converter.TryConvert<T>((o as DRABETRO.BL.Core.AnswerLightBase).GetAnswer());
+						return Converter.TryConvert<T>((o as DRABETRO.BL.Core.AnswerLightBase).GetAnswer(), default(T));
 					else
-						return Converter.TryConvert<T>(o);
+						return Converter.TryConvert<T>(o, default(T));
 				}
 			}
 			catch (Exception)

@@ -5,7 +5,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Converter = LandscapeHelper.CoreConverter;
+using Converter = System.Converter;
 
 namespace ProValPlugin.Sections
 {
