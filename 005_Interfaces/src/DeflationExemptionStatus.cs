@@ -4,6 +4,7 @@ namespace Interfaces
 	{
 		None,
 		Partial,
-		Exempt
+		Exempt,
+		NotExempt
 	}
 }

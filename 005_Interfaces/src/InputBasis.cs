@@ -21,5 +21,8 @@ namespace Interfaces
         
         [Description("per acre")]
         PerAcre = 5,
+
+        [Description("unit cost")]
+        UnitCost = 6,
     }
 }

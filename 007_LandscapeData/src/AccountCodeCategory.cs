@@ -4,7 +4,6 @@ using System.Data.Linq;
 using System.Text;
 
 using Landscape.Helper;
-using DRABETRO.BL.Core;
 using System.Data.Linq.Mapping;
 using Landscape.Helper.ThreadedCollections.old;
 

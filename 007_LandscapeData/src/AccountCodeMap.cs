@@ -1,4 +1,3 @@
-using Landscape.Helper;
 using Landscape.Helper.ThreadedCollections.old;
 using SelleRia;
 
@@ -260,7 +259,7 @@ Update	dbo.AccountCodeMaps
                         Connection.ConnectionIsDown = true;
                     }
 
-                    Logging.WriteToLog(ex);
+                    Converter.WriteToLog(ex);
 
                     return null;
                 }

@@ -5,7 +5,6 @@ using System.Data.Linq;
 using System.Linq.Expressions;
 using Landscape.Helper.ThreadedCollections.old;
 using System.Data;
-using Landscape.LandscapeData;
 using System.Data.SqlClient;
 
 namespace Landscape.Data

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using System.Xml.Serialization;
-using Landscape.Base;
 using Landscape.Helper.ThreadedCollections.old;
 using Landscape.Helper;
 using System.Data.SqlClient;

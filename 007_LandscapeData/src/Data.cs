@@ -11,7 +11,7 @@ namespace Landscape.Data
 	using System;
 
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.Localisation")]
-	public class Localisation : LightBindingDataSource, Linq2DBOLINQ.IDeletable, Linq2DBOLINQ.IScriptUpdate
+	public class Localisation : LightBindingDataSource, IDeletable, IScriptUpdate
 	{
 		
 		private int _lPrimaryKey_;
@@ -175,7 +175,7 @@ namespace Landscape.Data
 	}
 
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.VatCategories")]
-	public class VatCategory : LightBindingDataSource, Linq2DBOLINQ.IDeletable, Linq2DBOLINQ.IScriptUpdate
+	public class VatCategory : LightBindingDataSource, IDeletable, IScriptUpdate
 	{
 		
 		private int _Identity_;
@@ -393,7 +393,7 @@ namespace Landscape.Data
 	}
 
 	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.RegionalVatRates")]
-	public class RegionalVatRate : LightBindingDataSource, Linq2DBOLINQ.IDeletable, Linq2DBOLINQ.IScriptUpdate
+	public class RegionalVatRate : LightBindingDataSource, IDeletable, IScriptUpdate
 	{
 		private System.Guid _rvrVatCategoryID;
 		

@@ -14,7 +14,7 @@ namespace Landscape.Data
                 }
                 catch
                 {
-                    Landscape.Helper.DebugOnly.Break();
+                    LandscapeHelper.DebugOnly.Break();
                 }
             return null;
         }

@@ -1,4 +1,3 @@
-using Landscape.Base;
 using System.Xml.Serialization;
 using Landscape.Helper.ThreadedCollections.old;
 using System;
@@ -116,23 +115,23 @@ Update	dbo.LHACaps
         #region Column Mappings
 		[PropID(437)]
 		[Column(Storage="_Identity_", AutoSync=AutoSync.Always, DbType="Int NOT NULL IDENTITY", IsDbGenerated=true, CanBeNull=false)]
-		public int Identity_ { get { return this._Identity_; } set { if (CommonFunctions.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(437, value); } }
+		public int Identity_ { get { return this._Identity_; } set { if (Converter.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(437, value); } }
 
 		[PropID(438)]
 		[Column(Storage="_lcID", DbType="UniqueIdentifier NOT NULL", IsPrimaryKey=true, UpdateCheck=UpdateCheck.Never)]
-		public System.Guid lcID { get { return this._lcID; } set { if (CommonFunctions.IsEquivalentTo(this._lcID, value)) { return; } this._lcID = value; OnChange(438, value); } }
+		public System.Guid lcID { get { return this._lcID; } set { if (Converter.IsEquivalentTo(this._lcID, value)) { return; } this._lcID = value; OnChange(438, value); } }
 
 		[PropID(439)]
 		[Column(Storage="_lcBedrooms", DbType="Int NOT NULL", CanBeNull=false)]
-		public int lcBedrooms { get { return this._lcBedrooms; } set { if (CommonFunctions.IsEquivalentTo(this._lcBedrooms, value)) { return; } this._lcBedrooms = value; OnChange(439, value); } }
+		public int lcBedrooms { get { return this._lcBedrooms; } set { if (Converter.IsEquivalentTo(this._lcBedrooms, value)) { return; } this._lcBedrooms = value; OnChange(439, value); } }
 
 		[PropID(440)]
 		[Column(Storage="_lcCap", DbType="Float")]
-		public System.Nullable<double> lcCap { get { return this._lcCap; } set { if (CommonFunctions.IsEquivalentTo(this._lcCap, value)) { return; } this._lcCap = value; OnChange(440, value); } }
+		public System.Nullable<double> lcCap { get { return this._lcCap; } set { if (Converter.IsEquivalentTo(this._lcCap, value)) { return; } this._lcCap = value; OnChange(440, value); } }
 
 		[PropID(441)]
 		[Column(Storage="_lcAppliesFrom", DbType="Date")]
-		public System.Nullable<System.DateTime> lcAppliesFrom { get { return this._lcAppliesFrom; } set { if (CommonFunctions.IsEquivalentTo(this._lcAppliesFrom, value)) { return; } this._lcAppliesFrom = value; OnChange(441, value); } }
+		public System.Nullable<System.DateTime> lcAppliesFrom { get { return this._lcAppliesFrom; } set { if (Converter.IsEquivalentTo(this._lcAppliesFrom, value)) { return; } this._lcAppliesFrom = value; OnChange(441, value); } }
 		#endregion
 
     }

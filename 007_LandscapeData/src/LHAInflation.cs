@@ -1,4 +1,3 @@
-using Landscape.Base;
 using System.Xml.Serialization;
 using Landscape.Helper.ThreadedCollections.old;
 using System;
@@ -109,19 +108,19 @@ Update	dbo.LHAInflations
         #region Column Mappings
 		[PropID(442)]
 		[Column(Storage="_Identity_", AutoSync=AutoSync.Always, DbType="Int NOT NULL IDENTITY", IsDbGenerated=true, CanBeNull=false)]
-		public int Identity_ { get { return this._Identity_; } set { if (CommonFunctions.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(442, value); } }
+		public int Identity_ { get { return this._Identity_; } set { if (Converter.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(442, value); } }
 
 		[PropID(443)]
 		[Column(Storage="_liID", DbType="UniqueIdentifier NOT NULL", IsPrimaryKey=true, UpdateCheck=UpdateCheck.Never)]
-		public System.Guid liID { get { return this._liID; } set { if (CommonFunctions.IsEquivalentTo(this._liID, value)) { return; } this._liID = value; OnChange(443, value); } }
+		public System.Guid liID { get { return this._liID; } set { if (Converter.IsEquivalentTo(this._liID, value)) { return; } this._liID = value; OnChange(443, value); } }
 
 		[PropID(444)]
 		[Column(Storage="_liYearStart", DbType="Int NOT NULL", CanBeNull=false)]
-		public int liYearStart { get { return this._liYearStart; } set { if (CommonFunctions.IsEquivalentTo(this._liYearStart, value)) { return; } this._liYearStart = value; OnChange(444, value); } }
+		public int liYearStart { get { return this._liYearStart; } set { if (Converter.IsEquivalentTo(this._liYearStart, value)) { return; } this._liYearStart = value; OnChange(444, value); } }
 
 		[PropID(445)]
 		[Column(Storage="_liRate", DbType="Float NOT NULL", CanBeNull=false)]
-		public double liRate { get { return this._liRate; } set { if (CommonFunctions.IsEquivalentTo(this._liRate, value)) { return; } this._liRate = value; OnChange(445, value); } }
+		public double liRate { get { return this._liRate; } set { if (Converter.IsEquivalentTo(this._liRate, value)) { return; } this._liRate = value; OnChange(445, value); } }
 		#endregion
 
         #region Precaching & Cache-Viewing

@@ -13,7 +13,6 @@ using System.Text;
 using System.Windows;
 using System.IO;
 using System.Security.Principal;
-using DRABETRO.BL.Core;
 using System.Security.Cryptography;
 using System.Windows.Controls;
 
@@ -71,7 +70,7 @@ namespace Landscape.Data
 			StringBuilder sb = new StringBuilder();
 
 			sb.Append($@"
-            <LifeCycleCostDetail lccdName=""{HelperFuncs.Sanitise(detail.lccdName, true)}"" lccdQuantity=""{detail.lccdQuantity}"" lccdUnit=""{detail.lccdUnit}"" lccdCurrentRate=""{detail.lccdCurrentRate}"" lccdFirstRenewal=""{detail.lccdFirstRenewal}"" lccdCycle=""{detail.lccdCycle}"" lccdOrder=""{detail.lccdOrder}"">");
+            <LifeCycleCostDetail lccdName=""{DRABETRO.BL.Core.HelperFuncs.Sanitise(detail.lccdName, true)}"" lccdQuantity=""{detail.lccdQuantity}"" lccdUnit=""{detail.lccdUnit}"" lccdCurrentRate=""{detail.lccdCurrentRate}"" lccdFirstRenewal=""{detail.lccdFirstRenewal}"" lccdCycle=""{detail.lccdCycle}"" lccdOrder=""{detail.lccdOrder}"">");
 
 			if (detail.LifeCycleCostDetails.Count() > 0)
 			{
@@ -478,7 +477,7 @@ Update	dbo.LifeCycleCostDetails
 					{
 						Connection.ConnectionIsDown = true;
 					}
-					Helper.WriteToLog(sqlEx);
+					LandscapeHelper.Helper.WriteToLog(sqlEx);
 					return null;
 				}
 			}
@@ -526,7 +525,7 @@ Update	dbo.LifeCycleCostDetails
 					{
 						Connection.ConnectionIsDown = true;
 					}
-					Helper.WriteToLog(sqlEx);
+					LandscapeHelper.Helper.WriteToLog(sqlEx);
 					return null;
 				}
 			}

@@ -260,6 +260,8 @@ namespace Landscape.Data {
 			}
 		}
 
+		public bool IsLocked => Connection.Context.IsLocked(pID);
+
 		static bool? hasPermissionToDelete = null;
 		public bool CanDelete
 		{

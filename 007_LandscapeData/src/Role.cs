@@ -7,7 +7,7 @@ namespace Landscape.Data
 	using System.Text;
 	using System.Data.Linq.Mapping;
 	using LandscapeHelper;
-	using Helper.ThreadedCollections.old;
+	using Landscape.Helper.ThreadedCollections.old;
 
 	[Table(Name = "dbo.Roles")]
 	public class Role : LightBindingDataSource, IDeletable, IScriptUpdate

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.ComponentModel.DataAnnotations;
 using System.Web.Caching;
 using Landscape.Helper.ThreadedCollections.old;
-using Landscape.Helper;
 using Interfaces;
 
 

@@ -1,4 +1,3 @@
-using Landscape.Base;
 using System.Xml.Serialization;
 using Landscape.Helper.ThreadedCollections.old;
 using System;
@@ -124,15 +123,15 @@ Update	dbo.SensitivityScenariosInputOutputs
         #region Column Mappings
 		[PropID(446)]
 		[Column(Storage="_Identity_", AutoSync=AutoSync.Always, DbType="Int NOT NULL IDENTITY", IsDbGenerated=true, CanBeNull=false)]
-		public int Identity_ { get { return this._Identity_; } set { if (CommonFunctions.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(446, value); } }
+		public int Identity_ { get { return this._Identity_; } set { if (Converter.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(446, value); } }
 
 		[PropID(447)]
 		[Column(Storage="_ssioID", DbType="UniqueIdentifier NOT NULL", IsPrimaryKey=true, UpdateCheck=UpdateCheck.Never)]
-		public System.Guid ssioID { get { return this._ssioID; } set { if (CommonFunctions.IsEquivalentTo(this._ssioID, value)) { return; } this._ssioID = value; OnChange(447, value); } }
+		public System.Guid ssioID { get { return this._ssioID; } set { if (Converter.IsEquivalentTo(this._ssioID, value)) { return; } this._ssioID = value; OnChange(447, value); } }
 
 		[PropID(448)]
 		[Column(Storage="_ssioSensitivityScenarioID", DbType="UniqueIdentifier NOT NULL", CanBeNull=false)]
-		public System.Guid ssioSensitivityScenarioID { get { return this._ssioSensitivityScenarioID; } set { if (CommonFunctions.IsEquivalentTo(this._ssioSensitivityScenarioID, value)) { return; } if (this._SensitivityScenario.HasLoadedOrAssignedValue)
+		public System.Guid ssioSensitivityScenarioID { get { return this._ssioSensitivityScenarioID; } set { if (Converter.IsEquivalentTo(this._ssioSensitivityScenarioID, value)) { return; } if (this._SensitivityScenario.HasLoadedOrAssignedValue)
 					{
 						throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
 					}
@@ -141,7 +140,7 @@ Update	dbo.SensitivityScenariosInputOutputs
 
 		[PropID(449)]
 		[Column(Storage="_ssioAppraisalQuestionID", DbType="UniqueIdentifier NOT NULL", CanBeNull=false)]
-		public System.Guid ssioAppraisalQuestionID { get { return this._ssioAppraisalQuestionID; } set { if (CommonFunctions.IsEquivalentTo(this._ssioAppraisalQuestionID, value)) { return; } if (this._AppraisalQuestion.HasLoadedOrAssignedValue)
+		public System.Guid ssioAppraisalQuestionID { get { return this._ssioAppraisalQuestionID; } set { if (Converter.IsEquivalentTo(this._ssioAppraisalQuestionID, value)) { return; } if (this._AppraisalQuestion.HasLoadedOrAssignedValue)
 					{
 						throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
 					}
@@ -150,27 +149,27 @@ Update	dbo.SensitivityScenariosInputOutputs
 
 		[PropID(450)]
 		[Column(Storage="_ssioType", DbType="SmallInt NOT NULL", CanBeNull=false)]
-		public short ssioType { get { return this._ssioType; } set { if (CommonFunctions.IsEquivalentTo(this._ssioType, value)) { return; } this._ssioType = value; OnChange(450, value); } }
+		public short ssioType { get { return this._ssioType; } set { if (Converter.IsEquivalentTo(this._ssioType, value)) { return; } this._ssioType = value; OnChange(450, value); } }
 
 		[PropID(451)]
 		[Column(Storage="_ssioLowerBound", DbType="Float")]
-		public System.Nullable<double> ssioLowerBound { get { return this._ssioLowerBound; } set { if (CommonFunctions.IsEquivalentTo(this._ssioLowerBound, value)) { return; } this._ssioLowerBound = value; OnChange(451, value); } }
+		public System.Nullable<double> ssioLowerBound { get { return this._ssioLowerBound; } set { if (Converter.IsEquivalentTo(this._ssioLowerBound, value)) { return; } this._ssioLowerBound = value; OnChange(451, value); } }
 
 		[PropID(452)]
 		[Column(Storage="_ssioUpperBound", DbType="Float")]
-		public System.Nullable<double> ssioUpperBound { get { return this._ssioUpperBound; } set { if (CommonFunctions.IsEquivalentTo(this._ssioUpperBound, value)) { return; } this._ssioUpperBound = value; OnChange(452, value); } }
+		public System.Nullable<double> ssioUpperBound { get { return this._ssioUpperBound; } set { if (Converter.IsEquivalentTo(this._ssioUpperBound, value)) { return; } this._ssioUpperBound = value; OnChange(452, value); } }
 
 		[PropID(453)]
 		[Column(Storage="_ssioVariation", DbType="Float")]
-		public System.Nullable<double> ssioVariation { get { return this._ssioVariation; } set { if (CommonFunctions.IsEquivalentTo(this._ssioVariation, value)) { return; } this._ssioVariation = value; OnChange(453, value); } }
+		public System.Nullable<double> ssioVariation { get { return this._ssioVariation; } set { if (Converter.IsEquivalentTo(this._ssioVariation, value)) { return; } this._ssioVariation = value; OnChange(453, value); } }
 
 		[PropID(454)]
 		[Column(Storage="_ssioOrder", DbType="Int NOT NULL", CanBeNull=false)]
-		public int ssioOrder { get { return this._ssioOrder; } set { if (CommonFunctions.IsEquivalentTo(this._ssioOrder, value)) { return; } this._ssioOrder = value; OnChange(454, value); } }
+		public int ssioOrder { get { return this._ssioOrder; } set { if (Converter.IsEquivalentTo(this._ssioOrder, value)) { return; } this._ssioOrder = value; OnChange(454, value); } }
 
 		[PropID(455)]
 		[Column(Storage="_ssioIsPercentage", DbType="Bit NOT NULL", CanBeNull=false)]
-		public bool ssioIsPercentage { get { return this._ssioIsPercentage; } set { if (CommonFunctions.IsEquivalentTo(this._ssioIsPercentage, value)) { return; } this._ssioIsPercentage = value; OnChange(455, value); } }
+		public bool ssioIsPercentage { get { return this._ssioIsPercentage; } set { if (Converter.IsEquivalentTo(this._ssioIsPercentage, value)) { return; } this._ssioIsPercentage = value; OnChange(455, value); } }
 
 		[Association(Name="AppraisalQuestion_SensitivityScenariosInputOutput", Storage="_AppraisalQuestion", ThisKey="ssioAppraisalQuestionID", OtherKey="aqID", IsForeignKey=true)]
 		[XmlIgnore()]

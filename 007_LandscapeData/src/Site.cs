@@ -1,6 +1,4 @@
-using Landscape.Helper;
 using Landscape.Helper.ThreadedCollections.old;
-using DRABETRO.BL.Core;
 
 using System;
 using System.Data.Linq;
@@ -439,7 +437,7 @@ Update	dbo.Sites
                         Connection.ConnectionIsDown = true;
                     }
 
-                    Logging.WriteToLog(ex);
+                    Converter.WriteToLog(ex);
 
                     return null;
                 }
@@ -488,7 +486,7 @@ Update	dbo.Sites
                         Connection.ConnectionIsDown = true;
                     }
 
-                    Logging.WriteToLog(ex);
+                    Converter.WriteToLog(ex);
 
                     return null;
                 }

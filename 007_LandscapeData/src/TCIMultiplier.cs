@@ -9,7 +9,6 @@ using Landscape.Helper.ThreadedCollections.old;
 using Interfaces;
 using System.Windows;
 using System.Windows.Threading;
-using ThreadedCollections;
 using System.Data.OleDb;
 using System.Runtime.CompilerServices;
 

@@ -5,11 +5,8 @@ namespace Landscape.Data
 	using System.Data.Linq.Mapping;
 	using System.Text;
 	using System;
-	using Helper.ThreadedCollections.old;
+	using Landscape.Helper.ThreadedCollections.old;
 	using Interfaces;
-	using Landscape.Helper;
-	using DRABETROData.BL;
-	using DRABETROData.DAL;
 
 	[Table(Name="dbo.TCIOnCosts")]
 	public class TCIOnCost : LightBindingDataSource, IDeletable, IScriptUpdate, Interfaces.ITCIOnCost

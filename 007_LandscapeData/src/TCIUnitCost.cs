@@ -1,4 +1,3 @@
-using Landscape.Base;
 using System.Xml.Serialization;
 using Landscape.Helper.ThreadedCollections.old;
 using System;
@@ -111,23 +110,23 @@ Update	dbo.TCIUnitCosts
         #region Column Mappings
 		[PropID(475)]
 		[Column(Storage="_Identity_", AutoSync=AutoSync.Always, DbType="Int NOT NULL IDENTITY", IsDbGenerated=true, CanBeNull=false)]
-		public int Identity_ { get { return this._Identity_; } set { if (CommonFunctions.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(475, value); } }
+		public int Identity_ { get { return this._Identity_; } set { if (Converter.IsEquivalentTo(this._Identity_, value)) { return; } this._Identity_ = value; OnChange(475, value); } }
 
 		[PropID(476)]
 		[Column(Storage="_tucID", DbType="UniqueIdentifier NOT NULL", IsPrimaryKey=true, UpdateCheck=UpdateCheck.Never)]
-		public System.Guid tucID { get { return this._tucID; } set { if (CommonFunctions.IsEquivalentTo(this._tucID, value)) { return; } this._tucID = value; OnChange(476, value); } }
+		public System.Guid tucID { get { return this._tucID; } set { if (Converter.IsEquivalentTo(this._tucID, value)) { return; } this._tucID = value; OnChange(476, value); } }
 
 		[PropID(477)]
 		[Column(Storage="_tucMaxArea", DbType="Float", CanBeNull=false)]
-		public double tucMaxArea { get { return this._tucMaxArea; } set { if (CommonFunctions.IsEquivalentTo(this._tucMaxArea, value)) { return; } this._tucMaxArea = value; OnChange(477, value); } }
+		public double tucMaxArea { get { return this._tucMaxArea; } set { if (Converter.IsEquivalentTo(this._tucMaxArea, value)) { return; } this._tucMaxArea = value; OnChange(477, value); } }
 
 		[PropID(478)]
 		[Column(Storage="_tucCostGroup", DbType="Char(1) NOT NULL", CanBeNull=false)]
-		public char tucCostGroup { get { return this._tucCostGroup; } set { if (CommonFunctions.IsEquivalentTo(this._tucCostGroup, value)) { return; } this._tucCostGroup = value; OnChange(478, value); } }
+		public char tucCostGroup { get { return this._tucCostGroup; } set { if (Converter.IsEquivalentTo(this._tucCostGroup, value)) { return; } this._tucCostGroup = value; OnChange(478, value); } }
 
 		[PropID(479)]
 		[Column(Storage="_tucCost", DbType="Float", CanBeNull=false)]
-		public double tucCost { get { return this._tucCost; } set { if (CommonFunctions.IsEquivalentTo(this._tucCost, value)) { return; } this._tucCost = value; OnChange(479, value); } }
+		public double tucCost { get { return this._tucCost; } set { if (Converter.IsEquivalentTo(this._tucCost, value)) { return; } this._tucCost = value; OnChange(479, value); } }
 		#endregion
 
     }

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using LandscapeHelper;
-using LandscapeHelper.Text;
 using System.Security.Cryptography;
 using Landscape.Data.Helper;
 using SelleRia;

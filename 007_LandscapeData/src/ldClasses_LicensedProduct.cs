@@ -8,7 +8,6 @@ using System.Linq.Expressions;
 using Landscape.Helper.ThreadedCollections.old;
 using System.Drawing;
 using System.Data;
-using Landscape.LandscapeData;
 using System.Data.SqlClient;
 
 namespace Landscape.Data

@@ -1,0 +1,33 @@
+using System.Data.SqlClient;
+using Landscape.Helper.ThreadedCollections.old;
+
+namespace Landscape.Data
+{
+	public static partial class Connection
+	{
+		/// <summary>
+		/// The databases of a server that the current login can open and that hold a ProVal LS database (a dbo.Globals table).
+		/// </summary>
+		public static ThreadSafeBasicCollection<string> EnumerateDRABETRODatabasesOnServer(string server)
+		{
+			var result = new ThreadSafeBasicCollection<string>();
+			var connection = new fcSqlConnectionString(CurrentConnectionString?.ConnectionString ?? "") { Server = server, Database = "master" };
+			if (UseSSPI)
+				connection.TrustedConnection = true;
+			using (var sql = new SqlConnection(connection.ConnectionString))
+			using (var command = new SqlCommand(@"
+Select	name
+from	sys.databases
+where	HAS_DBACCESS(name) = 1
+	and	OBJECT_ID(QUOTENAME(name) + '.dbo.Globals') is not null
+order by name", sql))
+			{
+				sql.Open();
+				using (var reader = command.ExecuteReader())
+					while (reader.Read())
+						result.Add(reader.GetString(0));
+			}
+			return result;
+		}
+	}
+}
