@@ -1,4 +1,3 @@
-using Landscape.Helper;
 using Landscape.Helper.ThreadedCollections.old;
 
 using System;
@@ -438,7 +437,7 @@ Update	dbo.Sites
                         Connection.ConnectionIsDown = true;
                     }
 
-                    Logging.WriteToLog(ex);
+                    Converter.WriteToLog(ex);
 
                     return null;
                 }
@@ -487,7 +486,7 @@ Update	dbo.Sites
                         Connection.ConnectionIsDown = true;
                     }
 
-                    Logging.WriteToLog(ex);
+                    Converter.WriteToLog(ex);
 
                     return null;
                 }

@@ -7,9 +7,6 @@ namespace Landscape.Data
 	using System;
 	using Landscape.Helper.ThreadedCollections.old;
 	using Interfaces;
-	using Landscape.Helper;
-	using DRABETROData.BL;
-	using DRABETROData.DAL;
 
 	[Table(Name="dbo.TCIRentMultipliers")]
 	public class TCIRentMultiplier : LightBindingDataSource, IDeletable, IScriptUpdate, Interfaces.ITCIRentMultiplier
