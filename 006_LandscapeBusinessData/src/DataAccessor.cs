@@ -3,15 +3,12 @@ using System.Threading;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Linq.Expressions;
-using DRABETRO.Maps.Data;
 
 using Landscape.Data;
-using DRABETRO.Landscape.Module;
 
 using System.Data;
 using System.Data.Linq;
 using SelleRia;
-using DRABETRO.Maps.Data;
 using LandscapeHelper;
 
 

@@ -1,4 +1,3 @@
-using DRABETRO.UI.Forms;
 using Landscape.Data;
 using System;
 using System.Data.Linq;

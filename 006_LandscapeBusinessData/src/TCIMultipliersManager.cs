@@ -48,7 +48,7 @@ namespace Landscape.Business.Data {
 
                             var ID = (Guid)item.ItemArray[0];
                             var chargeCode = (string)item.ItemArray[2];
-                            var costGroup = TCIMultiplier.GetCostGroupFromLetter(item.ItemArray[4] is DBNull ? null : (string)item.ItemArray[4]);
+                            var costGroup = TCIMultiplier.GetCostGroupFromLetter(item.ItemArray[4] is DBNull ? (char?)null : ((string)item.ItemArray[4])[0]);
                             var multi = (double)item.ItemArray[5];
                             var order = (int)item.ItemArray[6];
                             var rowOrder = (int)item.ItemArray[7];
