@@ -1,7 +1,6 @@
 using Landscape.Helper.ThreadedCollections.old;
 using Landscape.Data;
 using System;
-using DRABETRO.BL.Core;
 using Landscape.Data.Helper;
 
 namespace Landscape.Business.Data
