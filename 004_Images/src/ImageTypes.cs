@@ -39,6 +39,31 @@ namespace Images
         Locked,
         Linked,
         UpImage,
-        DownImage
+        DownImage,
+        // an unlocked node shows no state image
+        LockUnLocked,
+
+        // the names the tree nodes and pages use for the same images
+        Appraisal16 = Appraisal,
+        File = Appraisal,
+        AppraisalBlue = Consolidation,
+        Template = AppraisalTemplate,
+        Template16 = AppraisalTemplate,
+        UnitType = Unit,
+        Tenure16 = Unit,
+        Property = Unit,
+        LSFolder = Folder,
+        LSBlueBlock = Folder,
+        Folder_Recent = Recent,
+        CommandAdd = Add,
+        AddPlain = Add,
+        LargeDropDownArrow = DownImage,
+        Lock = Locked,
+        Lock16 = Locked,
+        LockLocked = Locked,
+        LSBlueBlockLock16 = Locked,
+        Link = Linked,
+        Link16 = Linked,
+        LSBlueBlockLink16 = Linked
     }
 }

@@ -529,7 +529,7 @@ namespace Images
             return new VisualBrush(visual);
         }
 
-        public static Border CreateBorder(ImageTypes type, bool selected)
+        public static Border CreateBorder(ImageTypes type, bool selected = false)
         {
             var visualBrush = getVisual(type, selected);
 
