@@ -1,3 +1,4 @@
+using ICSharpCode.SharpZipLib;
 namespace DRABETRO.UI.Controls
 {	
 	/// <summary>

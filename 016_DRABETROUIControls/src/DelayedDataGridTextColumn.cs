@@ -1,9 +1,9 @@
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
-using DataGridTextColumn = Microsoft.Windows.Controls.DataGridTextColumn;
+using DataGridCell = System.Windows.Controls.DataGridCell;
+using DataGridTextColumn = System.Windows.Controls.DataGridTextColumn;
  
 namespace DRABETRO.UI.Controls
 {
@@ -26,7 +26,7 @@ namespace DRABETRO.UI.Controls
                 TextWrapping = TextWrapping.NoWrap,
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            textBlock.SetValue(StyleProperty, ElementStyle);
+            textBlock.SetValue(FrameworkElement.StyleProperty, ElementStyle);
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new Action<TextBlock>(
            x =>
            {

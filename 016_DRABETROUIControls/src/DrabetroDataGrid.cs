@@ -1,4 +1,4 @@
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 using DRABETRO.UI.Controls;
 using System;
 using System.Collections;
@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using DataGrid = Microsoft.Windows.Controls.DataGrid;
+using DataGrid = System.Windows.Controls.DataGrid;
  
 namespace DRABETRO.UI.Controls
 {
