@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace MibeTo
+{
+    /// <summary>
+    /// The program's button.
+    /// </summary>
+    public class DRABETROButton : Button
+    {
+    }
+}
