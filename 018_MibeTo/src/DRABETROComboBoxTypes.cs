@@ -15,6 +15,16 @@ namespace MibeTo
         ComboBoxList = 10,
         CustomComboRent = 11,
         CustomComboAPR = 12,
-        URI = 13
+        URI = 13,
+
+        // the kinds the pages name besides
+        AutoSelect = 14,
+        DynamicList = 15,
+        YesNo = 16,
+        Organisation = 17,
+        NotSet = -1,
+        Month = MonthPicker,
+        String = TextBox,
+        Boolean = CheckBox
     }
 }
