@@ -1,4 +1,3 @@
-using LandscapeData;
 using System;
 using System.Data.Linq;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using LandscapeData;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using LandscapeData;
 using LandscapeHelper.International;
 
 namespace MibeTo.Converters
