@@ -12,6 +12,7 @@ using LandscapeHelper.Text;
 using System.Security.Cryptography;
 using Landscape.Data.Helper;
 using SelleRia;
+using PermissionTypes = Landscape.Plugin.PermissionType;
 namespace Landscape.Data
 {
     [Table(Name = "dbo.Users")]

@@ -145,7 +145,7 @@ namespace Landscape.Plugin
 
         public override void Import(string path, DRABETROTreeViewItem destination)
         {
-            DoAction(new ActionInTreeEventArgs(destination, TreeActionType.Import) { Tag = path });
+            DoAction(new ActionInTreeEventArgs(destination, TreeActionType.ImportFile) { Tag = path });
         }
 
         public override bool ForceLink(DRABETROTreeViewItem source, DRABETROTreeViewItem destination)

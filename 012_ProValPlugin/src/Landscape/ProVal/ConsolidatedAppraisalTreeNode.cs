@@ -25,7 +25,7 @@ namespace Landscape.ProVal
 
         public ConsolidatedAppraisalTreeNode(TreeNode parent, Appraisal appraisal, IPlugin plugin)
             : base(parent, appraisal.aName.Trim(), appraisal.aID,
-            plugin, (parent as LSTreeViewItem).ParentTree)
+            plugin, (parent as TreeNode).ParentTree)
         {
             SetBinding(TreeNode.TextProperty, new Binding("aName") { Source = appraisal, Mode = BindingMode.TwoWay });
 

@@ -27,12 +27,10 @@ namespace Landscape.ProVal
   using Landscape.Data.HelperClasses.PriceAndSales;
   using Landscape.Data.WrappedTypes;
   using Landscape.Plugin;
-  using Landscape.Plugin.ProPlanUpdate;
   using Landscape.ProVal.BusinessRules;
   using Landscape.ProVal.BusinessRules.Sales;
   using Landscape.ProVal.WindowsControls;
   using Landscape.ProVal.Windows;
-  using Landscape.Plugin.ProValCashflow;
 
   using System.Windows;
   using System.IO.IsolatedStorage;
@@ -378,7 +376,7 @@ namespace Landscape.ProVal
       }
 
       var control = new PPAppraisal(node, Container);
-      this.Container.ShowControl(string.Format("{0} Properties", node.Header), null, node.Locked, Guid.NewGuid(), control, (IPlugin)this, false, node.ContextMenu);
+      this.Container.ShowControl(string.Format("{0} Properties", node.Header), null, node.Node_IsLock, Guid.NewGuid(), control, (IPlugin)this, false, node.ContextMenu);
     }
 
     #endregion

@@ -23,7 +23,7 @@ using LandscapeHelper;
 using MibeTo;
 
 namespace Landscape.ProVal {
-	public class ProValTreeNode : TreeNode {
+	public abstract class ProValTreeNode : TreeNode {
 		private DateTime _lastTime_ApplyContextMenu_Called;
 
 		public override void OnApplyTemplate() {
