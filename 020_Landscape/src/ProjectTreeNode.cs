@@ -1034,7 +1034,7 @@ where           aID = {2}";
 
         public override void Lock()
         {
-            if (!Plugin.Permissions.CanLock(this, Connection.CurrentUser.uID))
+            if (!Landscape.Plugin.Permissions.CanLock(this, Connection.CurrentUser.uID))
                 return;
 
             if (Project.pIsSystemFolder) return;
@@ -1065,7 +1065,7 @@ where           aID = {2}";
 
         public override void Unlock()
         {
-            if (!Plugin.Permissions.CanLock(this, Connection.CurrentUser.uID))
+            if (!Landscape.Plugin.Permissions.CanLock(this, Connection.CurrentUser.uID))
                 return;
 
             if (Project.pIsSystemFolder) return;
