@@ -18,6 +18,7 @@ using SelleRia;
 
 using Landscape.Data;
 using ProValLS.BusinessRules;
+using Interfaces;
 
 using LandscapeHelper;
 using MibeTo;
