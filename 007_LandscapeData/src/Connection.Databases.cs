@@ -1,5 +1,5 @@
 using System.Data.SqlClient;
-using Landscape.Helper.ThreadedCollections.old;
+using DRABETRO.BL.Core;
 
 namespace Landscape.Data
 {

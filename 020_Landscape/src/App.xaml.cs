@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Landscape.Plugin;
 using Landscape.Samples;
 using LandscapeHelper;
-using LandscapeHelper.ProcessSetter;
 using LandscapeHelper.UI;
 using Microsoft.Win32;
 using ProValPlugin.Samples;
@@ -21,8 +20,6 @@ using ProValLS.BusinessRules;
 using ProValPlugin;
 using Dependency = ProValBusinessRules.Dependency;
 using MessageBox = LandscapeHelper.International.MessageBox;
-using SampleSection = LandscapeHelper.Samples.SampleSection;
-using SampleSectionSource = LandscapeHelper.Samples.SampleSectionSource;
 using ProValMarketEvidence = ProValBusinessRules.ProValMarketEvidence;
 using Exception = System.Exception;
 using DRABETRO.BL.Core;
@@ -101,7 +98,7 @@ namespace Landscape
             AppGlobal.Browsers.Html2PdfConverter = System.IO.Path.Combine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Html2PdfConverter"), "wkhtmltopdf.exe");
             AppGlobal.Browsers.Html2PdfConverterFixer = System.IO.Path.Combine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Html2PdfConverter"), "qpdf.exe");
             
-            Helper.InitialiseCurrencySymbols(); // Initialises all of the currency symbols at startup, i.e. no surprises...
+            LandscapeHelper.Helper.InitialiseCurrencySymbols(); // Initialises all of the currency symbols at startup, i.e. no surprises...
 												
             string rightNet = EnvironmentHelper.HasTheRightVersionOfNet();
             if (!string.IsNullOrEmpty(rightNet))
@@ -384,7 +381,7 @@ namespace Landscape
                     if (Parameters.ContainsKey("garbagecollectioninterval"))
                     {
                         double interval = 5.0;
-                        if (double.TryParse(Parameters["garbagecollectioninterval"], out interval)) Helper.garbageCollectionInterval = interval;
+                        if (double.TryParse(Parameters["garbagecollectioninterval"], out interval)) LandscapeHelper.Helper.garbageCollectionInterval = interval;
                     }
                     if (Parameters.ContainsKey("exportdtd"))
                     {

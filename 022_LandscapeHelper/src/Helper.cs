@@ -32,6 +32,14 @@ namespace LandscapeHelper
 			return items == null ? default(T) : items.FirstOrDefault();
 		}
 
+		/// <summary>
+		/// DebugOnlyBase.Break for a caught exception.
+		/// </summary>
+		public static void Break(this Exception exception)
+		{
+			DebugOnlyBase.Break(exception);
+		}
+
 		#region log
 		public static void WriteToLog(Func<string> message)
 		{
@@ -104,7 +112,7 @@ namespace LandscapeHelper
 
 		#region threads and memory
 		/// <summary>
-		/// Seconds between two forced garbage collections (from the command line); 0 or less: none.
+		/// Minutes between two forced garbage collections (command line garbagecollectioninterval); 0 or less: none.
 		/// </summary>
 		public static double garbageCollectionInterval
 		{
@@ -117,7 +125,7 @@ namespace LandscapeHelper
 				_garbageCollectionTimer = null;
 				if (value > 0)
 				{
-					TimeSpan period = TimeSpan.FromSeconds(value);
+					TimeSpan period = TimeSpan.FromMinutes(value);
 					_garbageCollectionTimer = new Timer(state => GC.Collect(), null, period, period);
 				}
 			}

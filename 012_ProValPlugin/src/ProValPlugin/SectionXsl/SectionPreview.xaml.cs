@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Xsl;
 using LandscapeHelper;
-using LandscapeHelper.Environment;
 using ProValLS.BusinessRules;
 using Tools;
 using Landscape.Data;
