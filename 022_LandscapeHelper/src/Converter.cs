@@ -54,9 +54,17 @@ namespace System
 			}
 		}
 
-		public static void WriteToLog(Exception exception)
+		public static void WriteToLog(this Exception exception)
 		{
 			WriteToLog(() => exception == null ? null : exception.ToString());
+		}
+
+		/// <summary>
+		/// Logs an exception caught by source.
+		/// </summary>
+		public static void WriteToLog(this object source, Exception exception)
+		{
+			WriteToLog(() => string.Format("{0}: {1}", source, exception));
 		}
 
 		/// <summary>
@@ -87,7 +95,7 @@ namespace System
 		/// (decimals and doubles within 0.00001, strings trimmed, both null; null and a value never); a setter uses it to skip a value
 		/// that did not change.
 		/// </summary>
-		public static bool IsEquivalentTo<T>(T value1, T value2)
+		public static bool IsEquivalentTo<T>(this T value1, T value2)
 		{
 			object o1 = value1, o2 = value2;
 			if ((o1 == null) != (o2 == null))
@@ -102,6 +110,14 @@ namespace System
 		public static bool IsEquivalentTo(this string value1, string value2, StringComparison comparison)
 		{
 			return string.Equals(value1, value2, comparison);
+		}
+
+		/// <summary>
+		/// Equal by the invariant culture's rules (case counts).
+		/// </summary>
+		public static bool EqualsInvariant(this string value1, string value2)
+		{
+			return string.Equals(value1, value2, StringComparison.InvariantCulture);
 		}
 		#endregion
 
@@ -147,6 +163,16 @@ namespace System
 				|| value.Value >= (double)decimal.MaxValue || value.Value <= (double)decimal.MinValue)
 				return defaultValue;
 			return (decimal)value.Value;
+		}
+
+		/// <summary>
+		/// A float as a decimal (to the float's 7 significant digits).
+		/// </summary>
+		public static decimal AsDecimal(this float value)
+		{
+			if (float.IsNaN(value) || float.IsInfinity(value))
+				return 0m;
+			return (decimal)value;
 		}
 
 		public static string AsString(object value, bool emptyWhenNull)
@@ -289,7 +315,7 @@ namespace System
 		/// <summary>
 		/// A name usable as an identifier: letters, digits and '_' (others become '_'), not starting with a digit.
 		/// </summary>
-		public static string MakeName(string text)
+		public static string MakeName(this string text)
 		{
 			if (string.IsNullOrEmpty(text))
 				return "_";

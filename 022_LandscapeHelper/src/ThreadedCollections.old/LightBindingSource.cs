@@ -98,6 +98,17 @@ namespace Landscape.Helper.ThreadedCollections.old
 				holder.OnChildChange(this, propID, value);
 		}
 
+		/// <summary>
+		/// A change of sender's property propID: this object's own change, or that of one of its children.
+		/// </summary>
+		protected void OnChange(ILightBindingSource sender, int propID, object value)
+		{
+			if (sender == null || sender == this)
+				OnChange(propID, value);
+			else
+				OnChildChange(sender, propID, value);
+		}
+
 		public virtual void OnChildChange(ILightBindingSource child, int propID, object value)
 		{
 			RunDependents(propID);
