@@ -318,7 +318,7 @@ namespace Landscape.Data
 
         #region Association Mapping
 
-        [Association(Name = "Point_PointGroup", Storage = "_Group", ThisKey = "pID", OtherKey = "pgID", IsForeignKey = true)]
+        [Association(Name = "Point_PointGroup", Storage = "_Group", ThisKey = "pGroup", OtherKey = "pgID", IsForeignKey = true)]
         [XmlIgnore]
         public PointGroup Group
         {
@@ -328,7 +328,7 @@ namespace Landscape.Data
                 {
                     if (!this._Group.HasLoadedOrAssignedValue && !( _Group.HasLoadedOrAssignedValue))
                     {
-                        this._Group.Entity = LandscapeDBDataContext.Default.PointGroups[this.pID].First();
+                        this._Group.Entity = LandscapeDBDataContext.Default.PointGroups[this.pGroup].First();
                     }
                     return this._Group.Entity;
                 }
@@ -355,11 +355,11 @@ namespace Landscape.Data
                     _Group = default(EntityRef<PointGroup>);
                     if ((value != null))
                     {
-                        this.pID = value.pgID;
+                        this.pGroup = value.pgID;
                     }
                     else
                     {
-                        this.pID = default(System.Guid);
+                        this.pGroup = default(System.Guid);
                     }
                     this._Group.Entity = value;
                 }

@@ -350,7 +350,7 @@ namespace Landscape.Data
             }
         }
 		
-		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="TCIMultiplier_MultiplierGroup", Storage="_Group", ThisKey="tmID", OtherKey="mgID", IsForeignKey=true)]
+		[global::System.Data.Linq.Mapping.AssociationAttribute(Name="TCIMultiplier_MultiplierGroup", Storage="_Group", ThisKey="tmGroup", OtherKey="mgID", IsForeignKey=true)]
         [XmlIgnore]
         public MultiplierGroup Group
         {
@@ -362,7 +362,7 @@ namespace Landscape.Data
                     {
                         return this._Group.Entity;
                     }
-                    this._Group.Entity = LandscapeDBDataContext.Default.MultiplierGroups[tmID].First();
+                    this._Group.Entity = LandscapeDBDataContext.Default.MultiplierGroups[tmGroup].First();
                     return this._Group.Entity;
                 }
                 catch (System.Data.SqlClient.SqlException sqle)
@@ -386,11 +386,11 @@ namespace Landscape.Data
                     this._Group = new EntityRef<MultiplierGroup>();
                     if ((value != null))
                     {
-                        tmID = value.mgID;
+                        tmGroup = value.mgID;
                     }
                     else
                     {
-                        tmID = default(System.Guid);
+                        tmGroup = default(System.Guid);
                     }
                     this._Group.Entity = value;
                 }
