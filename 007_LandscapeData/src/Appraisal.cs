@@ -92,7 +92,7 @@ namespace Landscape.Data
 		/// The window that shows the timings of a timer test appraisal.
 		/// </summary>
 		[XmlIgnore]
-		public System.Windows.Window TimerWindow { get; set; }
+		public object TimerWindow { get; set; }
 
 		/// <summary>
 		/// Set when the appraisal is created, cleared once it has been edited.

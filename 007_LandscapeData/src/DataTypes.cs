@@ -52,6 +52,13 @@ namespace Landscape.Data
 	}
 
 	/// <summary>
+	/// A tenure of an appraisal as the JSON report lists it.
+	/// </summary>
+	public interface IAppraisalTenure
+	{
+	}
+
+	/// <summary>
 	/// The token of a user who logged on through OAuth.
 	/// </summary>
 	public class OAuthToken

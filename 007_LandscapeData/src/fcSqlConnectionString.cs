@@ -750,11 +750,12 @@ namespace Landscape.Data
                                     }
                                 }
                             }
-                            else if (ch == ';' && !quote && !ignore)
+                            else if (ch == ';' && (!quote || ignore))
                             {
-                                this[key] = val;
+                                this[key] = ignore ? val.Substring(0, val.Length - 1) : val;
                                 readKey = true;
                                 key = String.Empty;
+                                quote = ignore = false;
                             }
                             else
                             {
@@ -764,7 +765,7 @@ namespace Landscape.Data
                         }
                     }
                     if (!readKey)
-                        this[key] = val;
+                        this[key] = ignore ? val.Substring(0, val.Length - 1) : val;
                 }
                 finally
                 {
