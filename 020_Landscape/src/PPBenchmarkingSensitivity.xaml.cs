@@ -56,7 +56,7 @@ namespace Landscape
         public void Close()
         {
             Connection.SubmitChanges(Connection.Context, false);
-            International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
+            LandscapeHelper.International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
         }
     }
 }

@@ -6,4 +6,18 @@ namespace LandscapeHelper
 	public interface IProValProject
 	{
 	}
+
+	/// <summary>
+	/// Marks a tree node that stands for a ProVal appraisal (or consolidation).
+	/// </summary>
+	public interface IProValAppraisal
+	{
+	}
+
+	/// <summary>
+	/// Marks a tree node that stands for a tenure of a ProVal appraisal.
+	/// </summary>
+	public interface IProValTenure
+	{
+	}
 }

@@ -257,7 +257,7 @@ namespace ProValPlugin
             }
             catch (Exception ex)
             {
-                DBHelper.DebugOnly.Break(new DBHelper.AppraisalException(appraisal, ex, "An error occurred loading the appraisal"));
+                LandscapeHelper.DebugOnly.Break(new DBHelper.AppraisalException(appraisal, ex, "An error occurred loading the appraisal"));
                 if (SnapshotId != Guid.Empty)
                     DB.Connection.Context.DeleteAppraisal(SnapshotId, Guid.Empty);
 

@@ -192,7 +192,7 @@ namespace Landscape.ProVal
                 }
                 catch (Exception ex)
                 {
-                    Landscape.Data.Helper.DebugOnly.Break(new Landscape.Data.LandscapeException("Unable to get tree ctx menu", ex));
+                    LandscapeHelper.DebugOnly.Break(new Landscape.Data.LandscapeException("Unable to get tree ctx menu", ex));
                 }
                 return null;
             }
@@ -235,7 +235,7 @@ namespace Landscape.ProVal
             }
             catch (Exception ex)
             {
-                Landscape.Data.Helper.DebugOnly.Break(new Landscape.Data.LandscapeException(string.Format("Unable to retrieve Properties for {0} because {1}", node, ex.Message), ex));
+                LandscapeHelper.DebugOnly.Break(new Landscape.Data.LandscapeException(string.Format("Unable to retrieve Properties for {0} because {1}", node, ex.Message), ex));
             }
 
             return list;
@@ -501,7 +501,7 @@ namespace Landscape.ProVal
             }
             catch (Exception ex)
             {
-                Landscape.Data.Helper.DebugOnly.Break(new Landscape.Data.LandscapeException(string.Format("Unable to populate {0}", projectNode), ex));
+                LandscapeHelper.DebugOnly.Break(new Landscape.Data.LandscapeException(string.Format("Unable to populate {0}", projectNode), ex));
             }
             NotifyHiddenElements(ShowOnlyMyAppraisals);
         }
