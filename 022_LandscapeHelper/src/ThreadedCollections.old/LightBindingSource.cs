@@ -16,7 +16,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 	/// [DependsOn(id)] and tells the objects that hold this one (its parent collection, the objects
 	/// that keep it in a property) so that their [DependsOn(id)] methods run too.
 	/// </summary>
-	public class LightBindingSource : ILightBindingSource
+	public class LightBindingSource : ILightBindingSource, IDisposable
 	{
 		private static readonly Dictionary<Type, Dictionary<int, string>> _propertyNames = new Dictionary<Type, Dictionary<int, string>>();
 		private static readonly Dictionary<Type, Dictionary<int, List<MethodInfo>>> _dependents = new Dictionary<Type, Dictionary<int, List<MethodInfo>>>();
@@ -80,6 +80,17 @@ namespace Landscape.Helper.ThreadedCollections.old
 					Interlocked.CompareExchange(ref _tracer, new Landscape.Helper.Tracer(null, (int)Landscape.Helper.Tracer.Props.MySelf), null);
 				return _tracer;
 			}
+		}
+
+		/// <summary>
+		/// Lets go of the objects this one reports to and of those that listen to it.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			ParentElement = null;
+			lock (_holders)
+				_holders.Clear();
+			PropertyChanged = null;
 		}
 
 		protected void OnChange(int propID, object value)

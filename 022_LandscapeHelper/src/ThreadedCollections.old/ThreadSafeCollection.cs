@@ -118,6 +118,21 @@ namespace Landscape.Helper.ThreadedCollections.old
 			Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
 		}
 
+		/// <summary>
+		/// Moves the item at oldIndex to newIndex.
+		/// </summary>
+		public void Move(int oldIndex, int newIndex)
+		{
+			T item;
+			lock (this)
+			{
+				item = _items[oldIndex];
+				_items.RemoveAt(oldIndex);
+				_items.Insert(newIndex, item);
+			}
+			Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, item, newIndex, oldIndex));
+		}
+
 		public void Clear()
 		{
 			T[] items;
