@@ -2,7 +2,7 @@ using System;
 
 namespace ProValLS.BusinessRules
 {
-    public class Helper
+    public partial class Helper
     {
         public static int MAX_LTCF_YEARS = 100;
         /// <summary>

@@ -8,7 +8,6 @@ using ProValCashflow;
 using ConfigurationSettings;
 using FinancialCalculations;
 using Newtonsoft.Json.Linq;
-using static LandscapeHelper.cValidation;
 
 namespace ProValLS.BusinessRules
 {

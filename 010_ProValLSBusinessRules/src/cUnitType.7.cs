@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using CommonTypes;
 using ProValCashflow;
 using LandscapeHelper;
-using LandscapeHelper.Units;
 using ZenveVel;
 using Configuration.Logic;
 

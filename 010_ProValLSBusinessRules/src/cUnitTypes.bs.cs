@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 
 using static DRABETRO.BL.Core.Numbers;
-using static LandscapeHelper.LocalizationExtensions;
 //parent class cPreviewUnitType
 namespace ProValLS.BusinessRules
 {

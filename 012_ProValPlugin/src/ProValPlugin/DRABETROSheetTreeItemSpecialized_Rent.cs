@@ -29,6 +29,7 @@ using System.Xml.Linq;
 using Thickness = System.Windows.Thickness;
 using Point = System.Windows.Point;
 using DRABETRO.BL.Core;
+using Helper = ProValLS.BusinessRules.Helper;
 using Color = System.Windows.Media.Color;
 
 namespace ProValPlugin

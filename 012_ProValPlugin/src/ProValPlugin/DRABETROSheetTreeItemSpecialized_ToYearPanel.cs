@@ -16,6 +16,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using QuestionGrid;
+using Helper = ProValLS.BusinessRules.Helper;
 using Converter = System.Converter;
 
 namespace ProValPlugin

@@ -2,6 +2,7 @@ using DRABETRO.BL.Core;
 using System;
 using System.Collections.Generic;
 using ProValLS.BusinessRules;
+using Helper = ProValLS.BusinessRules.Helper;
 
 namespace ProValPlugin
 {

@@ -12,6 +12,7 @@ using ProValBusinessRules.New.ViewModels;
 using DRABETRO.BL.Core;
 using DRABETRO.BL.Core.Answers;
 using ProValFinancialCalculations.Cashflow;
+using Helper = ProValLS.BusinessRules.Helper;
 
 // ReSharper disable CheckNamespace
 namespace BelleRo.BusinessRules

@@ -9,6 +9,7 @@ using BelleRo.Coherence;
 
 using DRABETRO.BL.Core;
 using DRABETRO.BL.Solver;
+using Helper = ProValLS.BusinessRules.Helper;
 
 using static DRABETRO.BL.Core.HelperFuncs;
 

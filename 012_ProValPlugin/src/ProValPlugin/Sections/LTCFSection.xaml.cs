@@ -25,6 +25,7 @@ using Brushes = System.Windows.Media.Brushes;
 using Interfaces;
 using Landscape.Data;
 using Landscape;
+using Helper = ProValLS.BusinessRules.Helper;
 
 namespace ProValPlugin.Sections {
     /// <summary>

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace ProValLS.BusinessRules
+{
+	/// <summary>
+	/// The helper members that the business rules call through their own Helper class (which their
+	/// namespace finds before LandscapeHelper.Helper); each one is the helper library's.
+	/// </summary>
+	public partial class Helper
+	{
+		public static decimal? Divide(decimal? dividend, decimal? divisor)
+		{
+			return Converter.Divide(dividend, divisor);
+		}
+
+		public static T GetFirst<T>(IEnumerable<T> items)
+		{
+			return LandscapeHelper.Helper.GetFirst(items);
+		}
+
+		public static void WriteToLog(Func<string> message)
+		{
+			Converter.WriteToLog(message);
+		}
+
+		/// <summary>
+		/// Sets every element of the array back to its default (null for a nullable).
+		/// </summary>
+		public static void Clear<T>(T[] array)
+		{
+			if (array != null)
+				Array.Clear(array, 0, array.Length);
+		}
+	}
+}
