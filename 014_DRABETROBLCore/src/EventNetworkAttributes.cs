@@ -40,14 +40,21 @@ namespace DRABETRO.BL.Core
 	[AttributeUsage(AttributeTargets.Method, Inherited = false, AllowMultiple = true)]
 	public sealed class ExternalDependency : Attribute
 	{
-		public enum Sources { SGD, Database, Configuration }
+		public enum Sources { SGD, Database, Configuration, Questions, DataLink, ProVal, Blocks, Appraisal, Promoter, Sysparams, SoldData, Settings, SavedQuestions, RentManager, PropVal, ParentQuestions, MirrorPro, General, Codelist, Base, Assumptions, Scheme, Unit }
 		public Sources Source { get; set; }
 		public ProValLS.BusinessRules.DataLinkEnum.Questions Property { get; set; }
+		public ProValLS.BusinessRules.DataLinkEnum.Questions IdForNoJobExisting { get; set; }
 
-		public ExternalDependency(Sources source, ProValLS.BusinessRules.DataLinkEnum.Questions property)
+		public ExternalDependency(Sources source, ProValLS.BusinessRules.DataLinkEnum.Questions property = default(ProValLS.BusinessRules.DataLinkEnum.Questions), ProValLS.BusinessRules.DataLinkEnum.Questions idForNoJobExisting = default(ProValLS.BusinessRules.DataLinkEnum.Questions))
 		{
 			this.Source = source;
 			this.Property = property;
+			this.IdForNoJobExisting = idForNoJobExisting;
+		}
+
+		public ExternalDependency(Sources source, int property)
+			: this(source, (ProValLS.BusinessRules.DataLinkEnum.Questions)property)
+		{
 		}
 	}
 

@@ -68,6 +68,33 @@ namespace DRABETRO.BL.Core
 
         public int Count { get { lock (_items) return _items.Count; } }
 
+        /// <summary>
+        /// The item whose [KeyID] answer has the value <paramref name="key"/>, or null.
+        /// </summary>
+        public virtual T this[string key]
+        {
+            get
+            {
+                foreach (T item in this)
+                {
+                    PropertyInfo keyProperty = item.GetType().GetProperties().FirstOrDefault(p => p.GetCustomAttributes(typeof(KeyIDAttribute), true).Length > 0);
+                    AnswerLightBase answer = keyProperty == null ? null : keyProperty.GetValue(item, null) as AnswerLightBase;
+                    if (answer != null && string.Equals(string.Format("{0}", answer.GetAnswer()), key, StringComparison.InvariantCultureIgnoreCase))
+                        return item;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The item at <paramref name="index"/>, or null when there is none.
+        /// </summary>
+        public T GetItem(int index)
+        {
+            lock (_items)
+                return index >= 0 && index < _items.Count ? _items[index] : null;
+        }
+
         public bool IsReadOnly { get { return false; } }
 
         public virtual void Add(T item)

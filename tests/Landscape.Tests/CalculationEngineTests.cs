@@ -132,7 +132,7 @@ namespace Landscape.Tests
             item.Amount.SetValue(3m);
             calc.Items.Add(item);
 
-            string xml = calc.Serialise("EngineCalc");
+            string xml = calc.Serialize();
             var copy = new EngineCalc(null);
             copy.Deserialise(xml);
 
