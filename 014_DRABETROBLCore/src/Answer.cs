@@ -18,7 +18,7 @@ namespace DRABETRO.BL.Core
             return new Answer<T>(parent, parentProperty, propID);
         }
         private bool requiresSaving = true;
-         public Answer(ICalculator parent, System.Reflection.PropertyInfo parentProperty, int propID) : base(parent, parentProperty, propID)
+         public Answer(ICalculator parent, System.Reflection.PropertyInfo parentProperty, int propID = int.MinValue) : base(parent, parentProperty, propID)
          {
             Value = new Bindable<T>(parent, propID, true);
             Value.PropertyChanged +=Value_PropertyChanged;

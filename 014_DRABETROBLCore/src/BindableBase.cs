@@ -204,7 +204,7 @@ namespace DRABETRO.BL.Core
 			this.__PropID = propID;
 			this.shouldRecalcDependents = notifyDependents;
 		}
-		public Bindable(ICalculator parent, int propID)
+		public Bindable(ICalculator parent, int propID = int.MinValue)
 		{
 			this.__Parent = parent;
 			this.__PropID = propID;

@@ -152,6 +152,29 @@ namespace DRABETRO.BL.Core
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
+        /// <summary>
+        /// Takes the last item out without telling anyone.
+        /// </summary>
+        public T PopWithoutNotify()
+        {
+            lock (_items)
+            {
+                if (_items.Count == 0)
+                    return null;
+                T item = _items[_items.Count - 1];
+                _items.RemoveAt(_items.Count - 1);
+                return item;
+            }
+        }
+
+        /// <summary>
+        /// The items have been rebuilt: tells it as a reset of the collection.
+        /// </summary>
+        public void NotifyRebuild()
+        {
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
         public void Clear()
         {
             lock (_items)
@@ -280,14 +303,29 @@ namespace DRABETRO.BL.Core
             if (!string.IsNullOrEmpty(saxGetElementPropertyName(name)))
                 return base.saxDeserialiseElement(name);
 
-            Type type = typeof(T).Name == name ? typeof(T)
+            Type type = typeof(T).Name == name && !typeof(T).IsAbstract ? typeof(T)
                 : typeof(T).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(T).IsAssignableFrom(t) && !t.IsAbstract);
+            if (type == null)
+                type = defaultItemType();
             if (type == null)
                 return null;
             T item = CreateInstance(this, null, type, PropertyID, CalculationWorker) as T;
             if (item != null)
                 Add(item);
             return item;
+        }
+
+        /// <summary>
+        /// The item type that [DefaultGenericType] names, on the parent's property or on the collection's class.
+        /// </summary>
+        private Type defaultItemType()
+        {
+            Attributes.DefaultGenericTypeAttribute attr = (ParentProperty == null ? null
+                : ParentProperty.GetCustomAttributes(typeof(Attributes.DefaultGenericTypeAttribute), true).FirstOrDefault() as Attributes.DefaultGenericTypeAttribute)
+                ?? GetType().GetCustomAttributes(typeof(Attributes.DefaultGenericTypeAttribute), true).FirstOrDefault() as Attributes.DefaultGenericTypeAttribute;
+            if (attr != null && typeof(T).IsAssignableFrom(attr.Type) && !attr.Type.IsAbstract)
+                return attr.Type;
+            return null;
         }
 
         public override void Dispose()

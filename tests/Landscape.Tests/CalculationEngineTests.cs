@@ -41,6 +41,10 @@ namespace Landscape.Tests
         [PropID(12)]
         public AnswerLight<decimal> Total { get; internal set; }
 
+        [PropID(13)]
+        [DoNotTriggerChange]
+        public AnswerLight<DateTime> LastSaved { get; internal set; }
+
         public QueueNode QueueNode_CalculateGross { get; set; }
 
         [DependsOn(1)]
@@ -97,6 +101,23 @@ namespace Landscape.Tests
             calc.Items[1].Amount.SetValue(7m);
             worker.ComputeSynchronously();
             Assert.Equal(12m, calc.Total.GetValue());
+        }
+
+        [Fact]
+        public void ChangeMarksTheCalculatorAndItsParentsChangedUnlessDoNotTriggerChange()
+        {
+            var calc = new EngineCalc(null);
+            var item = new EngineItem(calc.Items, null, 10);
+            calc.Items.Add(item);
+            calc.HasChanges = false;
+            calc.Items.HasChanges = false;
+
+            calc.LastSaved.SetValue(DateTime.Now);
+            Assert.False(calc.HasChanges);
+
+            item.Amount.SetValue(4m);
+            Assert.True(calc.Items.HasChanges);
+            Assert.True(calc.HasChanges);
         }
 
         [Fact]
