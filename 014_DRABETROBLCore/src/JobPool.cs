@@ -38,12 +38,15 @@ namespace DRABETRO.BL.Core
             set
             {
                 _disable = value;
-                if (value)
-                {
-                    lock (_pools)
-                        foreach (JobPool pool in _pools.ToArray())
-                            pool.Wake();
-                }
+                lock (_pools)
+                    foreach (JobPool pool in _pools.ToArray())
+                        lock (pool._jobs)
+                        {
+                            if (value)
+                                Monitor.PulseAll(pool._jobs);
+                            else
+                                pool.startThreads();
+                        }
             }
         }
         private static volatile bool _disable = true;
@@ -104,8 +107,8 @@ namespace DRABETRO.BL.Core
 
         /// <summary>
         /// Runs <paramref name="job"/> after <paramref name="startWaitTime"/> ms, then every
-        /// <see cref="JobArguments.NextInterval"/> ms (first <paramref name="interval"/>), waking at
-        /// least every <paramref name="sleepTime"/> ms to check whether it was elevated or stopped.
+        /// <see cref="JobArguments.NextInterval"/> ms (first <paramref name="interval"/>), resting
+        /// at least <paramref name="sleepTime"/> ms between two runs unless the jobs are elevated.
         /// </summary>
         public void StartBackgroundJob(string name, int startWaitTime, int sleepTime, int interval, Job job)
         {
@@ -122,18 +125,28 @@ namespace DRABETRO.BL.Core
                     Due = DateTime.UtcNow.AddMilliseconds(Math.Max(0, startWaitTime))
                 });
 
-                while (_threads.Count < Math.Min(ThreadCount, _jobs.Count))
-                {
-                    Thread thread = new Thread(Run)
-                    {
-                        IsBackground = _isBackground,
-                        Name = string.Format("{0} #{1}", _name, _threads.Count + 1)
-                    };
-                    _threads.Add(thread);
-                    thread.Start();
-                }
-                Monitor.PulseAll(_jobs);
+                startThreads();
             }
+        }
+
+        /// <summary>
+        /// Starts threads up to one for each job, as many as the pool may have. Call with the lock held.
+        /// </summary>
+        private void startThreads()
+        {
+            if (Disable || _disposed)
+                return;
+            while (_threads.Count < Math.Min(ThreadCount, _jobs.Count))
+            {
+                Thread thread = new Thread(Run)
+                {
+                    IsBackground = _isBackground,
+                    Name = string.Format("{0} #{1}", _name, _threads.Count + 1)
+                };
+                _threads.Add(thread);
+                thread.Start();
+            }
+            Monitor.PulseAll(_jobs);
         }
 
         /// <summary>
@@ -149,12 +162,6 @@ namespace DRABETRO.BL.Core
                         entry.Due = now;
                 Monitor.PulseAll(_jobs);
             }
-        }
-
-        private void Wake()
-        {
-            lock (_jobs)
-                Monitor.PulseAll(_jobs);
         }
 
         private void Run()
@@ -183,7 +190,7 @@ namespace DRABETRO.BL.Core
                                 entry = candidate;
                                 break;
                             }
-                            wait = Math.Min(wait, Math.Min(candidate.SleepTime, (int)Math.Ceiling((candidate.Due - now).TotalMilliseconds)));
+                            wait = Math.Min(wait, (int)Math.Ceiling((candidate.Due - now).TotalMilliseconds));
                         }
 
                         if (entry == null)
@@ -211,7 +218,7 @@ namespace DRABETRO.BL.Core
                     if (entry.Arguments.Stop)
                         _jobs.Remove(entry);
                     else
-                        entry.Due = DateTime.UtcNow.AddMilliseconds(Math.Max(0, entry.Arguments.NextInterval));
+                        entry.Due = DateTime.UtcNow.AddMilliseconds(Math.Max(entry.SleepTime, entry.Arguments.NextInterval));
                 }
             }
         }

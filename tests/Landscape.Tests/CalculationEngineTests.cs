@@ -124,7 +124,8 @@ namespace Landscape.Tests
         public void UndoAndRedoOfAnAnswer()
         {
             var undo = new EngineUndoRedo();
-            var calc = new EngineCalc(null);
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
             calc.Net.SetValue(10m);
             undo.Record(calc.Net, 0m, 10m);
             calc.Net.SetValue(25m);
@@ -133,7 +134,8 @@ namespace Landscape.Tests
 
             Assert.True(undo.Undo());
             Assert.Equal(10m, calc.Net.GetValue());
-            Assert.Equal(12m, calc.Gross.GetValue()); // no worker: the dependents run at once
+            worker.ComputeSynchronously();
+            Assert.Equal(12m, calc.Gross.GetValue());
             Assert.True(undo.Undo());
             Assert.Equal(0m, calc.Net.GetValue());
             Assert.False(undo.Undo());
@@ -154,8 +156,10 @@ namespace Landscape.Tests
             calc.Items.Add(item);
 
             string xml = calc.Serialize();
-            var copy = new EngineCalc(null);
+            var worker = new CalculationWorker(null);
+            var copy = new EngineCalc(worker);
             copy.Deserialise(xml);
+            worker.ComputeSynchronously();
 
             Assert.Equal(12.5m, copy.Net.GetValue());
             Assert.Equal(15m, copy.Gross.GetValue());
