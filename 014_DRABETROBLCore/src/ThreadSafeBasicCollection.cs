@@ -6,7 +6,7 @@ namespace DRABETRO.BL.Core
 {
     /// <summary>
     /// A list that many threads may change and read at once: each change holds a lock,
-    /// each enumeration walks a copy. It tells its changes to those that bind to it.
+    /// each enumeration walks a copy. It tells its changes to those that bind to it (on the UI thread).
     /// </summary>
     public class ThreadSafeBasicCollection<T> : IList<T>, INotifyCollectionChanged
     {
@@ -18,7 +18,7 @@ namespace DRABETRO.BL.Core
         {
             NotifyCollectionChangedEventHandler handler = CollectionChanged;
             if (handler != null)
-                handler(this, e);
+                CalculatorBase.Notify(() => handler(this, e));
         }
 
         public T this[int index]

@@ -45,7 +45,7 @@ namespace DRABETRO.BL.Core
         {
             NotifyCollectionChangedEventHandler handler = CollectionChanged;
             if (handler != null)
-                handler(this, eventArgs);
+                Notify(() => handler(this, eventArgs));
             RecalcDependents();
         }
 
