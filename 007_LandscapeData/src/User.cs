@@ -8,10 +8,10 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using LandscapeHelper;
-using LandscapeHelper.Text;
 using System.Security.Cryptography;
 using Landscape.Data.Helper;
 using SelleRia;
+using PermissionTypes = Landscape.Plugin.PermissionType;
 namespace Landscape.Data
 {
     [Table(Name = "dbo.Users")]

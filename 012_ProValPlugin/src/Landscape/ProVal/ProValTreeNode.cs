@@ -18,12 +18,13 @@ using SelleRia;
 
 using Landscape.Data;
 using ProValLS.BusinessRules;
+using Interfaces;
 
 using LandscapeHelper;
 using MibeTo;
 
 namespace Landscape.ProVal {
-	public class ProValTreeNode : TreeNode {
+	public abstract class ProValTreeNode : TreeNode {
 		private DateTime _lastTime_ApplyContextMenu_Called;
 
 		public override void OnApplyTemplate() {
