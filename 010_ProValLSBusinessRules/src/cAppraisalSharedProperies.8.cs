@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using ProValCashflow;
 using Questions;
 using DRABETRO.BL.Core;
-using DRABETRO.BL.Core.JobPool;
+using static DRABETRO.BL.Core.JobPool;
 using SelleRia;
 using System;
 using System.Collections.Generic;

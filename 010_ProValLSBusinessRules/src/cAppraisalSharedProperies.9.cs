@@ -10,7 +10,6 @@ using VELLELIX.Connect;
 using LandscapeHelper;
 using Questions;
 using DRABETRO.BE;
-using DRABETRO.BL.Core.Entities.Threading;
 using Newtonsoft.Json;
 using ProValCashflow;
 using ProValLS.BusinessRules.Properties;

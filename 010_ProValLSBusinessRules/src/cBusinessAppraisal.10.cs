@@ -19,7 +19,6 @@ using ProValLS.BusinessRules.Helpers;
 using Questions;
 using DRABETRO.BL.Core;
 using static DRABETRO.BL.Core.JobPool;
-using DRABETRO.BL.Core.Logging;
 using SelleRia;
 using ZenveVel;
 using static System.Convert;

@@ -10,7 +10,6 @@ using DRABETRO.Definition;
 using DRABETRO.IO;
 using DRABETRO.Table.BL.Core;
 using CBC = Questions.cBusinessAppraisal_QuestionNames;
-using Answer = DRABETRO.BL.Core.Answer;
 using UnitComparableType = Questions.UnitComparableType;
 using System.Windows.Automation.Peers;
 

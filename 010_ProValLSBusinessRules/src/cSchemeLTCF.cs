@@ -8,7 +8,6 @@ namespace ProValLS.BusinessRules
     using Interfaces;
     using Attributes;
     using LandscapeHelper;
-    using DRABETRO.BL.Core.JsonUtilities;
 
     [DefaultGenericType(typeof(cLTCFItemScheme))]
     public class cSchemeLTCF : cExportableLTCFBase

@@ -19,7 +19,6 @@ using ProValLS.Reports;
 using StoredDataConverter;
 using DRABETRO.DataTypes.UnitMaster;
 using MasterPrice;
-using DRABETRO.BL.Core.Reporting;
 
 namespace ProValLS.BusinessRules
 {

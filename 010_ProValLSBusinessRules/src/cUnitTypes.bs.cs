@@ -8,7 +8,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-using static DRABETRO.BL.Core.Numbers;
 using static LandscapeHelper.LocalizationExtensions;
 //parent class cPreviewUnitType
 namespace ProValLS.BusinessRules

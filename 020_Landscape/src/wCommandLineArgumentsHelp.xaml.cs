@@ -4,7 +4,6 @@ using Landscape;
 using System.Windows;
 using System.Windows.Controls;
 using drabetro = DRABETROProValBusinessRules.DRABETROPlugins.drabetro;
-using StoredFile = DRABETRO.BL.Core.StoredFile;
 using System.Windows.Media.Animation;
 using DRABETRO.BL.Core;
 using ssg = MibeTo.Globals;

@@ -10,7 +10,6 @@ using ProValCashflow;
 using LandscapeHelper;
 using ProValBusinessRules.New.ViewModels;
 using DRABETRO.BL.Core;
-using DRABETRO.BL.Core.Answers;
 using ProValFinancialCalculations.Cashflow;
 
 // ReSharper disable CheckNamespace

@@ -6,7 +6,6 @@ using Images;
 using LandscapeData;
 using ProVal.Queries;
 using LandscapeHelper;
-using Option = DRABETRO.BL.Core.Option<string>;
 using Landscape.Data;
 using Landscape.Plugin;
 using Landscape.ProVal.Utils.International;
