@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DRABETRO.BL.Core;
+using DRABETRO.BL.Core.Parity;
 using Interfaces;
 using Landscape;
 using Landscape.Parity;

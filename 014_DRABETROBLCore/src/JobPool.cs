@@ -60,6 +60,9 @@ namespace DRABETRO.BL.Core
         private static int _calculationCounter;
         private static readonly List<JobPool> _pools = new List<JobPool>();
 
+        /// <summary>Whether a calculation is running in a pool's job.</summary>
+        public static bool _IsCalculating { get { return _calculationCounter > 0; } }
+
         public static void IncrementCalculationCounter()
         {
             Interlocked.Increment(ref _calculationCounter);

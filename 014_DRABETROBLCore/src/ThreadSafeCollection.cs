@@ -41,7 +41,7 @@ namespace DRABETRO.BL.Core
         /// <summary>
         /// Tells the change to those bound to the collection, and to the calculations that depend on it.
         /// </summary>
-        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs eventArgs)
+        protected virtual void OnChange(NotifyCollectionChangedEventArgs eventArgs)
         {
             NotifyCollectionChangedEventHandler handler = CollectionChanged;
             if (handler != null)
@@ -62,7 +62,7 @@ namespace DRABETRO.BL.Core
                     old = _items[index];
                     _items[index] = value;
                 }
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
             }
         }
 
@@ -111,7 +111,7 @@ namespace DRABETRO.BL.Core
                 _items.Add(item);
             }
             if (notify)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
 
         public virtual void Insert(int index, T item)
@@ -124,7 +124,7 @@ namespace DRABETRO.BL.Core
             lock (_items)
                 _items.Insert(index, item);
             if (notify)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
 
         public virtual bool Remove(T item)
@@ -137,7 +137,7 @@ namespace DRABETRO.BL.Core
                     return false;
                 _items.RemoveAt(index);
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
             return true;
         }
 
@@ -149,7 +149,7 @@ namespace DRABETRO.BL.Core
                 item = _items[index];
                 _items.RemoveAt(index);
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace DRABETRO.BL.Core
         /// </summary>
         public void NotifyRebuild()
         {
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void Clear()
@@ -183,7 +183,7 @@ namespace DRABETRO.BL.Core
                     return;
                 _items.Clear();
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public virtual bool Contains(T item)

@@ -309,7 +309,7 @@ namespace ProValPlugin.Sections {
             if (e.PropertyName == "ltYearStart") {
                 StartDateUpdater ltyschanged = new StartDateUpdater(UpdateStartDate);
 
-                cCalculatorBase.Dispatcher.Invoke(ltyschanged, new object[] { (sender as cSchemeLTCF).ltYearStart });
+                CalculatorBase.Dispatcher.Invoke(ltyschanged, new object[] { (sender as cSchemeLTCF).ltYearStart });
 
             }
         }
