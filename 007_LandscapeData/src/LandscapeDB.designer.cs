@@ -443,6 +443,14 @@ namespace Landscape.Data
 			}
 		}
 
+		public CachedTable<LocalAuthority> LocalAuthorities
+		{
+			get
+			{
+				return this.Cached<LocalAuthority>();
+			}
+		}
+
 		[global::System.Data.Linq.Mapping.FunctionAttribute(Name="dbo.GetUserPermissions")]
 		public ISingleResult<GetUserPermissionsResult> GetUserPermissions([global::System.Data.Linq.Mapping.ParameterAttribute(DbType="UniqueIdentifier")] System.Nullable<System.Guid> userID)
 		{
@@ -5145,6 +5153,331 @@ Update	dbo.SecurityLog
 					return;
 				this._rSqlQuery = value;
 				this.OnChange(283, value);
+			}
+		}
+
+	}
+
+	[global::System.Data.Linq.Mapping.TableAttribute(Name="dbo.LocalAuthorities")]
+	public partial class LocalAuthority : LightBindingDataSource, IDeletable, IScriptUpdate, Interfaces.ILocalAuthority
+	{
+		private int _Identity_;
+		private System.Guid _laID;
+		private short _laStartYear;
+		private System.Nullable<short> _laEndYear;
+		private string _laName;
+		private short _laCode;
+		private string _laRegion;
+		private string _laCounty;
+		private string _laTCI;
+		private System.Nullable<double> _laESPSM;
+		private double _laEarnings;
+		private string _laInvRegion;
+		private System.Nullable<double> _laEnhancement;
+		private bool _laDisplay;
+
+		public void ScriptDelete(StringBuilder output)
+		{
+			output.AppendFormat("\r\nDelete\tdbo.LocalAuthorities \r\nwhere\tlaID = {0}", LandscapeDBDataContext.ToSql(this.laID));
+		}
+
+		public void ScriptInsert(StringBuilder output)
+		{
+			if (this.OverrideScriptInsert(output))
+				return;
+			string procName = "dbo.LocalAuthorities".Substring(4);
+			output.AppendFormat("\r\n\tExec Upsert_{0} {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}", procName, LandscapeDBDataContext.ToSql(this.laID), LandscapeDBDataContext.ToSql(this.laStartYear), LandscapeDBDataContext.ToSql(this.laEndYear), LandscapeDBDataContext.ToSql(this.laName), LandscapeDBDataContext.ToSql(this.laCode), LandscapeDBDataContext.ToSql(this.laRegion), LandscapeDBDataContext.ToSql(this.laCounty), LandscapeDBDataContext.ToSql(this.laTCI), LandscapeDBDataContext.ToSql(this.laESPSM), LandscapeDBDataContext.ToSql(this.laEarnings), LandscapeDBDataContext.ToSql(this.laInvRegion), LandscapeDBDataContext.ToSql(this.laEnhancement), LandscapeDBDataContext.ToSql(this.laDisplay));
+		}
+
+		public void ScriptUpdate(StringBuilder output)
+		{
+			if (this.OverrideScriptUpdate(output))
+				return;
+			output.AppendFormat("\r\nUpdate\tdbo.LocalAuthorities\r\n\tset\t\tlaStartYear = {0}, laEndYear = {1}, laName = {2}, laCode = {3}, laRegion = {4}, laCounty = {5}, laTCI = {6}, laESPSM = {7}, laEarnings = {8}, laInvRegion = {9}, laEnhancement = {10}, laDisplay = {11}\r\n\twhere\tlaID = {12}", LandscapeDBDataContext.ToSql(this.laStartYear), LandscapeDBDataContext.ToSql(this.laEndYear), LandscapeDBDataContext.ToSql(this.laName), LandscapeDBDataContext.ToSql(this.laCode), LandscapeDBDataContext.ToSql(this.laRegion), LandscapeDBDataContext.ToSql(this.laCounty), LandscapeDBDataContext.ToSql(this.laTCI), LandscapeDBDataContext.ToSql(this.laESPSM), LandscapeDBDataContext.ToSql(this.laEarnings), LandscapeDBDataContext.ToSql(this.laInvRegion), LandscapeDBDataContext.ToSql(this.laEnhancement), LandscapeDBDataContext.ToSql(this.laDisplay), LandscapeDBDataContext.ToSql(this.laID));
+		}
+
+		private void OnCreated()
+		{
+			LandscapeDBDataContext.Default.Subscribe(this);
+		}
+
+		public void DeleteOnSubmit(LandscapeDBDataContext context)
+		{
+			this.DeleteReferences(context);
+			context.DeleteOnSubmit(this);
+		}
+
+		public override void Update(LightBindingDataSource other)
+		{
+			LocalAuthority source = (LocalAuthority)other;
+			this.laStartYear = source.laStartYear;
+			this.laEndYear = source.laEndYear;
+			this.laName = source.laName;
+			this.laCode = source.laCode;
+			this.laRegion = source.laRegion;
+			this.laCounty = source.laCounty;
+			this.laTCI = source.laTCI;
+			this.laESPSM = source.laESPSM;
+			this.laEarnings = source.laEarnings;
+			this.laInvRegion = source.laInvRegion;
+			this.laEnhancement = source.laEnhancement;
+			this.laDisplay = source.laDisplay;
+		}
+
+		public static bool Cacheable = true;
+		public static bool KeepInSync = false;
+
+		public LocalAuthority() : 
+				this(true)
+		{
+		}
+
+		public LocalAuthority(bool subscribeToChanges)
+		{
+			if (subscribeToChanges)
+				this.OnCreated();
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(199)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_Identity_", AutoSync=AutoSync.Always, DbType="Int NOT NULL IDENTITY", IsDbGenerated=true, CanBeNull=false)]
+		public int Identity_
+		{
+			get
+			{
+				return this._Identity_;
+			}
+			set
+			{
+				if (object.Equals(this._Identity_, value))
+					return;
+				this._Identity_ = value;
+				this.OnChange(199, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(200)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laID", DbType="UniqueIdentifier NOT NULL", IsPrimaryKey=true, UpdateCheck=UpdateCheck.Never)]
+		public System.Guid laID
+		{
+			get
+			{
+				return this._laID;
+			}
+			set
+			{
+				if (object.Equals(this._laID, value))
+					return;
+				this._laID = value;
+				this.OnChange(200, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(201)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laStartYear", DbType="SmallInt NOT NULL")]
+		public short laStartYear
+		{
+			get
+			{
+				return this._laStartYear;
+			}
+			set
+			{
+				if (object.Equals(this._laStartYear, value))
+					return;
+				this._laStartYear = value;
+				this.OnChange(201, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(202)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laEndYear", DbType="SmallInt")]
+		public System.Nullable<short> laEndYear
+		{
+			get
+			{
+				return this._laEndYear;
+			}
+			set
+			{
+				if (object.Equals(this._laEndYear, value))
+					return;
+				this._laEndYear = value;
+				this.OnChange(202, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(203)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laName", DbType="NVarChar(100) NOT NULL", CanBeNull=false)]
+		public string laName
+		{
+			get
+			{
+				return this._laName;
+			}
+			set
+			{
+				if (string.Equals(this._laName, value, StringComparison.InvariantCulture))
+					return;
+				this._laName = value;
+				this.OnChange(203, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(204)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laCode", DbType="SmallInt NOT NULL")]
+		public short laCode
+		{
+			get
+			{
+				return this._laCode;
+			}
+			set
+			{
+				if (object.Equals(this._laCode, value))
+					return;
+				this._laCode = value;
+				this.OnChange(204, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(205)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laRegion", DbType="NVarChar(50)")]
+		public string laRegion
+		{
+			get
+			{
+				return this._laRegion;
+			}
+			set
+			{
+				if (string.Equals(this._laRegion, value, StringComparison.InvariantCulture))
+					return;
+				this._laRegion = value;
+				this.OnChange(205, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(206)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laCounty", DbType="NVarChar(50)")]
+		public string laCounty
+		{
+			get
+			{
+				return this._laCounty;
+			}
+			set
+			{
+				if (string.Equals(this._laCounty, value, StringComparison.InvariantCulture))
+					return;
+				this._laCounty = value;
+				this.OnChange(206, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(207)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laTCI", DbType="NVarChar(50)")]
+		public string laTCI
+		{
+			get
+			{
+				return this._laTCI;
+			}
+			set
+			{
+				if (string.Equals(this._laTCI, value, StringComparison.InvariantCulture))
+					return;
+				this._laTCI = value;
+				this.OnChange(207, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(208)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laESPSM", DbType="Float")]
+		public System.Nullable<double> laESPSM
+		{
+			get
+			{
+				return this._laESPSM;
+			}
+			set
+			{
+				if (object.Equals(this._laESPSM, value))
+					return;
+				this._laESPSM = value;
+				this.OnChange(208, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(209)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laEarnings", DbType="Float NOT NULL")]
+		public double laEarnings
+		{
+			get
+			{
+				return this._laEarnings;
+			}
+			set
+			{
+				if (object.Equals(this._laEarnings, value))
+					return;
+				this._laEarnings = value;
+				this.OnChange(209, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(210)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laInvRegion", DbType="NVarChar(50)")]
+		public string laInvRegion
+		{
+			get
+			{
+				return this._laInvRegion;
+			}
+			set
+			{
+				if (string.Equals(this._laInvRegion, value, StringComparison.InvariantCulture))
+					return;
+				this._laInvRegion = value;
+				this.OnChange(210, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(211)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laEnhancement", DbType="Float")]
+		public System.Nullable<double> laEnhancement
+		{
+			get
+			{
+				return this._laEnhancement;
+			}
+			set
+			{
+				if (object.Equals(this._laEnhancement, value))
+					return;
+				this._laEnhancement = value;
+				this.OnChange(211, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(212)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_laDisplay", DbType="Bit NOT NULL")]
+		public bool laDisplay
+		{
+			get
+			{
+				return this._laDisplay;
+			}
+			set
+			{
+				if (object.Equals(this._laDisplay, value))
+					return;
+				this._laDisplay = value;
+				this.OnChange(212, value);
 			}
 		}
 
