@@ -82,6 +82,8 @@ namespace Landscape.Data
 			{
 				if (!_Subscribers.TryGetValue(row.GetType(), out var rows))
 					_Subscribers.Add(row.GetType(), rows = new List<WeakReference<LightBindingDataSource>>());
+				if (rows.Count > 0 && rows.Count % 1024 == 0)
+					rows.RemoveAll(reference => !reference.TryGetTarget(out _));
 				rows.Add(new WeakReference<LightBindingDataSource>(row));
 			}
 		}
@@ -103,7 +105,16 @@ namespace Landscape.Data
 						copies.Add(row);
 			}
 			foreach (var row in copies)
-				row.Update(submitted);
+			{
+				try
+				{
+					row.Update(submitted);
+				}
+				catch (ForeignKeyReferenceAlreadyHasValueException e)
+				{
+					Converter.WriteToLog(e);
+				}
+			}
 		}
 
 		#endregion
