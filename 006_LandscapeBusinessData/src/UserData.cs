@@ -6,7 +6,6 @@ using System.Windows;
 using SelleRia;
 using LandscapeHelper;
 using LandscapeHelper.International;
-using Landscape.Base;
 using Landscape.Data;
 using Landscape.Helper.ThreadedCollections.old;
 
