@@ -182,6 +182,18 @@ namespace MibeTo
             if (_editor != null)
                 _panel.Children.Remove(_editor);
 
+            _editor = CreateEditor();
+            _editor.SetBinding(IsEnabledProperty, new Binding("IsReadOnly") { Source = this, Converter = new InverseBooleanConverter() });
+            _panel.Children.Add(_editor);
+            ShowValue();
+            ShowErrors();
+        }
+
+        /// <summary>
+        /// The editor of the ControlType.
+        /// </summary>
+        protected virtual Control CreateEditor()
+        {
             switch (ControlType)
             {
                 case DRABETROComboBoxTypes.TextBox:
@@ -189,19 +201,16 @@ namespace MibeTo
                 case DRABETROComboBoxTypes.URI:
                     TextBox box = new TextBox();
                     box.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
-                    _editor = box;
-                    break;
+                    return box;
                 case DRABETROComboBoxTypes.DatePicker:
                 case DRABETROComboBoxTypes.MonthPicker:
                     DatePicker date = new DatePicker();
                     date.SelectedDateChanged += (s, e) => Commit(date.SelectedDate);
-                    _editor = date;
-                    break;
+                    return date;
                 case DRABETROComboBoxTypes.CheckBox:
                     CheckBox check = new CheckBox { VerticalAlignment = VerticalAlignment.Center };
                     check.Click += (s, e) => Commit(check.IsChecked);
-                    _editor = check;
-                    break;
+                    return check;
                 default:
                     ComboBox combo = new ComboBox { IsEditable = ControlType != DRABETROComboBoxTypes.YesNo };
                     if (ControlType == DRABETROComboBoxTypes.YesNo)
@@ -211,13 +220,16 @@ namespace MibeTo
                     combo.SetBinding(ComboBox.TextProperty, new Binding("Text") { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
                     combo.SelectionChanged += (s, e) => { if (combo.SelectedItem != null) Commit(combo.SelectedItem); };
                     combo.PreviewKeyDown += Combo_PreviewKeyDown;
-                    _editor = combo;
-                    break;
+                    return combo;
             }
-            _editor.SetBinding(IsEnabledProperty, new Binding("IsReadOnly") { Source = this, Converter = new InverseBooleanConverter() });
-            _panel.Children.Add(_editor);
-            ShowValue();
-            ShowErrors();
+        }
+
+        /// <summary>
+        /// The editor in use.
+        /// </summary>
+        protected Control Editor
+        {
+            get { return _editor; }
         }
 
         private void ShowErrors()
@@ -270,7 +282,7 @@ namespace MibeTo
                 Commit(Text);
         }
 
-        private void Commit(object value)
+        protected void Commit(object value)
         {
             if (_updating)
                 return;
@@ -305,7 +317,7 @@ namespace MibeTo
             ValueChanged?.Invoke(this, new ValueChangedEventArgs(binding != null ? binding.ResolvedSource : DataContext, oldValue, newValue));
         }
 
-        private void ShowValue()
+        protected void ShowValue()
         {
             object value = Value;
             if (_editor is DatePicker)
@@ -315,7 +327,15 @@ namespace MibeTo
             else if (_editor is ComboBox && value != null && ((ComboBox)_editor).Items.Contains(value))
                 ((ComboBox)_editor).SelectedItem = value;
             else
-                Text = value == null ? string.Empty : value.ToString();
+                Text = ValueText(value);
+        }
+
+        /// <summary>
+        /// The text that shows a value.
+        /// </summary>
+        protected virtual string ValueText(object value)
+        {
+            return value == null ? string.Empty : value.ToString();
         }
 
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
