@@ -1,5 +1,4 @@
 using Landscape.Business.Data;
-using MibeTo.Extensions;
 using System;
 using System.Linq;
 using System.Security.RightsManagement;

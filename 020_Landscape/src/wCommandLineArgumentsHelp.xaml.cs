@@ -7,7 +7,6 @@ using drabetro = DRABETROProValBusinessRules.DRABETROPlugins.drabetro;
 using StoredFile = DRABETRO.BL.Core.StoredFile;
 using System.Windows.Media.Animation;
 using DRABETRO.BL.Core;
-using ssg = MibeTo.Globals;
 using ApprovalLS;
 using DRABETRO.UI.Controls;
 

@@ -14,7 +14,6 @@ using Landscape.ProVal.Utils.International;
 using International = LandscapeHelper.International;
 using ProValLS.BusinessRules;
 using Button = System.Windows.Controls.Button;
-using Image = Images.Image;
 using LandscapeHelper.APIs.ExcelWorkBook;
 using ProvalTenure = ProVal.Model.Tenure;
 using Appraisal = Landscape.Data.Appraisal;

@@ -2,7 +2,6 @@ using System;
 using LandscapePlugin;
 using ProValLS.ClientHelpers;
 using ProValLS.Extensions;
-using BrasaZa.Events;
 using MibeTo;
 using LandscapeHelper;
 using ProValLS;
