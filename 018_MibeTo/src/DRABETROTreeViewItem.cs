@@ -11,6 +11,11 @@ namespace MibeTo
     {
         private readonly DRABETROTreeView _tree;
 
+        /// <summary>
+        /// The number of nodes whose children are still being loaded (each loader counts up before Populate and down after).
+        /// </summary>
+        public static int NodesToDo;
+
         protected DRABETROTreeViewItem(DRABETROTreeView tree)
         {
             _tree = tree;
