@@ -11,7 +11,6 @@ using LandscapeHelper;
 using System.Security.Cryptography;
 using Landscape.Data.Helper;
 using SelleRia;
-using PermissionTypes = Landscape.Plugin.PermissionType;
 namespace Landscape.Data
 {
     [Table(Name = "dbo.Users")]
