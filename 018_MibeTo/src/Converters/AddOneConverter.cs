@@ -13,7 +13,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert + 1;
@@ -27,7 +27,7 @@ namespace MibeTo.Converters
             {
                 return value;
             }
-            int? tryConvert = LandscapeHelper.Converter.TryConvert<int>(value);
+            int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
                 return tryConvert + 1;
