@@ -251,7 +251,7 @@ namespace MibeTo.Converters
                         object decimalValue = Parse(stringValue, typeof(decimal), format);
                         if (decimalValue is decimal)
                         {
-                            return Converter.Divide((decimal)decimalValue, scaleValue);
+                            return Converter.Divide((decimal)decimalValue, (decimal)scaleValue);
                         }
                         else
                         {

@@ -37,7 +37,7 @@ namespace MibeTo.Converters
 
                         if (param != null)
                         {
-                            double? f = SelleRia.Converter.TryConvert<double>(first);
+                            double? f = Converter.TryConvert<double>(first);
 
                             if (f.HasValue)
                             {
@@ -104,7 +104,7 @@ namespace MibeTo.Converters
                 DebugOnlyBase.Break();
 
                 //Handle errors here.
-                SelleRia.Converter.WriteToLog(() => string.Format("Error in {0}: {1}", GetType(), ex));
+                Converter.WriteToLog(() => string.Format("Error in {0}: {1}", GetType(), ex));
 
                 return string.Empty;
             }
