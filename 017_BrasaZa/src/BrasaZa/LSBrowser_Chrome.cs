@@ -28,6 +28,7 @@ namespace BrasaZa
             });
 
             _browser = new DRABETRO.ChromeBrowser.Views.MainView();
+            _browser.PART_Browser.FrameLoadEnd += (s, e) => Dispatcher.BeginInvoke(new System.Action(() => IsDocumentLoaded = true));
             _browser.Margin = new System.Windows.Thickness(-5, 0, -5, -10);
 
             this.Content = _browser;

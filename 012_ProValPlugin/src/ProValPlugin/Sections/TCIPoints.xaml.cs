@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Controls.Primitives;
 using DRABETRO.UI.Controls;
-using DRABETRO.UI.Controls.FormControls;
 using AppGlobal;
 using ProValLS;
 using Landscape.Base;
