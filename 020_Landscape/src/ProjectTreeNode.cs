@@ -14,6 +14,7 @@ using System.IO;
 using System.Windows.Input;
 using Landscape.ProVal;
 using Images;
+using Appraisal = Landscape.Data.Appraisal;
 using DRABETRO.BL.Core;
 using _ = LandscapeHelper.International;
 using International = SelleRia.International;
