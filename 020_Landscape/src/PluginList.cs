@@ -18,9 +18,11 @@ namespace Landscape
 
                 foreach (string file in files)
                 {
-                    if (file.ToLower().EndsWith("plugin.dll") || file.ToLower().EndsWith("plugin.exe"))
+                    // the plug-ins are built into the program itself: its own file is searched too
+                    bool isProgram = string.Equals(file, typeof(IPlugin).Assembly.Location, StringComparison.OrdinalIgnoreCase);
+                    if (file.ToLower().EndsWith("plugin.dll") || file.ToLower().EndsWith("plugin.exe") || isProgram)
                     {
-                        Assembly assembly = System.Reflection.Assembly.LoadFile(file);
+                        Assembly assembly = isProgram ? typeof(IPlugin).Assembly : System.Reflection.Assembly.LoadFile(file);
 
                         IPlugin plugin = null;
                         try
