@@ -1,7 +1,6 @@
 namespace Landscape.Business.Data {
     using Landscape;
     using Landscape.Data;
-    using Landscape.Helper;
     using Landscape.Helper.ThreadedCollections.old;
     using System;
     using System.Collections.ObjectModel;

@@ -59,6 +59,11 @@ namespace System
 			WriteToLog(() => exception == null ? null : exception.ToString());
 		}
 
+		public static void WriteToLog(this string message)
+		{
+			WriteToLog(() => message);
+		}
+
 		/// <summary>
 		/// Logs an exception caught by source.
 		/// </summary>

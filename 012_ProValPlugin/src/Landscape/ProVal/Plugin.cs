@@ -15,7 +15,6 @@ namespace Landscape.ProVal
   using System.Windows.Threading;
 
   using LandscapeHelper;
-  using LandscapeHelper.ReportException;
 
   using Landscape.ProVal.Events;
 
