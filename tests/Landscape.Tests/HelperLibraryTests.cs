@@ -156,5 +156,16 @@ namespace Landscape.Tests
                 Assert.True(Monitor.IsEntered(target));
             Assert.False(Monitor.IsEntered(target));
         }
+    
+        [Fact]
+        public void AQuestionDictionaryFindsTheNamesWithAPrefix()
+        {
+            var questions = new QuestionDictionary();
+            questions.Add("Unit.Rent", Guid.NewGuid(), 0, null);
+            questions.Add("Unit.Size", Guid.NewGuid(), 0, null);
+            questions.Add("Scheme.Name", Guid.NewGuid(), 0, null);
+
+            Assert.Equal(new[] { "Unit.Rent", "Unit.Size" }, questions.GetAllQuestionsStartingWidth("Unit."));
+        }
     }
 }
