@@ -19,6 +19,10 @@ namespace Landscape.Helper.ThreadedCollections.old
 	{
 		private readonly List<T> _items = new List<T>();
 		private readonly Dispatcher _owner = Dispatcher.FromThread(Thread.CurrentThread);
+		/// <summary>
+		/// The ID under which this collection reports its changes to its parent.
+		/// </summary>
+		private readonly int _myID;
 
 		public ThreadSafeCollection()
 			: this(null, 0)
@@ -33,7 +37,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 		public ThreadSafeCollection(ILightBindingSource parent, int myID)
 		{
 			Parent = parent;
-			MyID = myID;
+			_myID = myID;
 		}
 
 		public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -44,10 +48,6 @@ namespace Landscape.Helper.ThreadedCollections.old
 			set { ParentElement = value; }
 		}
 
-		/// <summary>
-		/// The ID under which this collection reports its changes to its parent.
-		/// </summary>
-		public int MyID { get; private set; }
 
 		public int Count
 		{
@@ -258,7 +258,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 
 		/// <summary>
 		/// Raises CollectionChanged (on the thread that owns the collection, for WPF) and reports
-		/// the change to the parent under MyID.
+		/// the change to the parent under its ID.
 		/// </summary>
 		private void Changed(NotifyCollectionChangedEventArgs e)
 		{
@@ -274,7 +274,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 			RaisePropertyChanged("Item[]");
 			ILightBindingSource parent = Parent;
 			if (parent != null)
-				parent.OnChildChange(this, MyID, this);
+				parent.OnChildChange(this, _myID, this);
 		}
 	}
 }
