@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -35,6 +36,24 @@ namespace DRABETRO.BL.Core
             get { return string.Format("{0}.{1}", Instance == null ? "-" : Instance.GetType().Name, Method == null ? "-" : Method.Name); }
         }
 
+        private HashSet<DependencyHelper> _dependsOn;
+        private HashSet<DependencyHelper> _affects;
+
+        /// <summary>
+        /// Whether this node should wait for <paramref name="other"/>: a calculation of the same
+        /// calculator that writes ([Affects]) something this one depends on.
+        /// </summary>
+        internal bool WaitsFor(QueueNode other)
+        {
+            if (other == this || other.Method == null || Method == null || !ReferenceEquals(other.Instance, Instance) || !(Instance is CalculatorBase))
+                return false;
+            if (_dependsOn == null)
+                _dependsOn = CalculatorBase.methodKeys(Instance.GetType(), Method, false);
+            if (other._affects == null)
+                other._affects = CalculatorBase.methodKeys(other.Instance.GetType(), other.Method, true);
+            return _dependsOn.Overlaps(other._affects);
+        }
+
         /// <summary>Marks the node as queued; false when it already was.</summary>
         internal bool TryMarkQueued()
         {
@@ -63,7 +82,8 @@ namespace DRABETRO.BL.Core
     }
 
     /// <summary>
-    /// The nodes of one priority, first in first out, each at most once.
+    /// The nodes of one priority, each at most once, first in first out except that a node
+    /// waits for the queued calculations of its calculator that write what it depends on.
     /// </summary>
     public class CalculationQueue : IDisposable
     {
@@ -78,13 +98,27 @@ namespace DRABETRO.BL.Core
                 _nodes.AddLast(node);
         }
 
+        /// <summary>
+        /// Takes out the first node that waits for no other queued node (the first node when all wait).
+        /// </summary>
         public QueueNode Pop()
         {
-            QueueNode node = _nodes.Pop();
-            if (node != null)
-                node.MarkDequeued();
-            return node;
+            while (!_nodes.IsEmpty)
+            {
+                QueueNode[] waiting = _nodes.Where(n => n != null).Take(lookAhead).ToArray();
+                if (waiting.Length == 0)
+                    break;
+                QueueNode node = waiting.FirstOrDefault(n => !waiting.Any(n.WaitsFor)) ?? waiting[0];
+                if (_nodes.Remove(node))
+                {
+                    node.MarkDequeued();
+                    return node;
+                }
+            }
+            return null;
         }
+
+        private const int lookAhead = 50;
 
         /// <summary>
         /// Takes out the nodes of <paramref name="reference"/> and of everything under it.
@@ -108,9 +142,8 @@ namespace DRABETRO.BL.Core
         public void Clear()
         {
             QueueNode node;
-            while ((node = Pop()) != null)
-            {
-            }
+            while ((node = _nodes.Pop()) != null)
+                node.MarkDequeued();
         }
 
         public void Dispose()

@@ -45,9 +45,23 @@ namespace Landscape.Tests
         [DoNotTriggerChange]
         public AnswerLight<DateTime> LastSaved { get; internal set; }
 
+        [PropID(14)]
+        public AnswerLight<decimal> Margin { get; internal set; }
+
+        public int MarginRuns;
+
         public QueueNode QueueNode_CalculateGross { get; set; }
 
         [DependsOn(1)]
+        [DependsOn(2)]
+        public void CalculateMargin()
+        {
+            MarginRuns++;
+            Margin.SetValue(Gross.GetValue() - Net.GetValue());
+        }
+
+        [DependsOn(1)]
+        [Affects(2)]
         public void CalculateGross()
         {
             Gross.SetValue(Net.GetValue() * 1.2m);
@@ -84,6 +98,19 @@ namespace Landscape.Tests
             worker.ComputeSynchronously();
 
             Assert.Equal(120m, calc.Gross.GetValue());
+        }
+
+        [Fact]
+        public void QueuedNodeRunsOnceTheCalculationThatWritesItsInputHasRun()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
+
+            calc.Net.SetValue(100m);
+            worker.ComputeSynchronously();
+
+            Assert.Equal(20m, calc.Margin.GetValue());
+            Assert.Equal(1, calc.MarginRuns);
         }
 
         [Fact]
