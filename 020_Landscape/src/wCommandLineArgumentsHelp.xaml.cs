@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using drabetro = DRABETROProValBusinessRules.DRABETROPlugins.drabetro;
 using System.Windows.Media.Animation;
 using DRABETRO.BL.Core;
-using ssg = MibeTo.Globals;
 using ApprovalLS;
 using DRABETRO.UI.Controls;
 

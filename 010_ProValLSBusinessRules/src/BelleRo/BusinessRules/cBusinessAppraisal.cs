@@ -11,6 +11,7 @@ using LandscapeHelper;
 using ProValBusinessRules.New.ViewModels;
 using DRABETRO.BL.Core;
 using ProValFinancialCalculations.Cashflow;
+using Helper = ProValLS.BusinessRules.Helper;
 
 // ReSharper disable CheckNamespace
 namespace BelleRo.BusinessRules
