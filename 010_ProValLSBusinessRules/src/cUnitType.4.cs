@@ -5,6 +5,7 @@ using FinancialCalculations;
 using Interfaces;
 using ProValCashflow;
 using DRABETRO.BL.Core;
+using static DRABETRO.BL.Core.ExternalDependency;
 
 namespace ProValLS.BusinessRules
 {

@@ -8,6 +8,7 @@ using ZaldaTixCashflow;
 using BelleRo.Coherence;
 
 using DRABETRO.BL.Core;
+using static DRABETRO.BL.Core.ExternalDependency;
 using DRABETRO.BL.Solver;
 using Helper = ProValLS.BusinessRules.Helper;
 
