@@ -115,6 +115,26 @@ namespace Landscape.Data
 			return aqID;
 		}
 
+		/// <summary>
+		/// A new question under the name (fully qualified name and text), inserted in the context.
+		/// </summary>
+		public static AppraisalQuestion Create(string name, LandscapeDBDataContext context)
+		{
+			var question = new AppraisalQuestion
+			{
+				aqID = Guid.NewGuid(),
+				aqFqName = name,
+				aqQuestion = name,
+				aqProtected = false,
+				aqMeasurementUnit = 0,
+				aqAnswerVariesByYear = false,
+				aqIsKeyPreview = false,
+				aqIsKeySummary = false,
+			};
+			context.InsertOnSubmit(question);
+			return question;
+		}
+
 		public override void DeleteReferences(LandscapeDBDataContext db)
 		{
 			foreach (var option in db.AppraisalQuestionOptions.Filter(o => o.aqoAppraisalQuestionID == aqID))

@@ -383,10 +383,14 @@ namespace Landscape.Data
 			return new CachedTableRows<TEntity>(Items.Where(row => _Keys.Any(k => Equals(k.GetValue(row, null), key))).ToList(), _Keys);
 		}
 
+		public int Count => Items.Count;
+
 		/// <summary>
 		/// The first of the rows, or null when no row holds the keys.
 		/// </summary>
 		public TEntity First() => Items.FirstOrDefault();
+
+		public TEntity FirstItem() => First();
 
 		public IEnumerator<TEntity> GetEnumerator() => Items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -349,7 +349,8 @@ where           aOwnerID = '{this.uID}';", false);
         {
             Unknown,
             Suspended,
-            Active
+            Active,
+            Disabled
         }
 
         /// <summary>
@@ -380,8 +381,9 @@ where           aOwnerID = '{this.uID}';", false);
                     case STATUS_ACTIVE:
                         return Status.Active;
                     case STATUS_SUSPENDED:
-                    case STATUS_DISABLED:
                         return Status.Suspended;
+                    case STATUS_DISABLED:
+                        return Status.Disabled;
                     case STATUS_UNKNOWN:
                     default:
                         return Status.Unknown;
@@ -396,6 +398,9 @@ where           aOwnerID = '{this.uID}';", false);
                         break;
                     case Status.Suspended:
                         uStatus = STATUS_SUSPENDED;
+                        break;
+                    case Status.Disabled:
+                        uStatus = STATUS_DISABLED;
                         break;
                     default:
                     case Status.Unknown:
