@@ -35,6 +35,19 @@ namespace Landscape.Data
 			get { return aqFormat; }
 		}
 
+		public string FqName
+		{
+			get { return aqFqName; }
+		}
+
+		/// <summary>
+		/// A question whose read-only formula is the constant "=true".
+		/// </summary>
+		public bool IsAlwaysReadOnly
+		{
+			get { return !string.IsNullOrEmpty(aqReadOnlyFormula) && aqReadOnlyFormula.Trim().ToLower() == "=true"; }
+		}
+
 		public AnswerType AnswerType
 		{
 			get { return (AnswerType)(aqAnswerType ?? 0); }

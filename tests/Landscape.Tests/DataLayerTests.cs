@@ -165,6 +165,17 @@ namespace Landscape.Tests
 		}
 
 		[Fact]
+		public void AQuestionIsAlwaysReadOnlyOnlyWhenItsFormulaIsTheConstantTrue()
+		{
+			var question = new AppraisalQuestion(false);
+			Assert.False(question.IsAlwaysReadOnly);
+			question.aqReadOnlyFormula = " =TRUE ";
+			Assert.True(question.IsAlwaysReadOnly);
+			question.aqReadOnlyFormula = "=Units > 0";
+			Assert.False(question.IsAlwaysReadOnly);
+		}
+
+		[Fact]
 		public void AConnectionStringIsReadAndWrittenBack()
 		{
 			string host = Environment.MachineName;
