@@ -19,7 +19,6 @@ using ProvalTenure = ProVal.Model.Tenure;
 using Appraisal = Landscape.Data.Appraisal;
 using Interfaces;
 using ProValPlugin.Utils;
-using Tenure = Landscape.Data.Tenure;
 
 namespace Landscape.ProVal
 {
