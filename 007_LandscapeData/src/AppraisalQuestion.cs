@@ -35,6 +35,19 @@ namespace Landscape.Data
 			get { return aqFormat; }
 		}
 
+		public string FqName
+		{
+			get { return aqFqName; }
+		}
+
+		/// <summary>
+		/// A question whose read-only formula is the constant "=true".
+		/// </summary>
+		public bool IsAlwaysReadOnly
+		{
+			get { return !string.IsNullOrEmpty(aqReadOnlyFormula) && aqReadOnlyFormula.Trim().ToLower() == "=true"; }
+		}
+
 		public AnswerType AnswerType
 		{
 			get { return (AnswerType)(aqAnswerType ?? 0); }
@@ -113,6 +126,26 @@ namespace Landscape.Data
 		public Guid GetID()
 		{
 			return aqID;
+		}
+
+		/// <summary>
+		/// A new question under the name (fully qualified name and text), inserted in the context.
+		/// </summary>
+		public static AppraisalQuestion Create(string name, LandscapeDBDataContext context)
+		{
+			var question = new AppraisalQuestion
+			{
+				aqID = Guid.NewGuid(),
+				aqFqName = name,
+				aqQuestion = name,
+				aqProtected = false,
+				aqMeasurementUnit = 0,
+				aqAnswerVariesByYear = false,
+				aqIsKeyPreview = false,
+				aqIsKeySummary = false,
+			};
+			context.InsertOnSubmit(question);
+			return question;
 		}
 
 		public override void DeleteReferences(LandscapeDBDataContext db)
