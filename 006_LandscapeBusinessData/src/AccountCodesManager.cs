@@ -193,7 +193,7 @@ namespace Landscape.Business.Data {
 
             } catch (Exception ex) {
                 LandscapeHelper.DebugOnlyBase.Break();
-                Converter.WriteToLog(() => ex.ToString());
+                System.Converter.WriteToLog(() => ex.ToString());
             }
         }
 

@@ -35,10 +35,10 @@ namespace Landscape.Business.Data
 
             foreach (Landscape.Data.AppraisalType appraisalType in _context.AppraisalTypes.Filter(t => t.atIsVisible).OrderBy(t => t.atOrder))
             {
-                AQSType aqsType = AQSType._None;
+                AQSType aqsType = AQSType.Appraisal;
 
                 if (appraisalType.atIsDwellingType)
-                    aqsType = AQSType._Dwelling;
+                    aqsType = AQSType.UnitTemplate;
 
                 Children.Add(new PermissionAppraisalType(appraisalType, aqsType, Permissions, this, _level + 1));
             }

@@ -31,7 +31,36 @@ namespace Landscape.Tests
             Assert.Null(DRABETROCustomerLicence.FromString(LicenceText(Core, new byte[0])));
             Assert.NotNull(DRABETROCustomerLicence.LastException);
             Assert.Null(DRABETROCustomerLicence.FromString("not a licence key"));
-            Assert.NotNull(DRABETROCustomerLicence.LastException);
+            Assert.NotNull(LicenseHelper.LastException);
+
+            // a licence kept for an organisation's product that expired long ago: the product's licence is not in force
+            var expired = Core.Replace("2099-01-01", "2001-01-01");
+            var product = new Landscape.Data.LicensedProduct(false) { lpLicense = Encoding.UTF8.GetBytes(LicenceText(expired, signature)) };
+            Assert.False(LicenseHelper.CheckExpiry(product));
+        }
+
+        [Fact]
+        public void RoleSecurityAccessKeepsTheThreeLevelsOfASecurityRow()
+        {
+            // 0 = no, 1 = yes, 2 = not set (inherited from the roles)
+            var row = new Landscape.Data.Security(false) { sReadOnly = 2, sHidden = 1 };
+            var page = new PPRoleSecurity(row, null);
+            Assert.Null(page.Access.IsReadOnly);
+            Assert.True(page.Access.IsHidden);
+
+            page.Access = new Users.Access(0, 2) { IsReadOnly = true };
+            Assert.Equal(1, row.sReadOnly);
+            Assert.Equal(2, row.sHidden);
+            Assert.True(row.IsReadOnly);
+            Assert.Null(row.IsHidden);
+        }
+
+        [Fact]
+        public void StatusListFindsAStatusByName()
+        {
+            var statuses = new PPStatusList();
+            Assert.Equal(Landscape.Data.User.Status.Suspended, statuses["suspended"]);
+            Assert.Equal(Landscape.Data.User.Status.Unknown, statuses["no such status"]);
         }
     }
 }
