@@ -1,5 +1,4 @@
 using Landscape.TabBodies;
-using LandscapeBusinessData;
 using LandscapeHelper;
 
 

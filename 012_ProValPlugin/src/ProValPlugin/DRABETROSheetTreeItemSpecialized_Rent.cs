@@ -6,7 +6,6 @@ using Landscape.Base.Interfaces;
 using Landscape.Base.Utility;
 using Landscape.Data;
 using Landscape.Data.MVVM;
-using LandscapeBusinessData;
 using LandscapeHelper;
 using ProValLS.BusinessRules;
 using ProValPlugin.Extensions;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Landscape.Business.Data;
 using Landscape.Data;
-using Landscape.BusinessData;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

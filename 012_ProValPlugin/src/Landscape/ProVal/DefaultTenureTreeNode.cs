@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Linq;
 using Landscape.Data;
-using Landscape.BusinessData;
 using Landscape.Business.Data;
 using Landscape.Plugin;
 using ProValLS.BusinessRules;

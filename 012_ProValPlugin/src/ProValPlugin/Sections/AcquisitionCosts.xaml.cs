@@ -6,7 +6,6 @@ using MibeTo;
 using Landscape.Data;
 using Landscape.Data.Questions.Calculator;
 using ProValLS.BusinessRules;
-using LandscapeBusinessData;
 using DRABETRO.BL.SearchEngineBase;
 using Landscape.Data.Extensions;
 
