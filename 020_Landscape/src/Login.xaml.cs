@@ -5,6 +5,7 @@ using LandscapeHelper;
 using DRABETRO.BL.Core;
 using LandscapePlugin;
 using MibeTo;
+using Action = System.Action;
 using BrasaZa;
 using SelleRia;
 using System;

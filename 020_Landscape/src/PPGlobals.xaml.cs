@@ -10,6 +10,7 @@ namespace Landscape
     using System.Windows;
     using System.Windows.Controls;
     using MibeTo;
+    using Action = System.Action;
     using SelleRia;
     using LandscapeHelper;
     using Landscape.Plugin;

@@ -7,6 +7,7 @@ using System.Windows.Data;
 using Landscape.Plugin;
 using Landscape.Data;
 using MibeTo;
+using Action = System.Action;
 using LandscapeHelper;
 using Landscape.Business;
 using System.Windows.Automation;

@@ -6,6 +6,7 @@ namespace ProValPlugin
     using DRABETRO.BL.CoreExtensions;
     using DRABETRO.BL.Core;
     using MibeTo;
+    using Action = System.Action;
     using System;
     using System.ComponentModel;
     using System.Linq;

@@ -17,6 +17,7 @@ using DRABETRO.BL.Core;
 using ProValLS.BusinessRules;
 using Landscape.Plugin;
 using MibeTo;
+using Action = System.Action;
 using Landscape.Data;
 using SelleRia;
 using Interfaces;
