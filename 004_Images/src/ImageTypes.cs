@@ -53,7 +53,7 @@ namespace Images
         Tenure16 = Unit,
         Property = Unit,
         LSFolder = Folder,
-        LSBlueBlock = Folder,
+        LSBlueBlock = UnitTemplate,
         Folder_Recent = Recent,
         CommandAdd = Add,
         AddPlain = Add,

@@ -22,7 +22,7 @@ namespace MibeTo
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(DRABETROCombo),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DRABETROCombo)d).OnValueChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty SelectedValueProperty = DependencyProperty.Register("SelectedValue", typeof(object), typeof(DRABETROCombo),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DRABETROCombo)d).Value = e.NewValue));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => d.SetCurrentValue(ValueProperty, e.NewValue)));
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DRABETROCombo));
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(DRABETROCombo),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DRABETROCombo)d).OnTextChanged()));
@@ -289,7 +289,7 @@ namespace MibeTo
             _updating = true;
             try
             {
-                Value = value;
+                SetCurrentValue(ValueProperty, value);
             }
             finally
             {
@@ -299,7 +299,7 @@ namespace MibeTo
 
         private void OnValueChanged(object oldValue, object newValue)
         {
-            SelectedValue = newValue;
+            SetCurrentValue(SelectedValueProperty, newValue);
             if (!_updating)
             {
                 _updating = true;
@@ -327,7 +327,7 @@ namespace MibeTo
             else if (_editor is ComboBox && value != null && ((ComboBox)_editor).Items.Contains(value))
                 ((ComboBox)_editor).SelectedItem = value;
             else
-                Text = ValueText(value);
+                SetCurrentValue(TextProperty, ValueText(value));
         }
 
         /// <summary>
