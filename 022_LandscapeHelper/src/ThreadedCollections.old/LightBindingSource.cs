@@ -16,7 +16,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 	/// [DependsOn(id)] and tells the objects that hold this one (its parent collection, the objects
 	/// that keep it in a property) so that their [DependsOn(id)] methods run too.
 	/// </summary>
-	public class LightBindingSource : ILightBindingSource
+	public class LightBindingSource : ILightBindingSource, IDisposable
 	{
 		private static readonly Dictionary<Type, Dictionary<int, string>> _propertyNames = new Dictionary<Type, Dictionary<int, string>>();
 		private static readonly Dictionary<Type, Dictionary<int, List<MethodInfo>>> _dependents = new Dictionary<Type, Dictionary<int, List<MethodInfo>>>();
@@ -82,6 +82,17 @@ namespace Landscape.Helper.ThreadedCollections.old
 			}
 		}
 
+		/// <summary>
+		/// Lets go of the objects this one reports to and of those that listen to it.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			ParentElement = null;
+			lock (_holders)
+				_holders.Clear();
+			PropertyChanged = null;
+		}
+
 		protected void OnChange(int propID, object value)
 		{
 			LightBindingSource held = value as LightBindingSource;
@@ -96,6 +107,17 @@ namespace Landscape.Helper.ThreadedCollections.old
 
 			foreach (ILightBindingSource holder in Holders())
 				holder.OnChildChange(this, propID, value);
+		}
+
+		/// <summary>
+		/// A change of sender's property propID: this object's own change, or that of one of its children.
+		/// </summary>
+		protected void OnChange(ILightBindingSource sender, int propID, object value)
+		{
+			if (sender == null || sender == this)
+				OnChange(propID, value);
+			else
+				OnChildChange(sender, propID, value);
 		}
 
 		public virtual void OnChildChange(ILightBindingSource child, int propID, object value)
