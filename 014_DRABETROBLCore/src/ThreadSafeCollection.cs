@@ -41,11 +41,11 @@ namespace DRABETRO.BL.Core
         /// <summary>
         /// Tells the change to those bound to the collection, and to the calculations that depend on it.
         /// </summary>
-        protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs eventArgs)
+        protected virtual void OnChange(NotifyCollectionChangedEventArgs eventArgs)
         {
             NotifyCollectionChangedEventHandler handler = CollectionChanged;
             if (handler != null)
-                handler(this, eventArgs);
+                Notify(() => handler(this, eventArgs));
             RecalcDependents();
         }
 
@@ -62,11 +62,38 @@ namespace DRABETRO.BL.Core
                     old = _items[index];
                     _items[index] = value;
                 }
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
             }
         }
 
         public int Count { get { lock (_items) return _items.Count; } }
+
+        /// <summary>
+        /// The item whose [KeyID] answer has the value <paramref name="key"/>, or null.
+        /// </summary>
+        public virtual T this[string key]
+        {
+            get
+            {
+                foreach (T item in this)
+                {
+                    PropertyInfo keyProperty = item.GetType().GetProperties().FirstOrDefault(p => p.GetCustomAttributes(typeof(KeyIDAttribute), true).Length > 0);
+                    AnswerLightBase answer = keyProperty == null ? null : keyProperty.GetValue(item, null) as AnswerLightBase;
+                    if (answer != null && string.Equals(string.Format("{0}", answer.GetAnswer()), key, StringComparison.InvariantCultureIgnoreCase))
+                        return item;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The item at <paramref name="index"/>, or null when there is none.
+        /// </summary>
+        public T GetItem(int index)
+        {
+            lock (_items)
+                return index >= 0 && index < _items.Count ? _items[index] : null;
+        }
 
         public bool IsReadOnly { get { return false; } }
 
@@ -84,7 +111,7 @@ namespace DRABETRO.BL.Core
                 _items.Add(item);
             }
             if (notify)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
 
         public virtual void Insert(int index, T item)
@@ -97,7 +124,7 @@ namespace DRABETRO.BL.Core
             lock (_items)
                 _items.Insert(index, item);
             if (notify)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
 
         public virtual bool Remove(T item)
@@ -110,7 +137,7 @@ namespace DRABETRO.BL.Core
                     return false;
                 _items.RemoveAt(index);
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
             return true;
         }
 
@@ -122,7 +149,30 @@ namespace DRABETRO.BL.Core
                 item = _items[index];
                 _items.RemoveAt(index);
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+        }
+
+        /// <summary>
+        /// Takes the last item out without telling anyone.
+        /// </summary>
+        public T PopWithoutNotify()
+        {
+            lock (_items)
+            {
+                if (_items.Count == 0)
+                    return null;
+                T item = _items[_items.Count - 1];
+                _items.RemoveAt(_items.Count - 1);
+                return item;
+            }
+        }
+
+        /// <summary>
+        /// The items have been rebuilt: tells it as a reset of the collection.
+        /// </summary>
+        public void NotifyRebuild()
+        {
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void Clear()
@@ -133,7 +183,7 @@ namespace DRABETRO.BL.Core
                     return;
                 _items.Clear();
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public virtual bool Contains(T item)
@@ -253,14 +303,29 @@ namespace DRABETRO.BL.Core
             if (!string.IsNullOrEmpty(saxGetElementPropertyName(name)))
                 return base.saxDeserialiseElement(name);
 
-            Type type = typeof(T).Name == name ? typeof(T)
+            Type type = typeof(T).Name == name && !typeof(T).IsAbstract ? typeof(T)
                 : typeof(T).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(T).IsAssignableFrom(t) && !t.IsAbstract);
+            if (type == null)
+                type = defaultItemType();
             if (type == null)
                 return null;
             T item = CreateInstance(this, null, type, PropertyID, CalculationWorker) as T;
             if (item != null)
                 Add(item);
             return item;
+        }
+
+        /// <summary>
+        /// The item type that [DefaultGenericType] names, on the parent's property or on the collection's class.
+        /// </summary>
+        private Type defaultItemType()
+        {
+            Attributes.DefaultGenericTypeAttribute attr = (ParentProperty == null ? null
+                : ParentProperty.GetCustomAttributes(typeof(Attributes.DefaultGenericTypeAttribute), true).FirstOrDefault() as Attributes.DefaultGenericTypeAttribute)
+                ?? GetType().GetCustomAttributes(typeof(Attributes.DefaultGenericTypeAttribute), true).FirstOrDefault() as Attributes.DefaultGenericTypeAttribute;
+            if (attr != null && typeof(T).IsAssignableFrom(attr.Type) && !attr.Type.IsAbstract)
+                return attr.Type;
+            return null;
         }
 
         public override void Dispose()

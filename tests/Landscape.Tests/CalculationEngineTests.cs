@@ -41,6 +41,10 @@ namespace Landscape.Tests
         [PropID(12)]
         public AnswerLight<decimal> Total { get; internal set; }
 
+        [PropID(13)]
+        [DoNotTriggerChange]
+        public AnswerLight<DateTime> LastSaved { get; internal set; }
+
         public QueueNode QueueNode_CalculateGross { get; set; }
 
         [DependsOn(1)]
@@ -100,10 +104,28 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void ChangeMarksTheCalculatorAndItsParentsChangedUnlessDoNotTriggerChange()
+        {
+            var calc = new EngineCalc(null);
+            var item = new EngineItem(calc.Items, null, 10);
+            calc.Items.Add(item);
+            calc.HasChanges = false;
+            calc.Items.HasChanges = false;
+
+            calc.LastSaved.SetValue(DateTime.Now);
+            Assert.False(calc.HasChanges);
+
+            item.Amount.SetValue(4m);
+            Assert.True(calc.Items.HasChanges);
+            Assert.True(calc.HasChanges);
+        }
+
+        [Fact]
         public void UndoAndRedoOfAnAnswer()
         {
             var undo = new EngineUndoRedo();
-            var calc = new EngineCalc(null);
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
             calc.Net.SetValue(10m);
             undo.Record(calc.Net, 0m, 10m);
             calc.Net.SetValue(25m);
@@ -112,7 +134,8 @@ namespace Landscape.Tests
 
             Assert.True(undo.Undo());
             Assert.Equal(10m, calc.Net.GetValue());
-            Assert.Equal(12m, calc.Gross.GetValue()); // no worker: the dependents run at once
+            worker.ComputeSynchronously();
+            Assert.Equal(12m, calc.Gross.GetValue());
             Assert.True(undo.Undo());
             Assert.Equal(0m, calc.Net.GetValue());
             Assert.False(undo.Undo());
@@ -132,9 +155,11 @@ namespace Landscape.Tests
             item.Amount.SetValue(3m);
             calc.Items.Add(item);
 
-            string xml = calc.Serialise("EngineCalc");
-            var copy = new EngineCalc(null);
+            string xml = calc.Serialize();
+            var worker = new CalculationWorker(null);
+            var copy = new EngineCalc(worker);
             copy.Deserialise(xml);
+            worker.ComputeSynchronously();
 
             Assert.Equal(12.5m, copy.Net.GetValue());
             Assert.Equal(15m, copy.Gross.GetValue());

@@ -10,8 +10,8 @@ using ProValCashflow;
 using LandscapeHelper;
 using ProValBusinessRules.New.ViewModels;
 using DRABETRO.BL.Core;
-using DRABETRO.BL.Core.Answers;
 using ProValFinancialCalculations.Cashflow;
+using Helper = ProValLS.BusinessRules.Helper;
 
 // ReSharper disable CheckNamespace
 namespace BelleRo.BusinessRules

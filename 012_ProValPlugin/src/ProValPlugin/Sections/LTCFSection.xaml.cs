@@ -25,6 +25,7 @@ using Brushes = System.Windows.Media.Brushes;
 using Interfaces;
 using Landscape.Data;
 using Landscape;
+using Helper = ProValLS.BusinessRules.Helper;
 
 namespace ProValPlugin.Sections {
     /// <summary>
@@ -309,7 +310,7 @@ namespace ProValPlugin.Sections {
             if (e.PropertyName == "ltYearStart") {
                 StartDateUpdater ltyschanged = new StartDateUpdater(UpdateStartDate);
 
-                cCalculatorBase.Dispatcher.Invoke(ltyschanged, new object[] { (sender as cSchemeLTCF).ltYearStart });
+                CalculatorBase.Dispatcher.Invoke(ltyschanged, new object[] { (sender as cSchemeLTCF).ltYearStart });
 
             }
         }
