@@ -168,7 +168,7 @@ namespace Landscape
                     return;
 
                 Guid appraisalID = ProValLS.BusinessRules.cUnitType.TenureAppraisalIDs[(Guid)defaultStandardNode.Tenure.ID];
-                var appraisal = Data.Connection.Context.Appraisals.SingleEntity( a => a.aID == appraisalID );
+                var appraisal = Landscape.Data.Connection.Context.Appraisals.SingleEntity( a => a.aID == appraisalID );
                 appraisal.aProjectID = this.Project.pID;
             }
 
@@ -197,7 +197,7 @@ namespace Landscape
                 if (defaultStandard == null)
                     return;
 
-                Data.Project copyOfDefaultStandard = defaultStandard.Clone(this.Project, Data.Connection.Context);
+                Data.Project copyOfDefaultStandard = defaultStandard.Clone(this.Project, Landscape.Data.Connection.Context);
                 this.CreateProject(defaultStandard, this, false);
             }
             else if( node is ProVal.AppraisalTreeNode )
@@ -231,7 +231,7 @@ namespace Landscape
                 if (defaultStandard == null)
                     return;
 
-                Data.ProjectLink.Create(defaultStandard, this.Project, Data.Connection.Context);
+                Landscape.Data.ProjectLink.Create(defaultStandard, this.Project, Landscape.Data.Connection.Context);
                 this.CreateProject(defaultStandard, this, true, false, false);
             }
             else if( node is ProVal.AppraisalTreeNode )
@@ -242,7 +242,7 @@ namespace Landscape
                 if( appraisal == null )
                     return;
 
-                Data.ProjectAppraisalLink.Create(this.Project, appraisal, Data.Connection.Context);
+                Landscape.Data.ProjectAppraisalLink.Create(this.Project, appraisal, Landscape.Data.Connection.Context);
 
                 if( IsNodeLoaded )
                 {
@@ -298,17 +298,17 @@ namespace Landscape
 
             if (Node_IsLink)
             {
-                Data.ProjectLink projectLink = LandscapeHelper.Helper.GetFirst(Data.Connection.Context.ProjectLinks.Filter(pl => pl.plSourceID == Project.pID));
+                Data.ProjectLink projectLink = LandscapeHelper.Helper.GetFirst(Landscape.Data.Connection.Context.ProjectLinks.Filter(pl => pl.plSourceID == Project.pID));
 
                 if (projectLink != null)
                 {
-                    Data.Connection.Context.DeleteOnSubmit(projectLink);
+                    Landscape.Data.Connection.Context.DeleteOnSubmit(projectLink);
                     modified = true;
                 }
             }
             else
             {
-                Business.Data.Projects projects = new Business.Data.Projects( Data.Connection.Context );
+                Business.Data.Projects projects = new Business.Data.Projects( Landscape.Data.Connection.Context );
                 projects.DeleteProject(Project);
                 modified = true;
             }
@@ -331,7 +331,7 @@ namespace Landscape
 
         public override void Save()
         {
-            Data.Connection.SubmitChanges( Data.Connection.Context, false );
+            Landscape.Data.Connection.SubmitChanges( Landscape.Data.Connection.Context, false );
         }
 
         #endregion IComponentNode Members

@@ -211,7 +211,7 @@ namespace Landscape.ProVal
             }
 
 			// Need to create the consolidation before populating anything
-            Data.ConsolidatedAppraisal.Create(app.Appraisal.aID, Appraisal.aID, Connection.Context);
+            Landscape.Data.ConsolidatedAppraisal.Create(app.Appraisal.aID, Appraisal.aID, Connection.Context);
 
             Appraisal.aShouldRecalculate = true;
             Connection.Context.ConsolidatedAppraisals.ClearCache();
