@@ -6,6 +6,7 @@ namespace Landscape.Plugin
     using System.Windows.Data;
     using System.Windows.Input;
     using System.Windows.Media;
+    using System.Windows.Threading;
 
     /// <summary>
     /// The header of a TreeNode: its image, its state image (locked, linked) and its text,
@@ -82,6 +83,8 @@ namespace Landscape.Plugin
                 _Editor.Text = TreeNode.Text;
                 _Editor.Visibility = Visibility.Visible;
                 _Text.Visibility = Visibility.Collapsed;
+                // the editor can take the focus once it has been laid out
+                Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(SetFocus));
             }
             else
             {
