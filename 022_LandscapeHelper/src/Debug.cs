@@ -4,36 +4,39 @@ using System.Diagnostics;
 namespace LandscapeHelper
 {
 	/// <summary>
-	/// Marks a place the program should never reach: writes it (with the exception or message) to the
-	/// log and, in a debug build with a debugger attached, stops there.
+	/// Marks a place the program should never reach. In a debug build it writes the place (with the
+	/// exception or message) to the debug output and stops there when a debugger is attached; in a
+	/// release build the calls are left out, as with DRABETRO.BL.Core.OnlyDebug (the callers write
+	/// to the log themselves).
 	/// </summary>
 	public class DebugOnlyBase
 	{
+		[Conditional("DEBUG"), DebuggerNonUserCode]
 		public static void Break()
 		{
-			Write("Break", null);
+			Stop("Break", null);
 		}
 
+		[Conditional("DEBUG"), DebuggerNonUserCode]
 		public static void Break(string message)
 		{
-			Write(message, null);
+			Stop(message, null);
 		}
 
+		[Conditional("DEBUG"), DebuggerNonUserCode]
 		public static void Break(Exception exception)
 		{
-			Write(exception == null ? "Break" : exception.Message, exception);
+			Stop(exception == null ? "Break" : exception.Message, exception);
 		}
 
-		private static void Write(string message, Exception exception)
+		[DebuggerNonUserCode]
+		private static void Stop(string message, Exception exception)
 		{
-			StackTrace at = new StackTrace(2, true);
-			Converter.WriteToLog(() => exception == null
-				? string.Format("{0}{1}{2}", message, Environment.NewLine, at)
-				: exception.ToString());
-#if DEBUG
+			System.Diagnostics.Debug.WriteLine(exception == null
+				? string.Format("{0}{1}{2}", message, Environment.NewLine, new StackTrace(2, true))
+				: exception.ToString(), "DebugOnly");
 			if (Debugger.IsAttached)
 				Debugger.Break();
-#endif
 		}
 	}
 

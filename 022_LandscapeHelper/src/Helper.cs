@@ -35,6 +35,7 @@ namespace LandscapeHelper
 		/// <summary>
 		/// DebugOnlyBase.Break for a caught exception.
 		/// </summary>
+		[System.Diagnostics.Conditional("DEBUG")]
 		public static void Break(this Exception exception)
 		{
 			DebugOnlyBase.Break(exception);
