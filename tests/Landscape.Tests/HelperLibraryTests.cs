@@ -69,13 +69,14 @@ namespace Landscape.Tests
         }
 
         [Fact]
-        public void AnObjectHeldInAPropertyReportsItsChangesToItsHolder()
+        public void AnObjectHeldInAPropertyReportsItsChangesToItsHolderUntilReplaced()
         {
             var owner = new Owner();
             var item = new TraceItem();
             owner.Held = item;
-
             item.Text = "x";
+            owner.Held = new TraceItem();
+            item.Text = "y";
 
             Assert.Equal(1, owner.TextChanged);
         }

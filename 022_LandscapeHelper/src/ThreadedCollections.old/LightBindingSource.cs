@@ -26,6 +26,7 @@ namespace Landscape.Helper.ThreadedCollections.old
 		private static Landscape.Helper.Tracer _tracer;
 
 		private readonly List<WeakReference> _holders = new List<WeakReference>();
+		private readonly Dictionary<int, LightBindingSource> _held = new Dictionary<int, LightBindingSource>();
 
 		public LightBindingSource()
 		{
@@ -90,14 +91,20 @@ namespace Landscape.Helper.ThreadedCollections.old
 			ParentElement = null;
 			lock (_holders)
 				_holders.Clear();
+			LightBindingSource[] held;
+			lock (_held)
+			{
+				held = _held.Values.ToArray();
+				_held.Clear();
+			}
+			foreach (LightBindingSource value in held)
+				value.RemoveHolder(this);
 			PropertyChanged = null;
 		}
 
 		protected void OnChange(int propID, object value)
 		{
-			LightBindingSource held = value as LightBindingSource;
-			if (held != null && !(held is System.Collections.IList) && held != this)
-				held.AddHolder(this);
+			Hold(propID, value as LightBindingSource);
 
 			string name;
 			if (PropertyNames(GetType()).TryGetValue(propID, out name))
@@ -146,9 +153,9 @@ namespace Landscape.Helper.ThreadedCollections.old
 			List<MethodInfo> methods;
 			if (!Dependents(GetType()).TryGetValue(propID, out methods))
 				return;
-			Interlocked.Add(ref _calculationsRemaining, methods.Count);
 			foreach (MethodInfo method in methods)
 			{
+				Interlocked.Increment(ref _calculationsRemaining);
 				try
 				{
 					method.Invoke(this, null);
@@ -164,6 +171,29 @@ namespace Landscape.Helper.ThreadedCollections.old
 			}
 		}
 
+		/// <summary>
+		/// The object now in property propID reports its changes to this one, the one it replaces no more.
+		/// A collection is left out: it reports to the parent it was made with.
+		/// </summary>
+		private void Hold(int propID, LightBindingSource value)
+		{
+			if (value is System.Collections.IList || value == this)
+				value = null;
+			LightBindingSource old;
+			lock (_held)
+			{
+				_held.TryGetValue(propID, out old);
+				if (value == null)
+					_held.Remove(propID);
+				else
+					_held[propID] = value;
+			}
+			if (old != null && old != value)
+				old.RemoveHolder(this);
+			if (value != null)
+				value.AddHolder(this);
+		}
+
 		private void AddHolder(ILightBindingSource holder)
 		{
 			lock (_holders)
@@ -172,6 +202,12 @@ namespace Landscape.Helper.ThreadedCollections.old
 				if (!_holders.Any(w => w.Target == holder))
 					_holders.Add(new WeakReference(holder));
 			}
+		}
+
+		private void RemoveHolder(ILightBindingSource holder)
+		{
+			lock (_holders)
+				_holders.RemoveAll(w => !w.IsAlive || w.Target == holder);
 		}
 
 		private List<ILightBindingSource> Holders()
