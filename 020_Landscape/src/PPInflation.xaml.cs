@@ -57,7 +57,7 @@ namespace Landscape
 
             //This is a double but I want a decimal
             //Convert it to a % - Add x1 % - then minus 1 to turn it into the rate
-            FutureRate = (decimal)Inflation.AssumedFutureInflation - 1.0m;
+            FutureRate = (decimal)Landscape.Data.Inflation.AssumedFutureInflation - 1.0m;
         }
 
         #endregion
@@ -91,7 +91,7 @@ namespace Landscape
 
         public void Close()
         {
-            Inflation.AssumedFutureInflation = (double)FutureRate + 1.0;
+            Landscape.Data.Inflation.AssumedFutureInflation = (double)FutureRate + 1.0;
             Manager.Save();
             International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
@@ -61,6 +62,39 @@ namespace Landscape.Tests
             var statuses = new PPStatusList();
             Assert.Equal(Landscape.Data.User.Status.Suspended, statuses["suspended"]);
             Assert.Equal(Landscape.Data.User.Status.Unknown, statuses["no such status"]);
+        }
+    
+
+        [Fact]
+        public void MovingAMultiplierUpReordersTheListInStepsOfTen()
+        {
+            var lines = new TCIMultiplierGroupsData(null).DataSingle;
+            var a = lines.AddNew("a", 1, 10);
+            var b = lines.AddNew("b", 2, 20);
+            var c = lines.AddNew("c", 3, 30);
+
+            ((ISortable)c).Order -= 15;   // the page's "Up" button
+
+            Assert.Equal(new[] { a, c, b }, lines.ToArray());
+            Assert.Equal(new[] { 10, 20, 30 }, lines.Select(l => l.Order).ToArray());
+        }
+
+        [Fact]
+        public void SavingAMultiplierGroupRewritesTheValuesOfTheListInUse()
+        {
+            var group = new TCIMultiplierGroupsData(null) { Name = "Location" };
+            var line = group.DataSingle.AddNew("Urban", 1, 10);
+            line.B2 = 1.25;
+            group.DataSingle.AddNew("Rural", 2, 20);             // no value: kept as its "All" value
+            group.DataCollection[0].AddNew("Split only", 3, 30);  // not in use while the group is not split
+
+            var sql = group.Save();
+
+            var rows = sql.Split('\n').Where(l => l.StartsWith("Exec Upsert_TCIMultipliers")).ToList();
+            Assert.StartsWith($"Delete dbo.TCIMultipliers where tmGroup = '{group.ID}'", sql);
+            Assert.Equal(2, rows.Count);
+            Assert.Contains(rows, r => r.Contains("N'Urban', N'', N'I', 1.25, 1, 10"));
+            Assert.Contains(rows, r => r.Contains("N'Rural', N'', NULL, 0, 2, 20"));
         }
     }
 }
