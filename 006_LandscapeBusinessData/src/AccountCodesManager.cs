@@ -192,7 +192,7 @@ namespace Landscape.Business.Data {
 
             } catch (Exception ex) {
                 LandscapeHelper.DebugOnlyBase.Break();
-                System.Converter.WriteToLog(() => ex.ToString());
+                Converter.WriteToLog(() => ex.ToString());
             }
         }
 

@@ -99,12 +99,12 @@ namespace Landscape.Business.Data
           catch (NullReferenceException x)
           {
             DebugOnlyBase.Break();
-            x.WriteToLog();
+            x.ToString().WriteToLog();
           }
           catch (Exception x)
           {
             DebugOnlyBase.Break();
-            x.WriteToLog();
+            x.ToString().WriteToLog();
           }
         }
       }
