@@ -34,9 +34,9 @@ namespace Landscape.Business.Data
 		/// </summary>
 		public class Access
 		{
-			public const byte No = 0;
-			public const byte Yes = 1;
-			public const byte Inherit = 2;
+			const byte No = 0;
+			const byte Yes = 1;
+			const byte Inherit = 2;
 
 			public Access(byte readOnly, byte hidden)
 			{
@@ -63,7 +63,7 @@ namespace Landscape.Business.Data
 		#region static members
 
 		/// <summary>The log-on name of the DRABETRO support account.</summary>
-		public const string DRABETROAdmin = "DRABETROAdmin";
+		const string DRABETROAdmin = "DRABETROAdmin";
 
 		static readonly string[] DRABETROAdminNames = { DRABETROAdmin, "sdsadmin", "drabetro admin" };
 
