@@ -170,19 +170,45 @@ namespace MibeTo
                     target.LinkItem(source);
             }
             else
+                Move(source, target);
+        }
+
+        private void Move(DRABETROTreeViewItem source, DRABETROTreeViewItem target)
+        {
+            ITreeView oldParent = ItemsControl.ItemsControlFromItemContainer(source) as ITreeView ?? this;
+            if (!oldParent.RemoveItem(source, target))
+                return;
+            if (target != null)
             {
-                ITreeView oldParent = ItemsControl.ItemsControlFromItemContainer(source) as ITreeView ?? this;
-                if (!oldParent.RemoveItem(source, target))
-                    return;
-                if (target != null)
-                {
-                    target.AddItem(source);
-                    target.IsExpanded = true;
-                }
-                else
-                    Items.Add(source);
-                source.IsSelected = true;
+                target.AddItem(source);
+                target.IsExpanded = true;
             }
+            else
+                Items.Add(source);
+            source.IsSelected = true;
+        }
+
+        /// <summary>
+        /// The node cut or copied from its context menu: it is pasted on the node where the right mouse button is released next.
+        /// </summary>
+        public DRABETROTreeViewItem PerformActionToNode { get; set; }
+
+        public ActionPerfomedType PerformActionToNodeType { get; set; }
+
+        protected override void OnPreviewMouseRightButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseRightButtonUp(e);
+            DRABETROTreeViewItem source = PerformActionToNode;
+            DRABETROTreeViewItem target = NodeAt(e.OriginalSource);
+            if (source == null || target == null || source == target || !target.IsValidDropTarget(source) || IsInside(target, source))
+                return;
+
+            PerformActionToNode = null;
+            if (PerformActionToNodeType == ActionPerfomedType.Copy)
+                target.CopyItem(source);
+            else
+                Move(source, target);
+            e.Handled = true;
         }
     }
 }

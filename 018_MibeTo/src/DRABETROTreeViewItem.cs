@@ -71,6 +71,16 @@ namespace MibeTo
             base.OnExpanded(e);
         }
 
+        /// <summary>
+        /// Adds a child node; an unloaded node first gives up its dummy child.
+        /// </summary>
+        public void Insert(DRABETROTreeViewItem node)
+        {
+            if (Items.Count == 1 && Items[0] == null)
+                Items.Clear();
+            Items.Add(node);
+        }
+
         public abstract bool IsValidDropTarget(DRABETROTreeViewItem node);
 
         /// <summary>

@@ -7,6 +7,7 @@ namespace MibeTo
         Yes = 1,
         No = 2,
         Ok_Acq = 3,
-        Ok_Yes = 4
+        Ok_Yes = 4,
+        OK = 5
     }
 }
