@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace DRABETRO.BL.Core
 {
@@ -8,6 +9,7 @@ namespace DRABETRO.BL.Core
         readonly int _property;
         readonly int _collection;
         readonly int[] _path;
+        readonly int[] _properties;
         readonly string[] _names;
 
         /// <summary>
@@ -29,6 +31,25 @@ namespace DRABETRO.BL.Core
         public DependsOnAttribute(int collectionID, int propertyID)
         {
             _collection = collectionID;
+            _property = propertyID;
+        }
+
+        /// <summary>
+        /// Placed on <see cref="CalculatorBase"/> property that will be triggered
+        /// when any of the specified properties changes.
+        /// </summary>
+        public DependsOnAttribute(int propertyID1, int propertyID2, int propertyID3, params int[] propertyIDs)
+        {
+            _properties = new[] { propertyID1, propertyID2, propertyID3 }.Concat(propertyIDs).ToArray();
+        }
+
+        /// <summary>
+        /// Placed on <see cref="CalculatorBase"/> property that will be triggered
+        /// when the specified property changes for one of the <paramref name="reasons"/>
+        /// (the engine triggers it on every change of the property).
+        /// </summary>
+        public DependsOnAttribute(int propertyID, Reasons reasons)
+        {
             _property = propertyID;
         }
 
@@ -74,15 +95,34 @@ namespace DRABETRO.BL.Core
             {
                 if (_path != null)
                     return _path;
-                if (_names != null)
+                if (_names != null || _properties != null)
                     return null;
                 return _collection == 0 ? new[] { _property } : new[] { _collection, _property };
             }
         }
 
         /// <summary>
+        /// The PropID paths watched: one for each property of the (id, id, id, ...) form, else <see cref="Path"/>.
+        /// </summary>
+        public int[][] Paths
+        {
+            get { return _properties != null ? _properties.Select(p => new[] { p }).ToArray() : Path == null ? null : new[] { Path }; }
+        }
+
+        /// <summary>
         /// The property names from this calculator down to the watched property, or null.
         /// </summary>
         public string[] Names { get { return _names; } }
+    }
+
+    /// <summary>
+    /// The changes of a watched property that trigger a <see cref="DependsOnAttribute"/>.
+    /// </summary>
+    [Flags]
+    public enum Reasons
+    {
+        None = 0,
+        Added = 1,
+        Removed = 2
     }
 }

@@ -24,7 +24,26 @@ namespace DRABETRO.BL.Core
 			this.PropertyName = propertyName;
 		}
 
+		/// <summary>
+		/// The named property within the named collection (or calculator).
+		/// </summary>
+		public AffectsAttribute(string collectionName, string propertyName)
+		{
+			this.PropertyName = propertyName;
+			this.CollectionName = collectionName;
+		}
+
 		public string PropertyName { get; private set; }
+
+		public string CollectionName { get; private set; }
+
+		/// <summary>
+		/// The property names from this calculator down to the affected property, or null.
+		/// </summary>
+		public string[] Names
+		{
+			get { return PropertyName == null ? null : CollectionName == null ? new[] { PropertyName } : new[] { CollectionName, PropertyName }; }
+		}
 
 		public int PropertyID
 		{
@@ -56,6 +75,18 @@ namespace DRABETRO.BL.Core
 			: this(source, (ProValLS.BusinessRules.DataLinkEnum.Questions)property)
 		{
 		}
+
+		/// <summary>
+		/// An outside value read through the named property of the calculator; the source is set by name (Source = ...).
+		/// </summary>
+		public ExternalDependency(string propertyName, ProValLS.BusinessRules.DataLinkEnum.Questions property = default(ProValLS.BusinessRules.DataLinkEnum.Questions), ProValLS.BusinessRules.DataLinkEnum.Questions idForNoJobExisting = default(ProValLS.BusinessRules.DataLinkEnum.Questions))
+		{
+			this.PropertyName = propertyName;
+			this.Property = property;
+			this.IdForNoJobExisting = idForNoJobExisting;
+		}
+
+		public string PropertyName { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method, Inherited = false, AllowMultiple = false)]
