@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using ProValAccessLogic.BRMA;
 using ProValCashflow;
 using DRABETRO.BL.Core;
-using Questions;
 using ProValLS.BusinessRules.Extensions;
 using ProValLS.BusinessRules.Json;
 using ProValLS.BusinessRules.Summaries;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Interfaces;
 using DRABETRO.BL.Core;
-using Questions;
 using ProValCashflow;
 using ConfigurationSettings;
 using FinancialCalculations;

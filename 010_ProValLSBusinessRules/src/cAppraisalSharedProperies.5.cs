@@ -11,36 +11,35 @@ namespace ProValLS.BusinessRules
     using Interfaces;
     using ProValCashflow;
     using DRABETRO.BL.Core;
-    using Questions;
     using static ProValLS.BusinessRules.Functions;
 
 
     public abstract partial class cAppraisalSharedProperies : cProValBase, IWarningSource, IProVal, IHaveAppraisal, ICalculator, ISerializable, INamed, IHasCashflow
     {
         [DependsOn(nameof(ServiceChargeMargin))]
-        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(ResMsvMargin))]
-        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(ComRentInflationMargin))]
-        [DependsOn(nameof(ComRentInflationMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ComRentInflationMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ComRentInflationMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ComRentInflationMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(ManagementMargin))]
-        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ManagementMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(MaintenanceMargin))]
-        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(RentMargin))]
-        [DependsOn(nameof(RentMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(RentMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(RentMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(RentMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(OtherCostsMargin))]
-        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(MajorRepairsMargin))]
-        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(BaseRate))]
         public void RecalculateNetRentList()
         {
@@ -417,8 +416,8 @@ namespace ProValLS.BusinessRules
 
 
         [DependsOn(nameof(ResRentInflationMargin))]
-        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.Value))]
         public void UpdateInflationRentRateSummary()
         {
             if (ResRentInflationMargin?.Count == 0)
@@ -436,8 +435,8 @@ namespace ProValLS.BusinessRules
         }
 
         [DependsOn(nameof(ResMsvMargin))]
-        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Value))]
         public void UpdateInflationMSVRateSummary()
         {
             if (ResMsvMargin.Count == 0)
@@ -456,8 +455,8 @@ namespace ProValLS.BusinessRules
 
 
         [DependsOn(nameof(ManagementMargin))]
-        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(ManagementMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ManagementMargin), nameof(ToYear.Value))]
         public void UpdateInflationManagementRateSummary()
         {
             if (ManagementMargin.Count == 0)
@@ -476,8 +475,8 @@ namespace ProValLS.BusinessRules
 
 
         [DependsOn(nameof(MaintenanceMargin))]
-        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Value))]
         public void UpdateInflationMaintenanceRateSummary()
         {
             if (MaintenanceMargin.Count == 0)
@@ -496,8 +495,8 @@ namespace ProValLS.BusinessRules
 
 
         [DependsOn(nameof(MajorRepairsMargin))]
-        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Range))]
-        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.ToYears))]
+        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Value))]
         public void UpdateInflationMajorRepairsRateSummary()
         {
             if (MajorRepairsMargin.Count == 0)

@@ -1,7 +1,6 @@
 using LandscapeHelper;
 using Newtonsoft.Json;
 using ProValCashflow;
-using Questions;
 using DRABETRO.BL.Core;
 using static DRABETRO.BL.Core.JobPool;
 using SelleRia;

@@ -8,7 +8,6 @@ using FinancialCalculations.Acquisition;
 using FinancialCalculations.IntroductoryOfferAdustment;
 using VELLELIX.Connect;
 using LandscapeHelper;
-using Questions;
 using DRABETRO.BE;
 using Newtonsoft.Json;
 using ProValCashflow;

@@ -1,13 +1,12 @@
 using System;
 using DRABETRO.BL.Core;
 using System.Linq;
-using Questions;
 using LandscapeHelper;
 using System.Collections.Generic;
 using FinancialCalculations;
 using ZenveVel;
 using Interfaces;
-using cEnumDbAccess = DataLinkEnum.Questions;
+using cEnumDbAccess = ProValLS.BusinessRules.DataLinkEnum.Questions;
 namespace ProValLS.BusinessRules
 {
    

@@ -16,7 +16,6 @@ using LandscapeClient;
 using LandscapeHelper;
 using ProValCashflow;
 using ProValLS.BusinessRules.Helpers;
-using Questions;
 using DRABETRO.BL.Core;
 using static DRABETRO.BL.Core.JobPool;
 using SelleRia;

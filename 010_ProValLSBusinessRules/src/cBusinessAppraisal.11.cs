@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRABETRO.BL.GlobalSettings;
-using Questions;
 using System.Collections;
 using DRABETRO.BL.Core;
 using LandscapeHelper;

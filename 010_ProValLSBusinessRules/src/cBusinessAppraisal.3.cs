@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using DRABETRO.BL.Core;
-using Questions;
 using System.Globalization;
 using System.Collections;
 using Interfaces;
@@ -13,12 +12,45 @@ using ProValLS.Data;
 
 using FinancialCalculations;
 using Newtonsoft.Json;
-using ProVal;
 
 namespace ProValLS.BusinessRules
 {
     public partial class cBusinessAppraisal : cAppraisalSharedProperies, IPhasable, IProVal, IHaveAppraisal, ICalculator, ILogImbalanceError, ICashflowCellChanged
     {
+        /// <summary> The PropIDs of the answers of the appraisal that this part holds.</summary>
+        internal enum cPropID
+        {
+            AcquisitionCosts = 5330,
+            AcquisitionSpreading = 5338,
+            AssumedSection106 = 5026,
+            DefaultID = 6843,
+            DevCashflow = 5315,
+            DevelopmentCostsOccurAtStartOfMonth = 5388,
+            FeeCosts = 5331,
+            FeesSpreading = 5340,
+            FundingProgramme = 5022,
+            HasAdjustments = 5020,
+            LTCF = 5585,
+            LocalAuthority = 5325,
+            NoCrossSubsidy = 6058,
+            OriginalCurves = 5320,
+            OriginalLifeCycleCosts = 5323,
+            OtherCostSpreading = 5341,
+            OtherCosts = 5333,
+            ProjectName = 5021,
+            SchemeType = 5024,
+            SelfContained = 5025,
+            Sensitivity = 5014,
+            SubsidySpreading = 5342,
+            TypeOfDevelopment = 5023,
+            UnitAcquisitionSpreading = 5334,
+            UnitFeesSpreading = 5336,
+            UnitOtherCostSpreading = 5337,
+            UnitWorksSpreading = 5335,
+            WorksCosts = 5332,
+            WorksSpreading = 5339
+        }
+
         #region properties
 
         /// <summary>

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
-using ProVal;
 using ProVal.Interfaces;
 using ProVal.Questions;
 using ProValCashflow;

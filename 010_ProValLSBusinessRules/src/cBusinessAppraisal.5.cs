@@ -355,7 +355,7 @@ namespace ProValLS.BusinessRules
         }
        
         [DependsOn(5316, 5510)]
-        [ExternalDependency(ExternalDependency.Sources.Questions, DataLinkEnum.Questions.FundingYear)]
+        [ExternalDependency(ExternalDependency.Sources.Questions, DataLinkEnum.Questions.Header_FundingYear)]
         public void BuildLocalAuthorities()
         {
             var FY = Header.FundingYear.GetValue();

@@ -1,5 +1,4 @@
 using DRABETRO.BL.Core;
-using Questions;
 using FinancialCalculations;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using Questions;
 using DRABETRO;
 using DRABETRO.BL.Core;
 using DRABETRO.Definition;

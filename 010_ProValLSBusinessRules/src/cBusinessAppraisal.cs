@@ -42,7 +42,7 @@ namespace ProValLS.BusinessRules
 		{
 			switch (input.aqAnswerType)
 			{
-				case (int)Questions.cQuestions.questionTypes.Boolean:
+				case (int)Interfaces.AnswerType.Boolean:
 					return DependencyGraphType.Bar;
 				default:
 					return DependencyGraphType.Line;

@@ -20,6 +20,32 @@ namespace ProValLS.BusinessRules
 
     public abstract class cCostBase : SpreadableBase, INamed, IWarningSource
     {
+        /// <summary> The PropIDs of the answers of a cost (DataLinkEnum.Questions.Cost_...).</summary>
+        internal enum cPropertyID
+        {
+            AccountCode = 5392,
+            Allocation = 5393,
+            AppliesTo = 5394,
+            Delete = 5401,
+            GrossTotal = 5396,
+            ID = 5398,
+            Index = 5399,
+            InflateTo = 5403,
+            InflatedAppliedTotal = 5402,
+            InflationBaseYear = 5404,
+            InflationBaseYearEnd = 5405,
+            InflationRate = 5406,
+            InflationToYearOfReceipt = 5414,
+            InputType = 5407,
+            InputValue = 5408,
+            Order = 5400,
+            SetAside = 5412,
+            Total = 5409,
+            VatAmount = 5410,
+            VatPercent = 5411,
+            YearOfReceipt = 5413
+        }
+
         public QueueNode QueueNode_CalculateTotal { get; set; }
         public QueueNode QueueNode_CalculateVatAmount { get; set; }
         public QueueNode QueueNode_CalculateGrossTotal { get; set; }

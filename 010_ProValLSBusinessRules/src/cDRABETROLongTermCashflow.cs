@@ -3,7 +3,6 @@ using System.Reflection;
 using DRABETRO.BL.Core;
 using ProValCashflow;
 using SelleRia;
-using DataLinkEnum;
 using Interfaces;
 using LandscapeHelper;
 

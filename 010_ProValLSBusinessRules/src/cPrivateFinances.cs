@@ -7,7 +7,6 @@ using DRABETRO.BL.Core;
 using System.Reflection;
 using Interfaces;
 using LandscapeHelper;
-using DataLinkEnum;
 using SelleRia;
 
 namespace ProValLS.BusinessRules

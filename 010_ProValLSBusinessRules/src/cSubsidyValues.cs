@@ -4,7 +4,6 @@ namespace ProValLS.BusinessRules
  using System.Collections.Generic;
  using System.Linq;
  using DRABETRO.BL.Core;
- using DataLinkEnum;
 
  public class cSubsidyValues : ThreadSafeCollection<cSubsidyValue>
  {

@@ -1,4 +1,3 @@
-using DataLinkEnum = Questions.V1.DataLinkEnum;
 namespace ProValLS.BusinessRules
 {
     using System;

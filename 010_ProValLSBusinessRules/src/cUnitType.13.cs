@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using DRABETRO.BL.Core;
 using FinancialCalculations;
-using Questions;
 using Interfaces;
 
 namespace ProValLS.BusinessRules

@@ -20,6 +20,62 @@ namespace ProValLS.BusinessRules
 {
     public partial class cUnitType : cPreviewUnitType, IPhasable, IWarningSource, IHasCashflow, IComparable, IComparable<cUnitType>, IHandoverOffset
     {
+        /// <summary> The PropIDs of the answers of a unit type that the rule banks watch.</summary>
+        internal enum eQuestions
+        {
+            AffordabilityAPR = 6289,
+            AffordabilityActualEarnings = 6298,
+            AffordabilityActualEarningsRatio = 6299,
+            AffordabilityAffordableEquityShare = 6306,
+            AffordabilityAffordableEquityShareOnEarnings = 6309,
+            AffordabilityAffordableEquityShareOnMultiplier = 6307,
+            AffordabilityDeposit = 6292,
+            AffordabilityEarningsMultiplier = 6300,
+            AffordabilityGrossRentPA = 6279,
+            AffordabilityHomebuyExtraPW = 6313,
+            AffordabilityHomebuyPCFullSaleCost = 6312,
+            AffordabilityHomebuySavingPW = 6311,
+            AffordabilityHouseholdEarnings = 6303,
+            AffordabilityMaxMortgage = 6304,
+            AffordabilityMinEarningsRatio = 6302,
+            AffordabilityMinEarningsRequired = 6301,
+            AffordabilityMortgageRequired = 6291,
+            AffordabilityOutrightSaleCostPW = 6310,
+            AffordabilityPentPcHomebuy = 6314,
+            AffordabilityPurchaseCostPA = 6286,
+            AffordabilityPurchaseCostPW = 6288,
+            AffordabilityRepaymentTerm = 6290,
+            AffordabilityServiceChargePA = 6283,
+            AffordabilityTargetEarningsRatio = 6297,
+            AppraisalEndYear1 = 6383,
+            Bedrooms = 5991,
+            HabitableRooms = 6013,
+            MarketValue = 6049,
+            RentCap = 6089,
+            RentFix = 6090,
+            RentOnUnsoldEquity = 6092,
+            RentPcTargetRent = 6093,
+            ResRentPerWeek = 6098,
+            ServiceChargesAlreadyIncludedInRent = 6125,
+            TargetRent = 6142,
+            Year1RentDescription = 6268,
+            // no answer of these names exists: numbers of their own
+            AcquisitionPercentMSV = 990112,
+            BedroomsPerAppraisal = 990114,
+            CommercialAndResidential = 990115,
+            CostYear = 990116,
+            EnvironmentalImpactTenant = 990117,
+            FeesPercentMSV = 990118,
+            HasAcqWorksPrelims = 990119,
+            RentNTIncreases_PercentRate = 990120,
+            RentNTIncreases_PercentWork = 990121,
+            RentPcMarketRent = 990122,
+            SourceSiteAreaHectares = 990123,
+            TscPercentMSV = 990124,
+            WorksPercentMSV = 990125,
+            unitSaleableArea = 990126
+        }
+
         #region Rule Banks
 
         #region Affordability

@@ -48,9 +48,9 @@ namespace ProValLS.BusinessRules
         [DependsOn(5991)]
         [DependsOn(6027)]
         [DependsOn(6014)]
-        [ExternalDependency(ExternalDependency.Sources.Assumptions, Questions.UnitType.QuestionNumbers.LocalHousingAllowance)]
-        [ExternalDependency(ExternalDependency.Sources.RentManager, Questions.RentManagerSchemes.QuestionNumbers.ResScheme_LHA)]
-        [ExternalDependency(ExternalDependency.Sources.SoldData, Questions.Development.QuestionNumbers.Development_BRMA)]
+        [ExternalDependency(ExternalDependency.Sources.Assumptions, DataLinkEnum.Questions.UnitType_LocalHousingAllowance)]
+        [ExternalDependency(ExternalDependency.Sources.RentManager, DataLinkEnum.Questions.ResScheme_LHA)]
+        [ExternalDependency(ExternalDependency.Sources.SoldData, DataLinkEnum.Questions.Development_BRMA)]
         public void CalculateLocalHousingAllowance()
         {
             cBRMA BRMA = Appraisal.BRMAObject.GetValue();

@@ -1,6 +1,5 @@
 using LandscapeHelper;
 using LSExtensionMethods;
-using ProVal;
 using ProVal.ProductTypes;
 using ProValCashflow;
 using ProValEvents;

@@ -12,7 +12,6 @@ using ProValCashflow;
 using Interfaces;
 using HelperRoutines;
 using DRABETROExtensions;
-using Questions;
 using ProValDefines;
 using DRABETROErrors;
 using ProValLS.Reports;

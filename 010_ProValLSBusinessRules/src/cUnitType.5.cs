@@ -8,7 +8,6 @@ using System.Windows.Media;
 using Interfaces;
 using ProValCashflow;
 using LandscapeHelper;
-using DataLinkEnum;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 
@@ -42,7 +41,7 @@ namespace ProValLS.BusinessRules
         [Depends(nameof(ResidualLoan))]
         [Depends(nameof(IsLeasehold))]
         [Affects(nameof(InvestmentShortfallAtTargetPRADeficitYears))]
-        [ExternalDependency(ExternalDependency.Sources.Appraisal, Questions.aUsePraDeficitYearsMeasure)]
+        [ExternalDependency(ExternalDependency.Sources.Appraisal, DataLinkEnum.Questions.aUsePraDeficitYearsMeasure)]
         public void CalculateInvestmentShortfallAtTargetPRADeficitYears()
         {
             if (!cAppraisalSharedProperies.Configuration.UsePRA)
@@ -231,7 +230,7 @@ namespace ProValLS.BusinessRules
         [Depends(nameof(InvestmentShortfallAtTargetPRA))]
         [Depends(nameof(InvestmentShortfallAtTargetSalesMargin))]
         [Affects(nameof(InvestmentShortfall))]
-        [ExternalDependency(ExternalDependency.Sources.Appraisal, Questions.aUsePraDeficitYearsMeasure)]
+        [ExternalDependency(ExternalDependency.Sources.Appraisal, DataLinkEnum.Questions.aUsePraDeficitYearsMeasure)]
         public void CalculateInvestmentShortfall()
         {
             if (!cAppraisalSharedProperies.Configuration.UsePRA)
@@ -291,7 +290,7 @@ namespace ProValLS.BusinessRules
         /// <date>2019/01/03</date>
         [Depends(nameof(TargetIRR))]
         [Affects(nameof(NPVAtTargetIRR))]
-        [ExternalDependency(ExternalDependency.Sources.Appraisal, Questions.uTargetIRR)]
+        [ExternalDependency(ExternalDependency.Sources.Appraisal, DataLinkEnum.Questions.uTargetIRR)]
         public void CalculateNPVAtTargetIRR()
         {
             if (this.TargetIRR.GetValue() != null)

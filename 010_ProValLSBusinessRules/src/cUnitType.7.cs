@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DRABETRO.BL.Core;
 using Xml = DRABETRO.BL.XmlProcessing;
-using Questions;
 using Interfaces;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;

@@ -361,7 +361,7 @@ namespace ProValLS.BusinessRules
 
         [DependsOn(6835, 6836)]
         [Affects(6837)]
-        [ExternalDependency(ExternalDependency.Sources.Codelist, Questions.ProValCodelists.ITCIOnCost)]
+        [ExternalDependency(ExternalDependency.Sources.Codelist, DataLinkEnum.Questions.ITCIOnCost)]
         public void CalculateOnCostAllowance()
         {
             if (string.IsNullOrWhiteSpace(this.Appraisal.CostGroup))

@@ -132,11 +132,11 @@ namespace ProValLS.BusinessRules
         [DependsOn(Controls.DoubleBedrooms)]
         [DependsOn(Controls.SingleBedrooms)]
         [DependsOn(Controls.OfficialAdjAnswer)]
-        [DependsOn(Appraisal.Controls.CostGroup)]
-        [DependsOn(Appraisal.Controls.GrossArea)]
+        [DependsOn(Controls.CostGroup)]
+        [DependsOn(Controls.GrossArea)]
         [DependsOn(Controls.TciGrantAnswer)]
-        [DependsOn(Appraisal.Controls.CpoGroup)]
-        [DependsOn(Appraisal.Controls.Release)]
+        [DependsOn(Controls.CpoGroup)]
+        [DependsOn(Controls.Release)]
         [ExternalDependency(ExternalDependency.Sources.Appraisal, 7000005 /*CpoGroup*/)]
         [ExternalDependency(ExternalDependency.Sources.Appraisal, 7000012 /*Release*/)]
         [ExternalDependency(ExternalDependency.Sources.Questions, 7000025 /*OfficialDoubleBedrooms*/)]
@@ -532,7 +532,7 @@ namespace ProValLS.BusinessRules
         }
 
         [DependsOn(Controls.NetFloorAreaM2)]
-        [Affects(Appraisal.Controls.NetFloorAreaFt2)]
+        [Affects(Controls.NetFloorAreaFt2)]
         public void CalculateNetFloorAreaFt2()
         {
             NetFloorAreaFt2.SetValue(NetFloorAreaM2.GetValue() * 10.7639104M);

@@ -5,7 +5,6 @@ using DRABETRO.BL.Core;
 using Interfaces;
 using System.Diagnostics.Contracts;
 using LandscapeHelper;
-using Questions;
 using ProValCashflow;
 using ZenveVel;
 using FinancialCalculations;
@@ -257,7 +256,7 @@ namespace ProValLS.BusinessRules
         /// Sets the LongTermLoanSource. Default it to the loan with the same name as DrabetroProductType. If there is not one, default it to the first in Loans 
         /// </summary>
         [DependsOn(nameof(DrabetroProductType), behaviorEffect: false)]
-        [ExternalDependency(nameof(Appraisal.Loans), DataLinkEnum.UnitType.CustomisableLoans, Source = ExternalDependency.Sources.SavedQuestions)]
+        [ExternalDependency(nameof(Appraisal.Loans), DataLinkEnum.Questions.CustomisableLoans, Source = ExternalDependency.Sources.SavedQuestions)]
         public void CalculateLongTermLoanSource()
         {
             cLoan newLongTermLoanSource = null;

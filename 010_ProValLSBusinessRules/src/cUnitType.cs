@@ -14,7 +14,6 @@ using ProValCashflow.MechWriter.Input.Function.Primitive;
 using ProValCashflow.MechWriter.Input.Function.Reducing;
 using ProValCashflow.MechWriter.Input.Function.Special;
 using ProValCashflow.NodeManager;
-using Questions;
 using DRABETRO.BL.Core;
 using SelleRia.NPV;
 

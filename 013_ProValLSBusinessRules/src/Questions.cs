@@ -1908,7 +1908,41 @@ namespace ProValLS.BusinessRules
             AllDepreciationData = 7000037,
             AllSubsidySources = 7000038,
             AllTCIOnCosts = 7000039,
-            AllTCIUnitCosts = 7000040
+            AllTCIUnitCosts = 7000040,
+
+            // questions of the outside sources (ExternalDependency) that the rules read
+            PRAStress = 7000041,
+            FinalYearSurplusInNPV = 7000042,
+            Allow_ScheduledInterest = 7000043,
+            Unit_GrantSubsidySource_Text = 7000044,
+            DRABETRO_Product_Type_As_Dev_Val_Cost = 7000045,
+            RgnRuralUrban = 7000046,
+            AbrevParishNonParish = 7000047,
+            NDSEssexHertAdjustment = 7000048,
+            ServicingChargeStandForPSAForMixing = 7000049,
+            AppraisalAgentProductType = 7000050,
+            ConWholeLifeDiscountRate = 7000051,
+            ConProductType = 7000052,
+            Block_Area_Allowance_Policy = 7000053,
+            TCI_Rent_Inflation = 7000054,
+            Net_Rent_Inflation = 7000055,
+            Scheme_total_TCI_points_limit_per_week = 7000056,
+            Aimhigher_LTCF = 7000057,
+            SGDBaseUrl = 7000058,
+            ProvalSharedGeographyDatabase = 7000059,
+            ProvalSharedGeographyDatabasePort = 7000060,
+            TCIMaxValue = 7000061,
+            Appraisal_Drawdown_Funding_Source = 7000062,
+            Appraisal_Drawdown_Occurs = 7000063,
+            General_Appraisal_InterestRate = 7000064,
+            MMR = 7000065,
+            TargetRents = 7000066,
+            LoanRepeymentDateProVal = 7000067,
+            aUsePraDeficitYearsMeasure = 7000068,
+            uTargetIRR = 7000069,
+            ResScheme_LHA = 7000070,
+            Development_BRMA = 7000071,
+            ITCIOnCost = 7000072
         }
 
         public static int GetQuestionByString(string question)

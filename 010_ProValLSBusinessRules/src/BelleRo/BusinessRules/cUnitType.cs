@@ -241,7 +241,7 @@ namespace BelleRo.BusinessRules
         [DependsOn(6271)]
         [DependsOn(6262)]
         [Affects(6270)]
-        [ExternalDependency(Sources.Questions, DataLinkEnum.Questions.A6811)]
+        [ExternalDependency(Sources.Questions, DataLinkEnum.Questions.UseFirstHandoverForInflation)]
         public void CalculateRentInflationBaseDate()
         {
             DateTime startDate = HandoverDate.GetValue();
@@ -367,7 +367,7 @@ namespace BelleRo.BusinessRules
         [DependsOn(6128)]
         [DependsOn(6270)]
         [Affects(5359)]
-        [ExternalDependency(Sources.Questions, DataLinkEnum.Questions.A7000014)]
+        [ExternalDependency(Sources.Questions, DataLinkEnum.Questions.UseSalesPerMonthForRentList)]
         public void CalculateRentList()
         {
             lock (rentListLock)
