@@ -2,8 +2,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 
 using DRABETRO.BL.Core;
-using ProValLS.Interfaces;
-using ProValLS.BusinessRules.Common;
+using Interfaces;
 
 namespace ProValLS.BusinessRules
 {

@@ -1,4 +1,3 @@
-using ProValLS.BusinessRules.Interfaces;
 using DRABETRO.BL.Core;
 using System;
 using System.Runtime.CompilerServices;

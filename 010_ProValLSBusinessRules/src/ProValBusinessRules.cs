@@ -4,7 +4,6 @@ using System.Linq;
 using DRABETRO.BL.Core;
 using Landscape;
 using LandscapeHelper;
-using Landscape.Utilities;
 using System.Windows;
 using System.Windows.Media;
 using Newtonsoft.Json;

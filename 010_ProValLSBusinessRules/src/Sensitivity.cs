@@ -1,5 +1,4 @@
 using System;
-using DRABETRO.BL.Cashflow;
 using DRABETRO.BL.Core;
 using Interfaces;
 using LandscapeHelper;

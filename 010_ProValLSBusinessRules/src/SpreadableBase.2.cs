@@ -1,5 +1,4 @@
 using ProValCashflow;
-using ProValLS.CashflowImport;
 using DRABETRO.BL.Core;
 using System.Reflection;
 using System.Xml.Serialization;
@@ -12,15 +11,5 @@ namespace ProValLS.BusinessRules
         /// Loads the manual spreading.
         /// </summary>
         void LoadManualSpreading();
-    }
-
-    [XmlInclude(typeof(SpreadableBase))]
-    public abstract partial class SpreadableBase: cProValBase, IManualSpreading
-    {
-        public SpreadableBase(ICalculator parent, PropertyInfo parentProperty, int propID)
-            : base(parent, parentProperty, propID)
-        { }
-
-        public abstract void LoadManualSpreading();
     }
 }

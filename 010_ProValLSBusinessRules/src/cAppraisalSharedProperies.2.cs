@@ -5,8 +5,6 @@ using DRABETRO.BL.Core;
 using System.Xml.Serialization;
 using ProValLS.BusinessRules;
 using Interfaces;
-using ProValLS.FinCal;
-using DRABETRO.Questions;
 
 namespace ProValLS.BusinessRules
 {

@@ -1,9 +1,7 @@
 using DRABETRO.BL.Core;
-using SelleRia.BL.Core.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProValLS.DatabaseInterfaces.ProValScheme.Tables;
 
 namespace ProValLS.BusinessRules
 {

@@ -1,29 +1,11 @@
-using AnswerCore;
-using Answers.Serializers;
 using DRABETRO.BL.Core;
-using CASHFLOWLib;
-using DevCartLib;
-using DocumentCreator;
-using FinancialCalculations.Acquisition;
-using FinancialCalculations.IntroductoryOfferAdustment;
-using VELLELIX.Connect;
 using LandscapeHelper;
 using Questions;
-using DRABETRO.BE;
 using Newtonsoft.Json;
 using ProValCashflow;
-using ProValLS.BusinessRules.Properties;
-using ProVal_DataAccess;
-using ProValConstraintsParametersLib;
-using VELLELIX.CommonUnitTesting.Types;
-using Ultima.Alert;
-using Ultima.Logging;
-using UtilityFunctions;
-using Xceed.Wpf.AvalonDock.Controls;
 using System;
 using System.IO.Compression;
 using System.Linq;
-using static ProValLS.BusinessRules.cConstraints_Base;
 
 
 namespace ProValLS.BusinessRules

@@ -13,12 +13,6 @@ namespace ProValLS.BusinessRules
 {
     partial class cAppraisalSharedProperies : IHasCashflow
     {
-        protected abstract IEnumerable<cCostBase> GetAllFees();
-        protected abstract IEnumerable<cCostBase> GetAllOtherCosts();
-        protected abstract bool GetCanSpreadFeesManually();
-
-        public virtual IEnumerable<cUnitType> ValidUnits { get; }
-
         /// <summary>
         /// Update the OtherCost totals in the combined cashflow. 
         /// This has to be done in a separate method to when the values are updated as otherwise there will be infinite recursion because in

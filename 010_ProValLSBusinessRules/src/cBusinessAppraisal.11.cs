@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DRABETRO.BL.GlobalSettings;
 using Questions;
 using System.Collections;
 using DRABETRO.BL.Core;

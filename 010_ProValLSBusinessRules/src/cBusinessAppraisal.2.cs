@@ -3,18 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System;
 using Interfaces;
-using BusinessLogic.BaseRate;
-using BusinessLogic.CashFlow;
-using BusinessLogic.Data;
-using BusinessLogic.Product_Type;
-using BusinessLogic.Rent;
-using BusinessLogic.Results;
-using BusinessLogic.Valuation;
-using BusinessLogic.Calculations;
 using DRABETRO.BL.Core;
-using Appraisal.GeneralFunctions;
 using ProValCashflow;
-using static BusinessLogic.Product_Type.cProductType;
 
 namespace  ProValLS.BusinessRules
 {

@@ -9,7 +9,6 @@ using System.Globalization;
 using System.Collections;
 using Interfaces;
 using ProValCashflow;
-using ProValLS.Data;
 
 using FinancialCalculations;
 using Newtonsoft.Json;

@@ -9,11 +9,8 @@ using System.Windows.Controls;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
 using ProVal;
-using ProVal.Interfaces;
-using ProVal.Questions;
 using ProValCashflow;
 using DRABETRO.BL.Core;
-using Currency = ProVal.Currency;
 
 namespace ProValLS.BusinessRules
 {

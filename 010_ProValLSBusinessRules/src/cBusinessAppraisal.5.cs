@@ -2,12 +2,9 @@ using System;
 using System. Collections. Generic;
 using System. Linq;
 using DRABETRO.BL.Core;
-using DRABETRO.WinApp.Presentation.Core;
 using Interfaces;
 using ProValCashflow;
 using System. Threading. Tasks;
-using SGD.App.DataLayer;
-using DRABETRO.WinApp.Questions.Core;
 #pragma warning disable IDE 0060
 namespace ProValLS.BusinessRules
 {

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Interfaces;
 using Newtonsoft.Json;
-using FinancialCalculations.Shared;
 using LandscapeHelper;
-using CashflowHelper;
 using ProValCashflow;
 
 namespace ProValLS.BusinessRules

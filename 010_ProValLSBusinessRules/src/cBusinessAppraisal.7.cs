@@ -6,11 +6,6 @@ using System.Windows.Media.Media3D;
 using Questions;
 using DRABETRO;
 using DRABETRO.BL.Core;
-using DRABETRO.Definition;
-using DRABETRO.IO;
-using DRABETRO.Table.BL.Core;
-using CBC = Questions.cBusinessAppraisal_QuestionNames;
-using UnitComparableType = Questions.UnitComparableType;
 using System.Windows.Automation.Peers;
 
 namespace ProValLS.BusinessRules

@@ -9,13 +9,7 @@ using Questions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading;
-using ProVal.Properties;
-using ProVal.Utils;
-using PCT.Helpers;
-using CashflowTypes;
-using Landscape2;
 using System.Windows;
-using Commons;
 using Interfaces;
 using static System.Converter;
 

@@ -14,13 +14,10 @@ using Questions;
 using Interfaces;
 using FinancialCalculations;
 
-using ProValLS.BusinessRules.cHelpers;
 using ProValLS.BusinessRules;
-using ProValLS.LocalAuthorityStoreSpace;
 
 using ProValCashflow;
 using LandscapeHelper;
-using Extensions;
 using ConfigurationSettings;
 using Newtonsoft.Json;
 

@@ -10,7 +10,7 @@ using ProValCashflow;
 
 namespace ProValLS.BusinessRules
 {
-	public partial class cBusinessAppraisal : Questions.cAppraisalSharedProperies, DRABETRO.BL.Core.IPhasable, IProVal, IHaveAppraisal, DRABETRO.BL.Core.ICalculator, ILogImbalanceError, ICashflowCellChanged
+	public partial class cBusinessAppraisal : cAppraisalSharedProperies, DRABETRO.BL.Core.IPhasable, IProVal, IHaveAppraisal, DRABETRO.BL.Core.ICalculator, ILogImbalanceError, ICashflowCellChanged
 	{
 		private const int MAX_ITEMS = 20;
 		public bool UseParallelUnitExecution = false;

@@ -6,7 +6,6 @@ using ProValLS.BusinessRules;
 using System.Reflection;
 using DRABETRO.BL.Core;
 using Interfaces;
-using ProValFinal.ProValLS.Common;
 using System.Text;
 using Newtonsoft.Json;
 using LandscapeHelper;

@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using ProValLS.ReportModels;
-using ProValLS.Computation.Cashflow;
 using Interfaces;
-using LTCF;
 using Newtonsoft.Json;
 
 namespace ProValLS.BusinessRules

@@ -2,7 +2,6 @@ using DRABETRO.BL.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using newDRABETRODate;
 using System.Linq;
 using ProValCashflow;
 using Attributes;
@@ -13,7 +12,6 @@ using System.Xml.Serialization;
 using Interfaces;
 using SelleRia;
 using FinancialCalculations;
-using Extensions;
 
 namespace ProValLS.BusinessRules
 {

@@ -1,4 +1,3 @@
-using DRABETRO.BL.Cashflow;
 using DRABETRO.BL.Core;
 using Interfaces;
 

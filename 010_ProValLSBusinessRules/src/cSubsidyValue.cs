@@ -7,11 +7,6 @@ using SelleRia;
 
 namespace ProValLS.BusinessRules
 {
-    [XmlInclude(typeof(cSubsidyValues)), XmlInclude(typeof(cSubsidyValue))]
-    public class cSubsidyValues : ProValBaseCollection<cSubsidyValue>
-    {
-    }
-
     /// <summary>
     /// Subsidy per unit / Total.
     /// </summary>

@@ -6,6 +6,7 @@ namespace ProValLS.BusinessRules
  using DRABETRO.BL.Core;
  using DataLinkEnum;
 
+ [System.Xml.Serialization.XmlInclude(typeof(cSubsidyValues)), System.Xml.Serialization.XmlInclude(typeof(cSubsidyValue))]
  public class cSubsidyValues : ThreadSafeCollection<cSubsidyValue>
  {
   #region Fields

@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Xml.Serialization;
 
 using DRABETRO.BL.Core;
-using ProValLS.Interfaces;
 
 
 namespace ProValLS.BusinessRules

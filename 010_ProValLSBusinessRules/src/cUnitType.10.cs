@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DRABETRO.BL.Core;
-using ProValLS.BusinessRules.Common;
 using ProValCashflow;
 using SelleRia;
 using System.Text.RegularExpressions;

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Interfaces;
 using ProValCashflow;
-using ProValLS.BusinessRules.Development;
 using System.Reflection;
 
 namespace ProValLS.BusinessRules

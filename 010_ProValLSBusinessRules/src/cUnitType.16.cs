@@ -5,7 +5,6 @@ using DRABETRO.BL.Core;
 using DRABETRO.BL.Core.Parity;
 using Interfaces;
 using Landscape;
-using Landscape.Parity;
 using FinancialCalculations;
 using ProValCashflow;
 using ConfigurationSettings;

@@ -1,22 +1,7 @@
 using LandscapeHelper;
-using LSExtensionMethods;
 using ProVal;
-using ProVal.ProductTypes;
 using ProValCashflow;
-using ProValEvents;
-using ProValFinancialCalculations;
-using ProValInterfaces.Interfaces;
-using ProValQuestions.Questions;
 using DRABETRO.BL.Core;
-using SelleRia.Appraisal;
-using SelleRia.Core;
-using SelleRia.Core.Interfaces;
-using SelleRia.IRR;
-using SelleRia.IRR.IRR;
-using SelleRia.IRR.RRTPath;
-using SelleRia.Logging;
-using SelleRia.DrabetroProducts;
-using SelleRia.DrabetroProducts.ProductTypes;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using ProValInterfaces;
 
 namespace ProValLS.BusinessRules
 {

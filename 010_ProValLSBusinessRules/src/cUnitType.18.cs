@@ -2,23 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using DRABETRO.DataTypes;
 
-using DRABETRO.DataTypes.Expressions;
 
 using DRABETRO.BL.Core;
 
 using ProValCashflow;
 using Interfaces;
-using HelperRoutines;
-using DRABETROExtensions;
 using Questions;
-using ProValDefines;
-using DRABETROErrors;
-using ProValLS.Reports;
-using StoredDataConverter;
-using DRABETRO.DataTypes.UnitMaster;
-using MasterPrice;
 
 namespace ProValLS.BusinessRules
 {

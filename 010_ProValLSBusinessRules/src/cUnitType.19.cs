@@ -1,11 +1,8 @@
 using DRABETRO.BL.Core;
-using DRABETRO.Utilities;
 using ProValCashflow;
-using Logging;
 using ProValLS.BusinessRules;
 using System.Xml.Serialization;
 using LandscapeHelper;
-using DRABETRO.BL.WarningProvider;
 
 namespace ProValLS.BusinessRules
 {

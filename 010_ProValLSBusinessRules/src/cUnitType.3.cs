@@ -5,8 +5,6 @@ using Interfaces;
 using LandscapeHelper;
 using ProValCashflow;
 using DRABETRO.BL.Core;
-using DRABETRO.UserInterface;
-using SGD.Connect;
 
 namespace ProValLS.BusinessRules
 {

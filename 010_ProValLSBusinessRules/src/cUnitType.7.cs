@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
 using DRABETRO.BL.Core;
-using Xml = DRABETRO.BL.XmlProcessing;
 using Questions;
 using Interfaces;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using CommonTypes;
 using ProValCashflow;
 using LandscapeHelper;
 using ZenveVel;
-using Configuration.Logic;
 
 namespace ProValLS.BusinessRules
 {

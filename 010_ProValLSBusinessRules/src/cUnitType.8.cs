@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using ProValLS.DataLayer;
 using DRABETRO.BL.Core;
-using DRABETRO.UI.LandscapeHelper;
-using ProValLS.Globalisation;
-using ProValLS.QuestionEngine.DataLayer;
 namespace ProValLS.BusinessRules
 {
     public partial class cUnitType : cPreviewUnitType, DRABETRO.BL.Core.IPhasable, DRABETRO.BL.Core.IWarningSource, ProValCashflow.IHasCashflow, System.IComparable, System.IComparable<cUnitType>, Interfaces.IHandoverOffset

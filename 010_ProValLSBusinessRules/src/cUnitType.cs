@@ -6,17 +6,8 @@ using System.Xml.Schema;
 using Interfaces;
 using LandscapeHelper;
 using ProValCashflow;
-using ProValCashflow.MechWriter.Input.Operation;
-using ProValCashflow.MechWriter;
-using ProValCashflow.MechWriter.Input;
-using ProValCashflow.MechWriter.Input.Function.Financial;
-using ProValCashflow.MechWriter.Input.Function.Primitive;
-using ProValCashflow.MechWriter.Input.Function.Reducing;
-using ProValCashflow.MechWriter.Input.Function.Special;
-using ProValCashflow.NodeManager;
 using Questions;
 using DRABETRO.BL.Core;
-using SelleRia.NPV;
 
 namespace ProValLS.BusinessRules
 {

@@ -8,13 +8,11 @@ using System.Timers;
 using System.Windows;
 using ProValCashflow;
 using LandscapeHelper;
-using ProValBusinessRules.New.ViewModels;
 using DRABETRO.BL.Core;
-using ProValFinancialCalculations.Cashflow;
 using Helper = ProValLS.BusinessRules.Helper;
 
 // ReSharper disable CheckNamespace
-namespace BelleRo.BusinessRules
+namespace ProValLS.BusinessRules
 // ReSharper restore CheckNamespace
 {
     /// <summary>

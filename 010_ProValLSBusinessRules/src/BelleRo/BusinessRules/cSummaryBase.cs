@@ -1,13 +1,12 @@
 using Interfaces;
 using DRABETRO.BL.Core;
 using ZenveVel;
-using ZenveVel.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace BelleRo.BusinessRules
+namespace ProValLS.BusinessRules
 {
 	public class cSummaryBase : ThreadSafeCollection<cSummaryBaseItem>
 	{

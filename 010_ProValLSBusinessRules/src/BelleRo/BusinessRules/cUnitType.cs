@@ -4,17 +4,15 @@ using System.Linq;
 
 using Interfaces;
 
-using ZaldaTixCashflow;
-using BelleRo.Coherence;
+using ProValCashflow;
 
 using DRABETRO.BL.Core;
 using static DRABETRO.BL.Core.ExternalDependency;
-using DRABETRO.BL.Solver;
 using Helper = ProValLS.BusinessRules.Helper;
 
 using static DRABETRO.BL.Core.HelperFuncs;
 
-namespace BelleRo.BusinessRules
+namespace ProValLS.BusinessRules
 {
     public partial class cUnitType
         : cPreviewUnitType
