@@ -375,7 +375,7 @@ namespace FinancialCalculations
             }
         }
 
-        public decimal? IRR(DateTime present, DateTime? endDate)
+        public decimal? IRR(DateTime present, DateTime? endDate = null)
         {
             return IRR(present, endDate, this.Flows);
         }

@@ -652,13 +652,13 @@ namespace ProValLS.BusinessRules
                 DateTime endCashflow = u.HandoverDate.GetValue().AddYears(100);
 
                 rentList = FinancialCalculations.Cashflow.PresentValues(
-                    targetYear: (DateTime)this.FirstHandoverDate,
-                    enonymousTypeList: u.RentList,
+                    date: (DateTime)this.FirstHandoverDate,
+                    futureCashflow: u.RentList,
                     discountRate: u.UnitNPVDiscountRate.GetValue().GetValueOrDefault());
 
                 capitalList = FinancialCalculations.Cashflow.PresentValues(
-                    targetYear: (DateTime)this.FirstHandoverDate,
-                    enonymousTypeList: u.CapitalReceiptList,
+                    date: (DateTime)this.FirstHandoverDate,
+                    futureCashflow: u.CapitalReceiptList,
                     discountRate: u.UnitNPVDiscountRate.GetValue().GetValueOrDefault());
 
                 cashflow.Merge(rentList, endCashflow, u.SafeUnits, (bool)TennantPaysAtEndOfMonth ? new TimeSpan(30, 0, 0, 0, 0) : (TimeSpan?)null);

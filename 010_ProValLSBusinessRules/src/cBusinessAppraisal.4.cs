@@ -710,7 +710,7 @@ namespace ProValLS.BusinessRules
         [Affects(5701)]
         public void CalculateNPVRanks()
         {
-            this.NPVRanks = this.Rank(unit => unit.NetPresentValue, ascending: false);
+            this.NPVRanks = this.Rank(unit => unit.NetPresentValue, reverse: false);
             CalculateAllUnits(unit => unit.CalculateNetPresentValueRank());
         }
 
@@ -719,7 +719,7 @@ namespace ProValLS.BusinessRules
         [Affects(5328)]
         public void CalculateRLVRanks()
         {
-            this.RLVRanks = this.Rank(unit => unit.RLV_RLVPerAcre, ascending: false);
+            this.RLVRanks = this.Rank(unit => unit.RLV_RLVPerAcre, reverse: false);
             CalculateAllUnits(unit => unit.CalculateRLV_Rank());
         }
 
@@ -728,7 +728,7 @@ namespace ProValLS.BusinessRules
         [Affects(5324)]
         public void CalculateIRRRanks()
         {
-            this.IRRRanks = this.Rank(unit => unit.UnitIRR, ascending: false);
+            this.IRRRanks = this.Rank(unit => unit.UnitIRR, reverse: false);
             CalculateAllUnits(unit => unit.CalculateUnitIRRRank());
         }
 

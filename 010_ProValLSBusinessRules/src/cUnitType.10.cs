@@ -5,6 +5,7 @@ using ProValCashflow;
 using SelleRia;
 using System.Text.RegularExpressions;
 using LandscapeHelper;
+using static System.Converter;
 
 namespace ProValLS.BusinessRules
 {

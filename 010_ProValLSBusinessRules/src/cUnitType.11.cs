@@ -636,7 +636,7 @@ namespace ProValLS.BusinessRules
         [Affects(nameof(UnitIRRAtSchemeHandover))]
         public void CalculateUnitIRRAtSchemeHandover()
         {
-            UnitIRRAtSchemeHandover.SetValue(CalculateIRR(monthOffset: -(int)this.HandOverOffset));
+            UnitIRRAtSchemeHandover.SetValue(CalculateIRR(offset: -(int)this.HandOverOffset));
         }
 
 
@@ -675,7 +675,7 @@ namespace ProValLS.BusinessRules
                         newProductType = productType;
                         if (productType.ptName != DrabetroProductType.GetValue())
                         {
-                            DrabetroProductType.SetValue(string.Empty, localOnly: false);
+                            DrabetroProductType.SetValue(string.Empty, notify: true);
                             DrabetroProductType.SetValue(productType.ptName);
                         }
                         break;

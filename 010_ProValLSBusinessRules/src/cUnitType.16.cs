@@ -9,6 +9,7 @@ using FinancialCalculations;
 using ProValCashflow;
 using ConfigurationSettings;
 using Newtonsoft.Json.Linq;
+using LandscapeHelper;
 
 namespace ProValLS.BusinessRules
 {
@@ -579,7 +580,7 @@ namespace ProValLS.BusinessRules
         /// Calculates the IRR of unit net income over the discount period.
         /// </summary>
         /// <returns>Returns the IRR, or null when it cannot be calculated.</returns>
-        public decimal? CalculateIRR(int offset)
+        public decimal? CalculateIRR(int offset = 0)
         {
             if (Units.GetValue().GetValueOrDefault() == 0)
                 return null;
@@ -693,7 +694,7 @@ namespace ProValLS.BusinessRules
         }
         #endregion
 
-        internal decimal GetCostRent(byte year, bool includeServiceCost)
+        internal decimal GetCostRent(byte year, bool includeServiceCosts = false)
         {
             var offset = GetYear1MonthsOffset();
             var loanCost = IsAnnuityRepaymentMethod && LTCF.InternalItemsCount > year ? LTCF.GetLongTermYear(year, offset).GetAnnuityPayment()
@@ -705,7 +706,7 @@ namespace ProValLS.BusinessRules
                 + GetAllowanceForYear(year, Allowances.OtherAllowance)
                 + GetAllowanceForYear(year, Allowances.MajorRepairs)
                 + GetAllowanceForYear(year, Allowances.Voids)
-                + (includeServiceCost ? GetAllowanceForYear(year, Allowances.ServicesCost) : 0);
+                + (includeServiceCosts ? GetAllowanceForYear(year, Allowances.ServicesCost) : 0);
 
             return Math.Max(0, loanCost + outgoings); // Cannot have negative outgoings, so this must account for Rent Reviews interest floor.
         }

@@ -30,7 +30,7 @@ namespace ProValLS.BusinessRules
 		private decimal GetNetRentPerMonth(byte year, bool ignoreRentFreePeriod)
 				=> GetRentPerMonth(year, true, ignoreRentFreePeriod);
 
-		private decimal GetGrossRentPerMonth(byte year, bool ignoreRentFreePeriod)
+		private decimal GetGrossRentPerMonth(byte year, bool ignoreRentFreePeriod = false)
 				=> GetRentPerMonth(year, false, ignoreRentFreePeriod);
 
 		private decimal GetNetRentPerWeek(byte year, bool ignoreRentFreePeriod)
@@ -40,7 +40,7 @@ namespace ProValLS.BusinessRules
 				=> GetRentPerWeek(year, false, ignoreRentFreePeriod);
 
 		/// <param name="year">Starts at zero.</param>
-		internal decimal GetRentPerYear(byte year, bool isNet, bool ignoreRentFreePeriod)
+		internal decimal GetRentPerYear(byte year, bool isNet = true, bool ignoreRentFreePeriod = false)
 				=> Commercial == true
 				? GetCommercialRentForYear(year, isNet, ignoreRentFreePeriod)
 				: GetResidentialRentForYear(year, isNet);
@@ -177,7 +177,7 @@ namespace ProValLS.BusinessRules
 					else // do calculations
 					{
 						//share of the unit we still own, according to equity share history
-						var unsoldEquityShare = this.GetUnsoldEquityShare(year, isCommercial: false);
+						var unsoldEquityShare = this.GetUnsoldEquityShare(year, ignoreSalesOffset: false);
 
 						var serviceCharges = 0m;
 						if (ServiceChargesAlreadyIncludedInRent.GetValue())
@@ -215,7 +215,7 @@ namespace ProValLS.BusinessRules
 									value = InflateOnce(value, InflatableItems.ResidentialRent, (byte)(year - 1));
 
 									//adjust to this year's unit share
-									var prevUnsoldShareOfUnit = this.GetUnsoldEquityShare((byte)(year - 1), isCommercial: false);
+									var prevUnsoldShareOfUnit = this.GetUnsoldEquityShare((byte)(year - 1), ignoreSalesOffset: false);
 									if (prevUnsoldShareOfUnit != unsoldEquityShare)
 										value *= Helper.Divide(unsoldEquityShare, prevUnsoldShareOfUnit).GetValueOrDefault();
 
@@ -228,7 +228,7 @@ namespace ProValLS.BusinessRules
 							if (SalesPercentAtOutset.GetValue() >= 1 && DeferInitialSaleYears <= 0)
 								value = 0;
 							else
-								value = Helper.Divide(pWeek.Value.GetValue(), this.GetUnsoldEquityShare(1, isCommercial: false)).GetValueOrDefault()
+								value = Helper.Divide(pWeek.Value.GetValue(), this.GetUnsoldEquityShare(1, ignoreSalesOffset: false)).GetValueOrDefault()
 											* unsoldEquityShare;
 
 							if (value != 0)
@@ -322,13 +322,13 @@ namespace ProValLS.BusinessRules
 				value += GetTotalAllowancesForYear(year);
 
 			// The share of the whole for initial sales at the beginning of year 1
-			var year1unsoldEquityShare = this.GetUnsoldEquityShare(1, isCommercial: true);
+			var year1unsoldEquityShare = this.GetUnsoldEquityShare(1, ignoreSalesOffset: true);
 
 			if (!AdjustYear1RentForInitialSale.GetValue())
 				value = Helper.Divide(value, year1unsoldEquityShare).GetValueOrDefault();
 
 			//scale rent down by unsold unit equity percentage
-			value *= this.GetUnsoldEquityShare(year, isCommercial: true);
+			value *= this.GetUnsoldEquityShare(year, ignoreSalesOffset: true);
 
 			// Handle a Rent-Free Period
 			// = 0 ... no change

@@ -154,9 +154,17 @@ namespace System
 			return TryChangeType(value, type, out result) ? result : null;
 		}
 
-		public static decimal ConvertToDecimal(object value, decimal defaultValue)
+		public static decimal ConvertToDecimal(this object value, decimal defaultValue)
 		{
 			return TryConvert(value, defaultValue);
+		}
+
+		/// <summary>
+		/// The value as a decimal, or null when it is null or can't be converted.
+		/// </summary>
+		public static decimal? ConvertToDecimal(object value)
+		{
+			return TryConvert<decimal>(value);
 		}
 
 		/// <summary>
@@ -257,11 +265,19 @@ namespace System
 		/// <summary>
 		/// dividend / divisor, or null when either is null or the divisor is 0.
 		/// </summary>
-		public static decimal? Divide(decimal? dividend, decimal? divisor)
+		public static decimal? Divide(this decimal? dividend, decimal? divisor)
 		{
 			if (!dividend.HasValue || !divisor.HasValue || divisor.Value == 0m)
 				return null;
 			return dividend.Value / divisor.Value;
+		}
+
+		/// <summary>
+		/// The same, called on a decimal (an extension's receiver takes no conversion to decimal?).
+		/// </summary>
+		public static decimal? Divide(this decimal dividend, decimal? divisor)
+		{
+			return Divide((decimal?)dividend, divisor);
 		}
 
 		/// <summary>
@@ -293,11 +309,19 @@ namespace System
 		/// <summary>
 		/// The number of calendar months from start to end (the days of the month are not counted).
 		/// </summary>
-		public static int MonthsDifferenceStrict(DateTime? start, DateTime? end)
+		public static int MonthsDifferenceStrict(this DateTime? start, DateTime? end)
 		{
 			if (!start.HasValue || !end.HasValue)
 				return 0;
 			return (end.Value.Year - start.Value.Year) * 12 + end.Value.Month - start.Value.Month;
+		}
+
+		/// <summary>
+		/// The same, called on a DateTime.
+		/// </summary>
+		public static int MonthsDifferenceStrict(this DateTime start, DateTime? end)
+		{
+			return MonthsDifferenceStrict((DateTime?)start, end);
 		}
 		#endregion
 

@@ -33,6 +33,15 @@ namespace LandscapeHelper
 		}
 
 		/// <summary>
+		/// Sets every element of the array back to its default (null for a nullable).
+		/// </summary>
+		public static void Clear<T>(this T[] array)
+		{
+			if (array != null)
+				Array.Clear(array, 0, array.Length);
+		}
+
+		/// <summary>
 		/// DebugOnlyBase.Break for a caught exception.
 		/// </summary>
 		[System.Diagnostics.Conditional("DEBUG")]

@@ -24,13 +24,9 @@ namespace ProValLS.BusinessRules
 			Converter.WriteToLog(message);
 		}
 
-		/// <summary>
-		/// Sets every element of the array back to its default (null for a nullable).
-		/// </summary>
 		public static void Clear<T>(T[] array)
 		{
-			if (array != null)
-				Array.Clear(array, 0, array.Length);
+			LandscapeHelper.Helper.Clear(array);
 		}
 	}
 }

@@ -95,13 +95,21 @@ namespace LandscapeHelper
 			_taken = taken;
 		}
 
-		public static Lock TryLock(object target, string name, int millisecondsTimeout)
+		public static Lock TryLock(object target, string name, int millisecondsTimeout = Timeout.Infinite)
 		{
 			bool taken = false;
 			Monitor.TryEnter(target, millisecondsTimeout, ref taken);
 			if (!taken)
 				Converter.WriteToLog(() => string.Format("{0}: lock not taken within {1} ms, going on without it", name, millisecondsTimeout));
 			return new Lock(target, taken);
+		}
+
+		/// <summary>
+		/// Whether the lock was had (the caller skips its work when not).
+		/// </summary>
+		public static implicit operator bool(Lock l)
+		{
+			return l != null && l._taken;
 		}
 
 		public void Dispose()

@@ -429,7 +429,7 @@ namespace ProValLS.BusinessRules
                 }
 
                 //  If we entered a sum for the 'Uplift/Ramp Up Premium Rent', we still need to clear the DwellingDescription to change it back to Default after the ramp-up process has finished.
-                if (yearlyPayments[0] != GetGrossRentPerWeek(year: 1, includeServiceCosts: false))
+                if (yearlyPayments[0] != GetGrossRentPerWeek(year: 1, ignoreRentFreePeriod: true))
                 {
                     DwellingDescription.SetValue("");
                     // We have to calculate Rent List one extra time manually, since we need the baseRent to calculate the Uplift.
