@@ -1,17 +1,9 @@
-using com.drabetro.dotnet.sdk.connect;
 using ConfigurationSettings;
 using Interfaces;
 using LandscapeHelper;
 using Newtonsoft.Json;
-using ProValAccessLogic.BRMA;
 using ProValCashflow;
 using DRABETRO.BL.Core;
-using ProValLS.BusinessRules.Extensions;
-using ProValLS.BusinessRules.Json;
-using ProValLS.BusinessRules.Summaries;
-using ProValLS.BusinessRules.Summaries.Adapters;
-using ProValLS.BusinessRules.Summaries.ExtraProperties;
-using ProValLS.BusinessRules.Summaries.ExtraPropsUnit;
 using SelleRia;
 using System;
 using System.Collections.Generic;

@@ -8,11 +8,8 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
-using ProVal.Interfaces;
-using ProVal.Questions;
 using ProValCashflow;
 using DRABETRO.BL.Core;
-using Currency = ProVal.Currency;
 
 namespace ProValLS.BusinessRules
 {
@@ -712,7 +709,7 @@ namespace ProValLS.BusinessRules
         [Affects(5701)]
         public void CalculateNPVRanks()
         {
-            this.NPVRanks = this.Rank(unit => unit.NetPresentValue, ascending: false);
+            this.NPVRanks = this.Rank(unit => unit.NetPresentValue, reverse: false);
             CalculateAllUnits(unit => unit.CalculateNetPresentValueRank());
         }
 
@@ -721,7 +718,7 @@ namespace ProValLS.BusinessRules
         [Affects(5328)]
         public void CalculateRLVRanks()
         {
-            this.RLVRanks = this.Rank(unit => unit.RLV_RLVPerAcre, ascending: false);
+            this.RLVRanks = this.Rank(unit => unit.RLV_RLVPerAcre, reverse: false);
             CalculateAllUnits(unit => unit.CalculateRLV_Rank());
         }
 
@@ -730,7 +727,7 @@ namespace ProValLS.BusinessRules
         [Affects(5324)]
         public void CalculateIRRRanks()
         {
-            this.IRRRanks = this.Rank(unit => unit.UnitIRR, ascending: false);
+            this.IRRRanks = this.Rank(unit => unit.UnitIRR, reverse: false);
             CalculateAllUnits(unit => unit.CalculateUnitIRRRank());
         }
 

@@ -5,11 +5,6 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using DRABETRO;
 using DRABETRO.BL.Core;
-using DRABETRO.Definition;
-using DRABETRO.IO;
-using DRABETRO.Table.BL.Core;
-using CBC = Questions.cBusinessAppraisal_QuestionNames;
-using UnitComparableType = Questions.UnitComparableType;
 using System.Windows.Automation.Peers;
 
 namespace ProValLS.BusinessRules

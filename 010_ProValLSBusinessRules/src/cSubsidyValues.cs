@@ -5,6 +5,7 @@ namespace ProValLS.BusinessRules
  using System.Linq;
  using DRABETRO.BL.Core;
 
+ [System.Xml.Serialization.XmlInclude(typeof(cSubsidyValues)), System.Xml.Serialization.XmlInclude(typeof(cSubsidyValue))]
  public class cSubsidyValues : ThreadSafeCollection<cSubsidyValue>
  {
   #region Fields

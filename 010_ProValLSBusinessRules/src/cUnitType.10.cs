@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using DRABETRO.BL.Core;
-using ProValLS.BusinessRules.Common;
 using ProValCashflow;
 using SelleRia;
 using System.Text.RegularExpressions;
 using LandscapeHelper;
+using static System.Converter;
 
 namespace ProValLS.BusinessRules
 {

@@ -635,7 +635,7 @@ namespace ProValLS.BusinessRules
         [Affects(nameof(UnitIRRAtSchemeHandover))]
         public void CalculateUnitIRRAtSchemeHandover()
         {
-            UnitIRRAtSchemeHandover.SetValue(CalculateIRR(monthOffset: -(int)this.HandOverOffset));
+            UnitIRRAtSchemeHandover.SetValue(CalculateIRR(offset: -(int)this.HandOverOffset));
         }
 
 
@@ -674,7 +674,7 @@ namespace ProValLS.BusinessRules
                         newProductType = productType;
                         if (productType.ptName != DrabetroProductType.GetValue())
                         {
-                            DrabetroProductType.SetValue(string.Empty, localOnly: false);
+                            DrabetroProductType.SetValue(string.Empty, notify: true);
                             DrabetroProductType.SetValue(productType.ptName);
                         }
                         break;

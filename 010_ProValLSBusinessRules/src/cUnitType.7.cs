@@ -1,15 +1,12 @@
 using System;
 using System.Linq;
 using DRABETRO.BL.Core;
-using Xml = DRABETRO.BL.XmlProcessing;
 using Interfaces;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using CommonTypes;
 using ProValCashflow;
 using LandscapeHelper;
 using ZenveVel;
-using Configuration.Logic;
 
 namespace ProValLS.BusinessRules
 {
