@@ -19,6 +19,8 @@ namespace ConfigurationSettings {
         public const string DISABLE_BRMA_LOOKUP = "DisableBRMALookup";
         private static bool? _disableBRMALookup;
         private static string _sharedGeographyDatabase;
+        private static string _sgdBaseUrl;
+        private static string _proxyServer;
         private static bool? _showAllLoans;
         private static bool? _customisableLoans;
         private static bool? _warnOnSaveEmpty;
@@ -209,6 +211,16 @@ namespace ConfigurationSettings {
                         true));
             }
             set { _sharedGeographyDatabase = value; }
+        }
+
+        public string SGDBaseUrl {
+            get { return _sgdBaseUrl ?? (_sgdBaseUrl = GetGlobal("SGDBaseUrl", SharedGeographyDatabase, false)); }
+            set { _sgdBaseUrl = value; }
+        }
+
+        public string ProxyServer {
+            get { return _proxyServer ?? (_proxyServer = GetGlobal("Proxy Server", "", false)); }
+            set { _proxyServer = value; }
         }
 
         public bool ShowAllLoans {

@@ -10,7 +10,7 @@ namespace ProValLS.BusinessRules
     public class SGDHelper
     {
         static Connect _sharedGeographyDatabase = null;
-        private static Connect sharedGeographyDatabase => _sharedGeographyDatabase ?? (_sharedGeographyDatabase = new Connect());
+        private static Connect sharedGeographyDatabase => _sharedGeographyDatabase ?? (_sharedGeographyDatabase = new Connect(cAppraisalSharedProperies.Configuration));
 
         const string _defaultCountry = "gb";
 
