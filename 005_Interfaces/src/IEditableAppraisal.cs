@@ -56,6 +56,10 @@ namespace Interfaces
 
         bool IsNew { get; set; }
 
+        decimal AdditionalGrossResFloorArea { get; set; }
+
+        decimal AdditionalGrossComFloorArea { get; set; }
+
 
 
         double? GetRentCap(byte extraBedrooms, short year);

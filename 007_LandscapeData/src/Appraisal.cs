@@ -99,6 +99,16 @@ namespace Landscape.Data
 		/// </summary>
 		public bool IsNew { get; set; }
 
+		/// <summary>
+		/// The gross residential floor area of the scheme beyond the net area of its units, which the rules share out among the residential units.
+		/// </summary>
+		public decimal AdditionalGrossResFloorArea { get; set; }
+
+		/// <summary>
+		/// The gross commercial floor area of the scheme beyond the net area of its units, which the rules share out among the commercial units.
+		/// </summary>
+		public decimal AdditionalGrossComFloorArea { get; set; }
+
 		public bool IsCreatedFromTemplate
 		{
 			get { return aDefaultID.HasValue && aDefaultID.Value != Guid.Empty; }
