@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Xml.Serialization;
+using Interfaces;
 
 using DRABETRO.BL.Core;
 using ProValLS.Interfaces;

@@ -537,7 +537,7 @@ namespace ProValLS.BusinessRules
         }
 
 
-        [DependsOn(nameof(Header), nameof(cSummary1Extension.ProjectFileRef))]
+        [DependsOn(nameof(Header), nameof(cHeader.ProjectFileRef))]
         [Affects(nameof(ProjNo))]
         public void CalculateProjNo()
         {
@@ -578,7 +578,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(SiteAddressCounty))]
         [DependsOn(nameof(SiteAddressPostCode))]
         [DependsOn(nameof(SiteAddressTown))]
-        [Affects(nameof(cSummary1Extension.SchemeAddress))]
+        [Affects(nameof(cHeader.SchemeAddress))]
         public void CalculateSchemeAddress()
         {
             if (Header != null)
@@ -647,7 +647,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(UnitTypes))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.Units))]
-        [Affects(nameof(cAppraisalExtension.SumUnits))]
+        [Affects(nameof(SumUnits))]
         public virtual void CalculateSumUnits()
         {
             int total = 0;
@@ -699,7 +699,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
         [DependsOn(nameof(Appraisal.AdditionalGrossResFloorArea))]
         [Affects(nameof(Appraisal.AdditionalGrossResFloorArea))]
-        [Affects(nameof(UnitTypes), nameof(cAppraisalExtension.GrossFloorArea))]
+        [Affects(nameof(UnitTypes), nameof(cUnitType.GrossArea))]
         public void CalculateAdditionalResFloorArea()
         {
             decimal grossAreaValue = 0m;
@@ -743,7 +743,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
         [DependsOn(nameof(Appraisal.AdditionalGrossComFloorArea))]
         [Affects(nameof(Appraisal.AdditionalGrossComFloorArea))]
-        [Affects(nameof(UnitTypes), nameof(cAppraisalExtension.GrossFloorArea))]
+        [Affects(nameof(UnitTypes), nameof(cUnitType.GrossArea))]
         public void CalculateAdditionalComFloorArea() // Commercial
         {
             if (!isUserGrossComArea)

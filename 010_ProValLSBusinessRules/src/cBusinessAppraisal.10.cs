@@ -441,7 +441,7 @@ namespace ProValLS.BusinessRules
         public cCapitalReceipt CreateReceipt(byte? year = null)
         {
             var receipt = new cCapitalReceipt(CapitalReceiptList, Identity.Create(typeof(cCapitalReceipt)));
-            receipt.Description.SetValue(LocalisedWithComment("New Receipt",
+            receipt.Description.SetValue(International.LocalisedWithComment("New Receipt",
                                                               "Default name for a new capital receipt"));
             receipt.Index.SetValue(year ?? 0);
             CapitalReceiptList.Add(receipt);
@@ -450,7 +450,7 @@ namespace ProValLS.BusinessRules
 
         public cAcquisitionCost CreateAcquisitionCost(byte? year = null)
         {
-            var acq = new cAcquisitionCost(BusinessAcquisitionCosts, Identity.Create(typeof(cCost)));
+            var acq = new cAcquisitionCost(BusinessAcquisitionCosts, Identity.Create(typeof(cCostBase)));
             acq.Index.SetValue(year ?? 0); //From expansion panel
             BusinessAcquisitionCosts.Add(acq);
             return acq;
@@ -458,7 +458,7 @@ namespace ProValLS.BusinessRules
 
         public cWorkCost CreateWorksCost(byte? year = null)
         {
-            var works = new cWorkCost(BusinessWorksCosts, Identity.Create(typeof(cCost)));
+            var works = new cWorkCost(BusinessWorksCosts, Identity.Create(typeof(cCostBase)));
             works.Index.SetValue(year ?? 0); //From expansion panel
             BusinessWorksCosts.Add(works);
             return works;
@@ -466,7 +466,7 @@ namespace ProValLS.BusinessRules
 
         public cFeeCost CreateFeesCost(byte? year = null)
         {
-            var fees = new cFeeCost(BusinessFeeCosts, Identity.Create(typeof(cCost)));
+            var fees = new cFeeCost(BusinessFeeCosts, Identity.Create(typeof(cCostBase)));
             fees.Index.SetValue(year ?? 0); //From expansion panel
             BusinessFeeCosts.Add(fees);
             return fees;
@@ -474,7 +474,7 @@ namespace ProValLS.BusinessRules
 
         public cOtherCost CreateOtherCost(byte? year = null)
         {
-            var other = new cOtherCost(BusinessOtherCosts, Identity.Create(typeof(cCost)));
+            var other = new cOtherCost(BusinessOtherCosts, Identity.Create(typeof(cCostBase)));
             other.Index.SetValue(year ?? 0); //From expansion panel
             BusinessOtherCosts.Add(other);
             return other;
@@ -522,7 +522,7 @@ namespace ProValLS.BusinessRules
                 if (UnitTypes.Count() >= maxColumns.GetValueOrDefault())
                 {
                     // Your administrator has prevented users from adding more than {0} columns to appraisals.
-                    MessageBox.Show(string.Format(LocalisedWithComment("Your administrator has prevented users from adding more than {0} columns to appraisals.", "Message Box"), maxColumns), LocalisedWithComment("Column Limit Reached", "Message Box"), MessageBoxButton.OK);
+                    MessageBox.Show(string.Format(International.LocalisedWithComment("Your administrator has prevented users from adding more than {0} columns to appraisals.", "Message Box"), maxColumns), International.LocalisedWithComment("Column Limit Reached", "Message Box"), MessageBoxButton.OK);
                     return false;
                 }
 

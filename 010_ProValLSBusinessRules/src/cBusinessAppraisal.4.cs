@@ -59,9 +59,9 @@ namespace ProValLS.BusinessRules
                 {
                     try
                     {
-                        if (!string.IsNullOrWhiteSpace(ProxyServer))
+                        if (!string.IsNullOrWhiteSpace(Configuration.ProxyServer))
                         {
-                            webClient.Proxy = new WebProxy(ProxyServer);
+                            webClient.Proxy = new WebProxy(Configuration.ProxyServer);
                         }
                     }
                     catch (Exception e)

@@ -242,7 +242,7 @@ namespace ProValLS.BusinessRules {
           //add years
           for (byte year = (byte)(CurrentYears + 1); year <= TargetYears; ++year) {
             //add year to cashflow
-            InternalItems.Add(CreateCashflowItem(this, year));
+            InternalItems.Add((ILTCFItemClassic)CreateCashflowItem(this, year));
           }
         }
       }

@@ -65,7 +65,7 @@ namespace ProValLS.BusinessRules
    lock (this)
    {
     short nextYear = GetNextYear();
-    cSubsidyValue newSubsidyValue = new cSubsidyValue(this, (int)Properties.cSubsidyValue);
+    cSubsidyValue newSubsidyValue = new cSubsidyValue(this, Identity.Create(typeof(cSubsidyValue)));
     newSubsidyValue.ToYear.SetValue(nextYear);
     if (!string.IsNullOrEmpty(source))
     {

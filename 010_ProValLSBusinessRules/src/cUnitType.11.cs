@@ -356,7 +356,7 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(nameof(ProductTypeId))]
+        [DependsOn(nameof(DrabetroProductType))]
         [Affects(nameof(Year1Allowances))]
         [ExternalDependency(ExternalDependency.Sources.Questions, DataLinkEnum.Questions.AppraisalAgentProductType)]
         public void CalculateYear1Allowances()

@@ -579,7 +579,7 @@ namespace BelleRo.BusinessRules
 
                 if (!cProValBase.AllProductData.Keys.Contains(id))
                 {
-                    cProductType product = new Landscape.ProVal.BusinessRules.New.TempProduct(id);
+                    Interfaces.IProductType product = new Landscape.ProVal.BusinessRules.New.TempProduct(id);
                     cProValBase.AllProductData[id] = product;
                     ApplyDefaultProductTypeData(product);
                 }
@@ -618,7 +618,7 @@ namespace BelleRo.BusinessRules
         {
             if (HideLongTermCashflow)
                 return;
-            cLongTermCashflow longTermCashflowBase = GetLTCFBase();
+            cLTCFBase longTermCashflowBase = GetLTCFBase();
             longTermCashflowBase.EnsureCashflowHasCorrectNumberOfYears();
 
             foreach (var loan in (longTermCashflowBase as cSchemeLTCF).Loans)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Interfaces;
+using ProValCashflow;
 
 using ZaldaTixCashflow;
 using BelleRo.Coherence;
