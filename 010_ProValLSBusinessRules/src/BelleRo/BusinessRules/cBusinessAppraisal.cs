@@ -577,7 +577,7 @@ namespace ProValLS.BusinessRules
 
                 if (!cProValBase.AllProductData.Keys.Contains(id))
                 {
-                    cProductType product = new Landscape.ProVal.BusinessRules.New.TempProduct(id);
+                    Interfaces.IProductType product = new Landscape.ProVal.BusinessRules.New.TempProduct(id);
                     cProValBase.AllProductData[id] = product;
                     ApplyDefaultProductTypeData(product);
                 }
@@ -616,7 +616,7 @@ namespace ProValLS.BusinessRules
         {
             if (HideLongTermCashflow)
                 return;
-            cLongTermCashflow longTermCashflowBase = GetLTCFBase();
+            cLTCFBase longTermCashflowBase = GetLTCFBase();
             longTermCashflowBase.EnsureCashflowHasCorrectNumberOfYears();
 
             foreach (var loan in (longTermCashflowBase as cSchemeLTCF).Loans)
