@@ -8,7 +8,7 @@ namespace ProValCashflow
 {
     public static class CombinedCashflowInjector
     {
-        static public CombinedCashflowItemSettings<decimal> AddNew<T>(this ObservableCollection<CombinedCashflowItemSettings<decimal>> collection, CombinedCashflow cashflow, IManualSpreadingItem item, decimal value, bool isEditable )
+        static public CombinedCashflowItemSettings<decimal> AddNew(this ObservableCollection<CombinedCashflowItemSettings<decimal>> collection, CombinedCashflow cashflow, IManualSpreadingItem item, decimal value, bool isEditable )
         {
             var result = new CombinedCashflowItemSettings<decimal>(cashflow, item) { Value = value, IsEditable = isEditable };
             collection.Add(result);

@@ -302,7 +302,7 @@ namespace ProValCashflow
             }
 
             LeftColumnHeaders = leftHeaders;
-            OnChange("LeftColumnHeaders");
+            RecalcDependents("LeftColumnHeaders");
 
             cLightCashflowColumnHeaderInfos rightHeaders = new cLightCashflowColumnHeaderInfos(this, null, (int)Props.RightColumnHeaders);
 
@@ -325,7 +325,7 @@ namespace ProValCashflow
             }
 
             RightColumnHeaders = rightHeaders;
-            OnChange("RightColumnHeaders");
+            RecalcDependents("RightColumnHeaders");
         }
 
         [DependsOn((int)Props.EarlierTotalVisible)]

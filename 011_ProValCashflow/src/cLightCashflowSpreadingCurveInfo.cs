@@ -128,6 +128,9 @@ namespace ProValCashflow
         {
             get;
         }
+
+        /// <summary>The date of a milestone of the development cashflow (such as "FH"), if it has one.</summary>
+        DateTime? GetCashflowDate(string cashflowEvent);
     }
 
     public interface ILogImbalanceError
