@@ -67,5 +67,10 @@ namespace Landscape.Data
 		/// The e-mail address of the account the token was issued for.
 		/// </summary>
 		public string Email { get; set; }
+
+		/// <summary>
+		/// The access token that the sign-in service issued, which other services (Catalyst) accept in place of a password.
+		/// </summary>
+		public string AccessToken { get; set; }
 	}
 }

@@ -20,6 +20,14 @@ namespace Landscape.Data
 		/// </summary>
 		public static LandscapeDBDataContext Default { get; set; }
 
+		/// <summary>
+		/// The connection string of the context's connection.
+		/// </summary>
+		public string ConnectionString
+		{
+			get { return base.Connection.ConnectionString; }
+		}
+
 		#region ToSql
 
 		/// <summary>

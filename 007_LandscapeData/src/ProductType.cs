@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Media;
 using Interfaces;
 
@@ -38,6 +39,15 @@ namespace Landscape.Data
 					return Brushes.Transparent;
 				}
 			}
+		}
+
+		/// <summary>
+		/// The colour of the product type of the given name; transparent when there is none.
+		/// </summary>
+		public static Brush GetBackgroundColour(string productTypeName)
+		{
+			var productType = Connection.Context.ProductTypes.FirstOrDefault(pt => string.Equals(pt.ptName, productTypeName, StringComparison.InvariantCultureIgnoreCase));
+			return productType != null ? productType.BackgroundColour : Brushes.Transparent;
 		}
 
 		public override void DeleteReferences(LandscapeDBDataContext db)

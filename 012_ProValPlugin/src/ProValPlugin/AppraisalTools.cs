@@ -262,7 +262,7 @@ namespace ProValPlugin
             }
             catch (Exception e)
             {
-                Landscape.Base.Converter.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => e.ToString());
             }
             return null;
         }
@@ -367,8 +367,8 @@ namespace ProValPlugin
             }
             catch (Exception e)
             {
-                Landscape.Base.Converter.WriteToLog(() => "Unable to export the life cycle costs");
-                Landscape.Base.Converter.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => "Unable to export the life cycle costs");
+                System.Converter.WriteToLog(() => e.ToString());
             }
         }
         #endregion
@@ -439,7 +439,7 @@ namespace ProValPlugin
             }
             catch (Exception e)
             {
-                Landscape.Base.Converter.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => e.ToString());
             }
         }
 
@@ -711,7 +711,7 @@ namespace ProValPlugin
             }
             catch (Exception e)
             {
-                Landscape.Base.Converter.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => e.ToString());
             }
         }
 

@@ -16,25 +16,16 @@ namespace Landscape.ProVal
 
   using LandscapeHelper;
 
-  using Landscape.ProVal.Events;
-
   using MibeTo;
 
-  using Reports;
   using Landscape.Data;
   using Landscape.Data.Helper;
-  using Landscape.Data.HelperClasses.PriceAndSales;
-  using Landscape.Data.WrappedTypes;
   using Landscape.Plugin;
   using Landscape.ProVal.BusinessRules;
-  using Landscape.ProVal.BusinessRules.Sales;
-  using Landscape.ProVal.WindowsControls;
-  using Landscape.ProVal.Windows;
 
   using System.Windows;
   using System.IO.IsolatedStorage;
   using System.Xml.XPath;
-  using ExceptionHandler = System.HandleExceptions;
   using Window = System.Windows.Window;
   using Permissions = MibeTo.Permissions;
   using SelleRia;
@@ -43,6 +34,376 @@ namespace Landscape.ProVal
 
   public partial class Plugin : IPlugin, IMenus
   {
+    #region Instance, state and menus
+    private static Plugin _Instance;
+
+    /// <summary>
+    /// The plug-in that PluginList hands the host to.
+    /// </summary>
+    public static Plugin Instance
+    {
+      get { return _Instance ?? (_Instance = new Plugin()); }
+    }
+
+    public static Version AssemblyVersion
+    {
+      get { return typeof(Plugin).Assembly.GetName().Version; }
+    }
+
+    private Plugin()
+    {
+      OpenAppraisals = new List<object>();
+    }
+
+    private IHost2 _Container;
+
+    private const string _ShowInactiveAppraisalsName = "ShowInactiveAppraisals";
+    private const string _ShowDeletedAppraisalsName = "ShowDeletedAppraisals";
+    private static bool _ShowInactiveAppraisals;
+    private static bool _ShowDeletedAppraisals;
+    private static bool _ShowOnlyMyAppraisals;
+
+    private bool archiveDeleted;
+    private bool archiveSnapshots;
+    private bool archiveInactive;
+
+    private const string OFD_FILTER = "ProVal appraisal (*.sdsappraisal)|*.sdsappraisal|XML file (*.xml)|*.xml|JSON file (*.json)|*.json|All files (*.*)|*.*";
+
+    [ThreadStatic] private static System.Text.StringBuilder _threadSafeStringBuilder;
+    private static System.Text.StringBuilder threadSafeStringBuilder
+    {
+      get { return _threadSafeStringBuilder ?? (_threadSafeStringBuilder = new System.Text.StringBuilder()); }
+    }
+
+    private static readonly Guid PROPERTIES_ID = new Guid("0A2285C0-A615-40F3-85FF-A96A3EDFA505");
+    private static readonly Guid DELETE_ID = new Guid("42EF34B1-7ECC-4B39-9DC5-C59B27315B63");
+    private static readonly Guid PREVIEW_ID = new Guid("FECFAA39-0BD6-4162-96EC-1E14726725D4");
+    private static readonly Guid EDIT_ID = new Guid("F41BE267-75D0-44BA-A96E-68BE5928897C");
+    private static readonly Guid RENAME_ID = new Guid("48EDE576-5D8C-4835-B5C7-D3368E59262E");
+    private static readonly Guid DELETE_TRASH_ID = new Guid("15D72E98-4F3B-4D8B-B518-652C9BC66A95");
+    private static readonly Guid REMOVE_ID = new Guid("4F920D35-B8CB-42F3-8600-561742FF2AA2");
+    private static readonly Guid LOCK_ID = new Guid("E20CE6C1-362B-4829-8C60-BD95785C647B");
+    private static readonly Guid DUPLICATE_ID = new Guid("CF629536-E89F-4754-B166-891FBB22E610");
+    private static readonly Guid SAVE_AS_TEMPLATE_ID = new Guid("E1DF3328-1724-4BD2-95AB-3392A9CDB635");
+    private static readonly Guid SAVE_AS_APP_ID = new Guid("166F3D9C-6A98-44FB-A0D9-C6C6BB11B20A");
+    private static readonly Guid CREATE_FROM_TEMPLATE_ID = new Guid("D5CEC860-47DA-415B-AB1D-AF894287B02C");
+    private static readonly Guid CONVERT_DUAL_CASHFLOW_TO_SINGLE_CASHFLOW_ID = new Guid("E3B0AAAE-5F42-445B-83D7-341CC22D763F");
+    private static readonly Guid CUT_ID = new Guid("8EF4C147-19CF-43A3-99FD-F0AE091A77EB");
+    private static readonly Guid COPY_ID = new Guid("AB00A15D-CDCD-4946-A439-070939D59B82");
+    private static readonly Guid SHOW_MAP_ID = new Guid("CA228D96-4F76-4508-95A2-310F46AF54CF");
+    private static readonly Guid CAT_IMPORT_ID = new Guid("D3AE3E5B-742D-483F-92FB-B3B7AC39766B");
+
+    private MenuItem ctxShowInactive;
+    private MenuItem ctxShowDeleted;
+    private MenuItem ctxOnlyMine;
+
+    private List<MenuItem> _ProjectMenu;
+    private ContextMenu _AppraisalMenu;
+    private ContextMenu _ReadOnlyAppraisalMenu;
+    private ContextMenu _UnitDefaultMenu;
+
+    // built when first asked for: the menus follow the rights of the user who has logged on
+    private List<MenuItem> ProjectMenu
+    {
+      get { return _ProjectMenu ?? (_ProjectMenu = InitProjectMenu()); }
+    }
+
+    public ContextMenu AppraisalMenu
+    {
+      get { return _AppraisalMenu ?? (_AppraisalMenu = InitTreeContextMenu(false)); }
+    }
+
+    public ContextMenu ReadOnlyAppraisalMenu
+    {
+      get { return _ReadOnlyAppraisalMenu ?? (_ReadOnlyAppraisalMenu = InitTreeContextMenu(true)); }
+    }
+
+    public ContextMenu UnitDefaultMenu
+    {
+      get { return _UnitDefaultMenu ?? (_UnitDefaultMenu = InitUnitDefaultContextMenu(Connection.CurrentUser.IsReadOnlyUser)); }
+    }
+
+    private static bool ReadPreference(string name)
+    {
+      var preference = Connection.CurrentUser.UserPreferences.FirstOrDefault(up => up.upName == name);
+      return preference?.upValue is bool && (bool)preference.upValue;
+    }
+
+    private List<MenuItem> InitProjectMenu()
+    {
+      _ShowInactiveAppraisals = ReadPreference(_ShowInactiveAppraisalsName);
+      _ShowDeletedAppraisals = ReadPreference(_ShowDeletedAppraisalsName);
+      var readOnly = Connection.CurrentUser.IsReadOnlyUser;
+      var menu = new List<MenuItem>();
+
+      var newMenu = new DRABETROMenuItem { Name = "ctxNewAppraisal", Header = International.LocalisedWithComment("New Appraisal", "Menu option"), IsEnabled = !readOnly };
+      newMenu.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Projects_NewAppraisal");
+      foreach (var type in Connection.Context.AppraisalTypes.Where(t => t.atIsVisible).OrderBy(t => t.atOrder))
+      {
+        var typeItem = new DRABETROMenuItem { Header = International.LocalisedWithComment(type.atName, "What type of appraisal is this?"), Tag = type };
+        typeItem.Click += this.ctxNewAppraisalTypeMenu_Click;
+        newMenu.Items.Add(typeItem);
+      }
+      menu.Add(newMenu);
+
+      var fromTemplate = new DRABETROMenuItem { Name = "ctxNewFromTemplate", Header = International.LocalisedWithComment("New from Template", "Menu option"), IsEnabled = !readOnly };
+      fromTemplate.SubmenuOpened += (sender, e) => { if (e.OriginalSource == fromTemplate) fromTemplate.ItemsSource = this.DefaultAppraisalsMenuItems.ToList(); };
+      fromTemplate.Items.Add(new MenuItem());
+      menu.Add(fromTemplate);
+
+      menu.Add(NewProjectMenuItem("ctxImportXML", "Import Appraisal...", this.ctxImportXML_Click, readOnly));
+      menu.Add(NewProjectMenuItem("ctxImportUnitXML", "Import as Dwelling Type...", this.ctxImportUnitXML_Click, readOnly));
+      menu.Add(NewProjectMenuItem("ctxArchive", "Archive...", this.ctxArchive_Click, false));
+      menu.Add(NewProjectMenuItem("ctxCopyStructure", "Copy Structure", this.ctxCopyStructure_Click, readOnly));
+
+      ctxShowInactive = NewProjectMenuItem("ctxShowInactive", "Show Inactive Appraisals", (sender, e) => ShowInactive(ctxShowInactive.IsChecked), false);
+      ctxShowInactive.IsCheckable = true;
+      ctxShowInactive.IsChecked = _ShowInactiveAppraisals;
+      menu.Add(ctxShowInactive);
+
+      ctxShowDeleted = NewProjectMenuItem("ctxShowDeleted", "Show Deleted Appraisals", (sender, e) => ShowDeleted(ctxShowDeleted.IsChecked), false);
+      ctxShowDeleted.IsCheckable = true;
+      ctxShowDeleted.IsChecked = _ShowDeletedAppraisals;
+      menu.Add(ctxShowDeleted);
+
+      ctxOnlyMine = NewProjectMenuItem("ctxOnlyMine", "Show Only My Appraisals", (sender, e) => { ShowOnlyMyAppraisals = ctxOnlyMine.IsChecked; NotifyRebuildTree(); }, false);
+      ctxOnlyMine.IsCheckable = true;
+      ctxOnlyMine.IsChecked = _ShowOnlyMyAppraisals;
+      menu.Add(ctxOnlyMine);
+
+      return menu;
+    }
+
+    private static DRABETROMenuItem NewProjectMenuItem(string name, string header, RoutedEventHandler click, bool readOnly)
+    {
+      var item = new DRABETROMenuItem { Name = name, Header = International.LocalisedWithComment(header, "Menu option"), IsEnabled = !readOnly };
+      item.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Projects_" + name.Substring(3));
+      item.Click += click;
+      return item;
+    }
+
+    /// <summary>
+    /// Rebuilds the tree on the user interface's thread (also as a WaitCallback from the thread pool).
+    /// </summary>
+    public void NotifyRebuildTree(object state = null)
+    {
+      var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+      dispatcher.BeginInvoke(new System.Action(this.RefreshTree));
+    }
+
+    private void NotifyHiddenElements(bool hidden)
+    {
+      if (hidden && this.Container != null)
+      {
+        this.Container.Status = International.LocalisedWithComment("Only your own appraisals are shown", "Status bar");
+      }
+    }
+    #endregion
+
+    #region Reports
+    private static IEnumerable<Report> ReportsTable
+    {
+      get { return Connection.Context.GetTable<Report>().ToList(); }
+    }
+
+    public static IEnumerable<Interfaces.IReport> AllReports
+    {
+      get { return ReportsTable; }
+    }
+
+    public static IEnumerable<Interfaces.IReport> GetChildReports(Guid? parentID)
+    {
+      return ReportsTable.Where(r => r.rParentID == parentID);
+    }
+
+    public static IEnumerable<Interfaces.IReport> RootAppraisalReports
+    {
+      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Standard || r.rType == 2); }
+    }
+
+    public static IEnumerable<Interfaces.IReport> RootConsolidationReports
+    {
+      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Combine || r.rType == 2); }
+    }
+
+    public static IEnumerable<Interfaces.IReport> RootMultiSelectReports
+    {
+      get { return GetChildReports(null).Where(r => r.rType == EReportType.ERT_Batch); }
+    }
+    #endregion
+
+    /// <summary>
+    /// The ShowCombinedCashflow setting held by the first element of the given name in an appraisal's xml; null when it holds none.
+    /// </summary>
+    public static bool? GetShowCombinedCashflowAttributeValue(string xml, string element)
+    {
+      if (string.IsNullOrWhiteSpace(xml))
+      {
+        return null;
+      }
+
+      var root = System.Xml.Linq.XElement.Parse(xml);
+      var holder = root.Name.LocalName == element ? root : root.Descendants(element).FirstOrDefault();
+      var value = holder?.Element("ShowCombinedCashflow")?.Attribute("Value")?.Value;
+      bool result;
+      return bool.TryParse(value, out result) ? result : (bool?)null;
+    }
+
+    #region Appraisal menu handlers
+    private void ctxLock_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxLock clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        if (node == null)
+        {
+          continue;
+        }
+
+        if (Connection.Context.IsLocked(node.ID))
+        {
+          node.Unlock();
+        }
+        else
+        {
+          node.Lock();
+        }
+      }
+
+      this.Container.UpdateLastEditionTree();
+    }
+
+    private void ctxClone_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxClone clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        var appraisal = node?.Tag as Appraisal;
+        if (appraisal == null || appraisal.AppraisalType.atIsConsolidation)
+        {
+          continue;
+        }
+
+        var name = GetUniqueName(string.Format(International.LocalisedWithComment("{0} (copy)", "Name of a duplicated appraisal: 0=appraisal name"), appraisal.aName), appraisal.Project);
+        var copy = appraisal.Clone(name, appraisal.Project, true);
+        Connection.SubmitChanges(Connection.Context, true);
+        UpdateAppraisalAudit(AppraisalAuditActionCode.Copy, appraisal.aID, true, copy.aID);
+        AddAppraisalNode(node.ParentNode, copy, false, false);
+      }
+    }
+
+    private void ctxSaveAsDefault_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxSaveAsDefault clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        var appraisal = node?.Tag as Appraisal;
+        if (appraisal == null || appraisal.aIsDefault || appraisal.AppraisalType.atIsConsolidation)
+        {
+          continue;
+        }
+
+        var template = CreateTemplate(appraisal, appraisal.Project);
+        AddAppraisalNode(node.ParentNode, template, false, false);
+      }
+    }
+
+    private void ctxSaveAsAppraisal_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxSaveAsAppraisal clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        var appraisal = node?.Tag as Appraisal;
+        if (appraisal == null)
+        {
+          continue;
+        }
+
+        // a deleted appraisal is saved again as a new active appraisal in the unfiled folder
+        var project = Connection.DefaultProject;
+        var copy = appraisal.Clone(GetUniqueName(appraisal.aName, project), project, true);
+        copy.aIsActive = true;
+        Connection.SubmitChanges(Connection.Context, true);
+        UpdateAppraisalAudit(AppraisalAuditActionCode.Copy, appraisal.aID, true, copy.aID);
+        AddAppraisalNode(Container.FindNode(project.pID), copy, false, false);
+      }
+    }
+
+    private void ctxCreateFromTemplate_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxCreateFromTemplate clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        var template = node?.Tag as Appraisal;
+        if (template != null && template.aIsDefault)
+        {
+          this.CreateFromTemplate(template, node);
+        }
+      }
+    }
+
+    private void ctxConvertDualCashflowToSingleCashflow_Click(object sender, RoutedEventArgs e)
+    {
+      System.Converter.WriteToLog(() => "ctxConvertDualCashflowToSingleCashflow clicked");
+      foreach (var node in Container.SelectedNodes.ToList())
+      {
+        var appraisal = node?.Tag as Appraisal;
+        if (appraisal == null || appraisal.AppraisalType.atIsConsolidation)
+        {
+          continue;
+        }
+
+        var name = GetUniqueName(string.Format(International.LocalisedWithComment("{0} (single cashflow)", "Name of the single-cashflow version of an appraisal: 0=appraisal name"), appraisal.aName), appraisal.Project);
+        var copy = appraisal.Clone(name, appraisal.Project, true);
+        Connection.SubmitChanges(Connection.Context, true);
+        ProValLS.BusinessRules.DualCashflowToSingleCashflowConverter.Convert(copy);
+        UpdateAppraisalAudit(AppraisalAuditActionCode.Copy, appraisal.aID, true, copy.aID);
+        AddAppraisalNode(node.ParentNode, copy, false, false);
+      }
+    }
+    #endregion
+
+    #region Templates
+    /// <summary>
+    /// A template (default appraisal) made from the appraisal, in the given project.
+    /// </summary>
+    public Appraisal CreateTemplate(Appraisal appraisal, Project project)
+    {
+      var name = GetUniqueName(string.Format(International.LocalisedWithComment("{0} Template", "Default name for a template made from an appraisal: 0=appraisal name"), appraisal.aName), project);
+      var template = appraisal.Clone(name, project, true);
+      template.aIsDefault = true;
+      template.aDefaultID = null;
+      Connection.SubmitChanges(Connection.Context, true);
+      UpdateAppraisalAudit(AppraisalAuditActionCode.Copy, appraisal.aID, true, template.aID);
+      return template;
+    }
+
+    /// <summary>
+    /// A new appraisal made from the template, in the project of the node (the unfiled folder without one), opened for editing.
+    /// </summary>
+    private void CreateFromTemplate(Appraisal template, TreeNode node)
+    {
+      var project = CurrentProject(node);
+      var name = string.Format(
+        International.LocalisedWithComment("New {0} {1} ({2})", "Default name for a new apraisal from a template: 0=template name, 1=date, 2=user"),
+        template.aName.Replace("Template", "Appraisal"),
+        DateTime.Today.ToShortDateString(),
+        Connection.CurrentUser.uName);
+
+      var appraisal = template.Clone(GetUniqueName(name, project), project, true);
+      appraisal.aIsDefault = false;
+      appraisal.aDefaultID = template.aID;
+      appraisal.aOwnerID = Connection.CurrentUser.uID;
+      appraisal.IsNew = true;
+      Connection.SubmitChanges(Connection.Context, true);
+      UpdateAppraisalAudit(AppraisalAuditActionCode.Create, appraisal.aID, true, template.aID);
+
+      var projectNode = Container.FindNode(project.pID);
+      var added = projectNode == null ? null : AddAppraisalNode(projectNode, appraisal, false, false);
+      Edit(appraisal, added, true, true, true, false);
+    }
+    #endregion
+
     public void ShowInactive(bool show)
     {
       var preference = Connection.CurrentUser.UserPreferences.FirstOrDefault(up => up.upName == _ShowInactiveAppraisalsName);
@@ -480,7 +841,7 @@ namespace Landscape.ProVal
       catch (Exception ex)
       {
         LandscapeHelper.DebugOnlyBase.Break(ex);
-        this.ShowMessage(ex.Message);
+        ShowMessage(ex.Message);
       }
     }
 

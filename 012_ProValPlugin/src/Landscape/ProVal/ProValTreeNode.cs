@@ -13,7 +13,6 @@ using Landscape.Plugin;
 
 using DRABETRO.BL.Core;
 using DRABETRO.UI.Controls;
-using DRABETRO.UI.TreeViewHelpers;
 using SelleRia;
 
 using Landscape.Data;
