@@ -37,6 +37,11 @@ namespace MibeTo
 
         public event DRABETROComboChanged DRABETROComboChanged;
 
+        /// <summary>
+        /// Raised when one of the cell's dependency properties changes.
+        /// </summary>
+        public event DependencyPropertyChangedEventHandler PropertyChanged;
+
         static Cell()
         {
             ControlTypeProperty.OverrideMetadata(typeof(Cell), new PropertyMetadata(DRABETROComboBoxTypes.Numeric));
@@ -102,6 +107,22 @@ namespace MibeTo
         /// The object the cell's value is kept in.
         /// </summary>
         public object Storage { get; set; }
+
+        /// <summary>
+        /// The answer the cell is bound to.
+        /// </summary>
+        public DRABETRO.BL.Core.AnswerBase Answer { get; set; }
+
+        public void SetAutomationID(string id)
+        {
+            System.Windows.Automation.AutomationProperties.SetAutomationId(this, id);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            PropertyChanged?.Invoke(this, e);
+        }
 
         public TextAlignment TextAlignment
         {

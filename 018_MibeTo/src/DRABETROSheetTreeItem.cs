@@ -99,6 +99,44 @@ namespace MibeTo
         }
 
         /// <summary>
+        /// The child rows show under the row.
+        /// </summary>
+        public bool IsExpanded
+        {
+            get { return DisplayChildrenRange; }
+            set { DisplayChildrenRange = value; }
+        }
+
+        /// <summary>
+        /// The user may add child rows to the row.
+        /// </summary>
+        public bool AllowAddChildren { get; set; }
+
+        /// <summary>
+        /// Shows the child rows, and with <paramref name="all"/> theirs too.
+        /// </summary>
+        public void Expand(bool all)
+        {
+            IsExpanded = true;
+            if (all)
+                foreach (DRABETROSheetTreeItem row in Children)
+                    row.Expand(true);
+        }
+
+        /// <summary>
+        /// Puts the keyboard focus in the cell of the column, its text selected when asked.
+        /// </summary>
+        public void SetFocus(int column, bool select)
+        {
+            if (column < 0 || column >= RowContainer.Cells.Count)
+                return;
+            Cell cell = RowContainer.Cells[column];
+            cell.SetFocus();
+            if (select && cell.TextBoxControl != null)
+                cell.TextBoxControl.SelectAll();
+        }
+
+        /// <summary>
         /// The context menu that the row's cells take.
         /// </summary>
         public ContextMenu CellContextMenu { get; set; }

@@ -14,5 +14,14 @@ namespace MibeTo
             Foreground = Brushes.DarkRed;
             Padding = new Thickness(4);
         }
+
+        /// <summary>
+        /// The message over the error that caused it.
+        /// </summary>
+        public ErrorPanel(string message, System.Exception error) : this()
+        {
+            Header = message;
+            Content = error?.Message;
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace ProValPlugin
                 return;
 
             cell.Answer = answer;
-            cell.SetBinding(UIElement.VisibilityProperty, CreateBinding("IsVisible", answer, BindingMode.OneWay, new MibeTo.Converters.BoolToVisibilityConverter2()));
+            cell.SetBinding(UIElement.VisibilityProperty, CreateBinding("IsVisible", answer, BindingMode.OneWay, new MibeTo.Converters.BoolToVisibilityConverter()));
             cell.SetBinding(MibeTo.Cell.FormatProperty, CreateBinding("Format", answer));
             if (forceReadOnly)
             {

@@ -1,13 +1,9 @@
-using Landscape.Data.Postcodes;
 using Newtonsoft.Json;
-using ProVal.GoogleMapApi;
 using ProValLS.BusinessRules;
 using ProValPlugin.Sections;
 using Images;
 using System.Data.Linq;
-using ProVal.UI.Controls;
 using System.Windows.Media.Animation;
-using Landscape.Properties;
 
 namespace ProValPlugin
 {
@@ -20,4 +16,16 @@ namespace ProValPlugin
   public delegate void DeleteItemEventHandler(object sender, AddDeleteCostsEventArgs e);
 
   public delegate void DisplayingEventHandler(object sender, GoogleMapDisplayingEventArgs args);
+
+  public class SaveEventArgs : System.EventArgs
+  {
+  }
+
+  public class AddDeleteCostsEventArgs : System.EventArgs
+  {
+  }
+
+  public class GoogleMapDisplayingEventArgs : System.EventArgs
+  {
+  }
 }

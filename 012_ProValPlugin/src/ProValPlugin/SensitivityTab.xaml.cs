@@ -177,7 +177,7 @@ namespace ProValPlugin
                 rowIndex++;
                 switch (scenario.Type.GetValue())
                 {
-                    case SensitivityScenarioTypes.Output_To_Input:
+                    case SensitivityScenarioTypes.GoalSeek:
                         // Add Outputs
                         foreach (var ioo in scenario.Outputs.Where(ii => ii.Question != null))
                         {
@@ -193,7 +193,7 @@ namespace ProValPlugin
                             rowIndex++;
                         }
                         break;
-                    case SensitivityScenarioTypes.Input_To_Output:
+                    case SensitivityScenarioTypes.Forward:
                         // Add Inputs
                         foreach (var iii in scenario.Inputs.Where(ii => ii.Question != null))
                         {

@@ -6,19 +6,15 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using LandscapeData;
 using Landscape.Data;
 using Landscape.Plugin;
 using LandscapeHelper;
-using Landscape.ProVal.Utils.International;
 using International = LandscapeHelper.International;
 using ProValLS.BusinessRules;
 using Button = System.Windows.Controls.Button;
 using LandscapeHelper.APIs.ExcelWorkBook;
-using ProvalTenure = ProVal.Model.Tenure;
 using Appraisal = Landscape.Data.Appraisal;
 using Interfaces;
-using ProValPlugin.Utils;
 
 namespace Landscape.ProVal
 {

@@ -178,7 +178,7 @@ namespace Landscape.ProVal
             if (Connection.Context.ConsolidatedAppraisals.Any(ca => ca.caSourceAppraisalID == app.Appraisal.aID
                 && ca.caDestinationConsolidationID == Appraisal.aID))
             {
-                International.MessageBox.Show("This appraisal already exists in the consolidation.", "DRABETRO ProVal LS", MessageBoxButton.OK);
+                LandscapeHelper.International.MessageBox.Show("This appraisal already exists in the consolidation.", "DRABETRO ProVal LS", MessageBoxButton.OK);
                 return;
             }
 
@@ -318,7 +318,7 @@ namespace Landscape.ProVal
             }
             catch (Exception ex)
             {
-                International.MessageBox.Show(ex.ToString());
+                LandscapeHelper.International.MessageBox.Show(ex.ToString());
                 DebugOnlyBase.Break();
             }
         }

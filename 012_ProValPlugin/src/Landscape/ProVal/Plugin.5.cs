@@ -129,6 +129,8 @@ namespace Landscape.ProVal
             string pdfArgs = Connection.GetGlobal("PDF report arguments");
 
             DrabetroReportViewer rv = new DrabetroReportViewer(defaultName, sec, pdfArgs);
+            if (LSWebServer.currentWebServer == null)
+                LSWebServer.SetupWebServer();
             
             rv.NavigateTo(String.Format("http://localhost:{2}/REPORT?type=REPORT&reports={0}&appraisals={1}", String.Join("&reports=", reports), String.Join("&appraisals=", appraisals), LSWebServer.currentWebServer.Port));
             rv.ShowExportButton = Connection.CurrentUser.IsDRABETROAdmin;

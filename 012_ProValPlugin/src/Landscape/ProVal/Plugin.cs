@@ -59,8 +59,8 @@ namespace Landscape.ProVal
 
     private const string _ShowInactiveAppraisalsName = "ShowInactiveAppraisals";
     private const string _ShowDeletedAppraisalsName = "ShowDeletedAppraisals";
-    private static bool _ShowInactiveAppraisals;
-    private static bool _ShowDeletedAppraisals;
+    internal static bool _ShowInactiveAppraisals;
+    internal static bool _ShowDeletedAppraisals;
     private static bool _ShowOnlyMyAppraisals;
 
     private bool archiveDeleted;

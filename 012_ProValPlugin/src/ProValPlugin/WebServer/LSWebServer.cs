@@ -479,7 +479,7 @@ namespace ProValPlugin.WebServer {
                             reportBuilder.Append(sqlBuilder.ToString());
                         } catch (System.Data.SqlClient.SqlException ex) {
                             Converter.WriteToLog(() => ex.ToString());
-                            International.MessageBox.Show(string.Format("Error running the report: {0}", ex.Message), "Example ProVal LS", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            LandscapeHelper.International.MessageBox.Show(string.Format("Error running the report: {0}", ex.Message), "Example ProVal LS", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         } catch (Exception ex) {
                             Converter.WriteToLog(() => ex.ToString());
                             DebugOnlyBase.Break(ex);
