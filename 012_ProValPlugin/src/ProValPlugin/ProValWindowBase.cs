@@ -1,4 +1,3 @@
-using Landscape.Base;
 using Landscape.Plugin;
 using Landscape.ProVal;
 using Dev.Scripting;

@@ -428,7 +428,7 @@ namespace Landscape.ProVal
         public void Export(ProValLS.BusinessRules.cBusinessAppraisal app)
         {
             // Export selected Appraisal
-            ExportToXml(app);
+            ExportToXml((object)app ?? SelectedAppraisal);
         }
 
         public Appraisal SelectedAppraisal

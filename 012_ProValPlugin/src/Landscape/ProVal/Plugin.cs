@@ -595,6 +595,11 @@ namespace Landscape.ProVal
         item24.Click += ctxCopy_Click;
         menu.Items.Add(item24);
 
+        var item24b = new DRABETROMenuItem() { Name = "ctxPaste", Header = International.LocalisedWithComment("Paste", "Menu option"), Position = 16 };
+        item24b.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Appraisals_Paste");
+        item24b.Click += ctxPaste_Click;
+        menu.Items.Add(item24b);
+
         var item25 = new DRABETROMenuItem() { Name = "ctxFindAppraisal", Header = International.LocalisedWithComment("Find Appraisal", "Menu option"), Position = 17 };
         item25.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Appraisals_FindAppraisal");
         item25.Click += this.ctxFindAppraisal_Click;
@@ -613,6 +618,16 @@ namespace Landscape.ProVal
         item28.SetValue(Permissions.DisplayNameProperty, "Import into Catalyst");
         item28.Click += this.ctxCatalystImport_Click;
         menu.Items.Add(item28);
+
+        var item29 = new DRABETROMenuItem() { Name = "ctxExportXML", Header = International.LocalisedWithComment("Export...", "Menu option"), Position = 201 };
+        item29.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Appraisals_Export");
+        item29.Click += this.ctxExportXML_Click;
+        menu.Items.Add(item29);
+
+        var item30 = new DRABETROMenuItem() { Name = "ctxSendToSDSforSupport", Header = International.LocalisedWithComment("Send to Support...", "Menu option"), Position = 202 };
+        item30.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Appraisals_SendToSupport");
+        item30.Click += this.ctxSendToSDSforSupport_Click;
+        menu.Items.Add(item30);
 
         if (Connection.CurrentUser.IsReadOnlyUser)
         {

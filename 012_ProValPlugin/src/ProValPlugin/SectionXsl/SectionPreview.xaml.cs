@@ -7,14 +7,9 @@ using ProValLS.BusinessRules;
 using Tools;
 using Landscape.Data;
 using Microsoft.Win32;
-using ProValPlugin.Internal;
 using System.Windows;
-using Landscape.Base;
 using System.Web;
-using ProValBusinessRules.Interface;
 using ProValPlugin.Sections;
-using ProValBusinessRules.Enum;
-using DRABETRO.ABDatabase;
 using DRABETRO.UI.Controls;
 using System.Windows.Controls;
 

@@ -1,13 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using Interfaces.Sections;
 using MibeTo;
 using Landscape.Data;
-using Landscape.Data.Questions.Calculator;
 using ProValLS.BusinessRules;
-using DRABETRO.BL.SearchEngineBase;
-using Landscape.Data.Extensions;
 
 namespace ProValPlugin.Sections
 {

@@ -2,7 +2,6 @@ using ExpandableCashflow;
 using LandscapeHelper;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using ProValBusinessRules;
 using ProValCashflow;
 using ProValLS.BusinessRules;
 using DRABETRO.BL.Core;
@@ -171,7 +170,7 @@ namespace ProValPlugin.Sections {
                 }
             }
             catch (Exception ex) {
-                Landscape.Converter.WriteToLog(() => { return ex.ToString(); });
+                System.Converter.WriteToLog(() => { return ex.ToString(); });
                 LandscapeHelper.DebugOnlyBase.Break();
             }
         }
@@ -292,7 +291,7 @@ namespace ProValPlugin.Sections {
                 }
             }
             catch (Exception ex) {
-                Landscape.Converter.WriteToLog(() => { return ex.ToString(); });
+                System.Converter.WriteToLog(() => { return ex.ToString(); });
                 LandscapeHelper.DebugOnlyBase.Break();
             }
         }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Landscape.Data;
 using SelleRia;
-using ProValLS.Report;
 using Landscape.Helper;
 
 namespace ProValPlugin.Sections
@@ -478,7 +477,7 @@ namespace ProValPlugin.Sections
             }
             catch (Exception ex)
             {
-                Log.WriteToLog(() => ex.ToString());
+                System.Converter.WriteToLog(() => ex.ToString());
                 LandscapeHelper.DebugOnlyBase.Break();
             }
         }
