@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Interfaces;
+using Landscape.Data;
+using MibeTo;
+using ProValLS.BusinessRules;
+using ProValPlugin.Sections;
+
+namespace ProValPlugin
+{
+    /// <summary>
+    /// The host of one section of the appraisal editor: an expander headed by the section's name. When it is first
+    /// opened it creates the page whose SectionID is the ID of the AppraisalSection (a CustomSection gets
+    /// InitialiseSection), then, as the page asks, the questions of the section that the page does not show
+    /// (answers of the appraisal as AnswerPanels, answers of its dwelling types as rows of a sheet) and a Section
+    /// for each sub-section.
+    /// </summary>
+    public class Section : Expander, ISection
+    {
+        public static int NumSectionsLoaded;
+        public static int NumSections;
+
+        private static Dictionary<Guid, Type> _pages;
+
+        private readonly AppraisalType _type;
+        private readonly AQSType _aqsType;
+        private readonly List<AnswerPanel> _answers = new List<AnswerPanel>();
+        private FrameworkElement _page;
+        private bool _loaded;
+
+        public Section(IProVal proVal, AppraisalSection section, AppraisalType type, AQSType aqsType)
+        {
+            NumSections++;
+            ProVal = proVal;
+            AppSection = section;
+            _type = type;
+            _aqsType = aqsType;
+            Sections = new ObservableCollection<ISection>();
+            Header = new TextBlock { Text = section.LocalisedName, FontWeight = FontWeights.Bold };
+            ToolTip = string.IsNullOrEmpty(section.asComments) ? null : section.LocalisedComments;
+            Margin = new Thickness(section.asParentID == null ? 0 : 12, 2, 0, 2);
+            IsExpanded = section.asExpandByDefault;
+        }
+
+        public IProVal ProVal { get; private set; }
+
+        public AppraisalSection AppSection { get; private set; }
+
+        /// <summary>
+        /// The page of the section, where it has one.
+        /// </summary>
+        public FrameworkElement Page
+        {
+            get { return _page; }
+        }
+
+        /// <summary>
+        /// The page class of each section ID: the controls of the assembly with a static SectionID.
+        /// </summary>
+        public static Type GetPageType(Guid sectionID)
+        {
+            if (_pages == null)
+            {
+                var pages = new Dictionary<Guid, Type>();
+                foreach (Type type in typeof(Section).Assembly.GetTypes().Where(t => typeof(FrameworkElement).IsAssignableFrom(t) && !t.IsAbstract))
+                {
+                    PropertyInfo id = type.GetProperty("SectionID", BindingFlags.Public | BindingFlags.Static);
+                    if (id != null && id.PropertyType == typeof(Guid))
+                        pages[(Guid)id.GetValue(null, null)] = type;
+                }
+                _pages = pages;
+            }
+            Type page;
+            return _pages.TryGetValue(sectionID, out page) ? page : null;
+        }
+
+        protected override void OnExpanded()
+        {
+            base.OnExpanded();
+            EnsureLoaded();
+        }
+
+        /// <summary>
+        /// Builds the contents of the section (once).
+        /// </summary>
+        public void EnsureLoaded()
+        {
+            if (_loaded)
+                return;
+            _loaded = true;
+
+            bool readOnly = AppSection.ReadOnly || ProVal.Appraisal.OpenInReadOnlyMode || ProVal is cConsolidation;
+            var panel = new StackPanel();
+            bool showQuestions = true, showSections = true;
+
+            Type pageType = GetPageType(AppSection.asID);
+            if (pageType != null)
+            {
+                _page = (FrameworkElement)Activator.CreateInstance(pageType);
+                var custom = _page as CustomSection;
+                if (custom != null)
+                {
+                    custom.Host = this;
+                    custom.InitialiseSection(ProVal, AppSection);
+                    showQuestions = custom.ShowMissingQuestions();
+                    showSections = custom.ShowMissingSections();
+                    _answers.AddRange(custom.LIST_OF_APPRAISAL_ANSWERS);
+                }
+                else
+                {
+                    // a page that is no CustomSection shows the appraisal it is given as its DataContext
+                    _page.DataContext = ProVal;
+                    showQuestions = false;
+                }
+                panel.Children.Add(_page);
+            }
+            else if (AppSection.asComments != null && AppSection.asComments.Contains("xsl:stylesheet"))
+            {
+                // a section whose text is a style sheet shows the appraisal through it
+                var preview = new SectionXsl.SectionPreview();
+                preview.SetXsl(ProVal, AppSection.asComments);
+                _page = preview;
+                panel.Children.Add(preview);
+                showQuestions = false;
+            }
+
+            if (showQuestions)
+                AddQuestions(panel, readOnly);
+
+            if (showSections)
+            {
+                foreach (AppraisalSection child in AppSection.GetChildSections(_type, _aqsType).Where(s => !s.Hidden))
+                {
+                    var section = new Section(ProVal, child, _type, _aqsType);
+                    Sections.Add(section);
+                    panel.Children.Add(section);
+                }
+            }
+
+            Content = panel;
+            NumSectionsLoaded++;
+        }
+
+        /// <summary>
+        /// The questions of the section that the page does not show: the answers of the appraisal, each an
+        /// AnswerPanel, then the answers of the dwelling types, a row of a sheet each (a column per dwelling type).
+        /// </summary>
+        private void AddQuestions(Panel panel, bool readOnly)
+        {
+            var shown = new HashSet<Guid>(_answers.Select(a => a.Storage.aqID));
+            var unitQuestions = new List<AppraisalQuestion>();
+            foreach (AppraisalQuestion question in AppSection.GetQuestions(_type, _aqsType).Where(q => q != null && !shown.Contains(q.aqID)))
+            {
+                if (question.FqNameHeader == "UnitType")
+                {
+                    unitQuestions.Add(question);
+                    continue;
+                }
+                var answer = new AnswerPanel();
+                CustomSection.BindAnswer(answer, question, ProVal, readOnly);
+                _answers.Add(answer);
+                panel.Children.Add(answer);
+            }
+
+            if (unitQuestions.Count == 0)
+                return;
+
+            var sheet = new DRABETROSheet { Columns = ProVal.UnitTypes.Count };
+            for (int i = 0; i < ProVal.UnitTypes.Count; i++)
+                sheet.GetColumnElement(i).Content = new TextBlock { Text = string.Format("{0}", ProVal.UnitTypes[i].ColumnName.GetValue()), TextWrapping = TextWrapping.Wrap };
+            foreach (AppraisalQuestion question in unitQuestions)
+            {
+                if (question.aqFqName == "UnitType.UnitGrantInput")
+                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null));
+                else if (question.AnswerType == AnswerType.Rent)
+                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_Rent(ProVal));
+                else if (question.aqAnswerVariesByYear)
+                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_ToYearPanel(ProVal, question, null));
+                else
+                {
+                    DRABETROSheetTreeItem row = sheet.Sheet.InsertRowInPosition(sheet.Rows);
+                    row.Question = question;
+                    row.Header.Content = question.LocalisedQuestion;
+                    for (int i = 0; i < ProVal.UnitTypes.Count; i++)
+                        row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, ProVal.UnitTypes[i]), readOnly);
+                }
+            }
+            panel.Children.Add(sheet);
+        }
+
+        /// <summary>
+        /// Adds a dwelling type like the one given (a default tenure of the tree) to the appraisal.
+        /// </summary>
+        public void AddUnit(cPreviewUnitType unit)
+        {
+            var appraisal = ProVal as cBusinessAppraisal;
+            if (appraisal == null || appraisal.Appraisal.OpenInReadOnlyMode || !appraisal.CanAddNewUnit())
+                return;
+            appraisal.CreateUnitType().Copy(unit, null);
+        }
+
+        #region ISection Members
+
+        public ObservableCollection<ISection> Sections { get; set; }
+
+        public bool? IsOnScreen { get; set; }
+
+        public string Title
+        {
+            get { return AppSection.LocalisedName; }
+        }
+
+        public string Help
+        {
+            get { return AppSection.LocalisedComments; }
+        }
+
+        /// <summary>
+        /// Opens the section and the sections it stands in, and scrolls it into view.
+        /// </summary>
+        public void Show()
+        {
+            for (var parent = Parent as FrameworkElement; parent != null; parent = parent.Parent as FrameworkElement)
+                if (parent is Section)
+                    ((Section)parent).IsExpanded = true;
+            IsExpanded = true;
+            BringIntoView();
+        }
+
+        public void TestIsOnScreen()
+        {
+            DependencyObject parent = this;
+            while (parent != null && !(parent is ScrollViewer))
+                parent = VisualTreeHelper.GetParent(parent);
+            var viewer = parent as ScrollViewer;
+            IsOnScreen = viewer == null || !IsVisible ? (bool?)null
+                : TransformToAncestor(viewer).TransformBounds(new Rect(RenderSize)).IntersectsWith(new Rect(viewer.RenderSize));
+            foreach (ISection section in Sections)
+                section.TestIsOnScreen();
+        }
+
+        /// <summary>
+        /// The section as text: its title, its page, its questions ("question,value") and its sub-sections.
+        /// </summary>
+        public string Dump()
+        {
+            EnsureLoaded();
+            var text = new StringBuilder();
+            text.AppendLine(Title);
+            if (_page is ISection)
+                text.Append(((ISection)_page).Dump());
+            foreach (AnswerPanel answer in _answers.Where(a => a.Parent != null && !(_page is CustomSection && ((CustomSection)_page).LIST_OF_APPRAISAL_ANSWERS.Contains(a))))
+                text.AppendLine(string.Format("{0},{1}", answer.QuestionText, answer.Value));
+            foreach (ISection section in Sections)
+                text.Append(section.Dump());
+            return text.ToString();
+        }
+
+        public void Expand(bool expandChildren)
+        {
+            IsExpanded = true;
+            if (expandChildren)
+                foreach (ISection section in Sections)
+                    section.Expand(true);
+        }
+
+        public void CleanUp()
+        {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            foreach (ISection section in Sections)
+                section.Dispose();
+            Sections.Clear();
+            if (_page is CustomSection)
+                ((CustomSection)_page).Dispose();
+            foreach (AnswerPanel answer in _answers)
+                answer.Dispose();
+            _answers.Clear();
+            Content = null;
+        }
+
+        #endregion
+    }
+}
