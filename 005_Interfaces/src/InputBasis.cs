@@ -24,5 +24,8 @@ namespace Interfaces
 
         [Description("unit cost")]
         UnitCost = 6,
+
+        [Description("actual")]
+        Actual = 7,
     }
 }

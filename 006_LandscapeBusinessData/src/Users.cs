@@ -140,6 +140,15 @@ namespace Landscape.Business.Data
 			ConnectionString = Connection.GetConnectionString(server, database, null, null);
 		}
 
+		/// <summary>
+		/// On a context that is already open (the performance checker's, which logs on with its own credentials).
+		/// </summary>
+		public Users(LandscapeDBDataContext ctx)
+			: base(ctx)
+		{
+			ConnectionString = ctx.Connection.ConnectionString;
+		}
+
 		#endregion
 
 		/// <summary>The connection string of the database the user logs on to.</summary>

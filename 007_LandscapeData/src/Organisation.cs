@@ -17,6 +17,14 @@ namespace Landscape.Data
 			get { return Connection.Context.LicensedProducts.Filter(lp => lp.lpOrganisationID == oID); }
 		}
 
+		/// <summary>
+		/// The organisation's sites.
+		/// </summary>
+		public IEnumerable<Site> Sites
+		{
+			get { return Connection.Context.Sites.Filter(s => s.sOrganisationID == oID); }
+		}
+
 		public override void DeleteReferences(LandscapeDBDataContext db)
 		{
 			foreach (var child in db.Organisations.Filter(o => o.oParentID == oID))

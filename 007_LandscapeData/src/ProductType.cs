@@ -21,6 +21,11 @@ namespace Landscape.Data
 		}
 
 		/// <summary>
+		/// Whether the product type is open for editing on the products page (a new one is).
+		/// </summary>
+		public bool IsEditable { get; set; }
+
+		/// <summary>
 		/// The colour of the product type (ptColor, "#RRGGBB" or a colour name); transparent when it has none.
 		/// </summary>
 		public Brush BackgroundColour

@@ -16,6 +16,11 @@ namespace Landscape.Plugin
 
         void AddStatus(object newStatus);
 
+        /// <summary>
+        /// Whether the user may edit (the documents show their editing parts)
+        /// </summary>
+        bool IsEditMode { get; }
+
         void ShowControl(object header, object closeControl, bool closeable, Guid id, Control control, IPlugin plugin, bool pinned = false, ContextMenu contextMenu = null);
 
         bool ExistControl(Guid id);

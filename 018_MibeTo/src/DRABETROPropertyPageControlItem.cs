@@ -46,6 +46,7 @@ namespace MibeTo
         public string ToolTipAddButton { get; set; }
         public string ToolTipEditButton { get; set; }
         public string ToolTipRemoveButton { get; set; }
+        public bool ShowAddButton { get; set; }
 
         /// <summary>
         /// The object the entry shows.

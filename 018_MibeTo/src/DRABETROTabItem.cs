@@ -5,7 +5,7 @@ namespace MibeTo
     /// <summary>
     /// A document tab of the program; its Content is the window it shows.
     /// </summary>
-    public class DRABETROTabItem : TabItem
+    public class DRABETROTabItem : TabItem, Landscape.Plugin.IPluginTab
     {
     }
 }

@@ -4,6 +4,7 @@ namespace SelleRia {
 	public enum DRABETROProductIdentifier {
 		ProValLS,
 		Sequel,
-		StockProfiler
+		StockProfiler,
+		Unknown
 	}
 }

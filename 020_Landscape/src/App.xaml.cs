@@ -1,4 +1,3 @@
-using profile = ProValPlugin.ProValProfile;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,19 +7,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Landscape.Plugin;
-using Landscape.Samples;
 using LandscapeHelper;
 using LandscapeHelper.UI;
 using Microsoft.Win32;
-using ProValPlugin.Samples;
 using MibeTo;
 using SelleRia;
-using ProValBusinessRules;
 using ProValLS.BusinessRules;
 using ProValPlugin;
-using Dependency = ProValBusinessRules.Dependency;
 using MessageBox = LandscapeHelper.International.MessageBox;
-using ProValMarketEvidence = ProValBusinessRules.ProValMarketEvidence;
 using Exception = System.Exception;
 using DRABETRO.BL.Core;
 using LandscapeHelper.Localization;
@@ -289,7 +283,7 @@ namespace Landscape
                         }
                         finally
                         {
-                            Application.Current.Shutdown();
+                            System.Windows.Application.Current.Shutdown();
                         }
                         return;
                     }

@@ -8,7 +8,6 @@ using Landscape.Helper.ThreadedCollections;
 using Landscape.Business.Data;
 using Landscape.Data;
 using System.Windows.Markup;
-using Landscape.Base;
 
 namespace Landscape
 {

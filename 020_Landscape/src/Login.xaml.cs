@@ -3,7 +3,6 @@ using Landscape.Data;
 using Landscape.Data.Helper;
 using LandscapeHelper;
 using DRABETRO.BL.Core;
-using LandscapePlugin;
 using MibeTo;
 using Action = System.Action;
 using BrasaZa;
@@ -26,7 +25,6 @@ using MessageBox = LandscapeHelper.International.MessageBox;
 using Mouse = System.Windows.Input.Mouse;
 using System.Runtime.Remoting.Messaging;
 using System.Text;
-using Application = System.Windows.Application;
 using Task = System.Threading.Tasks.Task;
 
 namespace Landscape
@@ -757,7 +755,7 @@ namespace Landscape
             LoggingLevel = logLevel;
             var ver = Landscape.ProVal.Plugin.AssemblyVersion;
 
-            if (Application.Current.MainWindow != null) Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} {ver.Major}.{ver.Minor}.{ver.Build}";
+            if (System.Windows.Application.Current.MainWindow != null) System.Windows.Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} {ver.Major}.{ver.Minor}.{ver.Build}";
             GetDatabases();
         }
 
@@ -1192,7 +1190,7 @@ namespace Landscape
                                     // if existing full license user
                                     System.Version ver = Landscape.ProVal.Plugin.AssemblyVersion;
 
-                                    if (Application.Current.MainWindow != null) Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} {ver.Major}.{ver.Minor}.{ver.Build} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
+                                    if (System.Windows.Application.Current.MainWindow != null) System.Windows.Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} {ver.Major}.{ver.Minor}.{ver.Build} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
                                     Connection.OrganisationName = pp.Organisation.oName;
                                     u.HasFullLicense = true;
                                     return null;
@@ -1201,7 +1199,7 @@ namespace Landscape
                                 {
                                     //if existing read only user      
                                     System.Version ver = Landscape.ProVal.Plugin.AssemblyVersion;
-                                    Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS (Read Only)"} {ver.Major}.{ver.Minor}.{ver.Build} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
+                                    System.Windows.Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS (Read Only)"} {ver.Major}.{ver.Minor}.{ver.Build} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
                                     Connection.OrganisationName = pp.Organisation.oName;
                                     u.HasFullLicense = false;
                                     u.IsReadOnlyUser = true;
@@ -1220,7 +1218,7 @@ namespace Landscape
                                         Landscape.Data.ProductUser.Create(u, pp.Product, LandscapeDBDataContext.Default);
 
                                         // Can't translate as Landscape isn't launched yet
-                                        Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
+                                        System.Windows.Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
                                         Connection.OrganisationName = pp.Organisation.oName;
                                         return null;
                                     }
@@ -1240,7 +1238,7 @@ namespace Landscape
                                         Landscape.Data.ProductUser.Create(u, pp.Product, LandscapeDBDataContext.Default);
 
                                         // Can't translate as Landscape isn't launched yet
-                                        Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
+                                        System.Windows.Application.Current.MainWindow.Title = $"{"DRABETRO ProVal LS"} - {u.uName} ({pp.Organisation.oName}) - [{CurrentDatabase}]";
                                         Connection.OrganisationName = pp.Organisation.oName;
                                         u.IsReadOnlyUser = true;
                                         return null;
@@ -1279,7 +1277,7 @@ namespace Landscape
                 if (loggedIn)
                     LoginChanged(true, Connection.CurrentUser, null);
                 else
-                    Application.Current.MainWindow.Close();
+                    System.Windows.Application.Current.MainWindow.Close();
             }
         }
 

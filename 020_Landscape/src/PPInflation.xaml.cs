@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using MibeTo;
 using LandscapeHelper;
 using Landscape.Data;
-using Landscape.Base;
 using Landscape.Business.Data;
 using Landscape.Plugin;
 using System.Windows.Media.Animation;
@@ -93,7 +92,7 @@ namespace Landscape
         {
             Landscape.Data.Inflation.AssumedFutureInflation = (double)FutureRate + 1.0;
             Manager.Save();
-            International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
+            LandscapeHelper.International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
         }
 
         #endregion

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using MibeTo;
 using LandscapeHelper;
 using Landscape.Data;
-using Landscape.Base;
 using Landscape.Business.Data;
 using Landscape.Plugin;
 using System.Windows.Media.Animation;
@@ -202,7 +201,7 @@ namespace Landscape
         public void Close()
         {
             Connection.SubmitChanges(Connection.Context);
-            International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
+            LandscapeHelper.International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
         }
         
         private void btnAddNewLifeCycleCost_Click(object sender, RoutedEventArgs e)

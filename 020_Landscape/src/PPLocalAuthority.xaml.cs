@@ -6,7 +6,6 @@ using System.Windows;
 using MibeTo;
 using LandscapeHelper;
 using Landscape.Data;
-using Landscape.Base;
 using Landscape.Business.Data;
 using Landscape.Plugin;
 using System.Windows.Media.Animation;
@@ -89,7 +88,7 @@ namespace Landscape
         public void Close()
         {
             Manager.Save();
-            International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
+            LandscapeHelper.International.MessageBox.Show("ProVal LS must be re-started for the changes to take effect.");
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using Landscape.TabBodies;
 using LandscapeHelper;
 
 

@@ -14,7 +14,7 @@ namespace Landscape
         {
             try
             {
-                string[] files = Directory.GetFiles(Application.StartupPath);
+                string[] files = Directory.GetFiles(System.Windows.Forms.Application.StartupPath);
 
                 foreach (string file in files)
                 {

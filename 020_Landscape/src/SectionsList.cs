@@ -1,4 +1,5 @@
 using System;
+using Landscape.Data;
 using LandscapeData = Landscape.Data;
 using MibeTo;
 using System.Windows.Controls;

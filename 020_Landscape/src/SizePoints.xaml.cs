@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Landscape;
 using Landscape.Business.Data;
-using Landscape.Base;
 using LandscapeData = Landscape.Data;
 
 namespace Landscape

@@ -1,4 +1,6 @@
 using System;
+using Landscape.Data;
+using LandscapeHelper;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Cache;
 using LandscapeHelper;
 using System.Text;
-using DRABETROProValBusinessRules.DRABETROPlugins;
 using System.Collections.Specialized;
 using System.Reflection;
 using System.Diagnostics;

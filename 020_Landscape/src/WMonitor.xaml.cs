@@ -11,7 +11,6 @@ namespace Landscape {
     using System.Windows.Threading;
     using Landscape.Helper.ThreadedCollections.old;
     using LandscapeHelper.International;
-    using Landscape.Process;
     using LandscapeHelper;
     using MessageBox = LandscapeHelper.International.MessageBox;
 

@@ -6,7 +6,6 @@ using System;
 using Landscape;
 using LandscapeHelper;
 using System.ComponentModel;
-using Landscape.Marshal;
 
 namespace Landscape
 {

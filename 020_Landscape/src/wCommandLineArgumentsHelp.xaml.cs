@@ -3,10 +3,8 @@ using LandscapeHelper;
 using Landscape;
 using System.Windows;
 using System.Windows.Controls;
-using drabetro = DRABETROProValBusinessRules.DRABETROPlugins.drabetro;
 using System.Windows.Media.Animation;
 using DRABETRO.BL.Core;
-using ApprovalLS;
 using DRABETRO.UI.Controls;
 
 namespace Landscape

@@ -1,0 +1,13 @@
+namespace Landscape
+{
+    /// <summary>
+    /// What a PPMain page shows.
+    /// </summary>
+    public enum PPTypes
+    {
+        None,
+        CategoryAndAccountCodes,
+        UserDefinedQuestions,
+        OrganisationAndSites
+    }
+}
