@@ -22,6 +22,23 @@ namespace Interfaces
         List = 25,
         Rent = 30,
         Tree = 99,
-        Object = 100
+        Object = 100,
+        DecAnswer = 101,
+        OptionAnswerDecimal = 102,
+        SingleOption = 103,
+        Option = 104,
+        BoolAnswer = 105,
+        IntAnswer = 106,
+        OptionAnswerInteger = 107,
+        OptionWithDescription = 108,
+        CascadeOption = 109,
+        OptionWithDescriptionInt = 110,
+        CascadeOptionInt = 111,
+        OptionWithDescriptionAndOrder = 112,
+        ExtendedOptionType = 113,
+        DateAnswer = 114,
+        RemindAnswer = 115,
+        OptionDateAnswer = 116,
+        FQName = 117
     }
 }

@@ -15,7 +15,29 @@ namespace Interfaces
         [Description("Interest only")]
         InterestOnly = 5,
         [Description("Maturity")]
-        Maturity = 6
+        Maturity = 6,
+        [Description("Capital")]
+        Capital = 20,
+        [Description("Repay at completion")]
+        RepayAtCompletion = 21,
+        [Description("Retain block")]
+        RetainBlock = 22,
+        [Description("DMS term")]
+        DMSTerm = 23,
+        [Description("Full repayment on sales")]
+        FullRepaymentOnSales = 24,
+        [Description("Interest only (negative)")]
+        InterestOnly_Negative = 25,
+        [Description("Negative interest fixed balance")]
+        NegativeInterestFixedBalance = 26,
+        [Description("Interest only (whole life)")]
+        InterestOnly_WholeLife = 27,
+        [Description("Flexible amortised")]
+        FlexibleAmortised = 28,
+        [Description("Interest and repayment holiday including")]
+        InterestAndRepaymentHolidayIncluding = 29,
+        [Description("Repayment holiday and interest including")]
+        RepaymentHolidayAndInterestIncluding = 30
     }
 
     public enum MinRepaymentMethods : byte
@@ -27,7 +49,21 @@ namespace Interfaces
         [Description("None")]
         None = 2,
         [Description("Inflated LTV")]
-        Inflated_LTV = 3
+        Inflated_LTV = 3,
+        [Description("Credit month 1 sales")]
+        CreditMonth1Sales = 10,
+        [Description("Default to credit month 1 sales")]
+        DefaultToCreditMonth1Sales = 11,
+        [Description("Credit inflated equity")]
+        CreditInflatedEquity = 12,
+        [Description("Fixed loan on first sale only")]
+        FixedLoanOnFirstSaleOnly = 13,
+        [Description("Fixed loan added on sales")]
+        FixedLoanAddedOnSales = 14,
+        [Description("Loan same as inflated equity")]
+        LoanSameAsInflatedEquity = 15,
+        [Description("Other sales recalculated")]
+        OtherSalesRecalculated = 16
     }
 
     public interface ILoan

@@ -8,7 +8,18 @@ namespace Interfaces
         None = -1,
         Manual = 1,
         Curve = 2,
-        ByPercent = 3
+        ByPercent = 3,
+        ByValue = 4,
+        Auto = 5,
+        Average = 6,
+        Hybrid = 7,
+        InputEvenly = 8,
+        EvenlyFromX = 9,
+        EvenlyToX = 10,
+        ExclusiveSinglePeriod = 11,
+        OnCompletion = 12,
+        NoSpread = 13,
+        Monthly = 14
     }
 
     public enum SpreadingDateOptions

@@ -47,7 +47,7 @@ namespace ProValLS.BusinessRules
                 var milestone = milestones[cost.SpreadingFromMilestoneName];
                 if (milestone != null)
                 {
-                    cost.SpreadingFromOption.SetValue(SpreadingDateOptions.EnterMonthNumber);
+                    cost.SpreadingFromOption.SetValue(SpreadingDateOptions.Month);
                     cost.SpreadingFromMonth.SetValue(milestone.Months.GetValue() ?? 1);
                 }
             }
@@ -57,12 +57,12 @@ namespace ProValLS.BusinessRules
                 var milestone = milestones[cost.SpreadingToMilestoneName];
                 if (milestone != null)
                 {
-                    cost.SpreadingToOption.SetValue(SpreadingDateOptions.EnterMonthNumber);
+                    cost.SpreadingToOption.SetValue(SpreadingDateOptions.Month);
                     cost.SpreadingToMonth.SetValue(milestone.Months.GetValue() ?? 1);
                 }
             }
 
-            if (cost.SpreadMethod.GetValue() == SpreadMethods.Pattern)
+            if (cost.SpreadMethod.GetValue() == SpreadMethods.ByPercent)
             {
                 foreach (var percentage in cost.Percentages)
                 {

@@ -130,7 +130,10 @@ namespace ProValLS.BusinessRules
         Reinstatement,
         AnotherAllowance,
         MajorRepairs,
-        OtherIncome
+        OtherIncome,
+        KeyItems,
+        ExitValueYieldUpToFirstMarketSale,
+        ExitValueEarningsUpToFirstMarketSale
     }
 
     public enum CostCategory

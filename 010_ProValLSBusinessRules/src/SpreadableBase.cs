@@ -83,7 +83,7 @@ namespace ProValLS.BusinessRules
             
             this.SpreadMethod.SetValue((SpreadMethods)from.SpreadMethod);
 
-            if (this.GetSpreadMethod() == SpreadMethods.Specific)
+            if (this.GetSpreadMethod() == SpreadMethods.ByPercent)
             {
                 if (Percentages.Count != from.Percentages.Count)
                 {

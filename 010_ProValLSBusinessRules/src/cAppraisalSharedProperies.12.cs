@@ -228,7 +228,7 @@ namespace ProValLS.BusinessRules {
         }
 
         public override void CalcValidation(ValidationAction action, ValidationType type, AnswerBase answer) {
-            if (action == ValidationAction.Added) {
+            if (action == ValidationAction.Add) {
                 if (answer.__Question == null && !String.IsNullOrEmpty(answer.ValidationText.Value) && answer.ValidationReason == ValidationReason.TextOnly) {
                     
                     if (answer.IsDisposed == false && answer.ParentElement.IsDisposed == false && answer.ParentElement is CalculatorBase) {
@@ -243,20 +243,20 @@ namespace ProValLS.BusinessRules {
 
             // Add the answer to the errors lists
             if (type == ValidationType.Error) {
-                if ((action == ValidationAction.Added) && (!ErrorsCollection.Contains(answer))) {
+                if ((action == ValidationAction.Add) && (!ErrorsCollection.Contains(answer))) {
                     ErrorsCollection.Add(answer);
                 }
-                else if (action == ValidationAction.Removed && ErrorsCollection != null && ErrorsCollection.Contains(answer)) {
+                else if (action == ValidationAction.Delete && ErrorsCollection != null && ErrorsCollection.Contains(answer)) {
                     var parent = answer.ParentElement;
                     ErrorsCollection.Remove(answer);
                     answer.ParentElement = parent;
                 }
             }
             else {
-                if ((action == ValidationAction.Added) && (!WarningsCollection.Contains(answer))) {
+                if ((action == ValidationAction.Add) && (!WarningsCollection.Contains(answer))) {
                     WarningsCollection.Add(answer);
                 }
-                else if (action == ValidationAction.Removed && WarningsCollection != null && WarningsCollection.Contains(answer)) {
+                else if (action == ValidationAction.Delete && WarningsCollection != null && WarningsCollection.Contains(answer)) {
                     var parent = answer.ParentElement;
                     WarningsCollection.Remove(answer);
                     answer.ParentElement = parent;

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows;
 using Interfaces;
 using static System.Converter;
+using static ProValLS.BusinessRules.Helper;
 
 namespace ProValLS.BusinessRules
 {

@@ -16,26 +16,26 @@ namespace ProValLS.BusinessRules
 			}
 			switch (item.SpreadingFromOption.GetValue())
 			{
-			case Interfaces.SpreadingDateOptions.TinP:
+			case Interfaces.SpreadingDateOptions.Event:
 				if (string.IsNullOrWhiteSpace(item.SpreadingFromMilestoneName.GetValue()))
 				{
 					return false;
 				}
 				break;
-			case Interfaces.SpreadingDateOptions.Fixed:
+			case Interfaces.SpreadingDateOptions.Month:
 				break;
 			default:
 				return false;
 			}
 			switch (item.SpreadingToOption.GetValue())
 			{
-			case Interfaces.SpreadingDateOptions.TinP:
+			case Interfaces.SpreadingDateOptions.Event:
 				if (string.IsNullOrWhiteSpace(item.SpreadingToMilestoneName.GetValue()))
 				{
 					return false;
 				}
 				break;
-			case Interfaces.SpreadingDateOptions.Fixed:
+			case Interfaces.SpreadingDateOptions.Month:
 				if ((int)item.SpreadingToMonth < 1)
 				{
 					return false;
@@ -54,7 +54,7 @@ namespace ProValLS.BusinessRules
 			case Interfaces.SpreadMethods.EvenlyFromX:
 			case Interfaces.SpreadMethods.EvenlyToX:
 				break;
-			case Interfaces.SpreadMethods.InputPercentages:
+			case Interfaces.SpreadMethods.ByPercent:
 				return categorySpreader;
 			case Interfaces.SpreadMethods.Curve:
 				if (IsValidCurveSpreader(categorySpreader))
@@ -108,7 +108,7 @@ namespace ProValLS.BusinessRules
 				if (matchingItem != null)
 				{
 					Interfaces.SpreadMethods spreadMethod = subsidyCategory.GetSpreadMethod();
-					if (spreadMethod == Interfaces.SpreadMethods.InputPercentages || spreadMethod == Interfaces.SpreadMethods.Curve || spreadMethod == Interfaces.SpreadMethods.Hybrid)
+					if (spreadMethod == Interfaces.SpreadMethods.ByPercent || spreadMethod == Interfaces.SpreadMethods.Curve || spreadMethod == Interfaces.SpreadMethods.Hybrid)
 					{
 						spreader = DetectBestSpreader(subsidyCategory, matchingItem);
 					}
@@ -267,19 +267,19 @@ namespace ProValLS.BusinessRules
 						AnswerBase divisor = null;
 						switch (item.Input)
 						{
-						case Interfaces.InputBasis.TotalSchemeCost:
+						case Interfaces.InputBasis.PercentOfTSC:
 							divisor = TotalSchemeCost;
 							break;
-						case Interfaces.InputBasis.SumUnits:
+						case Interfaces.InputBasis.PerUnit:
 							divisor = SumUnits;
 							break;
-						case Interfaces.InputBasis.TotalPersons:
+						case Interfaces.InputBasis.PerPerson:
 							divisor = TotalPersons;
 							break;
-						case Interfaces.InputBasis.GrossArea:
+						case Interfaces.InputBasis.PerSquareMetre:
 							divisor = GrossArea;
 							break;
-						case Interfaces.InputBasis.TotalAcres:
+						case Interfaces.InputBasis.PerAcre:
 							divisor = Header.Acres;
 							break;
 						}
@@ -289,19 +289,19 @@ namespace ProValLS.BusinessRules
 						case Interfaces.InputBasis.LumpSum:
 							proxy.BenchmarkType = cProValBase.LUMP_SUM;
 							break;
-						case Interfaces.InputBasis.TotalSchemeCost:
+						case Interfaces.InputBasis.PercentOfTSC:
 							proxy.BenchmarkType = cProValBase.PC_TSC;
 							break;
-						case Interfaces.InputBasis.SumUnits:
+						case Interfaces.InputBasis.PerUnit:
 							proxy.BenchmarkType = cProValBase.PER_UNIT;
 							break;
-						case Interfaces.InputBasis.TotalPersons:
+						case Interfaces.InputBasis.PerPerson:
 							proxy.BenchmarkType = cProValBase.PER_PERSON;
 							break;
-						case Interfaces.InputBasis.GrossArea:
+						case Interfaces.InputBasis.PerSquareMetre:
 							proxy.BenchmarkType = cProValBase.PER_M2;
 							break;
-						case Interfaces.InputBasis.TotalAcres:
+						case Interfaces.InputBasis.PerAcre:
 							proxy.BenchmarkType = cProValBase.PER_ACRE;
 							break;
 						}
@@ -567,7 +567,7 @@ namespace ProValLS.BusinessRules
 
 		private decimal DevCashPV(decimal rate, int nPer, decimal pmt)
 		{
-			return (decimal)(double)pmt.Divide(Math.Pow(1d + (double)rate, nPer - 0.5)).Value;
+			return (decimal)(double)pmt.Divide((decimal)Math.Pow(1d + (double)rate, nPer - 0.5)).Value;
 		}
 
 		public void SetBaseRate(decimal baseRate)

@@ -600,7 +600,7 @@ namespace ProValLS.BusinessRules
             {
                 return;
             }
-            if (parent.SpreadMethod.GetValue() == SpreadMethods.Inherit)
+            if (parent.SpreadMethod.GetValue() == SpreadMethods.Different)
             {
                 return;
             }
@@ -617,7 +617,7 @@ namespace ProValLS.BusinessRules
                         return;
                     case SpreadMethods.Auto:
                         return;
-                    case SpreadMethods.ByCurve:
+                    case SpreadMethods.Curve:
                         CurrentCurve.SetValue(parent.CurrentCurve.GetValue());
                         SpreadingFromOption.SetValue(parent.SpreadingFromOption.GetValue());
                         SpreadingFromMilestone.SetValue(parent.SpreadingFromMilestone.GetValue());
@@ -629,7 +629,7 @@ namespace ProValLS.BusinessRules
                         SpreadingToMonth.SetValue(parent.SpreadingToMonth.GetValue());
                         SpreadingToDate.SetValue(parent.SpreadingToDate.GetValue());
                         break;
-                    case SpreadMethods.ByPercentage:
+                    case SpreadMethods.ByPercent:
                         for (int i = 0; i < parent.Percentages.Count; i++)
                         {
                             cDevCashflowItemPercentage parentSpreadingByPercentage = parent.Percentages[i];
@@ -743,7 +743,7 @@ namespace ProValLS.BusinessRules
 
                 if (ParentElement as cDevCashflowItem != null && IsBeingEdited.GetValue())
                 {
-                    (ParentElement as cDevCashflowItem).SpreadMethod.SetValue(Interfaces.SpreadMethods.Inherit);
+                    (ParentElement as cDevCashflowItem).SpreadMethod.SetValue(Interfaces.SpreadMethods.Different);
                 }
 
                 SetCalcSignal();
@@ -757,7 +757,7 @@ namespace ProValLS.BusinessRules
                 SpreadMethodName.SetValue(SpreadMethod.GetValue().ToString());
                 switch (SpreadMethod.GetValue())
                 {
-                    case SpreadMethods.Inherit:
+                    case SpreadMethods.Different:
                         ShowSpreadContent.SetValue(false);
                         SpreadButtonText.SetValue(
                             International.LocalisedWithComment("Mixed", "How costs are allocated by month"));
@@ -775,12 +775,12 @@ namespace ProValLS.BusinessRules
                         SpreadButtonText.SetValue(
                             International.LocalisedWithComment("Manual", "How costs are allocated by month"));
                         break;
-                    case SpreadMethods.ByCurve:
+                    case SpreadMethods.Curve:
                         ShowSpreadContent.SetValue(true);
                         ReadOnly.SetValue(true);
                         SpreadButtonText.SetValue(string.Empty);
                         break;
-                    case SpreadMethods.ByPercentage:
+                    case SpreadMethods.ByPercent:
                         ShowSpreadContent.SetValue(false);
                         ReadOnly.SetValue(true);
                         SpreadButtonText.SetValue(
@@ -864,10 +864,10 @@ namespace ProValLS.BusinessRules
             {
                 switch (SpreadMethod.GetValue())
                 {
-                    case SpreadMethods.ByCurve:
+                    case SpreadMethods.Curve:
                         spreadByCurve(startDate.Value);
                         break;
-                    case SpreadMethods.ByPercentage:
+                    case SpreadMethods.ByPercent:
                         spreadByPercent(startDate.Value);
                         break;
                 }
@@ -1043,7 +1043,7 @@ namespace ProValLS.BusinessRules
         {
             switch (option)
             {
-                case SpreadingDateOptions.Milestone:
+                case SpreadingDateOptions.Event:
                     if (milestone != null && milestone.Months.GetValue() != null)
                     {
                         month = milestone.Months.GetValue().Value - 1;
@@ -1271,12 +1271,12 @@ namespace ProValLS.BusinessRules
 
                 if (parent != null && IsBeingEdited.GetValue())
                 {
-                    parent.SpreadMethod.SetValue(Interfaces.SpreadMethods.Inherit);
-                    parent.SpreadingFromOption.SetValue(Interfaces.SpreadingDateOptions.Empty);
+                    parent.SpreadMethod.SetValue(Interfaces.SpreadMethods.Different);
+                    parent.SpreadingFromOption.SetValue(Interfaces.SpreadingDateOptions.None);
                     parent.SpreadingFromMilestone.SetValue(null);
                     parent.SpreadingFromDate.SetValue(null);
 
-                    parent.SpreadingToOption.SetValue(Interfaces.SpreadingDateOptions.Empty);
+                    parent.SpreadingToOption.SetValue(Interfaces.SpreadingDateOptions.None);
                     parent.SpreadingToMilestone.SetValue(null);
                     parent.SpreadingToDate.SetValue(null);
                 }
@@ -1329,7 +1329,7 @@ namespace ProValLS.BusinessRules
                             FromDate.SetValue(SpreadingFromDate.GetValue());
                             FromMonth.SetValue(start.MonthsDifferenceStrict(SpreadingFromDate.GetValue().Value));
                             break;
-                        case SpreadingDateOptions.Milestone:
+                        case SpreadingDateOptions.Event:
                             DateTime? milestoneDate = null;
                             if (SpreadingFromMilestone.GetValue() != null)
                             {
@@ -1413,7 +1413,7 @@ namespace ProValLS.BusinessRules
                             ToMonth.SetValue(start.MonthsDifferenceStrict(SpreadingToDate.GetValue().Value));
                             ToDate.SetValue(SpreadingToDate.GetValue());
                             break;
-                        case SpreadingDateOptions.Milestone:
+                        case SpreadingDateOptions.Event:
                             DateTime? milestoneToDate = null;
                             if (SpreadingToMilestone.GetValue() != null)
                             {

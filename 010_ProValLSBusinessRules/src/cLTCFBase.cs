@@ -530,7 +530,7 @@ namespace ProValLS.BusinessRules {
           cashflowPosition = Math.Max(0, cashflowPosition);;
           decimal monthlyInterest = item.GetMonthlyInterestRate() * cashflowPosition;
           switch (LoanRepaymentMethod) {
-            case LoanRepaymentMethods.AnnuityLoan:
+            case LoanRepaymentMethods.Annuity:
               monthlyPayment = item.GetAnnuityPayment() / 12;
               break;
             case LoanRepaymentMethods.InterestOnly_Negative:
@@ -620,7 +620,7 @@ namespace ProValLS.BusinessRules {
                 item.SetMinimumLoanRepayment(item.GetMinimumLoanRepayment() + item.GetLongTermInterest());
               item.SetLoanRepaymentTotal(item.GetMinimumLoanRepayment());
               break;
-            case LoanRepaymentMethods.AnnuityLoan:
+            case LoanRepaymentMethods.Annuity:
               if (this is cLoanLTCF && year >= ((cLoanLTCF)this).Loan.Term) {
                 item.SetMinimumLoanRepayment(curBal);
               } else {

@@ -78,7 +78,7 @@ namespace ProValLS.BusinessRules
 
         public cLoan(ICalculator parent, int propID) : this(parent, null, propID)
         {
-            RepaymentMethod.SetValue(LoanRepaymentMethods.Interest_only);
+            RepaymentMethod.SetValue(LoanRepaymentMethods.InterestOnly);
         }
 
         // This constructor is what gets used by DESERIALISATION and CALCULATION
@@ -259,12 +259,12 @@ namespace ProValLS.BusinessRules
         {
             switch (RepaymentMethod.GetValue())
             {
-                case LoanRepaymentMethods.Interest_only:
+                case LoanRepaymentMethods.InterestOnly:
                 case LoanRepaymentMethods.RepayAtCompletion:
                 case LoanRepaymentMethods.RetainBlock:
                     IsTermVisible.SetValue(false);
                     break;
-                case LoanRepaymentMethods.Maturity_Repayment_of_interest:
+                case LoanRepaymentMethods.Maturity:
                     IsTermVisible.SetValue(!cAppraisalSharedProperies.Configuration.ShowMaturityLoan);
                     break;
                 case LoanRepaymentMethods.Annuity:
@@ -398,11 +398,11 @@ namespace ProValLS.BusinessRules
             switch (method)
             {
                 case LoanRepaymentMethods.Annuity:
-                case LoanRepaymentMethods.Maturity_Repayment_of_interest:
+                case LoanRepaymentMethods.Maturity:
                 case LoanRepaymentMethods.DMSTerm:
                     return false;
 
-                case LoanRepaymentMethods.Interest_only:
+                case LoanRepaymentMethods.InterestOnly:
                 case LoanRepaymentMethods.RepayAtCompletion:
                 case LoanRepaymentMethods.RetainBlock:
                     return true;

@@ -77,7 +77,7 @@ namespace ProValLS.BusinessRules
                 name.IsEquivalentTo("p and i", StringComparison.InvariantCultureIgnoreCase)
                 )
             {
-                return LoanRepaymentMethods.PAndI;
+                return LoanRepaymentMethods.Annuity;
             }
             else if (name.IsEquivalentTo("overdraft", StringComparison.InvariantCultureIgnoreCase))
             {

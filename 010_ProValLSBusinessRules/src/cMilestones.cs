@@ -679,13 +679,13 @@ namespace ProValLS.BusinessRules
             {
                 if (item.SpreadingFromMilestone.GetValue() != null && item.SpreadingFromMilestone.GetValue().ID.GetValue() == milestone.ID.GetValue())
                 {
-                    item.SpreadMethod.SetValue(Interfaces.SpreadMethods.RadioButton_1);
+                    item.SpreadMethod.SetValue(Interfaces.SpreadMethods.Manual);
 
                     foreach (cDevCashflowItem child in item.Children)
                     {
                         if (child.SpreadingFromMilestone.GetValue() != null && child.SpreadingFromMilestone.GetValue().ID.GetValue() == milestone.ID.GetValue())
                         {
-                            child.SpreadMethod.SetValue(Interfaces.SpreadMethods.RadioButton_1);
+                            child.SpreadMethod.SetValue(Interfaces.SpreadMethods.Manual);
                             child.SpreadingFromMilestone.SetValue(null);
                         }
                     }
@@ -696,12 +696,12 @@ namespace ProValLS.BusinessRules
 
                 if (item.SpreadingToMilestone.GetValue() != null && item.SpreadingToMilestone.GetValue().ID.GetValue() == milestone.ID.GetValue())
                 {
-                    item.SpreadMethod.SetValue(Interfaces.SpreadMethods.RadioButton_1);
+                    item.SpreadMethod.SetValue(Interfaces.SpreadMethods.Manual);
                     foreach (cDevCashflowItem child in item.Children)
                     {
                         if (child.SpreadingToMilestone.GetValue() != null && child.SpreadingToMilestone.GetValue().ID.GetValue() == milestone.ID.GetValue())
                         {
-                            child.SpreadMethod.SetValue(Interfaces.SpreadMethods.RadioButton_1);
+                            child.SpreadMethod.SetValue(Interfaces.SpreadMethods.Manual);
                             child.SpreadingToMilestone.SetValue(null);
                         }
                     }

@@ -476,7 +476,7 @@ namespace ProValLS.BusinessRules
                         questionType = QuestionTypes.Decimal;
                         break;
                     case AnswerType.BoolAnswer:
-                        questionType = QuestionTypes.Boolean;
+                        questionType = QuestionTypes.Bool;
                         break;
                     case AnswerType.IntAnswer:
                     case AnswerType.OptionAnswerInteger:
@@ -486,7 +486,7 @@ namespace ProValLS.BusinessRules
                     case AnswerType.CascadeOptionInt:
                     case AnswerType.OptionWithDescriptionAndOrder:
                     case AnswerType.ExtendedOptionType:
-                        questionType = QuestionTypes.Int;
+                        questionType = QuestionTypes.Integer;
                         break;
                     case AnswerType.DateAnswer:
                     case AnswerType.RemindAnswer:
@@ -518,8 +518,8 @@ namespace ProValLS.BusinessRules
             for (short year = currentYear; year <= maxYear; year++)
             {
                 TargetRentInflations[year] = GetTargetRentInflation(currentYear, year, targetRentInflations, assumedFutureInflation, DeflationExemptionStatus.NotExempt);
-                PartiallyExemptTargetRentInflations[year] = GetTargetRentInflation(currentYear, year, targetRentInflations, assumedFutureInflation, DeflationExemptionStatus.LHAExemptYearAndNegativeBlocked);
-                ExemptTargetRentInflations[year] = GetTargetRentInflation(currentYear, year, targetRentInflations, assumedFutureInflation, DeflationExemptionStatus.ExemptFromRent);
+                PartiallyExemptTargetRentInflations[year] = GetTargetRentInflation(currentYear, year, targetRentInflations, assumedFutureInflation, DeflationExemptionStatus.Partial);
+                ExemptTargetRentInflations[year] = GetTargetRentInflation(currentYear, year, targetRentInflations, assumedFutureInflation, DeflationExemptionStatus.Exempt);
             }
 
             for (int year = maxYear + 1; year < (maxYear + futureYears); year++)
@@ -547,7 +547,7 @@ namespace ProValLS.BusinessRules
         {
             switch (exemption)
             {
-                case DeflationExemptionStatus.ExemptFromRent:
+                case DeflationExemptionStatus.Exempt:
                     if (year == 2017)
                         return 1.009;
                     else if (year == 2018)
@@ -558,7 +558,7 @@ namespace ProValLS.BusinessRules
                         return 1.034;
                     goto default;
 
-                case DeflationExemptionStatus.LHAExemptYearAndNegativeBlocked:
+                case DeflationExemptionStatus.Partial:
                     if (year == 2017)
                         return 1.009;
                     else if (year == 2018)

@@ -89,7 +89,7 @@ namespace ProValLS.BusinessRules
                 return;
             }
 
-            if (SpreadMethod.GetValue() != Interfaces.SpreadMethods.ManualSpreading)
+            if (SpreadMethod.GetValue() != Interfaces.SpreadMethods.Manual)
             {
                 return;
             }

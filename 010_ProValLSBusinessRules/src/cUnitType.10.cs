@@ -5,7 +5,7 @@ using ProValCashflow;
 using SelleRia;
 using System.Text.RegularExpressions;
 using LandscapeHelper;
-using static System.Converter;
+using static ProValLS.BusinessRules.Helper;
 
 namespace ProValLS.BusinessRules
 {

@@ -329,44 +329,44 @@ namespace ProValLS.BusinessRules
 
                     switch ((InputBasis)koBenchmark.Input)
                     {
-                        case InputBasis.TotalSchemeCost:
+                        case InputBasis.PercentOfTSC:
                             Divisor = TotalSchemeCost;
                             break;
-                        case InputBasis.Area:
+                        case InputBasis.PerUnit:
                             break;
-                        case InputBasis.NoOfPersons:
+                        case InputBasis.PerPerson:
                             Divisor = Persons;
                             break;
-                        case InputBasis.NetFloorArea:
+                        case InputBasis.PerSquareMetre:
                             Divisor = GrossArea;
                             break;
-                        case InputBasis.NetSiteArea:
+                        case InputBasis.PerAcre:
                             throw new NotSupportedException("Unable to generate unit benchmarks for Site Area");
                         default:
-                        case InputBasis.Lumpsum:
-                        case InputBasis.LiftAtBottom:
+                        case InputBasis.LumpSum:
+                        case InputBasis.UnitCost:
                             break;
                     }
 
                     koBenchmark.CalculateFormat();
                     switch ((InputBasis)koBenchmark.koInputBasis)
                     {
-                        case InputBasis.Lumpsum:
+                        case InputBasis.LumpSum:
                             proxy.BenchmarkType = cProValBase.LUMP_SUM;
                             break;
-                        case InputBasis.TotalSchemeCost:
+                        case InputBasis.PercentOfTSC:
                             proxy.BenchmarkType = cProValBase.PC_TSC;
                             break;
-                        case InputBasis.Area:
+                        case InputBasis.PerUnit:
                             proxy.BenchmarkType = cProValBase.PER_UNIT;
                             break;
-                        case InputBasis.NoOfPersons:
+                        case InputBasis.PerPerson:
                             proxy.BenchmarkType = cProValBase.PER_PERSON;
                             break;
-                        case InputBasis.NetFloorArea:
+                        case InputBasis.PerSquareMetre:
                             proxy.BenchmarkType = cProValBase.PER_M2;
                             break;
-                        case InputBasis.NetSiteArea:
+                        case InputBasis.PerAcre:
                             proxy.BenchmarkType = cProValBase.PER_ACRE;
                             break;
                     }

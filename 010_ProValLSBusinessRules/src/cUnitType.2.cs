@@ -86,7 +86,7 @@ namespace ProValLS.BusinessRules
                     CombinedCashflowInjector.ResetValues(currentStream);
                     SpreadCurve(handoverMonthIndex, currentStream, spreader, amount);
                     break;
-                case SpreadMethods.Percent:
+                case SpreadMethods.ByPercent:
                     CombinedCashflowInjector.ResetValues(currentStream);
                     SpreadByPercent(amount, currentStream, spreader);
                     break;
@@ -169,9 +169,9 @@ namespace ProValLS.BusinessRules
         {
             switch (spreader.GetSpreadingFromOption())
             {
-                case SpreadingDateOptions.Milestone:
+                case SpreadingDateOptions.Event:
                     return spreader.SpreadingFromMilestone.GetValue()?.Months.GetValue().GetValueOrDefault() ?? 1;
-                case SpreadingDateOptions.MonthNumber:
+                case SpreadingDateOptions.Month:
                     return (int)spreader.SpreadingFromMonth;
                 default:
                     return handoverMonthIndex;
@@ -182,9 +182,9 @@ namespace ProValLS.BusinessRules
         {
             switch (spreader.GetSpreadingToOption())
             {
-                case SpreadingDateOptions.Milestone:
+                case SpreadingDateOptions.Event:
                     return spreader.SpreadingToMilestone.GetValue()?.Months.GetValue().GetValueOrDefault() ?? 1;
-                case SpreadingDateOptions.MonthNumber:
+                case SpreadingDateOptions.Month:
                     return (int)spreader.SpreadingToMonth;
                 default:
                     return handoverMonthIndex;

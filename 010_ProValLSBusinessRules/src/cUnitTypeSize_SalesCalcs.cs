@@ -321,7 +321,7 @@ namespace ProValLS.BusinessRules
             else
             {
                 /// inflate sales to Initial Sale Date
-                var index = this.Commercial.GetValue() ? InflatableItems.CommercialSales : InflatableItems.Sales;
+                var index = this.Commercial.GetValue() ? InflatableItems.CommercialMarketSalesValues : InflatableItems.ResidentialMarketSalesValues;
                 decimal sales = this.Inflate(this.Month1Sales.GetValue(), index, 1);
 
                 timedSalesValueList.Add(handoverDate.AddMonths(this.Appraisal.InitialSaleOffset), sales);

@@ -10,7 +10,8 @@ namespace DRABETRO.BL.Core
         Default,
         Benchmark,
         Formula,
-        ExtraValidation
+        ExtraValidation,
+        TextOnly
     }
 
     public enum ValidationAction

@@ -17,7 +17,9 @@ namespace LandscapeHelper
 	{
 		Primary,
 		Secondary,
-		right
+		right,
+		Primary1,
+		Primary2
 	}
 
 	/// <summary>

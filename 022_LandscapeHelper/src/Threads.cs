@@ -107,9 +107,14 @@ namespace LandscapeHelper
 		/// <summary>
 		/// Whether the lock was had (the caller skips its work when not).
 		/// </summary>
+		public bool Locked
+		{
+			get { return _taken; }
+		}
+
 		public static implicit operator bool(Lock l)
 		{
-			return l != null && l._taken;
+			return l != null && l.Locked;
 		}
 
 		public void Dispose()
