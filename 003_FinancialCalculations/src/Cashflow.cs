@@ -203,8 +203,9 @@ namespace FinancialCalculations
             }
         }
         public static decimal FastNpvWithBreakeven(decimal discountRate, DateTime date, DateTime? endDate,
-            SortedDictionary<DateTime, decimal> futureCashflow, decimal breakevenValue, ref DateTime? breakeven)
+            SortedDictionary<DateTime, decimal> futureCashflow, decimal breakevenValue, out DateTime? breakeven)
         {
+            breakeven = null;
             return FastNPV(discountRate, date, endDate, futureCashflow, breakevenValue, ref breakeven);
         }
         private static decimal FastNPV(decimal discountRate, DateTime date, DateTime? endDate,

@@ -24,7 +24,7 @@ namespace ProValLS.BusinessRules
 
   public class cSensitivityScenarioProductType : CalculatorBase
   {
-    public cSensitivityScenarioProductType(ICalculator parent) : base(parent, null, null)
+    public cSensitivityScenarioProductType(ICalculator parent) : base(parent)
     {
       
     }

@@ -52,7 +52,7 @@ namespace ProValLS.BusinessRules
         [Affects(5722)]
         public void CalculateRatioTotalSchemeCostDividedByTotalMarketSalesValue()
         {
-            RatioTotalSchemeCostDividedByTotalMarketSalesValue.SetValue((TotalSchemeCost.GetValue() / TotalMarketSalesValue.GetValue()) ?? 0.0m);
+            RatioTotalSchemeCostDividedByTotalMarketSalesValue.SetValue(TotalSchemeCost.GetValue().Divide(TotalMarketSalesValue.GetValue()) ?? 0.0m);
         }
 
 
@@ -225,7 +225,7 @@ namespace ProValLS.BusinessRules
         {
             this.CapNetRevenueDeficitPerUnit
                 .SetValue(this.CapNetRevenueDeficit.GetValue()
-                          / this.SumUnits.GetValue()
+                          .Divide(this.SumUnits.GetValue())
                               ?? 0.0m);
         }
 
@@ -241,7 +241,7 @@ namespace ProValLS.BusinessRules
         {
             this.CapNetRevenueDeficitPerPerson
                 .SetValue(this.CapNetRevenueDeficit.GetValue()
-                          / this.TotalPersons.GetValue()
+                          .Divide(this.TotalPersons.GetValue())
                               ?? 0.0m);
         }
 

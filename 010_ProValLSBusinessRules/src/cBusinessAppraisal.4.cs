@@ -689,7 +689,7 @@ namespace ProValLS.BusinessRules
                         devmilestone = (int)this.Header.FundingYearEnd - 2000;
                     }
 
-                    int fundingYearForToday = this.GetFundingYear(DateTime.Today) - 2000;
+                    int fundingYearForToday = GetFundingYear(DateTime.Today) - 2000;
                     ultimate = Math.Max(devmilestone, fundingYearForToday);
                 }
 

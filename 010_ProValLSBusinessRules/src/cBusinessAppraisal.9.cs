@@ -737,7 +737,7 @@ namespace ProValLS.BusinessRules
         {
             foreach (cDevCashflowItem item in DevCashflow)
             {
-                switch (item.HeaderValue.GetValue())
+                switch (item.Section.GetValue())
                 {
                     case DevCashSections.Subsidy:
                         UpdateSpreader(SubsidySpreading, item, forceUpdate);

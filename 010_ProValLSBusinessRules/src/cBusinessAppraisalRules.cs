@@ -161,7 +161,7 @@ namespace ProValLS.BusinessRules
 			}
 			decimal? currentSource = source.ToDecimal();
 			decimal? currentTarget = target.ToDecimal();
-			if (currentTarget.HasValue && targetValue.IsEquivalentTo(currentTarget.Value, tolerance))
+			if (currentTarget.HasValue && targetValue.isEquivalentTo(currentTarget.Value, tolerance))
 			{
 				return currentSource;
 			}

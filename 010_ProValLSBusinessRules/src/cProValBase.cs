@@ -13,7 +13,7 @@ namespace ProValLS.BusinessRules
     public class cProValBase : CalculatorBase
     {
         [ThreadStatic]
-        static private StringBuilder _threadSafeStringBuilder = null;
+        static protected StringBuilder _threadSafeStringBuilder = null;
         static private StringBuilder threadSafeStringBuilder
         {
             get

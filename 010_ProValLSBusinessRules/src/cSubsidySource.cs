@@ -1,3 +1,4 @@
+using System;
 namespace ProValLS.BusinessRules
 {
  public  class cSubsidySource : cProValBase, System.IComparable, DRABETRO.BL.Core.INamed

@@ -1583,7 +1583,7 @@ namespace ProValLS.BusinessRules
                 foreach (var unit in units)
                 {
 
-                    int? actualRepaymentYear = Converter.Divide(unit.LTCF.LoanRepaymentMonth.GetValueOrDefault() + unit.HandOverOffset.GetValue(), 12);
+                    int? actualRepaymentYear = (int?)Converter.Divide(unit.LTCF.LoanRepaymentMonth.GetValueOrDefault() + unit.HandOverOffset.GetValue(), 12);
 
                     var repaymentYear = 1 + actualRepaymentYear;
 

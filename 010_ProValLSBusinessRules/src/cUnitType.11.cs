@@ -551,7 +551,7 @@ namespace ProValLS.BusinessRules
                 NetPresentValueOfNetRent.SetValue(GetNetPresentValueOfNetRent(year: null, rate: null));
         }
 
-        public decimal GetNetPresentValueOfNetRent(int? year, decimal? rate)
+        public decimal GetNetPresentValueOfNetRent(int? year = default, decimal? rate = default)
         {
             if (NetRentList != null && NetRentList.Count > 0)
             {

@@ -115,7 +115,7 @@ namespace ProValLS.BusinessRules
                 {
                     decimal? rent = Converter.DivideWithPrecision(MarketValue.GetValue() * MarketRentYield.GetValue(),
                         Appraisal.WeeksPerYear.GetValue(), 2)??MarketRent.GetValue();
-                    if (!MarketRent.GetValue().IsEquivalentTo(rent,0.02M))
+                    if (!MarketRent.GetValue().isEquivalentTo(rent,0.02M))
                     {
                         MarketRentYieldMethod.SetValue(YIELD_METHOD_MRENT);
                         MarketRent.SetValue(rent);

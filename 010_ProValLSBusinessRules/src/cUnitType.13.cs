@@ -149,7 +149,7 @@ namespace ProValLS.BusinessRules
         /// </summary>
         private decimal DiscountFromNpvDateToFirstHandover(decimal amount)
         {
-            return this.DiscountMonths(amount, this.UnitNPVDiscountRate.GetValue().GetValueOrDefault(), this.GetMonthsFromFirstHandoverToNpvDate());
+            return DiscountMonths(amount, this.UnitNPVDiscountRate.GetValue().GetValueOrDefault(), this.GetMonthsFromFirstHandoverToNpvDate());
         }
 
         public decimal GetRollingNPVRentReceiptsAndAssetsExcludingAssetValueAtFirstHandover(int years)

@@ -183,7 +183,7 @@ namespace ProValLS.BusinessRules
         {
             decimal denominator = TotalSchemeCost - (TotalSubsidy.GetValue() + InitialSales.GetValue());
 
-            NetYieldOnCost.SetValue((Year1NetRent.GetValue() / denominator).GetValueOrDefault());
+            NetYieldOnCost.SetValue(Year1NetRent.GetValue().Divide(denominator).GetValueOrDefault());
         }
 
         /// <summary>

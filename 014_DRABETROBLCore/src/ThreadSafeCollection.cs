@@ -129,6 +129,11 @@ namespace DRABETRO.BL.Core
 
         public virtual bool Remove(T item)
         {
+            return Remove(item, true);
+        }
+
+        public virtual bool Remove(T item, bool notify)
+        {
             int index;
             lock (_items)
             {
@@ -137,7 +142,8 @@ namespace DRABETRO.BL.Core
                     return false;
                 _items.RemoveAt(index);
             }
-            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            if (notify)
+                OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
             return true;
         }
 

@@ -170,12 +170,20 @@ namespace System
 		/// <summary>
 		/// A double as a decimal; null, NaN, infinities and values out of the decimal range give defaultValue.
 		/// </summary>
-		public static decimal AsDecimal(double? value, decimal defaultValue = 0m)
+		public static decimal AsDecimal(this double? value, decimal defaultValue = 0m)
 		{
 			if (!value.HasValue || double.IsNaN(value.Value) || double.IsInfinity(value.Value)
 				|| value.Value >= (double)decimal.MaxValue || value.Value <= (double)decimal.MinValue)
 				return defaultValue;
 			return (decimal)value.Value;
+		}
+
+		/// <summary>
+		/// The same, called on a double.
+		/// </summary>
+		public static decimal AsDecimal(this double value)
+		{
+			return AsDecimal((double?)value);
 		}
 
 		/// <summary>

@@ -30,12 +30,12 @@ namespace LandscapeHelper
 		public SeriesPoint(double x, double y)
 		{
 			X = x;
-			Y = y;
+			YValue = y;
 		}
 
 		public double X { get; private set; }
 
-		public double Y { get; private set; }
+		public double YValue { get; set; }
 	}
 
 	/// <summary>
