@@ -51,7 +51,7 @@ namespace ProValLS.BusinessRules
         [Affects(5722)]
         public void CalculateRatioTotalSchemeCostDividedByTotalMarketSalesValue()
         {
-            RatioTotalSchemeCostDividedByTotalMarketSalesValue.SetValue((TotalSchemeCost.GetValue() / TotalMarketSalesValue.GetValue()) ?? 0.0m);
+            RatioTotalSchemeCostDividedByTotalMarketSalesValue.SetValue(TotalSchemeCost.GetValue().Divide(TotalMarketSalesValue.GetValue()) ?? 0.0m);
         }
 
 
@@ -224,7 +224,7 @@ namespace ProValLS.BusinessRules
         {
             this.CapNetRevenueDeficitPerUnit
                 .SetValue(this.CapNetRevenueDeficit.GetValue()
-                          / this.SumUnits.GetValue()
+                          .Divide(this.SumUnits.GetValue())
                               ?? 0.0m);
         }
 
@@ -240,7 +240,7 @@ namespace ProValLS.BusinessRules
         {
             this.CapNetRevenueDeficitPerPerson
                 .SetValue(this.CapNetRevenueDeficit.GetValue()
-                          / this.TotalPersons.GetValue()
+                          .Divide(this.TotalPersons.GetValue())
                               ?? 0.0m);
         }
 
