@@ -147,8 +147,15 @@ namespace Landscape.ProVal
       menu.Add(newMenu);
 
       var fromTemplate = new DRABETROMenuItem { Name = "ctxNewFromTemplate", Header = International.LocalisedWithComment("New from Template", "Menu option"), IsEnabled = !readOnly };
-      fromTemplate.SubmenuOpened += (sender, e) => { if (e.OriginalSource == fromTemplate) fromTemplate.ItemsSource = this.DefaultAppraisalsMenuItems.ToList(); };
       fromTemplate.Items.Add(new MenuItem());
+      fromTemplate.SubmenuOpened += (sender, e) =>
+      {
+        if (e.OriginalSource != fromTemplate)
+          return;
+        if (fromTemplate.ItemsSource == null)
+          fromTemplate.Items.Clear();
+        fromTemplate.ItemsSource = this.DefaultAppraisalsMenuItems.ToList();
+      };
       menu.Add(fromTemplate);
 
       menu.Add(NewProjectMenuItem("ctxImportXML", "Import Appraisal...", this.ctxImportXML_Click, readOnly));
@@ -187,7 +194,7 @@ namespace Landscape.ProVal
     /// </summary>
     public void NotifyRebuildTree(object state = null)
     {
-      var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+      var dispatcher = System.Windows.Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
       dispatcher.BeginInvoke(new System.Action(this.RefreshTree));
     }
 
@@ -233,18 +240,18 @@ namespace Landscape.ProVal
     #endregion
 
     /// <summary>
-    /// The ShowCombinedCashflow setting held by the first element of the given name in an appraisal's xml; null when it holds none.
+    /// The ShowCombinedCashflow setting of the first element of the given name in an appraisal's xml (as an attribute,
+    /// or as the answer it holds, like cConsolidation.Load reads it); null when it holds none.
     /// </summary>
     public static bool? GetShowCombinedCashflowAttributeValue(string xml, string element)
     {
-      if (string.IsNullOrWhiteSpace(xml))
+      var value = LandscapeHelper.Helper.GetFirstXMLAttribute(element, xml, "ShowCombinedCashflow");
+      if (string.IsNullOrWhiteSpace(value) && !string.IsNullOrEmpty(xml) && xml.Contains("ShowCombinedCashflow"))
       {
-        return null;
+        var holder = System.Xml.Linq.XElement.Parse(xml).DescendantsAndSelf(element).FirstOrDefault();
+        value = holder?.Element("ShowCombinedCashflow")?.Attribute("Value")?.Value;
       }
 
-      var root = System.Xml.Linq.XElement.Parse(xml);
-      var holder = root.Name.LocalName == element ? root : root.Descendants(element).FirstOrDefault();
-      var value = holder?.Element("ShowCombinedCashflow")?.Attribute("Value")?.Value;
       bool result;
       return bool.TryParse(value, out result) ? result : (bool?)null;
     }
