@@ -120,7 +120,7 @@ namespace ProValPlugin
                 var points = visible.Where(s => IsSecondary(s) == secondary).SelectMany(s => s.Points).ToList();
                 if (points.Count == 0)
                     continue;
-                double min = Math.Min(0, points.Min(p => p.Y)), max = Math.Max(0, points.Max(p => p.Y));
+                double min = Math.Min(0, points.Min(p => p.YValue)), max = Math.Max(0, points.Max(p => p.YValue));
                 if (max == min)
                     max = min + 1;
                 scales[secondary] = Tuple.Create(min, max);
@@ -153,7 +153,7 @@ namespace ProValPlugin
                     double barWidth = step * 0.8 / bars.Count;
                     foreach (SeriesPoint p in series.Points)
                     {
-                        double y = Y(p.Y, scale.Item1, scale.Item2, height);
+                        double y = Y(p.YValue, scale.Item1, scale.Item2, height);
                         dc.DrawRectangle(brush, null, new Rect(Left + (p.X - minX) * step + step * 0.1 + bar * barWidth, Math.Min(y, zero), barWidth, Math.Abs(zero - y)));
                     }
                 }
@@ -163,8 +163,8 @@ namespace ProValPlugin
                     var ordered = series.Points.OrderBy(p => p.X).ToList();
                     for (int i = 1; i < ordered.Count; i++)
                         dc.DrawLine(line,
-                            new Point(Left + (ordered[i - 1].X - minX + 0.5) * step, Y(ordered[i - 1].Y, scale.Item1, scale.Item2, height)),
-                            new Point(Left + (ordered[i].X - minX + 0.5) * step, Y(ordered[i].Y, scale.Item1, scale.Item2, height)));
+                            new Point(Left + (ordered[i - 1].X - minX + 0.5) * step, Y(ordered[i - 1].YValue, scale.Item1, scale.Item2, height)),
+                            new Point(Left + (ordered[i].X - minX + 0.5) * step, Y(ordered[i].YValue, scale.Item1, scale.Item2, height)));
                 }
             }
         }
