@@ -547,7 +547,7 @@ namespace ProValLS.BusinessRules
         }
 
 
-        [DependsOn(nameof(cUnitType.CapitalContribution))]
+        [DependsOn(nameof(CapitalContribution))]
         [Affects(nameof(RslContribution))]
         public void CalculateRslContribution()
         {
@@ -668,7 +668,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(UnitTypes))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.Units))]
-        [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorArea))]
+        [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorAreaFt2))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorAreaM2))]
         [Affects(nameof(NetResFloorArea))]
         public void CalculateNetResFloorArea()
@@ -683,7 +683,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(UnitTypes))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.Units))]
-        [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorArea))]
+        [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorAreaFt2))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.NetFloorAreaM2))]
         [Affects(nameof(NetComFloorArea))]
         public void CalculateNetComFloorArea()

@@ -467,8 +467,8 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(GroundRent))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.QuestionInfo))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.SaleType))]
-        [DependsOn(nameof(Appraisal.CurrentYieldPercentage))]
-        [Affects(nameof(Appraisal.CapitalisedGroundRent))]
+        [DependsOn(nameof(CapitalisedGroundRentYield))]
+        [Affects(nameof(CapitalisedGroundRent))]
         public void CalculateCapitalisedGroundRent()
         {
             CapitalisedGroundRent.SetValue(CapitalisedGroundRentSales);

@@ -1867,6 +1867,7 @@ namespace ProValLS.BusinessRules
             DefaultID = 6843,
             RowHeight = 6844,
             UndoRedo = 6845,
+            UnitType_TodayDate = 6846,
 
             UnitType_CustomQuestion = 7000000,
             GetLHACap = 7000001,
