@@ -229,7 +229,7 @@ namespace FinancialCalculations
                         if (breakeven != null)
                             break;
                     }
-                    else if (item.Value != decimal.Zero)
+                    if (item.Value != decimal.Zero)
                     {
                         decimal calcValue = item.Value;
                         try
