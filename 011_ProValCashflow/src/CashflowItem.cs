@@ -180,8 +180,9 @@ namespace ProValCashflow
             NetRent = Revenue;
 
             CapitalRevenueXSubsidy = Capital + Revenue - Subsidy;
-            CashflowBeforeInterest = Capital + Revenue + CrossSubsidy;
         }
+
+        bool developmentPeriod;
 
         /// <summary>
         /// The totals after interest: the loan repayment, the closing balances, surplus/deficit and the interest cover.
@@ -192,23 +193,25 @@ namespace ProValCashflow
         {
             Interest = DevelopmentInterest + LongTermInterest;
             LoanInterest = DevelopmentInterest + Math.Min(0, LongTermInterest);
-            CashflowIncInterest = CashflowBeforeInterest + Interest;
+            developmentPeriod = firstHandover.HasValue && Date < firstHandover.Value;
 
+            // the loan takes what is available of the income, up to what is owed
             CalculateLoanRepayment();
             LoanRepayment = Math.Min(MaximumPayable, Math.Max(0, AvailableLoanRepayment));
 
-            bool isDevelopment = firstHandover.HasValue && Date < firstHandover.Value;
-            decimal developmentFlows = Subsidy + Acquisition + Works + Fees + OtherCosts + (isDevelopment ? OtherReceipts : 0);
+            // the development balance holds the costs, subsidy and adjustments until they are handed over to the long term
+            decimal developmentFlows = Subsidy + Acquisition + Works + Fees + OtherCosts + (developmentPeriod ? OtherReceipts : 0);
             ClosingDevelopmentBalance = OpeningDevelopmentBalance + developmentFlows + Handovers + DevelopmentInterest;
-            // the initial sales are part of the repayment (the interest is already charged net of them)
             ClosingLongTermBalance = OpeningLongTermBalance - Handovers + LongTermInterest + LoanRepayment;
 
+            // what is left of the income once the loan is repaid
+            CashflowIncInterest = GetCashflow();
+            CashflowBeforeInterest = CashflowIncInterest - GetInterestOnBalance();
             CapitalRevenueXSubsidyLoan = CapitalRevenueXSubsidy + LoanInterest;
             RentReceiptsAndInterest = NetRent + GetReceipts() + LongTermInterest;
 
-            decimal cashflow = GetCashflow();
-            Surplus = Math.Max(cashflow, 0);
-            Deficit = -Math.Min(cashflow, 0);
+            Surplus = Math.Max(CashflowIncInterest, 0);
+            Deficit = -Math.Min(CashflowIncInterest, 0);
             CalculateInterestCover();
         }
 
@@ -291,7 +294,8 @@ namespace ProValCashflow
         public decimal GetInterestOnBalance() => Math.Max(0, LongTermInterest);
         public decimal GetClosingLoan() => -ClosingLoan;
         public void SetClosingLoan(decimal value) { ClosingLongTermBalance = -value - ClosingDevelopmentBalance; }
-        public decimal GetReceipts() => Sales + OtherReceipts;
+        /// <summary>Sales and other receipts (during the development the other receipts stay on the development balance).</summary>
+        public decimal GetReceipts() => Sales + (developmentPeriod ? 0 : OtherReceipts);
         public decimal GetGrossResidentialRent() => GrossResidentialRent;
         public void SetGrossResidentialRent(decimal value) { GrossResidentialRent = value; }
         public decimal GetGrossCommercialRent() => GrossCommercialRent;
@@ -357,8 +361,17 @@ namespace ProValCashflow
             SetAnnuityPayment(months.Sum(month => month.GetAnnuityPayment()));
         }
 
-        static void SumLines(MTObservableCollection<CombinedCashflowItemSettings<decimal>> target, System.Collections.Generic.IEnumerable<MTObservableCollection<CombinedCashflowItemSettings<decimal>>> sources)
+        /// <summary>The cashflow the lines of this period report to (that of a quarter or year).</summary>
+        protected virtual CombinedCashflow OwnerCashflow => null;
+
+        void SumLines(MTObservableCollection<CombinedCashflowItemSettings<decimal>> target, System.Collections.Generic.IEnumerable<MTObservableCollection<CombinedCashflowItemSettings<decimal>>> sources)
         {
+            var longest = sources.OrderByDescending(lines => lines.Count).First();
+            while (target.Count < longest.Count)
+            {
+                var line = longest[target.Count];
+                target.Add(new CombinedCashflowItemSettings<decimal>(OwnerCashflow, line.Item) { ID = line.ID, IsEditable = line.IsEditable });
+            }
             for (int i = 0; i < target.Count; i++)
             {
                 target[i].Value = sources.Sum(lines => i < lines.Count ? lines[i].Value : 0);

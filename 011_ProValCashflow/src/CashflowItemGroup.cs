@@ -19,6 +19,8 @@ namespace ProValCashflow
 
         public override CashflowItem this[int index] => Children[index];
 
+        protected override CombinedCashflow OwnerCashflow => _Cashflow;
+
         public override void CalculateTotals()
         {
             SumFrom(Children);
