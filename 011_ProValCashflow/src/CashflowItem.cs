@@ -361,27 +361,25 @@ namespace ProValCashflow
             SetAnnuityPayment(months.Sum(month => month.GetAnnuityPayment()));
         }
 
-        /// <summary>The cashflow the lines of this period report to (that of a quarter or year).</summary>
-        protected virtual CombinedCashflow OwnerCashflow => null;
-
-        void SumLines(MTObservableCollection<CombinedCashflowItemSettings<decimal>> target, System.Collections.Generic.IEnumerable<MTObservableCollection<CombinedCashflowItemSettings<decimal>>> sources)
+        static void SumLines(MTObservableCollection<CombinedCashflowItemSettings<decimal>> target, System.Collections.Generic.IEnumerable<MTObservableCollection<CombinedCashflowItemSettings<decimal>>> sources)
         {
             var longest = sources.OrderByDescending(lines => lines.Count).First();
             while (target.Count < longest.Count)
             {
                 var line = longest[target.Count];
-                target.Add(new CombinedCashflowItemSettings<decimal>(OwnerCashflow, line.Item) { ID = line.ID, IsEditable = line.IsEditable });
+                target.Add(new CombinedCashflowItemSettings<decimal>(null, line.Item) { ID = line.ID, IsEditable = line.IsEditable });
             }
             for (int i = 0; i < target.Count; i++)
             {
-                target[i].Value = sources.Sum(lines => i < lines.Count ? lines[i].Value : 0);
+                // a total is no value typed into the cashflow: it does not go back to the line's cost or subsidy
+                target[i].SetValueQuietly(sources.Sum(lines => i < lines.Count ? lines[i].Value : 0));
             }
         }
 
         public virtual void SerializeBody(DRABETRO_XmlWriter writer)
         {
-            writer.WriteAttributeString("Date", Date.ToString("s"));
-            writer.WriteAttributeString("Title", Title);
+            writer.WriteAttribute("Date", Date.ToString("s"));
+            writer.WriteAttribute("Title", Title);
             foreach (var property in GetType().GetProperties().Where(p => p.PropertyType == typeof(decimal) && p.GetIndexParameters().Length == 0))
             {
                 writer.WriteAttribute(property.Name, property.GetValue(this));

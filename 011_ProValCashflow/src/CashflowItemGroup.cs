@@ -19,8 +19,6 @@ namespace ProValCashflow
 
         public override CashflowItem this[int index] => Children[index];
 
-        protected override CombinedCashflow OwnerCashflow => _Cashflow;
-
         public override void CalculateTotals()
         {
             SumFrom(Children);

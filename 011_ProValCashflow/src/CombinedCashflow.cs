@@ -565,8 +565,8 @@ namespace ProValCashflow
         public void Serialize(DRABETRO_XmlWriter writer)
         {
             writer.WriteStartElement("CombinedCashflow");
-            writer.WriteAttributeString("Title", Title);
-            writer.WriteAttributeString("StartDate", StartDate.ToString("s"));
+            writer.WriteAttribute("Title", Title);
+            writer.WriteAttribute("StartDate", StartDate.ToString("s"));
             writer.WriteAttribute("FinancialYearStartMonth", FinancialYearStartMonth);
             writer.WriteStartElement("Years");
             foreach (var year in this)

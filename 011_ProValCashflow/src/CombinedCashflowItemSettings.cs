@@ -31,18 +31,23 @@ namespace ProValCashflow
             get { return _value; }
             set
             {
-                if (Equals(_value, value))
-                {
-                    return;
-                }
-                _value = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
                 // a value typed into an editable (manually spread) line goes back to its cost or subsidy
-                if (_isEditable && Item != null)
+                if (SetValueQuietly(value) && _isEditable && Item != null)
                 {
                     _cashflow?.OnCellChanged(Item);
                 }
             }
+        }
+
+        internal bool SetValueQuietly(T value)
+        {
+            if (Equals(_value, value))
+            {
+                return false;
+            }
+            _value = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
+            return true;
         }
 
         public bool IsEditable
@@ -61,7 +66,7 @@ namespace ProValCashflow
         public void Serialize(DRABETRO_XmlWriter writer)
         {
             writer.WriteStartElement("Setting");
-            writer.WriteAttributeString("ID", ID.ToString());
+            writer.WriteAttribute("ID", ID);
             writer.WriteAttribute("Value", Value);
             writer.WriteAttribute("IsEditable", IsEditable);
             writer.WriteEndElement();

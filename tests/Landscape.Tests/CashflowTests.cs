@@ -167,5 +167,59 @@ namespace Landscape.Tests
             // the closed loan is never repaid from the rent
             Assert.Null(cashflow.GetLoanRepaymentYear(5));
         }
+
+        class SpreadCost : IManualSpreadingItem
+        {
+            public void GenerateManualSpreadingData() { }
+        }
+
+        class Appraisal : ICashflowCellChanged
+        {
+            public readonly List<IManualSpreadingItem> Changed = new List<IManualSpreadingItem>();
+            public void CellChanged(IManualSpreadingItem item) => Changed.Add(item);
+        }
+
+        [Fact]
+        public void ValueTypedIntoAManualLineGoesBackToItsCost()
+        {
+            var appraisal = new Appraisal();
+            var cost = new SpreadCost();
+            var cashflow = new CombinedCashflow(4, true, appraisal, null);
+            cashflow.AcqItems.UpdateOrAdd(cashflow, cost, Land, "Land", true);
+            cashflow.Add(CashflowYear.New(cashflow, new DateTime(2024, 4, 1)));
+            cashflow.UpdateStartDate(new DateTime(2024, 4, 1));
+            var year = cashflow[0];
+            var manual = Enumerable.Range(0, 12).Select(i => new CombinedCashflowItemSettings<decimal>(cashflow, cost) { ID = Land, IsEditable = true }).ToArray();
+            var empty = new Dictionary<Guid, CombinedCashflowItemSettings<decimal>[]>();
+            cashflow.SetCostsAndSubsidy(new CostSubsidyStreams { acquisitionStreams = new Dictionary<Guid, CombinedCashflowItemSettings<decimal>[]> { [Land] = manual },
+                worksStreams = empty, feeStreams = empty, otherCostStreams = empty, subsidyStreams = empty });
+            Assert.Empty(appraisal.Changed);                                   // spreading is not typing
+
+            var may = cashflow.GetMonth(1);
+            may.AcquisitionValues[0].Value = -250m;
+            year.CalculateTotals();
+
+            Assert.Same(cost, appraisal.Changed.Single());                   // the year's total is not reported back
+            Assert.Equal(-250m, year.AcquisitionValues[0].Value);
+        }
+
+        [Fact]
+        public void CashflowIsWrittenYearByYearDownToTheMonths()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m);
+            cashflow.Title = "Flats & houses";
+            cashflow.Recalculate();
+
+            var text = new System.IO.StringWriter();
+            using (var writer = new DRABETRO.BL.Core.DRABETRO_XmlWriter(text))
+                cashflow.Serialize(writer);
+            var xml = System.Xml.Linq.XElement.Parse(text.ToString());
+
+            Assert.Equal("Flats & houses", xml.Attribute("Title").Value);
+            var months = xml.Descendants("CashflowMonth").ToList();
+            Assert.Equal(24, months.Count);
+            Assert.Equal("-1000", months[2].Attribute("Acquisition").Value);
+            Assert.Equal(4, xml.Element("Years").Element("CashflowYear").Element("Quarters").Element("CollectionItems").Elements("CashflowQuarter").Count());
+        }
     }
 }
