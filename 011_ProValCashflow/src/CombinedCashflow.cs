@@ -117,8 +117,13 @@ namespace ProValCashflow
             LinkMonths();
         }
 
+        /// <summary>Numbers the years from 1 and links each month to the one before.</summary>
         void LinkMonths()
         {
+            for (int i = 0; i < Count; i++)
+            {
+                this[i].Year = (byte)(i + 1);
+            }
             CashflowItem previous = null;
             foreach (var month in Months)
             {

@@ -72,6 +72,7 @@ namespace Landscape.Tests
 
             Assert.Equal(2, cashflow.OffsetMonths);
             Assert.Equal(new DateTime(2024, 4, 1), cashflow[0].Date);
+            Assert.Equal(2, cashflow[1].GetYear());
             Assert.Equal(-1000m, Month(cashflow, 2024, 6).Acquisition);
 
             // development interest compounds on the development balance, costs paid at the start of the month
