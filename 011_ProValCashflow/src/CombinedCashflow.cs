@@ -117,8 +117,13 @@ namespace ProValCashflow
             LinkMonths();
         }
 
+        /// <summary>Numbers the years from 1 and links each month to the one before.</summary>
         void LinkMonths()
         {
+            for (int i = 0; i < Count; i++)
+            {
+                this[i].Year = (byte)(i + 1);
+            }
             CashflowItem previous = null;
             foreach (var month in Months)
             {
@@ -565,8 +570,8 @@ namespace ProValCashflow
         public void Serialize(DRABETRO_XmlWriter writer)
         {
             writer.WriteStartElement("CombinedCashflow");
-            writer.WriteAttributeString("Title", Title);
-            writer.WriteAttributeString("StartDate", StartDate.ToString("s"));
+            writer.WriteAttribute("Title", Title);
+            writer.WriteAttribute("StartDate", StartDate.ToString("s"));
             writer.WriteAttribute("FinancialYearStartMonth", FinancialYearStartMonth);
             writer.WriteStartElement("Years");
             foreach (var year in this)
