@@ -489,6 +489,8 @@ Update	dbo.AppraisalQuestionSequence
                     return IncludeInAppraisalTemplate;
                 case AQSType.UnitTemplate:
                     return IncludeInUnitTemplate;
+                case AQSType.All:
+                    return true;
                 default:
                     return false;
             }

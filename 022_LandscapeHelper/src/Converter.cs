@@ -160,6 +160,14 @@ namespace System
 		}
 
 		/// <summary>
+		/// The value as a decimal; null where it is none.
+		/// </summary>
+		public static decimal? ConvertToDecimal(object value)
+		{
+			return TryConvert<decimal>(value);
+		}
+
+		/// <summary>
 		/// A double as a decimal; null, NaN, infinities and values out of the decimal range give defaultValue.
 		/// </summary>
 		public static decimal AsDecimal(double? value, decimal defaultValue = 0m)

@@ -1,17 +1,6 @@
-using Extensions;
-using Landscape.Base;
-using Landscape.Base.Collections;
-using Landscape.Base.Events;
-using Landscape.Base.Interfaces;
-using Landscape.Base.Utility;
 using Landscape.Data;
-using Landscape.Data.MVVM;
 using LandscapeHelper;
 using ProValLS.BusinessRules;
-using ProValPlugin.Extensions;
-using ProValPlugin.Questions.Rent;
-using ProValPlugin.Questions.Voids;
-using ProValPlugin.Questions.Voids.Costs;
 using ProValPlugin.Sections;
 using MibeTo;
 using System;

@@ -3,7 +3,6 @@ namespace ProValPlugin
     using LandscapeHelper;
     using ProValLS.BusinessRules;
     using Landscape.Data;
-    using DRABETRO.BL.CoreExtensions;
     using DRABETRO.BL.Core;
     using MibeTo;
     using Action = System.Action;

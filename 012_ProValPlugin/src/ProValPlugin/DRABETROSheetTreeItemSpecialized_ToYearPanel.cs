@@ -1,6 +1,7 @@
 using LandscapeHelper;
 using Newtonsoft.Json;
 using ProValLS.BusinessRules;
+using Landscape.Data;
 using ProValPlugin.Sections;
 using DRABETRO.BL.Core;
 using MibeTo;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Landscape.Data;
 using ProValLS.BusinessRules;
+using ProValPlugin.Sections;
 
 namespace ProValPlugin
 {

@@ -1,7 +1,5 @@
-using Landscape.Base;
 using Landscape.Plugin;
 using Landscape.ProVal;
-using Dev.Scripting;
 using ProValLS.BusinessRules;
 using System;
 using System.Collections.Generic;
@@ -13,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using BL = DRABETRO.BL.Core;
 using DB = Landscape.Data;
+using Landscape.Data;
 using DBHelper = Landscape.Data.Helper;
 using System.Reflection;
 using System.Windows.Data;
@@ -46,7 +45,7 @@ namespace ProValPlugin
         /// </summary>
         protected IProVal LoadProValConsolidation(DB.Appraisal appraisal, List<DB.ConsolidatedAppraisal> appraisals, Guid appID)
         {
-            var childAppraisals = appraisals.Where(app => !app.Appraisal.aDeleted).Select(app => app.Appraisal).ToList();
+            var childAppraisals = appraisals.Where(app => !app.Appraisal.aDeleted).Select(app => (Interfaces.IEditableAppraisal)app.Appraisal).ToList();
             var consol = cConsolidation.Load(appraisal, childAppraisals, appID);
             consol.Tracker.AddNew(DateTime.Now, DB.Connection.CurrentUser.uName);
             if (string.IsNullOrWhiteSpace(consol.ConsolidationName.GetValue()))

@@ -7,14 +7,9 @@ using ProValLS.BusinessRules;
 using Tools;
 using Landscape.Data;
 using Microsoft.Win32;
-using ProValPlugin.Internal;
 using System.Windows;
-using Landscape.Base;
 using System.Web;
-using ProValBusinessRules.Interface;
 using ProValPlugin.Sections;
-using ProValBusinessRules.Enum;
-using DRABETRO.ABDatabase;
 using DRABETRO.UI.Controls;
 using System.Windows.Controls;
 
@@ -119,14 +114,14 @@ namespace ProValPlugin.SectionXsl {
                         }
                     }
                     if (end != 0) {
-                        this.WriteToLog(() => xsl.Substring(start, end - start));
+                        System.Converter.WriteToLog(() => xsl.Substring(start, end - start));
                     }
                 } catch (Exception e) {
                     e.Break();
                 }
                 myXslTransform = null;
             } catch (Exception e) {
-                this.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => e.ToString());
 
                 DebugOnlyBase.Break();
                 myXslTransform = null;

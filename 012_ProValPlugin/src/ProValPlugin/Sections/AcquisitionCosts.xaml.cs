@@ -1,13 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using Interfaces.Sections;
 using MibeTo;
 using Landscape.Data;
-using Landscape.Data.Questions.Calculator;
 using ProValLS.BusinessRules;
-using DRABETRO.BL.SearchEngineBase;
-using Landscape.Data.Extensions;
 
 namespace ProValPlugin.Sections
 {
@@ -36,8 +32,8 @@ namespace ProValPlugin.Sections
         private void initCombos()
         {
             SetPropertiesAnswerPanel(TotalAcqCost, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == "TotalAcqCost"));
-            SetPropertiesAnswerPanel(LandDiscountMarketValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisal.LandDiscountMarketValue)));
-            SetPropertiesAnswerPanel(LandDiscountValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisal.LandDiscountValue)));
+            SetPropertiesAnswerPanel(LandDiscountMarketValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisalSharedProperies.LandDiscountMarketValue)));
+            SetPropertiesAnswerPanel(LandDiscountValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisalSharedProperies.LandDiscountValue)));
             SetPropertiesAnswerPanel(LandDiscountValuePcAcqCost, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == "LandDiscountValuePcAcqCost"));
         }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Reflection;
-using Interfaces.Sections;
+using Landscape.Data;
 using ProValLS.BusinessRules;
 using LandscapeHelper;
 using DRABETRO.BL.Core;

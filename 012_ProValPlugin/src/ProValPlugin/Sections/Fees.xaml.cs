@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using Interfaces.Sections;
 using LandscapeHelper;
 using ProValLS.BusinessRules;
 using DRABETRO.BL.Core;

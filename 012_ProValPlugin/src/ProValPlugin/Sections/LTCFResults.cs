@@ -80,11 +80,11 @@ namespace ProValPlugin.Sections
 			try
 			{
 				bool result = false;
-				if (Iz.It.Is.A<ProValLS.BusinessRules.cConsolidation>(this.ProVal))
+				if (this.ProVal is ProValLS.BusinessRules.cConsolidation)
 				{
 					result = (decimal?)(this.ProVal as ProValLS.BusinessRules.cConsolidation)?.CumulativeSurplus > 0 ? true : false;
 				}
-				else if (Iz.It.Is.A<ProValLS.BusinessRules.cBusinessAppraisal>(this.ProVal))
+				else if (this.ProVal is ProValLS.BusinessRules.cBusinessAppraisal)
 				{
 					result = (decimal?)(this.ProVal as ProValLS.BusinessRules.cBusinessAppraisal)?.CumulativeSurplus > 0 ? true : false;
 				}

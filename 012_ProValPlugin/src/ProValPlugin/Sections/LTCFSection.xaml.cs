@@ -2,7 +2,6 @@ using ExpandableCashflow;
 using LandscapeHelper;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using ProValBusinessRules;
 using ProValCashflow;
 using ProValLS.BusinessRules;
 using DRABETRO.BL.Core;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Landscape.Data;
 using SelleRia;
-using ProValLS.Report;
 using Landscape.Helper;
 
 namespace ProValPlugin.Sections

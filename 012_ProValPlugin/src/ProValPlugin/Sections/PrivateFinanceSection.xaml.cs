@@ -1,7 +1,4 @@
 using System;
-using LandscapePlugin;
-using ProValLS.ClientHelpers;
-using ProValLS.Extensions;
 using MibeTo;
 using LandscapeHelper;
 using ProValLS;

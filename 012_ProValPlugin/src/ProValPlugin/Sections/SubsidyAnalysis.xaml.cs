@@ -1,5 +1,3 @@
-using Landscape.Data.MemoryStore;
-using Landscape.DataAccess.BusinessObjects.Base;
 using System;
 using System.Windows;
 using System.Windows.Controls;

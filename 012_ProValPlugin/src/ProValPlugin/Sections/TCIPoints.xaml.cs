@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using DRABETRO.UI.Controls;
 using AppGlobal;
 using ProValLS;
-using Landscape.Base;
 using Landscape.Data;
 using ProValLS.BusinessRules;
 using Landscape;

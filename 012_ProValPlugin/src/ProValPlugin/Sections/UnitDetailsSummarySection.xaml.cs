@@ -1,5 +1,4 @@
 using ProValLS.BusinessRules;
-using ProValStudio.Interfaces;
 using System;
 using System.Windows;
 using System.Windows.Controls;
