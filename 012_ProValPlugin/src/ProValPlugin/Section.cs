@@ -117,6 +117,7 @@ namespace ProValPlugin
                 {
                     // a page that is no CustomSection shows the appraisal it is given as its DataContext
                     _page.DataContext = ProVal;
+                    _answers.AddRange(CustomSection.BindAnswerPanels(_page, ProVal, readOnly));
                     showQuestions = false;
                 }
                 panel.Children.Add(_page);

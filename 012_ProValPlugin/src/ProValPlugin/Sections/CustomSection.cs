@@ -60,15 +60,28 @@ namespace ProValPlugin.Sections
             ProVal = proVal;
             DataContext = proVal;
             bool readOnly = (section != null && section.ReadOnly) || proVal.Appraisal.OpenInReadOnlyMode || proVal is cConsolidation;
-            foreach (AnswerPanel panel in FindAnswerPanels(this))
+            foreach (AnswerPanel panel in BindAnswerPanels(this, proVal, readOnly))
             {
-                if (panel.Storage == null && !string.IsNullOrEmpty(panel.Name))
-                    BindAnswer(panel, Connection.Context.AppraisalQuestions.SingleEntity(q => q.aqFqName == panel.Name), proVal, readOnly);
-                if (panel.Storage == null)
-                    continue;
                 panel.DRABETROComboChanged += (s, e) => ElementChanged?.Invoke(this, new ElementChangedEventArgs(s));
                 _answers.Add(panel);
             }
+        }
+
+        /// <summary>
+        /// Binds each AnswerPanel of the page that is named after the FqName of a question (and has no question yet)
+        /// to that answer of proVal; returns the panels that show a question.
+        /// </summary>
+        internal static List<AnswerPanel> BindAnswerPanels(DependencyObject page, IProVal proVal, bool readOnly)
+        {
+            var bound = new List<AnswerPanel>();
+            foreach (AnswerPanel panel in FindAnswerPanels(page))
+            {
+                if (panel.Storage == null && !string.IsNullOrEmpty(panel.Name))
+                    BindAnswer(panel, Connection.Context.AppraisalQuestions.SingleEntity(q => q.aqFqName == panel.Name), proVal, readOnly);
+                if (panel.Storage != null)
+                    bound.Add(panel);
+            }
+            return bound;
         }
 
         /// <summary>
