@@ -44,7 +44,7 @@ namespace ProValPlugin
             _aqsType = aqsType;
             Sections = new ObservableCollection<ISection>();
             Header = new TextBlock { Text = section.LocalisedName, FontWeight = FontWeights.Bold };
-            ToolTip = string.IsNullOrEmpty(section.asComments) ? null : section.LocalisedComments;
+            ToolTip = string.IsNullOrEmpty(section.asComments) || IsXsl(section) ? null : section.LocalisedComments;
             Margin = new Thickness(section.asParentID == null ? 0 : 12, 2, 0, 2);
             IsExpanded = section.asExpandByDefault;
         }
@@ -81,6 +81,11 @@ namespace ProValPlugin
             return _pages.TryGetValue(sectionID, out page) ? page : null;
         }
 
+        private static bool IsXsl(AppraisalSection section)
+        {
+            return section.asComments != null && section.asComments.Contains("xsl:stylesheet");
+        }
+
         protected override void OnExpanded()
         {
             base.OnExpanded();
@@ -101,35 +106,45 @@ namespace ProValPlugin
             bool showQuestions = true, showSections = true;
 
             Type pageType = GetPageType(AppSection.asID);
-            if (pageType != null)
+            try
             {
-                _page = (FrameworkElement)Activator.CreateInstance(pageType);
-                var custom = _page as CustomSection;
-                if (custom != null)
+                if (pageType != null)
                 {
-                    custom.Host = this;
-                    custom.InitialiseSection(ProVal, AppSection);
-                    showQuestions = custom.ShowMissingQuestions();
-                    showSections = custom.ShowMissingSections();
-                    _answers.AddRange(custom.LIST_OF_APPRAISAL_ANSWERS);
+                    _page = (FrameworkElement)Activator.CreateInstance(pageType);
+                    var custom = _page as CustomSection;
+                    if (custom != null)
+                    {
+                        custom.Host = this;
+                        custom.InitialiseSection(ProVal, AppSection);
+                        showQuestions = custom.ShowMissingQuestions();
+                        showSections = custom.ShowMissingSections();
+                        _answers.AddRange(custom.LIST_OF_APPRAISAL_ANSWERS);
+                    }
+                    else
+                    {
+                        // a page that is no CustomSection shows the appraisal it is given as its DataContext
+                        _page.DataContext = ProVal;
+                        _answers.AddRange(CustomSection.BindAnswerPanels(_page, ProVal, readOnly));
+                        showQuestions = false;
+                    }
+                    panel.Children.Add(_page);
                 }
-                else
+                else if (IsXsl(AppSection))
                 {
-                    // a page that is no CustomSection shows the appraisal it is given as its DataContext
-                    _page.DataContext = ProVal;
-                    _answers.AddRange(CustomSection.BindAnswerPanels(_page, ProVal, readOnly));
+                    // a section whose text is a style sheet shows the appraisal through it
+                    var preview = new SectionXsl.SectionPreview();
+                    preview.SetXsl(ProVal, AppSection.asComments);
+                    _page = preview;
+                    panel.Children.Add(preview);
                     showQuestions = false;
                 }
-                panel.Children.Add(_page);
             }
-            else if (AppSection.asComments != null && AppSection.asComments.Contains("xsl:stylesheet"))
+            catch (Exception ex)
             {
-                // a section whose text is a style sheet shows the appraisal through it
-                var preview = new SectionXsl.SectionPreview();
-                preview.SetXsl(ProVal, AppSection.asComments);
-                _page = preview;
-                panel.Children.Add(preview);
-                showQuestions = false;
+                // the section cannot show this appraisal: say so in its place and show the rest
+                Converter.WriteToLog(() => ex.ToString());
+                _page = null;
+                panel.Children.Add(new TextBlock { Text = string.Format("This section cannot be shown: {0}", ex.Message), Foreground = Brushes.Red });
             }
 
             if (showQuestions)
@@ -178,12 +193,16 @@ namespace ProValPlugin
                 sheet.GetColumnElement(i).Content = new TextBlock { Text = string.Format("{0}", ProVal.UnitTypes[i].ColumnName.GetValue()), TextWrapping = TextWrapping.Wrap };
             foreach (AppraisalQuestion question in unitQuestions)
             {
-                if (question.aqFqName == "UnitType.UnitGrantInput")
-                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null));
-                else if (question.AnswerType == AnswerType.Rent)
-                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_Rent(ProVal));
-                else if (question.aqAnswerVariesByYear)
-                    sheet.Sheet.Children.Add(new DRABETROSheetTreeItemSpecialized_ToYearPanel(ProVal, question, null));
+                DRABETROSheetTreeItem special = question.aqFqName == "UnitType.UnitGrantInput" ? new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null)
+                    : question.AnswerType == AnswerType.Rent ? new DRABETROSheetTreeItemSpecialized_Rent(ProVal)
+                    : question.aqAnswerVariesByYear ? new DRABETROSheetTreeItemSpecialized_ToYearPanel(ProVal, question, null)
+                    : (DRABETROSheetTreeItem)null;
+                if (special != null)
+                {
+                    special.Section = AppSection;
+                    sheet.Sheet.Children.Add(special);
+                    special.RebuildControl();
+                }
                 else
                 {
                     DRABETROSheetTreeItem row = sheet.Sheet.InsertRowInPosition(sheet.Rows);

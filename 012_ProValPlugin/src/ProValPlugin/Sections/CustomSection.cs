@@ -91,8 +91,12 @@ namespace ProValPlugin.Sections
         {
             if (question == null)
                 return;
-            var answer = BindingHelper.GetAnswer(question.FqName, proVal);
-            panel.Bind(question, BindingHelper.CreateBinding(question.FqName, proVal, BindingMode.TwoWay),
+            // "Header.Property": the property of the object that the header names
+            object source = proVal;
+            foreach (string part in question.FqNameHeader.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+                source = source == null || source.GetType().GetProperty(part) == null ? null : source.GetType().GetProperty(part).GetValue(source, null);
+            var answer = source == null ? null : BindingHelper.GetAnswer(question.FqNameProperty, source);
+            panel.Bind(question, source == null ? null : BindingHelper.CreateBinding(question.FqNameProperty, source, BindingMode.TwoWay),
                 answer == null ? null : BindingHelper.CreateBinding("IsReadOnly", answer), readOnly);
         }
 
