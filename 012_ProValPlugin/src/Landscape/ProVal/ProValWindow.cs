@@ -162,11 +162,21 @@ namespace Landscape.ProVal
             found.Show();
         }
 
+        /// <summary>
+        /// ExpandAll opens every section, or closes them all when all are open.
+        /// </summary>
         public override void KeyDownCombination(KeyDownCombinations combination)
         {
-            if (combination == KeyDownCombinations.ExpandAll)
-                foreach (Section section in Sections)
+            if (combination != KeyDownCombinations.ExpandAll)
+                return;
+            bool expand = Sections.Any(s => !s.IsExpanded);
+            foreach (Section section in Sections)
+            {
+                if (expand)
                     section.Expand(true);
+                else
+                    section.IsExpanded = false;
+            }
         }
 
         /// <summary>
