@@ -114,14 +114,14 @@ namespace ProValPlugin.SectionXsl {
                         }
                     }
                     if (end != 0) {
-                        this.WriteToLog(() => xsl.Substring(start, end - start));
+                        System.Converter.WriteToLog(() => xsl.Substring(start, end - start));
                     }
                 } catch (Exception e) {
                     e.Break();
                 }
                 myXslTransform = null;
             } catch (Exception e) {
-                this.WriteToLog(() => e.ToString());
+                System.Converter.WriteToLog(() => e.ToString());
 
                 DebugOnlyBase.Break();
                 myXslTransform = null;

@@ -32,8 +32,8 @@ namespace ProValPlugin.Sections
         private void initCombos()
         {
             SetPropertiesAnswerPanel(TotalAcqCost, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == "TotalAcqCost"));
-            SetPropertiesAnswerPanel(LandDiscountMarketValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisal.LandDiscountMarketValue)));
-            SetPropertiesAnswerPanel(LandDiscountValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisal.LandDiscountValue)));
+            SetPropertiesAnswerPanel(LandDiscountMarketValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisalSharedProperies.LandDiscountMarketValue)));
+            SetPropertiesAnswerPanel(LandDiscountValue, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == nameof(ProValLS.BusinessRules.cAppraisalSharedProperies.LandDiscountValue)));
             SetPropertiesAnswerPanel(LandDiscountValuePcAcqCost, Connection.Context.AppraisalQuestions.SingleEntity(qq => qq.aqFqName == "LandDiscountValuePcAcqCost"));
         }
 

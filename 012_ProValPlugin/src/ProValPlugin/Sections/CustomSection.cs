@@ -60,15 +60,28 @@ namespace ProValPlugin.Sections
             ProVal = proVal;
             DataContext = proVal;
             bool readOnly = (section != null && section.ReadOnly) || proVal.Appraisal.OpenInReadOnlyMode || proVal is cConsolidation;
-            foreach (AnswerPanel panel in FindAnswerPanels(this))
+            foreach (AnswerPanel panel in BindAnswerPanels(this, proVal, readOnly))
             {
-                if (panel.Storage == null && !string.IsNullOrEmpty(panel.Name))
-                    BindAnswer(panel, Connection.Context.AppraisalQuestions.SingleEntity(q => q.aqFqName == panel.Name), proVal, readOnly);
-                if (panel.Storage == null)
-                    continue;
                 panel.DRABETROComboChanged += (s, e) => ElementChanged?.Invoke(this, new ElementChangedEventArgs(s));
                 _answers.Add(panel);
             }
+        }
+
+        /// <summary>
+        /// Binds each AnswerPanel of the page that is named after the FqName of a question (and has no question yet)
+        /// to that answer of proVal; returns the panels that show a question.
+        /// </summary>
+        internal static List<AnswerPanel> BindAnswerPanels(DependencyObject page, IProVal proVal, bool readOnly)
+        {
+            var bound = new List<AnswerPanel>();
+            foreach (AnswerPanel panel in FindAnswerPanels(page))
+            {
+                if (panel.Storage == null && !string.IsNullOrEmpty(panel.Name))
+                    BindAnswer(panel, Connection.Context.AppraisalQuestions.SingleEntity(q => q.aqFqName == panel.Name), proVal, readOnly);
+                if (panel.Storage != null)
+                    bound.Add(panel);
+            }
+            return bound;
         }
 
         /// <summary>
@@ -78,8 +91,12 @@ namespace ProValPlugin.Sections
         {
             if (question == null)
                 return;
-            var answer = BindingHelper.GetAnswer(question.FqName, proVal);
-            panel.Bind(question, BindingHelper.CreateBinding(question.FqName, proVal, BindingMode.TwoWay),
+            // "Header.Property": the property of the object that the header names
+            object source = proVal;
+            foreach (string part in question.FqNameHeader.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+                source = source == null || source.GetType().GetProperty(part) == null ? null : source.GetType().GetProperty(part).GetValue(source, null);
+            var answer = source == null ? null : BindingHelper.GetAnswer(question.FqNameProperty, source);
+            panel.Bind(question, source == null ? null : BindingHelper.CreateBinding(question.FqNameProperty, source, BindingMode.TwoWay),
                 answer == null ? null : BindingHelper.CreateBinding("IsReadOnly", answer), readOnly);
         }
 
