@@ -244,6 +244,14 @@ namespace Landscape.Data
 			return copy;
 		}
 
+		/// <summary>
+		/// A new appraisal made from a template (fromTemplate): it starts with the template's data.
+		/// </summary>
+		public Appraisal Clone(string newName, Project newProject, bool copyData, bool fromTemplate)
+		{
+			return Clone(newName, newProject, copyData || fromTemplate);
+		}
+
 		public IEditableAppraisal Clone(string newName)
 		{
 			return Clone(newName, Project, true);

@@ -260,7 +260,7 @@ namespace Landscape
 
                 SelleRia.International.Init(SelleRia.DRABETROProductIdentifier.ProValLS, locale, null, null);                                       
 				
-                if (Parameters.Count > 0)
+                if (Parameters.Count > 0 && !(e.Args.Length == 1 && System.IO.File.Exists(e.Args[0]))) // a double-clicked file is no option
                 {
                     if (Parameters.ContainsKey("createdatabaseandquit"))
                     {

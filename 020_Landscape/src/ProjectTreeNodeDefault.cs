@@ -47,6 +47,7 @@ namespace Landscape
                     }
                 }
             }
+            IsNodeLoaded = true;
         }
 
         #endregion Methods

@@ -1,0 +1,200 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Landscape.Business.Data;
+using Landscape.Data;
+using Landscape.Plugin;
+using MibeTo;
+using TreeNode = Landscape.Plugin.TreeNode;
+
+namespace Landscape
+{
+    /// <summary>
+    /// The start of the main window: the log-on screen, and once the user has logged on (Login.LoginChanged, after the
+    /// licence check) the appraisal tree of the ProVal plug-in, its edit commands and view toggles, the property pages;
+    /// the window's place and size are kept in LocalSettings.
+    /// </summary>
+    public partial class AppWindow
+    {
+        private const string UnitTypesFolderName = "Unit Types";
+
+        private Login _login;
+        private User _loggedOnUser;
+
+        private ProVal.Plugin ProValPlugin
+        {
+            get { return Plugins.OfType<ProVal.Plugin>().FirstOrDefault(); }
+        }
+
+        partial void JoinStart()
+        {
+            WindowState = LocalSettings.WindowState;
+            Width = LocalSettings.WindowSize.Width;
+            Height = LocalSettings.WindowSize.Height;
+            Left = LocalSettings.WindowPosition.X;
+            Top = LocalSettings.WindowPosition.Y;
+            Zoom = LocalSettings.Zoom;
+            Closing += AppWindow_Closing;
+
+            _login = new Login();
+            _login.LoginChanged += Login_LoginChanged;
+            loginHost.Content = _login;
+            if (App.IsLoadingViaCommandLineArguments)
+                Loaded += (s, e) => _login.LogOn();
+
+            miLogOff.Click += (s, e) => _login.LogOff();
+            miUndo.Click += (s, e) => ProValPlugin?.RaiseUndoEvent();
+            miRedo.Click += (s, e) => ProValPlugin?.RaiseRedoEvent();
+            miCut.Click += (s, e) => ProValPlugin?.Cut();
+            miCopy.Click += (s, e) => ProValPlugin?.Copy();
+            miPaste.Click += (s, e) => ProValPlugin?.Paste();
+            miClear.Click += (s, e) => ProValPlugin?.Clear();
+            miCopyLeft.Click += (s, e) => ProValPlugin?.CopyAcross(true, false);
+            miCopyRight.Click += (s, e) => ProValPlugin?.CopyAcross(false, true);
+            miShowInactive.Click += (s, e) => ProValPlugin?.ShowInactive(miShowInactive.IsChecked);
+            miShowDeleted.Click += (s, e) => ProValPlugin?.ShowDeleted(miShowDeleted.IsChecked);
+            miOnlyMine.Click += (s, e) =>
+            {
+                if (ProValPlugin == null) return;
+                ProValPlugin.ShowOnlyMyAppraisals = miOnlyMine.IsChecked;
+                BuildTree();
+            };
+            PreviewKeyDown += AppWindow_PreviewKeyDown;
+
+            tree.RefreshTree += (s, e) => BuildTree();
+            tree.PreviewMouseRightButtonUp += (s, e) => Landscape.Plugin.Permissions.AddPermissionsContextMenu(e.OriginalSource);
+        }
+
+        private void AppWindow_Closing(object sender, CancelEventArgs e)
+        {
+            LocalSettings.WindowState = WindowState;
+            if (WindowState == WindowState.Normal)
+            {
+                LocalSettings.WindowSize = new Size(Width, Height);
+                LocalSettings.WindowPosition = new Point(Left, Top);
+            }
+            LocalSettings.Zoom = Zoom;
+            LocalSettings.WriteSettings();
+        }
+
+        /// <summary>
+        /// The log-on screen's answer: the tree and the pages are shown only to a user it let in.
+        /// </summary>
+        private void Login_LoginChanged(bool loggedIn, User usr, DRABETROCustomerLicence lic)
+        {
+            if (!loggedIn)
+            {
+                foreach (var tab in documents.Items.OfType<DRABETROTabItem>().ToList())
+                    CloseTab(tab, true, null);
+                tree.Items.Clear();
+                propertyTree.Items.Clear();
+                _loggedOnUser = null;
+                ShowWorkspace(false);
+                return;
+            }
+
+            ShowWorkspace(true);
+            if (_loggedOnUser != null && _loggedOnUser == usr)
+                return; // back from changing the password: the user was let in before
+
+            _loggedOnUser = usr;
+            adminMenu.Visibility = propertyPagesTab.Visibility = usr.IsAdmin ? Visibility.Visible : Visibility.Collapsed;
+            var plugin = ProValPlugin;
+            if (plugin != null)
+            {
+                miShowInactive.IsChecked = plugin.ShowInactiveAppraisals;
+                miShowDeleted.IsChecked = plugin.ShowDeletedAppraisals;
+                miOnlyMine.IsChecked = plugin.ShowOnlyMyAppraisals;
+            }
+            BuildTree();
+            if (usr.IsAdmin)
+                BuildPropertyTree();
+
+            foreach (var file in new[] { App._DRABETROAppraisalToImport, App._DRABETROReportToImport }.Where(f => !string.IsNullOrEmpty(f)))
+            {
+                if (plugin == null || !plugin.Import(file, true))
+                    AddStatus(string.Format("Unable to import {0}", file));
+            }
+            App._DRABETROAppraisalToImport = App._DRABETROReportToImport = null;
+        }
+
+        private void ShowWorkspace(bool show)
+        {
+            loginHost.Visibility = show ? Visibility.Collapsed : Visibility.Visible;
+            workspace.Visibility = mainMenu.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The tree: a node for each root project with the projects under it, the Defaults folder with its unit types,
+        /// the appraisals of each project from the plug-in.
+        /// </summary>
+        partial void BuildTree()
+        {
+            tree.Items.Clear();
+            tree.SelectedNodes.Clear();
+            var plugin = ProValPlugin;
+            var projects = new Projects(Connection.Context);
+            var defaults = Connection.DefaultsProject;
+            var menu = plugin == null || plugin.TreeContextMenu == null ? null : new ContextMenu { ItemsSource = plugin.TreeContextMenu };
+            foreach (var project in projects.RootProjects.OrderBy(p => p.pName))
+                tree.Items.Add(AddProject(null, project, projects, plugin, menu, defaults != null && project.pID == defaults.pID, false));
+        }
+
+        private TreeNode AddProject(TreeNode parent, Project project, Projects projects, ProVal.Plugin plugin, ContextMenu menu, bool isDefault, bool isUnit)
+        {
+            TreeNode node;
+            if (isUnit)
+                node = new UnitDefaultTreeNode(parent, project, plugin) { ContextMenu = plugin?.UnitDefaultMenu };
+            else if (isDefault)
+                node = new ProjectTreeNodeDefault(parent, project, plugin, tree) { ContextMenu = menu };
+            else
+                node = new ProjectTreeNode(parent, project, plugin, tree) { ContextMenu = menu };
+
+            bool childrenAreUnits = isUnit || (isDefault && project.pName == UnitTypesFolderName);
+            foreach (var child in projects.GetChildProjects(project.pID).OrderBy(p => p.pName))
+                node.Items.Add(AddProject(node, child, projects, plugin, menu, isDefault, childrenAreUnits));
+
+            if (plugin != null)
+                plugin.Populate(node);
+            if (node is ProjectTreeNodeDefault)
+                node.Items.Add(null); // its tenure templates are loaded when it is expanded
+            return node;
+        }
+
+        private void AppWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (Keyboard.Modifiers != ModifierKeys.Control)
+                return;
+            var plugin = ProValPlugin;
+            switch (e.Key)
+            {
+                case Key.E:
+                    var tab = documents.SelectedItem as DRABETROTabItem;
+                    if (plugin != null && tab != null && tab.Tag is Guid)
+                        plugin.KeyDownCombination(KeyDownCombinations.ExpandAll, (Guid)tab.Tag);
+                    break;
+                case Key.OemPlus:
+                case Key.Add:
+                    ZoomIn_Click(sender, e);
+                    break;
+                case Key.OemMinus:
+                case Key.Subtract:
+                    ZoomOut_Click(sender, e);
+                    break;
+                default:
+                    return;
+            }
+            e.Handled = true;
+        }
+
+        partial void PluginAllowsClose(IPlugin plugin, Guid id, ICloseButton closeButton, ref bool allowed)
+        {
+            var proVal = plugin as ProVal.Plugin;
+            if (proVal != null)
+                allowed = proVal.Dispose(id, closeButton);
+        }
+    }
+}
