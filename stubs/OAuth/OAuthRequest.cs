@@ -1,16 +1,21 @@
 // Stand-in for Google's OAuth 2.0 sign-in (the loopback flow of installed apps), which the log-on screen's
 // "Google user" log-on uses and which is not reachable on these machines. It is compiled into Landscape
 // (see Landscape.csproj). OAuthRequest builds the same request as the real one, but its authorization address
-// is a small sign-in page that this stand-in serves itself on this machine (127.0.0.1, a free port): the page
-// asks for the e-mail address of the account and redirects to the program's loopback address with a code and
-// the request's state, as Google does; ExchangeCodeForAccessToken redeems that code for a token of that address.
-// No password is checked: the program's own log-on (Users.LogOn, the licence check) still decides.
+// is a small sign-in service that this stand-in runs itself on this machine (127.0.0.1, a free port). Its accounts
+// are the lines "e-mail<TAB>SHA-256 of the password (hex)" of %APPDATA%\DRABETRO\OAuthAccounts.txt. Its page asks
+// for the e-mail address and the password and, for a known account, redirects to the program's loopback address
+// with a code and the request's state, as Google does; ExchangeCodeForAccessToken redeems the code for a token of
+// that address.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Web;
 using Landscape.Data;
 
 namespace Landscape
@@ -48,12 +53,17 @@ namespace Landscape
         }
 
         /// <summary>
-        /// The sign-in page: /authorize shows a form for the e-mail address, /signin issues the code and redirects.
+        /// The sign-in service: /authorize shows the form, /signin checks the account, issues the code and redirects.
         /// </summary>
         private static class SignInService
         {
             private static readonly Dictionary<string, string> Codes = new Dictionary<string, string>();
             private static string _address;
+
+            private static string AccountsFile
+            {
+                get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DRABETRO", "OAuthAccounts.txt"); }
+            }
 
             public static string Address
             {
@@ -86,30 +96,48 @@ namespace Landscape
                 }
             }
 
+            private static bool IsAccount(string email, string password)
+            {
+                if (string.IsNullOrWhiteSpace(email) || password == null || !File.Exists(AccountsFile))
+                    return false;
+                string hash;
+                using (var sha = SHA256.Create())
+                    hash = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(password)).Select(b => b.ToString("x2")));
+                return File.ReadAllLines(AccountsFile).Select(l => l.Split('\t')).Any(f => f.Length == 2
+                    && string.Equals(f[0].Trim(), email.Trim(), StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(f[1].Trim(), hash, StringComparison.OrdinalIgnoreCase));
+            }
+
             private static void Serve(HttpListener listener)
             {
                 while (listener.IsListening)
                 {
                     var context = listener.GetContext();
-                    var query = context.Request.QueryString;
+                    var fields = context.Request.QueryString;
                     var response = context.Response;
-                    if (context.Request.Url.AbsolutePath == "/signin" && !string.IsNullOrWhiteSpace(query["email"]))
+                    string message = "";
+                    if (context.Request.Url.AbsolutePath == "/signin")
                     {
-                        string code = Guid.NewGuid().ToString("N");
-                        lock (Codes)
-                            Codes[code] = query["email"].Trim();
-                        response.Redirect(string.Format("{0}?code={1}&state={2}", query["redirect_uri"], code, Uri.EscapeDataString(query["state"] ?? "")));
+                        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                            fields = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                        if (IsAccount(fields["email"], fields["password"]))
+                        {
+                            string code = Guid.NewGuid().ToString("N");
+                            lock (Codes)
+                                Codes[code] = fields["email"].Trim();
+                            response.Redirect(string.Format("{0}?code={1}&state={2}", fields["redirect_uri"], code, Uri.EscapeDataString(fields["state"] ?? "")));
+                            response.Close();
+                            continue;
+                        }
+                        message = "<p>Unknown account or wrong password.</p>";
                     }
-                    else
-                    {
-                        var page = Encoding.UTF8.GetBytes(string.Format(
-                            "<html><body><form action=\"/signin\" method=\"get\"><p>E-mail address of the account:</p>" +
-                            "<input name=\"email\" type=\"email\"/><input type=\"hidden\" name=\"redirect_uri\" value=\"{0}\"/>" +
-                            "<input type=\"hidden\" name=\"state\" value=\"{1}\"/><input type=\"submit\" value=\"Sign in\"/></form></body></html>",
-                            WebUtility.HtmlEncode(query["redirect_uri"]), WebUtility.HtmlEncode(query["state"])));
-                        response.ContentType = "text/html; charset=utf-8";
-                        response.OutputStream.Write(page, 0, page.Length);
-                    }
+                    var page = Encoding.UTF8.GetBytes(string.Format(
+                        "<html><body>{2}<form action=\"/signin\" method=\"post\"><p>E-mail address</p><input name=\"email\" type=\"email\"/>" +
+                        "<p>Password</p><input name=\"password\" type=\"password\"/><input type=\"hidden\" name=\"redirect_uri\" value=\"{0}\"/>" +
+                        "<input type=\"hidden\" name=\"state\" value=\"{1}\"/><input type=\"submit\" value=\"Sign in\"/></form></body></html>",
+                        WebUtility.HtmlEncode(fields["redirect_uri"]), WebUtility.HtmlEncode(fields["state"]), message));
+                    response.ContentType = "text/html; charset=utf-8";
+                    response.OutputStream.Write(page, 0, page.Length);
                     response.Close();
                 }
             }
