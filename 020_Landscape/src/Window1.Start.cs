@@ -26,7 +26,7 @@ namespace Landscape
 
         private ProVal.Plugin ProValPlugin
         {
-            get { return Plugins.OfType<ProVal.Plugin>().FirstOrDefault(); }
+            get { return Plugins?.OfType<ProVal.Plugin>().FirstOrDefault(); }
         }
 
         partial void JoinStart()
@@ -101,6 +101,8 @@ namespace Landscape
                 return; // back from changing the password: the user was let in before
 
             _loggedOnUser = usr;
+            if (Plugins == null)
+                Plugins = new PluginList(this);
             adminMenu.Visibility = propertyPagesTab.Visibility = usr.IsAdmin ? Visibility.Visible : Visibility.Collapsed;
             var plugin = ProValPlugin;
             if (plugin != null)

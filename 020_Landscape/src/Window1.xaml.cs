@@ -23,7 +23,7 @@ namespace Landscape
         private readonly Dictionary<string, Guid> _pageIDs = new Dictionary<string, Guid>();
 
         /// <summary>
-        /// The plug-ins that PluginList found, with this window as their host.
+        /// The plug-ins that PluginList found, with this window as their host (loaded at the first log-on).
         /// </summary>
         public static PluginList Plugins { get; private set; }
 
@@ -32,7 +32,6 @@ namespace Landscape
             InitializeComponent();
             statusItem.ToolTip = new ItemsControl { ItemsSource = _statusHistory };
             propertyTree.MouseDoubleClick += PropertyTree_MouseDoubleClick;
-            Plugins = new PluginList(this);
             JoinStart();
         }
 
