@@ -12,6 +12,7 @@ using Landscape.Data;
 using MibeTo;
 using ProValLS.BusinessRules;
 using ProValPlugin.Sections;
+using Action = System.Action;
 
 namespace ProValPlugin
 {
@@ -33,6 +34,7 @@ namespace ProValPlugin
         private readonly AQSType _aqsType;
         private readonly List<AnswerPanel> _answers = new List<AnswerPanel>();
         private FrameworkElement _page;
+        private Action _unsubscribe;
         private bool _loaded;
 
         public Section(IProVal proVal, AppraisalSection section, AppraisalType type, AQSType aqsType)
@@ -188,31 +190,62 @@ namespace ProValPlugin
             if (unitQuestions.Count == 0)
                 return;
 
+            // the sheet follows the dwelling types as they are added or removed
+            DRABETROSheet sheet = UnitSheet(unitQuestions);
+            System.Collections.Specialized.NotifyCollectionChangedEventHandler follow = (s, e) =>
+                Dispatcher.BeginInvoke(new Action(() => ShowUnits(sheet, readOnly)));
+            ProVal.UnitTypes.CollectionChanged += follow;
+            _unsubscribe = () => ProVal.UnitTypes.CollectionChanged -= follow;
+            ShowUnits(sheet, readOnly);
+            panel.Children.Add(sheet);
+        }
+
+        /// <summary>
+        /// A sheet with a row per question (the grants, rents and answers that vary by year in rows of their own).
+        /// </summary>
+        private DRABETROSheet UnitSheet(List<AppraisalQuestion> unitQuestions)
+        {
             var sheet = new DRABETROSheet { Columns = ProVal.UnitTypes.Count };
-            for (int i = 0; i < ProVal.UnitTypes.Count; i++)
-                sheet.GetColumnElement(i).Content = new TextBlock { Text = string.Format("{0}", ProVal.UnitTypes[i].ColumnName.GetValue()), TextWrapping = TextWrapping.Wrap };
             foreach (AppraisalQuestion question in unitQuestions)
             {
-                DRABETROSheetTreeItem special = question.aqFqName == "UnitType.UnitGrantInput" ? new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null)
+                DRABETROSheetTreeItem row = question.aqFqName == "UnitType.UnitGrantInput" ? new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null)
                     : question.AnswerType == AnswerType.Rent ? new DRABETROSheetTreeItemSpecialized_Rent(ProVal)
                     : question.aqAnswerVariesByYear ? new DRABETROSheetTreeItemSpecialized_ToYearPanel(ProVal, question, null)
                     : (DRABETROSheetTreeItem)null;
-                if (special != null)
+                if (row != null)
                 {
-                    special.Section = AppSection;
-                    sheet.Sheet.Children.Add(special);
-                    special.RebuildControl();
+                    row.Section = AppSection;
+                    sheet.Sheet.Children.Add(row);
                 }
                 else
                 {
-                    DRABETROSheetTreeItem row = sheet.Sheet.InsertRowInPosition(sheet.Rows);
+                    row = sheet.Sheet.InsertRowInPosition(sheet.Rows);
                     row.Question = question;
                     row.Header.Content = question.LocalisedQuestion;
-                    for (int i = 0; i < ProVal.UnitTypes.Count; i++)
-                        row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, ProVal.UnitTypes[i]), readOnly);
                 }
             }
-            panel.Children.Add(sheet);
+            return sheet;
+        }
+
+        /// <summary>
+        /// A column per dwelling type: its name at the top, its answers in the cells of the rows.
+        /// </summary>
+        private void ShowUnits(DRABETROSheet sheet, bool readOnly)
+        {
+            sheet.Columns = ProVal.UnitTypes.Count;
+            for (int i = 0; i < ProVal.UnitTypes.Count; i++)
+                sheet.GetColumnElement(i).Content = new TextBlock { Text = string.Format("{0}", ProVal.UnitTypes[i].ColumnName.GetValue()), TextWrapping = TextWrapping.Wrap };
+            foreach (DRABETROSheetTreeItem row in sheet.Sheet.Children)
+            {
+                if (row is DRABETROSheetTreeItemSpecialized_Base)
+                {
+                    row.RebuildControl();
+                    continue;
+                }
+                var question = (AppraisalQuestion)row.Question;
+                for (int i = 0; i < ProVal.UnitTypes.Count; i++)
+                    row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, ProVal.UnitTypes[i]), readOnly);
+            }
         }
 
         /// <summary>
@@ -298,6 +331,7 @@ namespace ProValPlugin
 
         public void Dispose()
         {
+            _unsubscribe?.Invoke();
             foreach (ISection section in Sections)
                 section.Dispose();
             Sections.Clear();
