@@ -192,6 +192,13 @@ namespace Landscape
             e.Handled = true;
         }
 
+        partial void SaveDocument(object document)
+        {
+            var window = document as ProVal.IProValWindow;
+            if (window != null && window.Appraisal != null)
+                window.Appraisal.Save();
+        }
+
         partial void PluginAllowsClose(IPlugin plugin, Guid id, ICloseButton closeButton, ref bool allowed)
         {
             var proVal = plugin as ProVal.Plugin;

@@ -50,7 +50,17 @@ namespace Landscape
         /// </summary>
         partial void PluginAllowsClose(IPlugin plugin, Guid id, ICloseButton closeButton, ref bool allowed);
 
-        public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register("Zoom", typeof(double), typeof(AppWindow), new UIPropertyMetadata(1.0));
+        /// <summary>
+        /// Saves the appraisal that a document shows (Window1.Start.cs).
+        /// </summary>
+        partial void SaveDocument(object document);
+
+        public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register("Zoom", typeof(double), typeof(AppWindow), new UIPropertyMetadata(1.0, OnZoomChanged));
+
+        private static void OnZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((AppWindow)d).documents.LayoutTransform = new System.Windows.Media.ScaleTransform((double)e.NewValue, (double)e.NewValue);
+        }
 
         /// <summary>
         /// The scale of the documents (the report browser reads it to keep its pages at their size).
@@ -174,12 +184,17 @@ namespace Landscape
         }
 
         /// <summary>
-        /// Saves the open documents of the given IDs (their pages save when told to close).
+        /// Saves the open documents of the given IDs: a page when told to close, an appraisal through the plug-in.
         /// </summary>
         public void Save(List<Guid> ids)
         {
-            foreach (var tab in Tabs.Where(t => t.Tag is Guid && ids.Contains((Guid)t.Tag) && t.Content is IClose).ToList())
-                ((IClose)tab.Content).Close();
+            foreach (var tab in Tabs.Where(t => t.Tag is Guid && ids.Contains((Guid)t.Tag)).ToList())
+            {
+                if (tab.Content is IClose)
+                    ((IClose)tab.Content).Close();
+                else
+                    SaveDocument(tab.Content);
+            }
             Connection.SubmitChanges(Connection.Context);
         }
 
