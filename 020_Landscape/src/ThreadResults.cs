@@ -63,7 +63,7 @@ namespace Landscape
     public class ThreadResultUnmanaged : ThreadResult
     {
         public ThreadResultUnmanaged(ThreadResults parent, ProcessThread thread)
-            : base(parent, thread.Id, thread.PriorityLevel.ToString(), thread.ThreadState.ToString(), TotalTime(thread))
+            : base(parent, thread.Id, string.Format("Thread {0}", thread.Id), thread.ThreadState.ToString(), TotalTime(thread))
         {
         }
 
