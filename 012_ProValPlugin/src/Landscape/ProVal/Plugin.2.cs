@@ -16,7 +16,6 @@ using ProValLS.BusinessRules;
 using ProValPlugin;
 using Interfaces;
 using AppraisalType = Landscape.Data.AppraisalType;
-using Properties = ProValPlugin.Properties;
 using System.Net.Http;
 using Newtonsoft.Json;
 using MibeTo;
@@ -24,6 +23,7 @@ using LandscapeHelper;
 
 namespace Landscape.ProVal
 {
+    using Properties = ProValPlugin.Properties;
     public partial class Plugin : IPlugin, IMenus
     {
         #region Implemented Interface Methods
