@@ -438,7 +438,7 @@ namespace ProValLS.BusinessRules
         public cCapitalReceipt CreateReceipt(byte? year = null)
         {
             var receipt = new cCapitalReceipt(CapitalReceiptList, Identity.Create(typeof(cCapitalReceipt)));
-            receipt.Description.SetValue(LocalisedWithComment("New Receipt",
+            receipt.Description.SetValue(International.LocalisedWithComment("New Receipt",
                                                               "Default name for a new capital receipt"));
             receipt.Index.SetValue(year ?? 0);
             CapitalReceiptList.Add(receipt);
@@ -479,20 +479,20 @@ namespace ProValLS.BusinessRules
 
         public void DeleteCost(IList<cCostBase> items, byte? year)
         {
-            var item = GetFirst(items.Where(c => c.Index.GetValue() == year));
+            var item = Helper.GetFirst(items.Where(c => c.Index.GetValue() == year));
             if (item != null)
                 items.Remove(item);
 
             if (item is cAcquisitionCost)
-                BusinessAcquisitionCosts.Remove(item);
+                BusinessAcquisitionCosts.Remove((cAcquisitionCost)item);
             if (item is cWorkCost)
-                BusinessWorksCosts.Remove(item);
+                BusinessWorksCosts.Remove((cWorkCost)item);
             if (item is cFeeCost)
-                BusinessFeeCosts.Remove(item);
+                BusinessFeeCosts.Remove((cFeeCost)item);
             if (item is cOtherCost)
-                BusinessOtherCosts.Remove(item);
+                BusinessOtherCosts.Remove((cOtherCost)item);
             if (item is cCapitalReceipt)
-                CapitalReceiptList.Remove(item);
+                CapitalReceiptList.Remove((cCapitalReceipt)item);
         }
 
 
@@ -519,7 +519,7 @@ namespace ProValLS.BusinessRules
                 if (UnitTypes.Count() >= maxColumns.GetValueOrDefault())
                 {
                     // Your administrator has prevented users from adding more than {0} columns to appraisals.
-                    MessageBox.Show(string.Format(LocalisedWithComment("Your administrator has prevented users from adding more than {0} columns to appraisals.", "Message Box"), maxColumns), LocalisedWithComment("Column Limit Reached", "Message Box"), MessageBoxButton.OK);
+                    MessageBox.Show(string.Format(International.LocalisedWithComment("Your administrator has prevented users from adding more than {0} columns to appraisals.", "Message Box"), maxColumns), International.LocalisedWithComment("Column Limit Reached", "Message Box"), MessageBoxButton.OK);
                     return false;
                 }
 

@@ -7,6 +7,7 @@ using LandscapeHelper;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using static System.Converter;
 
 //parent class cPreviewUnitType
 namespace ProValLS.BusinessRules

@@ -158,6 +158,18 @@ namespace DRABETRO.BL.Core
             OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
+        public void Move(int oldIndex, int newIndex)
+        {
+            T item;
+            lock (_items)
+            {
+                item = _items[oldIndex];
+                _items.RemoveAt(oldIndex);
+                _items.Insert(newIndex, item);
+            }
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, item, newIndex, oldIndex));
+        }
+
         /// <summary>
         /// Takes the last item out without telling anyone.
         /// </summary>
