@@ -656,12 +656,12 @@ namespace ProValLS.BusinessRules
 
         public decimal? GetVatRateOnAcquisition()
         {
-            return BusinessAcquisitionCosts.Select(cost => cost.Vat.Percent.GetValue()).FirstOrDefault(val => val != null);
+            return BusinessAcquisitionCosts.Select(cost => cost.VatPercent.GetValue()).FirstOrDefault(val => val != null);
         }
 
         public decimal? GetVatRateOnWorks()
         {
-            return BusinessWorksCosts.Select(cost => cost.Vat.Percent.GetValue()).FirstOrDefault(val => val != null);
+            return BusinessWorksCosts.Select(cost => cost.VatPercent.GetValue()).FirstOrDefault(val => val != null);
         }
 
         #region PRODUCT SUMMARY (AEP)

@@ -95,6 +95,11 @@ namespace DRABETRO.BL.Core
                 return index >= 0 && index < _items.Count ? _items[index] : null;
         }
 
+        /// <summary>
+        /// The first item, or null when there is none.
+        /// </summary>
+        public T FirstItem { get { return GetItem(0); } }
+
         public bool IsReadOnly { get { return false; } }
 
         public virtual void Add(T item)
