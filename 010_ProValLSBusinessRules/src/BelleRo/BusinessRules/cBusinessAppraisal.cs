@@ -24,7 +24,7 @@ namespace ProValLS.BusinessRules
     /// </summary>
     public partial class cBusinessAppraisal
     : cAppraisalSharedProperies, IPhasable,
-      Interfaces.IProVal, IHaveAppraisal, ICashflowCellChanged
+      IProVal, IHaveAppraisal, ICashflowCellChanged
     {
         public DateTime? GetLastAcqPayment()
         {
