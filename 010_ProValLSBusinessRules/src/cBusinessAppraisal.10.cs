@@ -478,20 +478,20 @@ namespace ProValLS.BusinessRules
 
         public void DeleteCost(IList<cCostBase> items, byte? year)
         {
-            var item = GetFirst(items.Where(c => c.Index.GetValue() == year));
+            var item = Helper.GetFirst(items.Where(c => c.Index.GetValue() == year));
             if (item != null)
                 items.Remove(item);
 
             if (item is cAcquisitionCost)
-                BusinessAcquisitionCosts.Remove(item);
+                BusinessAcquisitionCosts.Remove((cAcquisitionCost)item);
             if (item is cWorkCost)
-                BusinessWorksCosts.Remove(item);
+                BusinessWorksCosts.Remove((cWorkCost)item);
             if (item is cFeeCost)
-                BusinessFeeCosts.Remove(item);
+                BusinessFeeCosts.Remove((cFeeCost)item);
             if (item is cOtherCost)
-                BusinessOtherCosts.Remove(item);
+                BusinessOtherCosts.Remove((cOtherCost)item);
             if (item is cCapitalReceipt)
-                CapitalReceiptList.Remove(item);
+                CapitalReceiptList.Remove((cCapitalReceipt)item);
         }
 
 
@@ -655,12 +655,12 @@ namespace ProValLS.BusinessRules
 
         public decimal? GetVatRateOnAcquisition()
         {
-            return BusinessAcquisitionCosts.Select(cost => cost.Vat.Percent.GetValue()).FirstOrDefault(val => val != null);
+            return BusinessAcquisitionCosts.Select(cost => cost.VatPercent.GetValue()).FirstOrDefault(val => val != null);
         }
 
         public decimal? GetVatRateOnWorks()
         {
-            return BusinessWorksCosts.Select(cost => cost.Vat.Percent.GetValue()).FirstOrDefault(val => val != null);
+            return BusinessWorksCosts.Select(cost => cost.VatPercent.GetValue()).FirstOrDefault(val => val != null);
         }
 
         #region PRODUCT SUMMARY (AEP)

@@ -95,6 +95,11 @@ namespace DRABETRO.BL.Core
                 return index >= 0 && index < _items.Count ? _items[index] : null;
         }
 
+        /// <summary>
+        /// The first item, or null when there is none.
+        /// </summary>
+        public T FirstItem { get { return GetItem(0); } }
+
         public bool IsReadOnly { get { return false; } }
 
         public virtual void Add(T item)
@@ -156,6 +161,18 @@ namespace DRABETRO.BL.Core
                 _items.RemoveAt(index);
             }
             OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+        }
+
+        public void Move(int oldIndex, int newIndex)
+        {
+            T item;
+            lock (_items)
+            {
+                item = _items[oldIndex];
+                _items.RemoveAt(oldIndex);
+                _items.Insert(newIndex, item);
+            }
+            OnChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, item, newIndex, oldIndex));
         }
 
         /// <summary>
