@@ -16,9 +16,9 @@ namespace ProValLS.BusinessRules
 
     public abstract partial class cAppraisalSharedProperies : cProValBase, IWarningSource, IProVal, IHaveAppraisal, ICalculator, ISerializable, INamed, IHasCashflow
     {
-        [DependsOn(nameof(ServiceChargeMargin))]
-        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.Year))]
-        [DependsOn(nameof(ServiceChargeMargin), nameof(ToYear.Value))]
+        [DependsOn(nameof(ServicesInflationMargin))]
+        [DependsOn(nameof(ServicesInflationMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ServicesInflationMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(ResMsvMargin))]
         [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Year))]
         [DependsOn(nameof(ResMsvMargin), nameof(ToYear.Value))]
@@ -31,12 +31,12 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(MaintenanceMargin))]
         [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Year))]
         [DependsOn(nameof(MaintenanceMargin), nameof(ToYear.Value))]
-        [DependsOn(nameof(RentMargin))]
-        [DependsOn(nameof(RentMargin), nameof(ToYear.Year))]
-        [DependsOn(nameof(RentMargin), nameof(ToYear.Value))]
-        [DependsOn(nameof(OtherCostsMargin))]
-        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.Year))]
-        [DependsOn(nameof(OtherCostsMargin), nameof(ToYear.Value))]
+        [DependsOn(nameof(ResRentInflationMargin))]
+        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(ResRentInflationMargin), nameof(ToYear.Value))]
+        [DependsOn(nameof(OtherAllowanceMargin))]
+        [DependsOn(nameof(OtherAllowanceMargin), nameof(ToYear.Year))]
+        [DependsOn(nameof(OtherAllowanceMargin), nameof(ToYear.Value))]
         [DependsOn(nameof(MajorRepairsMargin))]
         [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Year))]
         [DependsOn(nameof(MajorRepairsMargin), nameof(ToYear.Value))]
@@ -52,7 +52,7 @@ namespace ProValLS.BusinessRules
         /// </summary>
         [DependsOn(nameof(UnitTypes))]
         [DependsOn(nameof(UnitTypes), nameof(cUnitType.TodayDate))]
-        [DependsOn(nameof(SchemeStartDate))]
+        [DependsOn(nameof(FirstHandoverDate))]
         [Affects(nameof(UnitTypes), nameof(cUnitType.HandoverDate))]
         public void CalculateUnitHandoverDate()
         {

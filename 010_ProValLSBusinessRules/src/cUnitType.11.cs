@@ -355,7 +355,7 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(nameof(ProductTypeId))]
+        [DependsOn(nameof(DrabetroProductType))]
         [Affects(nameof(Year1Allowances))]
         [ExternalDependency(ExternalDependency.Sources.Questions, DataLinkEnum.Questions.AppraisalAgentProductType)]
         public void CalculateYear1Allowances()
@@ -445,7 +445,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(TotalSchemeCost))]
         [DependsOn(nameof(UnitGrantValRcvd))]
         [DependsOn(nameof(InitialSales))]
-        [DependsOn(nameof(LoanAdjustmentAmount))]
+        [DependsOn(nameof(Appraisal.LoanAdjustmentAmount))]
         [DependsOn(nameof(LoanAdjustment))]
         [DependsOn(nameof(AdditionalCapitalContribution))]
         [DependsOn(nameof(Month1Sales))]
@@ -464,7 +464,7 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(nameof(LoanAdjustmentAmount))]
+        [DependsOn(nameof(Appraisal.LoanAdjustmentAmount))]
         [DependsOn(nameof(MarketValue))]
         [DependsOn(nameof(AllocatedOpeningLoan))]
         public void CalculateLoanInfo()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using DRABETRO.BL.Core;
@@ -122,11 +123,42 @@ namespace ProValLS.BusinessRules
 
         public bool IsRentToHomebuy => "Rent to Homebuy".IsEquivalentTo(DrabetroProductType.GetValue(), StringComparison.InvariantCultureIgnoreCase);
 
+        /// <summary>
+        /// The share of the unit sold in <paramref name="year"/> after its first sale (staircasing).
+        /// </summary>
+        internal decimal GetAdditionalSalesProportion(byte year)
+        {
+            return GetStaircasingPercent(year);
+        }
+
         #endregion
 
         #region Long term cashflow
 
+        /// <summary>Whether the unit's cashflows are written with it (as the appraisal's and the loans' are).</summary>
+        public static bool SerializeCashflows = true;
+
         public IEnumerable<ILTCFItem> LTCFEnumerator { get { return LTCF.GetLongTermYears(GetYear1MonthsOffset()); } }
+
+        /// <summary>
+        /// The year of the long term cashflow: a calendar year is counted from the appraisal's long term cashflow start.
+        /// </summary>
+        internal byte GetLongTermYear(int year)
+        {
+            return Appraisal.GetLongTermYear(year);
+        }
+
+        /// <summary>Whether anything comes in: a first sale or income in a year of the long term cashflow.</summary>
+        public bool HasIncome
+        {
+            get { return InitialSales.GetValue() > 0m || (LTCF != null && LTCFEnumerator.Any(year => year.GetTotalIncome() > 0m)); }
+        }
+
+        /// <summary>Whether anything goes out: the scheme cost or expenditure in a year of the long term cashflow.</summary>
+        public bool HasExpenditure
+        {
+            get { return TotalSchemeCost.GetValue() > 0m || (LTCF != null && LTCFEnumerator.OfType<ILTCFItemClassic>().Any(year => year.GetTotalExpenditure() > 0m)); }
+        }
 
         #endregion
 

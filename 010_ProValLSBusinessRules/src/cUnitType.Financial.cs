@@ -24,7 +24,7 @@ namespace ProValLS.BusinessRules
         /// Where tenant payments are not smoothed, the entry that crosses the year end is partly deducted,
         /// based on the fractional part of the weeks per year.
         /// </remarks>
-        [DependsOn(nameof(NetRent))]
+        [DependsOn(nameof(NetRentList))]
         [Affects(nameof(Year1NetRent))]
         public void CalculateYear1NetRent()
         {
@@ -198,7 +198,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(NetFloorAreaM2), enabledEffect: false)]
         [DependsOn(nameof(Persons))]
         [Affects(nameof(cSubsidyValue.Amount))]
-        [Affects(nameof(UnitGrantTotalProperty))]
+        [Affects(nameof(UnitGrantTotal))]
         [Affects(nameof(ClawbackApportioned))]
         [Affects(nameof(SeriesClawbackTargetSubsidy))]
         public void CalculateGrantInput()

@@ -497,7 +497,7 @@ namespace ProValLS.BusinessRules
         /// The Rent List defaults to commencing from Handover but might be less if there is a
         /// preceding breakpoint already added in the list.
         /// </summary>
-        [DependsOn(nameof(SalesPerYear))]
+        [DependsOn(nameof(SalesPerMonth))]
         [DependsOn(nameof(RentList))]
         [DependsOn(nameof(OccupancyOffset))]
         [Affects(nameof(NetRentList))]
