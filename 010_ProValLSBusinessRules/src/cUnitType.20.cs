@@ -81,6 +81,19 @@ namespace ProValLS.BusinessRules
             return Converter.ConvertToDecimal((answer.GetValue(this, null) as AnswerLightBase)?.GetAnswer()) ?? 0m;
         }
 
+        /// <summary>
+        /// What one unit of <paramref name="unit"/> receives from the subsidy <paramref name="source"/>, or null when it has none from it.
+        /// </summary>
+        private static decimal? GetSubsidy(cUnitType unit, string source)
+        {
+            decimal? amount = null;
+            if (unit.UnitGrantInput != null)
+                foreach (cSubsidyValue input in unit.UnitGrantInput)
+                    if (string.Equals(input.Source.GetValue(), source, StringComparison.InvariantCultureIgnoreCase))
+                        amount = amount.GetValueOrDefault() + input.Amount.GetValue();
+            return amount;
+        }
+
         #endregion
 
         #region Sales

@@ -32,7 +32,7 @@ namespace ProValLS.BusinessRules
         [Depends(nameof(LoanAdjustment))]
         [Depends(nameof(AdditionalCapitalContribution))]
         [Depends(nameof(Year1GrossRent))]
-        [Depends(nameof(Year1HandoverOffset))]
+        [Depends(nameof(HandOverOffset))]
         [Depends(nameof(LongTermLoanSource))]
         [Depends(nameof(TargetPRADeficitYears))]
         [Depends(nameof(Year1Depreciation))]

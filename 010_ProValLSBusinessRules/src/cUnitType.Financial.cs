@@ -109,7 +109,7 @@ namespace ProValLS.BusinessRules
         /// </summary>
         [DependsOn(nameof(Year1GrossRentPlusServiceChargesAndGroundRent))]
         [DependsOn(nameof(Year1UnsoldEquity))]
-        [DependsOn(nameof(NewFinalInitialSalesValue))]
+        [DependsOn(nameof(InitialSales))]
         [Affects(nameof(GrossYieldOnMSV))]
         public void CalculateGrossYieldOnMSV()
         {
@@ -352,7 +352,7 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(nameof(ProductTypeAssetMgt), enabledEffect: false)]
+        [DependsOn(nameof(DrabetroProductTypeObject), enabledEffect: false)]
         [Affects(nameof(LongTermLoanSource))]
         public void CalculateProductType()
         {

@@ -32,7 +32,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(StaircasingEndInYear))]
         [DependsOn(nameof(Appraisal.InflateSetAside))]
         [DependsOn(nameof(GroundRentsSoldAtEndOfYearX))]
-        [DependsOn(nameof(MonthsBetweenPurchases))]
+        [DependsOn(nameof(MonthsBetweenFirstAndLastSale))]
         [DependsOn(nameof(PercentOfLoanToSetAside))]
         [Affects(nameof(CapitalReceiptList))]
         public void CalculateCapitalReceiptList()
@@ -464,7 +464,7 @@ namespace ProValLS.BusinessRules
         /// Calculate Capitalised Ground Rent
         /// </summary>
         [DependsOn(nameof(HandoverDate))]
-        [DependsOn(nameof(GroundRent))]
+        [DependsOn(nameof(GroundRentPA))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.QuestionInfo))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.SaleType))]
         [DependsOn(nameof(CapitalisedGroundRentYield))]
