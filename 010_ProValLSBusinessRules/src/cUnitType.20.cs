@@ -118,11 +118,11 @@ namespace ProValLS.BusinessRules
         }
 
         /// <summary>
-        /// The market value of one unit inflated by the (commercial) sales inflation to <paramref name="year"/>.
+        /// The market value of one unit inflated by the (commercial or residential) market sales value inflation to <paramref name="year"/>.
         /// </summary>
         internal decimal GetInflatedMarketValueForYear(byte year)
         {
-            return Inflate(MarketValue.GetValue().GetValueOrDefault(), Commercial.GetValue() ? InflatableItems.CommercialSales : InflatableItems.Sales, year);
+            return Inflate(MarketValue.GetValue().GetValueOrDefault(), Commercial.GetValue() ? InflatableItems.CommercialMarketSalesValues : InflatableItems.ResidentialMarketSalesValues, year);
         }
 
         public bool IsResSales => !Commercial.GetValue() && IsSales;
