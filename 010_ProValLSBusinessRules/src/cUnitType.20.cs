@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using DRABETRO.BL.Core;
@@ -80,6 +81,19 @@ namespace ProValLS.BusinessRules
             return Converter.ConvertToDecimal((answer.GetValue(this, null) as AnswerLightBase)?.GetAnswer()) ?? 0m;
         }
 
+        /// <summary>
+        /// What one unit of <paramref name="unit"/> receives from the subsidy <paramref name="source"/>, or null when it has none from it.
+        /// </summary>
+        private static decimal? GetSubsidy(cUnitType unit, string source)
+        {
+            decimal? amount = null;
+            if (unit.UnitGrantInput != null)
+                foreach (cSubsidyValue input in unit.UnitGrantInput)
+                    if (string.Equals(input.Source.GetValue(), source, StringComparison.InvariantCultureIgnoreCase))
+                        amount = amount.GetValueOrDefault() + input.Amount.GetValue();
+            return amount;
+        }
+
         #endregion
 
         #region Sales
@@ -104,11 +118,11 @@ namespace ProValLS.BusinessRules
         }
 
         /// <summary>
-        /// The market value of one unit inflated by the (commercial) sales inflation to <paramref name="year"/>.
+        /// The market value of one unit inflated by the (commercial or residential) market sales value inflation to <paramref name="year"/>.
         /// </summary>
         internal decimal GetInflatedMarketValueForYear(byte year)
         {
-            return Inflate(MarketValue.GetValue().GetValueOrDefault(), Commercial.GetValue() ? InflatableItems.CommercialSales : InflatableItems.Sales, year);
+            return Inflate(MarketValue.GetValue().GetValueOrDefault(), Commercial.GetValue() ? InflatableItems.CommercialMarketSalesValues : InflatableItems.ResidentialMarketSalesValues, year);
         }
 
         public bool IsResSales => !Commercial.GetValue() && IsSales;
@@ -122,11 +136,42 @@ namespace ProValLS.BusinessRules
 
         public bool IsRentToHomebuy => "Rent to Homebuy".IsEquivalentTo(DrabetroProductType.GetValue(), StringComparison.InvariantCultureIgnoreCase);
 
+        /// <summary>
+        /// The share of the unit sold in <paramref name="year"/> after its first sale (staircasing).
+        /// </summary>
+        internal decimal GetAdditionalSalesProportion(byte year)
+        {
+            return GetStaircasingPercent(year);
+        }
+
         #endregion
 
         #region Long term cashflow
 
+        /// <summary>Whether the unit's cashflows are written with it (as the appraisal's and the loans' are).</summary>
+        public static bool SerializeCashflows = true;
+
         public IEnumerable<ILTCFItem> LTCFEnumerator { get { return LTCF.GetLongTermYears(GetYear1MonthsOffset()); } }
+
+        /// <summary>
+        /// The year of the long term cashflow: a calendar year is counted from the appraisal's long term cashflow start.
+        /// </summary>
+        internal byte GetLongTermYear(int year)
+        {
+            return Appraisal.GetLongTermYear(year);
+        }
+
+        /// <summary>Whether anything comes in: a first sale or income in a year of the long term cashflow.</summary>
+        public bool HasIncome
+        {
+            get { return InitialSales.GetValue() > 0m || (LTCF != null && LTCFEnumerator.Any(year => year.GetTotalIncome() > 0m)); }
+        }
+
+        /// <summary>Whether anything goes out: the scheme cost or expenditure in a year of the long term cashflow.</summary>
+        public bool HasExpenditure
+        {
+            get { return TotalSchemeCost.GetValue() > 0m || (LTCF != null && LTCFEnumerator.OfType<ILTCFItemClassic>().Any(year => year.GetTotalExpenditure() > 0m)); }
+        }
 
         #endregion
 

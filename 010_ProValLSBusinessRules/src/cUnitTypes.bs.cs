@@ -33,7 +33,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(StaircasingEndInYear))]
         [DependsOn(nameof(Appraisal.InflateSetAside))]
         [DependsOn(nameof(GroundRentsSoldAtEndOfYearX))]
-        [DependsOn(nameof(MonthsBetweenPurchases))]
+        [DependsOn(nameof(MonthsBetweenFirstAndLastSale))]
         [DependsOn(nameof(PercentOfLoanToSetAside))]
         [Affects(nameof(CapitalReceiptList))]
         public void CalculateCapitalReceiptList()
@@ -465,7 +465,7 @@ namespace ProValLS.BusinessRules
         /// Calculate Capitalised Ground Rent
         /// </summary>
         [DependsOn(nameof(HandoverDate))]
-        [DependsOn(nameof(GroundRent))]
+        [DependsOn(nameof(GroundRentPA))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.QuestionInfo))]
         [DependsOn(nameof(GroundRent), nameof(Housetype.SaleType))]
         [DependsOn(nameof(CapitalisedGroundRentYield))]
@@ -498,7 +498,7 @@ namespace ProValLS.BusinessRules
         /// The Rent List defaults to commencing from Handover but might be less if there is a
         /// preceding breakpoint already added in the list.
         /// </summary>
-        [DependsOn(nameof(SalesPerYear))]
+        [DependsOn(nameof(SalesPerMonth))]
         [DependsOn(nameof(RentList))]
         [DependsOn(nameof(OccupancyOffset))]
         [Affects(nameof(NetRentList))]
