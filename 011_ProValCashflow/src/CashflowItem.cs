@@ -324,9 +324,10 @@ namespace ProValCashflow
         /// <summary>
         /// Makes this period the total of <paramref name="items"/>, each cost and subsidy line by its position. Items
         /// that follow each other (<paramref name="inSequence"/>, in date order) give their flows summed, the opening
-        /// balances of the first and the closing and cumulative ones of the last; items side by side give all summed.
+        /// balances of the first and the closing and cumulative ones of the last; items side by side give all summed,
+        /// each times its <paramref name="weights"/> (1 where none are given).
         /// </summary>
-        protected internal void SumFrom(System.Collections.Generic.IList<CashflowItem> items, bool inSequence = true)
+        protected internal void SumFrom(System.Collections.Generic.IList<CashflowItem> items, bool inSequence = true, System.Collections.Generic.IList<decimal> weights = null)
         {
             if (items.Count == 0)
             {
@@ -336,13 +337,14 @@ namespace ProValCashflow
             {
                 flowProperties = typeof(CashflowItem).GetProperties().Where(p => p.PropertyType == typeof(decimal) && p.CanWrite && p.GetIndexParameters().Length == 0).ToArray();
             }
+            var all = Enumerable.Range(0, items.Count).ToList();
             foreach (var property in flowProperties)
             {
-                var source = !inSequence ? items
-                    : property.Name.StartsWith("Opening") ? items.Take(1)
-                    : property.Name.StartsWith("Closing") || property.Name.StartsWith("Cumulative") ? items.Skip(items.Count - 1)
-                    : items;
-                property.SetValue(this, source.Sum(item => (decimal)property.GetValue(item)));
+                var indexes = !inSequence ? all
+                    : property.Name.StartsWith("Opening") ? all.Take(1)
+                    : property.Name.StartsWith("Closing") || property.Name.StartsWith("Cumulative") ? all.Skip(items.Count - 1)
+                    : all;
+                property.SetValue(this, indexes.Sum(i => (decimal)property.GetValue(items[i]) * (weights?[i] ?? 1)));
             }
             SumLines(SubsidyValues, items.Select(item => item.SubsidyValues));
             SumLines(AcquisitionValues, items.Select(item => item.AcquisitionValues));

@@ -44,8 +44,9 @@ namespace ProValCashflow
         public bool DevelopmentCostsOccurAtStartOfMonth { get; set; }
         public bool Is100PercentSales { get; set; }
         public bool AllowCrossSubsidy { get; set; }
+        /// <summary>The units of a unit type whose one unit this cashflow holds (0 for the cashflows of loans and appraisals).</summary>
         public int TotalUnits { get; set; }
-        /// <summary>The totals lines are per unit: they are multiplied by this to balance against the cashflow.</summary>
+        /// <summary>The balances to forecast of a unit type's cashflow (one unit's) are multiplied by this (its units).</summary>
         public int TotalsMultiplier { get; set; } = 1;
         public Dictionary<Guid, decimal> Totals { get; } = new Dictionary<Guid, decimal>();
         /// <summary>Years this cashflow starts after the earliest of a consolidation.</summary>
@@ -246,7 +247,8 @@ namespace ProValCashflow
         }
 
         /// <summary>
-        /// Makes each month the total of the same month of <paramref name="cashflows"/> (each moved on by its
+        /// Makes each month the total of the same month of <paramref name="cashflows"/> (a unit type's times its
+        /// <see cref="TotalUnits"/>; each moved on by its
         /// <see cref="ExtraConsolidationYears"/> where <paramref name="alignByConsolidationYears"/>), line by line
         /// (matched by ID, or by name with <see cref="FindCostAndSubsidyLinesByName"/>); then recalculates its
         /// interest and balances where <paramref name="recalculate"/>, else totals the quarters and years.
@@ -291,12 +293,16 @@ namespace ProValCashflow
             }
         }
 
+        /// <summary>The units a cashflow stands for: a unit type's cashflow holds the values of one of its units.</summary>
+        decimal Units => TotalUnits > 0 ? TotalUnits : 1;
+
         void CombineMonth(CashflowMonth month, List<(CashflowMonth month, CombinedCashflow source)> parts)
         {
-            month.SumFrom(parts.Select(part => (CashflowItem)part.month).ToList(), false);
-            month.Value = parts.Sum(part => part.month.Value);
-            month.InflatedValue = parts.Sum(part => part.month.InflatedValue);
-            month.SalesProportion = parts.Sum(part => part.month.SalesProportion);
+            month.SumFrom(parts.Select(part => (CashflowItem)part.month).ToList(), false, parts.Select(part => part.source.Units).ToList());
+            month.Value = parts.Sum(part => part.month.Value * part.source.Units);
+            month.InflatedValue = parts.Sum(part => part.month.InflatedValue * part.source.Units);
+            decimal units = parts.Sum(part => part.source.Units);
+            month.SalesProportion = units == 0 ? 0 : parts.Sum(part => part.month.SalesProportion * part.source.Units) / units;
             CombineLines(month.SubsidyValues, SubsidySources, parts, item => item.SubsidyValues, cashflow => cashflow.SubsidySources);
             CombineLines(month.AcquisitionValues, AcqItems, parts, item => item.AcquisitionValues, cashflow => cashflow.AcqItems);
             CombineLines(month.WorksValues, WksItems, parts, item => item.WorksValues, cashflow => cashflow.WksItems);
@@ -321,7 +327,7 @@ namespace ProValCashflow
                     var lineValues = partValues(part);
                     if (index >= 0 && index < lineValues.Count)
                     {
-                        total += lineValues[index].Value;
+                        total += lineValues[index].Value * source.Units;
                     }
                 }
                 values[i].Value = total;
@@ -329,8 +335,9 @@ namespace ProValCashflow
         }
 
         /// <summary>
-        /// The balance to forecast of each line: its total (times <see cref="TotalsMultiplier"/>) less what the months
-        /// hold of it (costs are negative in the months, subsidy positive); <see cref="Unbalanced"/> is their sum.
+        /// The balance to forecast of each line: its total less what the months hold of it (costs are negative in the
+        /// months, subsidy positive), times <see cref="TotalsMultiplier"/> (the units of a unit type's cashflow, which holds
+        /// the values of one unit); <see cref="Unbalanced"/> is their sum.
         /// </summary>
         public void ComputeBalanceToForecast()
         {
@@ -357,7 +364,7 @@ namespace ProValCashflow
                     continue;
                 }
                 decimal spread = months.Sum(month => i < values(month).Count ? values(month)[i].Value : 0);
-                balance.Value = total.Value * TotalsMultiplier + sign * spread;
+                balance.Value = (total.Value + sign * spread) * TotalsMultiplier;
                 sum += balance.Value;
             }
             return sum;

@@ -115,7 +115,8 @@ namespace Landscape.Tests
         public void LoanCashflowCombinesItsUnitsLineByLine()
         {
             var unitA = UnitCashflow(1000m, 0m, 0m);
-            var unitB = UnitCashflow(500m, 0m, 0m);
+            var unitB = UnitCashflow(250m, 0m, 0m);
+            unitB.TotalUnits = 2;                                            // two units of 250 each
             unitA.Recalculate();
             unitB.Recalculate();
 
@@ -142,13 +143,13 @@ namespace Landscape.Tests
         {
             var cashflow = UnitCashflow(1000m, 0m, 0m);
             cashflow.BalanceToForecastAcqItems.UpdateOrAdd(cashflow, null, Land, 0m, false);
-            cashflow.TotalsAcqItems.UpdateOrAdd(cashflow, null, Land, 600m, false);
-            cashflow.TotalsMultiplier = 2;                                   // the totals are per unit
+            cashflow.TotalsAcqItems.UpdateOrAdd(cashflow, null, Land, 1200m, false);
+            cashflow.TotalsMultiplier = 2;                                   // a unit type's cashflow holds one unit's values
 
             cashflow.ComputeBalanceToForecast();
 
-            Assert.Equal(200m, cashflow.BalanceToForecastAcqItems.Single().Value);
-            Assert.Equal(200m, cashflow.Unbalanced);
+            Assert.Equal(400m, cashflow.BalanceToForecastAcqItems.Single().Value);
+            Assert.Equal(400m, cashflow.Unbalanced);
         }
 
         [Fact]
