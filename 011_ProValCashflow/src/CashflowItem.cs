@@ -139,8 +139,8 @@ namespace ProValCashflow
         public decimal Deficit { get { return deficit; } set { Set(ref deficit, value); } }
         public decimal PRA { get; set; }
 
-        /// <summary>The repayment the loan asks for: the larger of what the loan terms and the sales ask for.</summary>
-        public decimal MinimumRepayment => Math.Max(MinimumLoanRepayment, MinimumSalesRepayment);
+        /// <summary>The repayment the loan asks for: what its terms ask for and what the sales free.</summary>
+        public decimal MinimumRepayment => MinimumLoanRepayment + MinimumSalesRepayment;
 
         /// <summary>What is owed at the start of the period (development and long-term balances; negative when owed).</summary>
         public decimal OpeningLoan => OpeningDevelopmentBalance + OpeningLongTermBalance;

@@ -16,7 +16,7 @@ namespace Landscape.Tests
 
         // A unit type's cashflow filled the way 010's cUnitType fills it: two financial years from April, started in June
         // 2024, land bought in June, the first handover in September with an initial sale and rent from then on.
-        static CombinedCashflow UnitCashflow(decimal landCost, decimal initialSale, decimal monthlyRent)
+        static CombinedCashflow UnitCashflow(decimal landCost, decimal initialSale, decimal monthlyRent, int loanMonths = 0)
         {
             var cashflow = new CombinedCashflow(4, false) { FirstHandover = new DateTime(2024, 9, 1), DevelopmentCostsOccurAtStartOfMonth = true };
             cashflow.Add(CashflowYear.New(cashflow, new DateTime(2024, 6, 15)));
@@ -50,7 +50,7 @@ namespace Landscape.Tests
                 rent[i] = monthlyRent;
             cashflow.SetRent(rent, false);
 
-            cashflow.SetLoanInfo(new LoanInfo { RepaymentMethod = LoanRepaymentMethods.Overdraft }, 3, 0);
+            cashflow.SetLoanInfo(new LoanInfo { RepaymentMethod = LoanRepaymentMethods.Overdraft }, 5, loanMonths);
             foreach (var month in cashflow.Months)
             {
                 month.MonthlyDevelopmentInterestRate = 0.01m;
@@ -109,6 +109,22 @@ namespace Landscape.Tests
             Assert.Equal(Month(cashflow, 2025, 3).ClosingLongTermBalance, year1.ClosingLongTermBalance);
             Assert.Equal(year1.ClosingLongTermBalance, cashflow[1].OpeningLongTermBalance);
             Assert.Equal(700m, cashflow.Months.Take(12).Last().CumulativeCashflow);
+        }
+
+        [Fact]
+        public void OpenLoanTakesTheIncomeUntilRepaid()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m, loanMonths: 240);
+            Month(cashflow, 2024, 9).Handovers = 1030.301m;
+            cashflow.Recalculate();
+
+            var september = Month(cashflow, 2024, 9);
+            Assert.Equal(500m, september.LoanRepayment);                   // the sale and the rent
+            Assert.Equal(-533.452505m, september.ClosingLongTermBalance);
+            Assert.Equal(0m, september.CashflowBeforeInterest);
+            var october = Month(cashflow, 2024, 10);
+            Assert.Equal(100m, october.LoanRepayment);
+            Assert.Equal(0m, october.CumulativeCashflow);
         }
 
         [Fact]
