@@ -501,13 +501,13 @@ namespace ProValCashflow
 
         public ILTCFItem GetLongTermYear(byte year, int monthsOffset) => GetLongTermYears(monthsOffset).ElementAtOrDefault(year - 1);
 
-        /// <summary>The internal rate of return of the yearly cashflows of the long term years.</summary>
+        /// <summary>The internal rate of return of the capital and revenue of the months from the start date.</summary>
         public void CalculateIRR()
         {
             var flows = new SortedDictionary<DateTime, decimal>();
-            foreach (var year in GetLongTermYears(OffsetMonths))
+            foreach (var month in Months.Skip(OffsetMonths))
             {
-                flows[year.GetCashflowYear().Value] = year.GetCashflow();
+                flows[month.Date] = month.Capital + month.Revenue;
             }
             IRR = flows.Count == 0 ? null : FinancialCalculations.Cashflow.IRR(flows.Keys.First(), null, flows);
         }

@@ -184,6 +184,12 @@ namespace Landscape.Tests
             Assert.Equal(2, cashflow.GetLongTermYears(5).Count());
             // the closed loan is never repaid from the rent
             Assert.Null(cashflow.GetLoanRepaymentYear(5));
+
+            // the land bought in June is paid back by the sale and the rent: a rate of return at which they are worth it
+            cashflow.CalculateIRR();
+            var flows = new SortedDictionary<DateTime, decimal>(cashflow.Months.Skip(2).ToDictionary(m => m.Date, m => m.Capital + m.Revenue));
+            Assert.Equal(-1000m, flows.First().Value);
+            Assert.InRange(FinancialCalculations.Cashflow.FastNPV(cashflow.IRR.Value, flows.First().Key, null, flows), -1m, 1m);
         }
 
         class SpreadCost : IManualSpreadingItem
