@@ -16,7 +16,7 @@ namespace Landscape.Tests
 
         // A unit type's cashflow filled the way 010's cUnitType fills it: two financial years from April, started in June
         // 2024, land bought in June, the first handover in September with an initial sale and rent from then on.
-        static CombinedCashflow UnitCashflow(decimal landCost, decimal initialSale, decimal monthlyRent)
+        static CombinedCashflow UnitCashflow(decimal landCost, decimal initialSale, decimal monthlyRent, int loanMonths = 0)
         {
             var cashflow = new CombinedCashflow(4, false) { FirstHandover = new DateTime(2024, 9, 1), DevelopmentCostsOccurAtStartOfMonth = true };
             cashflow.Add(CashflowYear.New(cashflow, new DateTime(2024, 6, 15)));
@@ -50,7 +50,7 @@ namespace Landscape.Tests
                 rent[i] = monthlyRent;
             cashflow.SetRent(rent, false);
 
-            cashflow.SetLoanInfo(new LoanInfo { RepaymentMethod = LoanRepaymentMethods.Overdraft }, 3, 0);
+            cashflow.SetLoanInfo(new LoanInfo { RepaymentMethod = LoanRepaymentMethods.Overdraft }, 5, loanMonths);
             foreach (var month in cashflow.Months)
             {
                 month.MonthlyDevelopmentInterestRate = 0.01m;
@@ -112,10 +112,27 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void OpenLoanTakesTheIncomeUntilRepaid()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m, loanMonths: 240);
+            Month(cashflow, 2024, 9).Handovers = 1030.301m;
+            cashflow.Recalculate();
+
+            var september = Month(cashflow, 2024, 9);
+            Assert.Equal(500m, september.LoanRepayment);                   // the sale and the rent
+            Assert.Equal(-533.452505m, september.ClosingLongTermBalance);
+            Assert.Equal(0m, september.CashflowBeforeInterest);
+            var october = Month(cashflow, 2024, 10);
+            Assert.Equal(100m, october.LoanRepayment);
+            Assert.Equal(0m, october.CumulativeCashflow);
+        }
+
+        [Fact]
         public void LoanCashflowCombinesItsUnitsLineByLine()
         {
             var unitA = UnitCashflow(1000m, 0m, 0m);
-            var unitB = UnitCashflow(500m, 0m, 0m);
+            var unitB = UnitCashflow(250m, 0m, 0m);
+            unitB.TotalUnits = 2;                                            // two units of 250 each
             unitA.Recalculate();
             unitB.Recalculate();
 
@@ -142,13 +159,13 @@ namespace Landscape.Tests
         {
             var cashflow = UnitCashflow(1000m, 0m, 0m);
             cashflow.BalanceToForecastAcqItems.UpdateOrAdd(cashflow, null, Land, 0m, false);
-            cashflow.TotalsAcqItems.UpdateOrAdd(cashflow, null, Land, 600m, false);
-            cashflow.TotalsMultiplier = 2;                                   // the totals are per unit
+            cashflow.TotalsAcqItems.UpdateOrAdd(cashflow, null, Land, 1200m, false);
+            cashflow.TotalsMultiplier = 2;                                   // a unit type's cashflow holds one unit's values
 
             cashflow.ComputeBalanceToForecast();
 
-            Assert.Equal(200m, cashflow.BalanceToForecastAcqItems.Single().Value);
-            Assert.Equal(200m, cashflow.Unbalanced);
+            Assert.Equal(400m, cashflow.BalanceToForecastAcqItems.Single().Value);
+            Assert.Equal(400m, cashflow.Unbalanced);
         }
 
         [Fact]
@@ -167,6 +184,12 @@ namespace Landscape.Tests
             Assert.Equal(2, cashflow.GetLongTermYears(5).Count());
             // the closed loan is never repaid from the rent
             Assert.Null(cashflow.GetLoanRepaymentYear(5));
+
+            // the land bought in June is paid back by the sale and the rent: a rate of return at which they are worth it
+            cashflow.CalculateIRR();
+            var flows = new SortedDictionary<DateTime, decimal>(cashflow.Months.Skip(2).ToDictionary(m => m.Date, m => m.Capital + m.Revenue));
+            Assert.Equal(-1000m, flows.First().Value);
+            Assert.InRange(FinancialCalculations.Cashflow.FastNPV(cashflow.IRR.Value, flows.First().Key, null, flows), -1m, 1m);
         }
 
         class SpreadCost : IManualSpreadingItem
