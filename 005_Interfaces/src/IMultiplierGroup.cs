@@ -12,6 +12,8 @@ namespace Interfaces
 
         string mgName { get; }
 
+        string mgUnitType { get; }
+
         string Key { get; }
     }
 }

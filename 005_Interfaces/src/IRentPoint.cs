@@ -8,6 +8,7 @@ namespace Interfaces
         Guid pGroup { get; }
         string pPer { get; }
         string pName { get; }
+        string pCategory { get; }
 
         double pInternalPoints { get; }
         double pOfficialPoints { get; }

@@ -9,5 +9,7 @@ namespace Interfaces
 
         double spInternalPoints { get; }
         double spOfficialPoints { get; }
+
+        string spUnitType { get; }
     }
 }

@@ -18,5 +18,7 @@ namespace Interfaces
         char? tmCostGroup { get; }
 
         string CostGroupString { get; }
+
+        string mtMultiplierGroup { get; }
     }
 }

@@ -34,6 +34,18 @@ namespace Landscape.Data
             }
         }
 
+        /// <summary>
+        /// The cost group the group's multipliers are for: a group holds its multipliers for every cost group,
+        /// so it is "All", as for a multiplier without a cost group.
+        /// </summary>
+        public string mgUnitType
+        {
+            get
+            {
+                return TCIMultiplier.GetCostGroupFromLetter((char?)null);
+            }
+        }
+
         public bool IsTemporary { get; set; }
 
         #region Scripting Ops

@@ -49,6 +49,17 @@ namespace Landscape.Data
             }
         }
 
+        /// <summary>
+        /// The name of the point group the point is in
+        /// </summary>
+        public string pCategory
+        {
+            get
+            {
+                return this.Group?.pgName;
+            }
+        }
+
         #region Scripting Ops
 
         // DELETE OPERATION

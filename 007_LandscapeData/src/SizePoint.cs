@@ -26,6 +26,18 @@ namespace Landscape.Data
 
         private double _spOfficialPoints;
 
+        /// <summary>
+        /// The kind of unit the size points are for: the table bands by floor area only, so a band under 39 m² is for
+        /// a small flat/bedsit and the larger bands for flats and houses.
+        /// </summary>
+        public string spUnitType
+        {
+            get
+            {
+                return this.spMaxArea < 39.0 ? "Small flat/bedsit" : "Flat, house";
+            }
+        }
+
         #region Scripting Ops
 
         // DELETE OPERATION

@@ -87,6 +87,9 @@ namespace Landscape.Data
         }
         public string CostGroupString { get { return GetCostGroupFromLetter(tmCostGroup); } }
 
+        /// <summary>The name of the group the multiplier is in.</summary>
+        public string mtMultiplierGroup { get { return Group?.mgName; } }
+
         public string Key
         {
             get

@@ -14,7 +14,6 @@ using FinancialCalculations;
 using Interfaces;
 using LandscapeHelper;
 using ProValCashflow;
-using ProValLS.BusinessRules.Helpers;
 using DRABETRO.BL.Core;
 using static DRABETRO.BL.Core.JobPool;
 using SelleRia;

@@ -85,7 +85,7 @@ namespace ProValLS.BusinessRules
             try
             {
                 foreach (ILocalAuthority localAuthority in cProValBase.AllLocalAuthorityData.Values
-                    .Where(data => data.laHC_Code == hcCode))
+                    .Where(data => data.laCode == hcCode))
                 {
                     //there may be more than one for a given year in this list. This assumes that they are in ascending start year order
                     //which is required by montage as well

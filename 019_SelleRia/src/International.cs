@@ -353,6 +353,10 @@ namespace SelleRia
 			return LocalisedWithComment(stringToTranslate, "");
 		}
 
+		public static string LocalisedFormat(string format, params object[] args) {
+			return String.Format(LocalisedWithoutComment(format), args);
+		}
+
 		public static string LocalisedWithComment(this string stringToTranslate, string comment) {
 			if (!translationsLoaded && !languagesShouldGenerate) return stringToTranslate;
 			if (string.IsNullOrWhiteSpace(stringToTranslate))
