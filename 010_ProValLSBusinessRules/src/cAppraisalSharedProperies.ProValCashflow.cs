@@ -91,6 +91,9 @@ namespace ProValLS.BusinessRules
         [Newtonsoft.Json.JsonIgnore]
         protected internal IEnumerable<cLoan> LoansWithCashflows => this.Loans.Where(loan => loan.IsVisible && loan.Cashflow != null);
 
+        /// <summary>The date of a milestone of the appraisal's development cashflow; a consolidation has none of its own.</summary>
+        public System.DateTime? GetCashflowDate(string cashflowEvent) => (this as cBusinessAppraisal)?.DevCashflow?.GetCashflowDate(cashflowEvent);
+
         /// <summary>
         /// Get all cashflow instances for the appraisal with visible units and loans.
         /// </summary>

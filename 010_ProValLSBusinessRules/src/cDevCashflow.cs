@@ -598,7 +598,7 @@ namespace ProValLS.BusinessRules
                             {
                                 if (AutoHideColumns)
                                 {
-                                    double pointsPerColumn = sampleItem.Columns.ElementAt(0).Width.GetValue();
+                                    double pointsPerColumn = sampleItem.ElementAt(0).Width.GetValue();
 
                                     var columnsActualWidth = sampleItem.ColumnsActualWidth;
                                     var columnsTotalWidth = sampleItem.ColumnsTotalWidth;

@@ -237,6 +237,8 @@ namespace ProValLS.BusinessRules
             get { return Colour; }
         }
 
+        public DateTime? GetCashflowDate(string cashflowEvent) => ((ParentElement as cLoans)?.ParentElement as cBusinessAppraisal)?.DevCashflow?.GetCashflowDate(cashflowEvent);
+
 
 
         /// <summary>

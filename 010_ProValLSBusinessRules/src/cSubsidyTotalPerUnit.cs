@@ -118,7 +118,7 @@ namespace ProValLS.BusinessRules
         private void LoadManualSpreading(int collectionIndex, int monthIndex, CashflowYear year)
         {
             var total = 0m;
-            foreach (var quarter in year.Children)
+            foreach (CashflowQuarter quarter in year.Children)
             {
                 total = total + LoadManualSpreading(collectionIndex, monthIndex, quarter);
                 monthIndex = monthIndex + 3;
@@ -137,7 +137,7 @@ namespace ProValLS.BusinessRules
         private decimal LoadManualSpreading(int collectionIndex, int monthIndex, CashflowQuarter quarter)
         {
             var total = 0m;
-            foreach (var month in quarter.Children)
+            foreach (CashflowMonth month in quarter.Children)
             {
                 if (monthIndex < ManualSpreading.Count)
                 {

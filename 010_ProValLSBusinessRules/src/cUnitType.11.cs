@@ -588,7 +588,7 @@ namespace ProValLS.BusinessRules
                 }
             }
             //calculate npv of sinking fund
-            decimal npvOfSinkingFund = Cashflow.FastNPV(UnitNPVDiscountRate.GetValue() ?? 0m, npvStartDate, npvEndDate, monthlySinkingFund);
+            decimal npvOfSinkingFund = FinancialCalculations.Cashflow.FastNPV(UnitNPVDiscountRate.GetValue() ?? 0m, npvStartDate, npvEndDate, monthlySinkingFund);
             NPVSinkingFund.SetValue(npvOfSinkingFund);
         }
 

@@ -634,7 +634,7 @@ namespace ProValLS.BusinessRules
 
 		#region ProValCashflow.IHasCashflow Members
 
-		DateTime? IHasCashflow.GetCashflowDate(string cashflowEvent)
+		public DateTime? GetCashflowDate(string cashflowEvent)
 		{
 			if ("Unit Handover".Equals(cashflowEvent, StringComparison.InvariantCulture))
 				return HandoverDate;

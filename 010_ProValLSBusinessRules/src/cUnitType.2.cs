@@ -99,6 +99,64 @@ namespace ProValLS.BusinessRules
             }
         }
 
+        /// <summary>
+        /// Spreads one unit's share of each subsidy source over the months of its stream: by the source's own spreading,
+        /// or by the scheme's subsidy spreading where the source has none of its own.
+        /// </summary>
+        private void SpreadSubsidies(int handoverMonthIndex, Dictionary<Guid, CombinedCashflowItemSettings<decimal>[]> streams,
+            cSubsidyValues grants, cSubsidyTotalPerUnits subsidies, SpreadableBase schemeSpreader, Answer<decimal> totalSubsidy)
+        {
+            foreach (var subsidy in subsidies)
+            {
+                var id = Appraisal.SubsidySources[subsidy.Source.GetValue()].ID.GetValue();
+                var amount = totalSubsidy.GetValue() == 0 || grants == null ? 0m : grants
+                    .Where(grant => string.Equals(grant.Source.GetValue(), subsidy.Source.GetValue(), StringComparison.InvariantCultureIgnoreCase))
+                    .Sum(grant => grant.Amount.GetValue());
+                var spreader = subsidy.HasDataDefined ? subsidy : schemeSpreader;
+                Cashflow.Totals[id] = amount;
+                Spread(handoverMonthIndex, amount, GetStream(streams, id), spreader,
+                    spreader == subsidy ? GetManualSpreadingData(subsidy) : ShareOf(spreader.ManualSpreading.ToArray(), amount));
+            }
+        }
+
+        /// <summary>
+        /// Spreads one unit's cost line (<paramref name="unitID"/>), its share of each scheme cost and, where given, the
+        /// extra line <paramref name="extraID"/> (the assumed fees): each by its own spreading, or by the scheme's where it has none.
+        /// </summary>
+        private void SpreadUnitandSchemeCosts(int handoverMonthIndex, Dictionary<Guid, CombinedCashflowItemSettings<decimal>[]> streams,
+            SpreadableBase schemeSpreader, SpreadableBase unitSpreader, decimal unitAmount, Guid unitID, IEnumerable<cCostBase> costs,
+            Guid? extraID = null, decimal? extraAmount = null)
+        {
+            var spreader = unitSpreader.HasDataDefined ? unitSpreader : schemeSpreader;
+            Cashflow.Totals[unitID] = -unitAmount;
+            Spread(handoverMonthIndex, -unitAmount, GetStream(streams, unitID), spreader, ShareOf(spreader.ManualSpreading.ToArray(), -unitAmount));
+
+            foreach (var cost in costs)
+                Spread(handoverMonthIndex, cost, GetStream(streams, cost.ID.GetValue()), cost.HasDataDefined ? cost : schemeSpreader);
+
+            if (extraID == null)
+                return;
+            var extra = -extraAmount.GetValueOrDefault();
+            Cashflow.Totals[extraID.Value] = extra;
+            Spread(handoverMonthIndex, extra, GetStream(streams, extraID.Value), schemeSpreader, ShareOf(schemeSpreader.ManualSpreading.ToArray(), extra));
+        }
+
+        /// <summary>The stream of the line <paramref name="id"/>, a value for each month of the cashflow, made on first use.</summary>
+        private CombinedCashflowItemSettings<decimal>[] GetStream(Dictionary<Guid, CombinedCashflowItemSettings<decimal>[]> streams, Guid id)
+        {
+            if (!streams.TryGetValue(id, out var stream))
+                streams[id] = stream = Enumerable.Range(0, 12 * Helper.MAX_LTCF_YEARS)
+                    .Select(i => new CombinedCashflowItemSettings<decimal>(Cashflow, null) { ID = id }).ToArray();
+            return stream;
+        }
+
+        /// <summary>A manual spreading of a scheme total, scaled to <paramref name="amount"/>.</summary>
+        private static decimal?[] ShareOf(decimal?[] manual, decimal amount)
+        {
+            var total = manual.Sum(value => value.GetValueOrDefault());
+            return manual.Select(value => total == 0 ? (decimal?)null : value * amount / total).ToArray();
+        }
+
         private static void SpreadManually(CombinedCashflowItemSettings<decimal>[] currentStream,
             SpreadableBase spreader, decimal?[] manualSpreading)
         {

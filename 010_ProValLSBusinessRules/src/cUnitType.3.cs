@@ -109,14 +109,14 @@ namespace ProValLS.BusinessRules
 				year.OpeningCumulativeCashflow = openingCumulativeCashflow;
 				year.OpeningCumulativePostDevCF = openingCumulativePostDevCF;
 
-				foreach(var quarter in year.Children)
+				foreach(CashflowQuarter quarter in year.Children)
 				{
 					quarter.OpeningDevelopmentBalance = openingDevelopmentBalance;
 					quarter.OpeningLongTermBalance = openingLongTermBalance;
 					quarter.OpeningCumulativeCashflow = openingCumulativeCashflow;
 					quarter.OpeningCumulativePostDevCF = openingCumulativePostDevCF;
 
-					foreach(var month in quarter.Children)
+					foreach(CashflowMonth month in quarter.Children)
 					{
 						monthsCounter++;
 						month.OpeningDevelopmentBalance = openingDevelopmentBalance;

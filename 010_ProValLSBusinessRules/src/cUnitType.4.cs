@@ -654,7 +654,7 @@ namespace ProValLS.BusinessRules
       decimal totalRent = 0;
       for (byte yearIndex = 1; yearIndex <= years; yearIndex++)
       {
-        decimal monthInterestRate = Cashflow.GetMonthlyRate(GetLoanRates().GetValueForYear((short)yearIndex));
+        decimal monthInterestRate = FinancialCalculations.Cashflow.GetMonthlyRate(GetLoanRates().GetValueForYear((short)yearIndex));
         decimal rent = GetRentPerYear(yearIndex, true);
         totalRent += rent;
         for (int monthIndex = 0; monthIndex < 12; monthIndex++)
@@ -683,7 +683,7 @@ namespace ProValLS.BusinessRules
       decimal totalRent = 0;
       for (byte yearIndex = 1; yearIndex <= maxYears; yearIndex++)
       {
-        decimal monthInterestRate = Cashflow.GetMonthlyRate(GetLoanRates().GetValueForYear((short)yearIndex));
+        decimal monthInterestRate = FinancialCalculations.Cashflow.GetMonthlyRate(GetLoanRates().GetValueForYear((short)yearIndex));
         decimal rent = GetRentPerYear(yearIndex, true);
         if (yearIndex == praYear)
         {
