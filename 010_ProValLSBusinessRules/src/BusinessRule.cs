@@ -99,6 +99,11 @@ namespace ProValLS.BusinessRules
             return this.Select(manualItem => manualItem.Value.GetValue()).ToArray();
         }
 
+        private ManualSpreadingItem[] GetSortedItems()
+        {
+            return this.OrderBy(manualItem => manualItem.Month.GetValue()).ToArray();
+        }
+
 
     }
 }

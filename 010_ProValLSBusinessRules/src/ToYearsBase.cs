@@ -111,7 +111,7 @@ namespace ProValLS.BusinessRules
             return toYear;
         }
 
-        public T AddNew(short year, int? idx, decimal? value, bool ignore)
+        public T AddNew(short year, int? idx, decimal? value, bool ignore = false)
         {
             if (ContainsToYear(year))
             {

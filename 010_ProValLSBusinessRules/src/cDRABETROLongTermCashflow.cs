@@ -104,6 +104,11 @@ namespace ProValLS.BusinessRules
 			LaterTotalWidth.SetValue(170);
 		}
 
+		public enum PropertyIDs : int
+		{
+			Instance = 401000
+		}
+
 		public enum Props2 : int
 		{
 			ID = 401500

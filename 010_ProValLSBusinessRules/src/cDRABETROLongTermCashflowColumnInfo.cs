@@ -4,6 +4,11 @@ namespace ProValLS.BusinessRules
 {
     public class cDRABETROLongTermCashflowColumnInfo : ProValCashflow.cLightCashflowColumnInfo
     {
+        public enum PropertyIDs : int
+        {
+            Instance = 402000
+        }
+
         public cDRABETROLongTermCashflowColumnInfo(ICalculator parent, int propID)
             : this(parent, null, propID)
         {

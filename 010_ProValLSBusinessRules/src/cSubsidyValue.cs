@@ -1,6 +1,7 @@
 using Interfaces;
 using DRABETRO.BL.Core;
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Serialization;
 using SelleRia;
@@ -30,7 +31,13 @@ namespace ProValLS.BusinessRules
 
             SetProperties(Value, grantQ);
             SetProperties(Amount, grantQ);
+            IsFixed.Value.PropertyChanged += (sender, e) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsFixed)));
         }
+
+        /// <summary>
+        /// Raised with the answer's name when the subsidy is fixed or freed.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
 
         [PropID(6433)]
         public AnswerLight<Guid> ID { get; internal set; }

@@ -549,6 +549,17 @@ namespace ProValLS.BusinessRules
                 result += GetAllocatedCost(item as cCostBase, addVat);
             return result;
         }
+
+        /// <summary>
+        /// One unit's share of <paramref name="cost"/> (its inflated total, with its VAT when <paramref name="addVat"/>).
+        /// </summary>
+        private decimal GetAllocatedCost(cCostBase cost, bool addVat)
+        {
+            if (cost == null || !Applies(cost.AppliesTo.GetValue()))
+                return 0M;
+            decimal? total = addVat ? cost.GrossTotal.GetValue() : cost.InflatedAppliedTotal.GetValue();
+            return GetAllocation(cost.Allocation.GetValue(), cost.AppliesTo.GetValue(), total.GetValueOrDefault());
+        }
         internal int GetFundingYear(DateTime dt)
         {
             if (dt.Month > cBusinessAppraisal.FundingYearEndMonth)

@@ -334,7 +334,7 @@ namespace ProValLS.BusinessRules
 
         [IgnoreDefault]
         [PropID(6357)]
-        public AnswerLight<int> Order { get; internal set; } = new AnswerLight<int>(0);
+        public AnswerLight<int> Order { get; internal set; } = null;
 
         [XmlIgnore]
         [JsonIgnore]

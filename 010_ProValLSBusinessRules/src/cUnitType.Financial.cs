@@ -186,6 +186,11 @@ namespace ProValLS.BusinessRules
         }
 
         /// <summary>
+        /// The types of a grant input row that CalculateGrantInput works out (a row of no other type is taken per unit).
+        /// </summary>
+        public static string[] GrantTypes => new[] { PER_UNIT, PER_PERSON, PER_M2, PC_TSC };
+
+        /// <summary>
         /// Calculates the grant for each unit/type
         /// </summary>
         /// <remarks>
@@ -199,8 +204,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(nameof(Persons))]
         [Affects(nameof(cSubsidyValue.Amount))]
         [Affects(nameof(UnitGrantTotal))]
-        [Affects(nameof(ClawbackApportioned))]
-        [Affects(nameof(SeriesClawbackTargetSubsidy))]
+        [Affects(nameof(TotalSubsidy))]
         public void CalculateGrantInput()
         {
             foreach (cSubsidyValue subsidyValue in UnitGrantInput)

@@ -396,7 +396,7 @@ namespace ProValLS.BusinessRules
         {
             if(OtherCapitalReceiptsList == null)
             {
-                OtherCapitalReceiptsList = new ToYears(this, nameof(OtherCapitalReceiptsList));
+                OtherCapitalReceiptsList = new ToYears(this, GetType().GetProperty(nameof(OtherCapitalReceiptsList)), (int)DataLinkEnum.Questions.UnitType_OtherCapitalReceiptsList);
             }
             else if (Appraisal.CapitalReceiptList == null)
             {
@@ -406,7 +406,7 @@ namespace ProValLS.BusinessRules
 
             if (OtherCapitalReceiptsList.Count() != Appraisal.CapitalReceiptList.Count())
             {
-                if (OtherCapitalReceiptsList.Count() != Appraisal.CapitalReceiptList.Count() + 1 || !OtherCapitalReceiptsList.ContainsToYear(Helper.MAX_LTCF_YEARS))
+                if (OtherCapitalReceiptsList.Count() != Appraisal.CapitalReceiptList.Count() + 1 || !OtherCapitalReceiptsList.ContainsToYear((short)Helper.MAX_LTCF_YEARS))
                 {
                     OtherCapitalReceiptsList.Clear();
                 }
@@ -466,8 +466,8 @@ namespace ProValLS.BusinessRules
         /// </summary>
         [DependsOn(nameof(HandoverDate))]
         [DependsOn(nameof(GroundRentPA))]
-        [DependsOn(nameof(GroundRent), nameof(Housetype.QuestionInfo))]
-        [DependsOn(nameof(GroundRent), nameof(Housetype.SaleType))]
+        [DependsOn(nameof(GroundRentsSoldAtEndOfYearX))]
+        [DependsOn(nameof(Appraisal.UseFirstHandoverForInflation))]
         [DependsOn(nameof(CapitalisedGroundRentYield))]
         [Affects(nameof(CapitalisedGroundRent))]
         public void CalculateCapitalisedGroundRent()

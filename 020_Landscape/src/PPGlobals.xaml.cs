@@ -181,7 +181,7 @@ namespace Landscape
                 this.Dispatcher.BeginInvoke(new Action(() => { this.ContinueConvertionProcess(cnt); }));
                 try
                 {
-                    using (ProValLS.BusinessRules.cBusinessAppraisal pan = new ProValLS.BusinessRules.cBusinessAppraisal())
+                    using (ProValLS.BusinessRules.cBusinessAppraisal pan = new ProValLS.BusinessRules.cBusinessAppraisal(null, (int)ProValLS.BusinessRules.DataLinkEnum.Questions.Appraisal))
                     {
                         pan.Appraisal = appraisal;
                         string xml = Landscape.Data.Appraisal.GetAppraisalXml(appraisal.aID, false);

@@ -582,7 +582,7 @@ where  aID = '{0}';
                 if (item.ID.HasValue)
                 {
                     cPreviewUnitType ret1;
-					ret1 = new cPreviewUnitType(null);
+					ret1 = new cPreviewUnitType(null, Identity.Create(nameof(cUnitType)));
                     ret1.ID.SetValue(item.ID.Value);
                     ret1.DwellingDescription.SetValue(item.DwellingDescription);
                     ret1.DrabetroProductType.SetValue(item.DrabetroProductType);

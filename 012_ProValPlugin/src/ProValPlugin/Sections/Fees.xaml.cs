@@ -223,7 +223,7 @@ namespace ProValPlugin.Sections
             Unit_Level.Checked -= Unit_Level_Checked;
             Combined.Checked -= Combined_Checked;
             Scheme_Level.Checked -= Scheme_Level_Checked;
-            Appraisal.PropertyChanged -= Appraisal_PropertyChanged;
+            Appraisal.FeesMechanism.Value.PropertyChanged -= Appraisal_PropertyChanged;
             ListGrid = null;
             base.Dispose();
         }
