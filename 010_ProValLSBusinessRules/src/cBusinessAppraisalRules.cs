@@ -356,6 +356,7 @@ namespace ProValLS.BusinessRules
 		}
 		public static cBusinessAppraisal Load(Interfaces.IEditableAppraisal appraisal, System.Guid? id, bool startWorkers, bool isReadOnly)
 		{
+			LoadReferenceData();
 			string appraisalXml = appraisal.GetAppraisalXml(false);
 			System.Collections.Generic.Dictionary<int, object> dictionary = new System.Collections.Generic.Dictionary<int, object>();
 			string firstXMLAttribute = LandscapeHelper.Helper.GetFirstXMLAttribute("cBusinessAppraisal", appraisalXml, "ShowCombinedCashflow");

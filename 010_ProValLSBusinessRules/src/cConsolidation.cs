@@ -747,6 +747,7 @@ namespace ProValLS.BusinessRules
 
         public static cConsolidation Load(IEditableAppraisal appraisal, List<IEditableAppraisal> appraisals, Guid consID)
         {
+            cProValBase.LoadReferenceData();
             string xml = appraisal.GetAppraisalXml( false );
 
             Dictionary<int, object> attributes = new Dictionary<int, object>();

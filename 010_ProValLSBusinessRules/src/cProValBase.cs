@@ -179,6 +179,40 @@ namespace ProValLS.BusinessRules
         /// </summary>
         public static NullValueDictionary<string, ISubsidySource> AllSubsidySources = new NullValueDictionary<string, ISubsidySource>();
 
+        static bool _referenceDataLoaded;
+
+        /// <summary>
+        /// Fills the collections above from the database of the session, once, before the first appraisal is read
+        /// (without a database the appraisal's own copies fill them: OriginalCurves, OriginalLifeCycleCosts).
+        /// </summary>
+        internal static void LoadReferenceData()
+        {
+            var context = Landscape.Data.Connection.Context;
+            if (_referenceDataLoaded || context == null)
+                return;
+            _referenceDataLoaded = true;
+            foreach (var i in context.ProductTypes) AllProductData[i.ptName] = i;
+            foreach (var i in context.LocalAuthorities) AllLocalAuthorityData[i.laID] = i;
+            foreach (var i in context.KeyOutputs) AllBenchmarks[i.koID] = i;
+            foreach (var i in context.AppraisalQuestions) AllQuestionData[i.aqFqName] = i;
+            foreach (var i in context.Curves) AllCurveData[i.cName] = i;
+            foreach (var i in context.LifeCycleCosts) AllLifeCycleCostData[i.Key] = i;
+            foreach (var i in context.DepreciationSets) AllDepreciationData[i.dsName] = i;
+            foreach (var i in context.SubsidySources) AllSubsidySources[i.ssName] = i;
+            foreach (var i in context.MultiplierGroups) AllMultiplierGroups[i.mgID] = i;
+            foreach (var i in context.PointGroups) AllPointGroups[i.pgID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.TCIMultiplier>()) AllTCIMultipliers[i.tmID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.Points>()) AllRentPoints[i.pID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.SizePoint>()) AllSizePoints[i.spID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.TCIUnitCost>()) AllTCIUnitCosts[i.tucID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.TCIOnCost>()) AllTCIOnCosts[i.tocID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.TCIGrantRate>()) AllTCIGrantRates[i.tgrID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.TCIRentMultiplier>()) AllTCIRentMultipliers[i.trmID] = i;
+            foreach (var i in context.GetTable<Landscape.Data.LHAInflation>()) LHAInflations[i.liYearStart] = i;
+            if (context.Inflations.Any())
+                SetupTargetRentInflation(context.Inflations.ToList(), Landscape.Data.Inflation.AssumedFutureInflation);
+        }
+
         #endregion
         public cProValBase(ICalculator parent, int propID, CalculationWorker calculationWorker = null, Dictionary<int, object> attributes = null) : this(parent, null, propID, calculationWorker, attributes)
         { }
