@@ -195,6 +195,7 @@ namespace ProValLS.BusinessRules
             foreach (var i in context.LocalAuthorities) AllLocalAuthorityData[i.laID] = i;
             foreach (var i in context.KeyOutputs) AllBenchmarks[i.koID] = i;
             foreach (var i in context.AppraisalQuestions) AllQuestionData[i.aqFqName] = i;
+            foreach (var i in context.SensitivityScenarios) AllScenarios[i.ssName] = i;
             foreach (var i in context.Curves) AllCurveData[i.cName] = i;
             foreach (var i in context.LifeCycleCosts) AllLifeCycleCostData[i.Key] = i;
             foreach (var i in context.DepreciationSets) AllDepreciationData[i.dsName] = i;
