@@ -225,6 +225,7 @@ namespace Landscape.Business.Data
 				return null;
 
 			Connection.CurrentUser = user;
+			DRABETRO.BL.Core.CalculatorBase.CurrentUsername = user.uName; // the rules' undo, LastSavedBy and read-only checks
 			return user;
 		}
 

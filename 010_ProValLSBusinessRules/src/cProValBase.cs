@@ -183,11 +183,14 @@ namespace ProValLS.BusinessRules
 
         /// <summary>
         /// Fills the collections above from the database of the session, once, before the first appraisal is read
-        /// (without a database the appraisal's own copies fill them: OriginalCurves, OriginalLifeCycleCosts).
+        /// (without a database the appraisal's own copies fill them: OriginalCurves, OriginalLifeCycleCosts), and
+        /// gives the rules their settings (the database's globals, else the defaults).
         /// </summary>
         internal static void LoadReferenceData()
         {
             var context = Landscape.Data.Connection.Context;
+            if (cAppraisalSharedProperies.Configuration == null)
+                cAppraisalSharedProperies.Configuration = context == null ? new ConfigurationSettings.OfflineConfiguration() : (ConfigurationSettings.ConfigurationBase)new ConfigurationSettings.DatabaseConfiguration();
             if (_referenceDataLoaded || context == null)
                 return;
             _referenceDataLoaded = true;
