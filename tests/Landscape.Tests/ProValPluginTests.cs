@@ -6,6 +6,7 @@ using System.Reflection;
 using Catalyst;
 using Landscape.Data;
 using ProValPlugin;
+using ProValPlugin.WebServer;
 using Xunit;
 
 namespace Landscape.Tests
@@ -29,6 +30,28 @@ namespace Landscape.Tests
 
 				Assert.Equal(new[] { "Social Rent", "Shared Ownership" }, CatalystImporter.GetCatalystProductTypes());
 				Assert.Equal("LISTPRODUCTTYPES", Assert.Single(catalyst.Received).Key);
+			}
+		}
+
+		[Fact]
+		public void TheReportWebServerAnswersAReportRequestOnThisMachine()
+		{
+			LSWebServer.SetupWebServer();
+			var server = LSWebServer.currentWebServer;
+			try
+			{
+				using (var client = new WebClient())
+				{
+					// a request whose parameters don't parse gets the server's error page (rendering a report needs WPF)
+					var page = client.DownloadString(string.Format("http://localhost:{0}/REPORT?type=REPORT&appraisals", server.Port));
+					Assert.Contains("<h1>Error generating report</h1>", page);
+					Assert.Contains(typeof(WrongUrlParamsException).FullName, page);
+				}
+			}
+			finally
+			{
+				server.Dispose();
+				LSWebServer.currentWebServer = null;
 			}
 		}
 	}
