@@ -53,6 +53,9 @@ namespace Landscape.ProVal
     private Plugin()
     {
       OpenAppraisals = new List<object>();
+      // read when PluginList hands over the host (after the log-on), before the host shows its view toggles
+      _ShowInactiveAppraisals = ReadPreference(_ShowInactiveAppraisalsName);
+      _ShowDeletedAppraisals = ReadPreference(_ShowDeletedAppraisalsName);
     }
 
     private IHost2 _Container;
@@ -131,8 +134,6 @@ namespace Landscape.ProVal
 
     private List<MenuItem> InitProjectMenu()
     {
-      _ShowInactiveAppraisals = ReadPreference(_ShowInactiveAppraisalsName);
-      _ShowDeletedAppraisals = ReadPreference(_ShowDeletedAppraisalsName);
       var readOnly = Connection.CurrentUser.IsReadOnlyUser;
       var menu = new List<MenuItem>();
 
