@@ -513,7 +513,11 @@ namespace Landscape.ProVal
             if (appraisal == null)
                 return;
 
-            parent.Insert(Populate(parent, appraisal, false, isLink, false));
+            var node = Populate(parent, appraisal, false, isLink, false);
+            node.Node_ContextMenu = AppraisalMenu;
+            node.Node_ContextMenuReadOnly = ReadOnlyAppraisalMenu;
+            node.ContextMenu = node.Node_IsReadOnly ? ReadOnlyAppraisalMenu : AppraisalMenu;
+            parent.Insert(node);
         }
 
         public void Populate(global::Landscape.Plugin.TreeNode parent, object source)
