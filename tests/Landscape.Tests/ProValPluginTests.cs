@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Xml.Linq;
 using Catalyst;
 using Landscape.Data;
 using ProValPlugin;
@@ -30,6 +32,44 @@ namespace Landscape.Tests
 
 				Assert.Equal(new[] { "Social Rent", "Shared Ownership" }, CatalystImporter.GetCatalystProductTypes());
 				Assert.Equal("LISTPRODUCTTYPES", Assert.Single(catalyst.Received).Key);
+			}
+		}
+
+		[Fact]
+		public void AnAppraisalIsExportedToAnAppraisalFileWithTheUserDefinedQuestions()
+		{
+			var appraisal = new Appraisal(false) { aID = Guid.NewGuid(), aName = "Mill & Lane" };
+			appraisal.SetAppraisalXml("<cBusinessAppraisal><Name Value=\"Mill Lane\" /></cBusinessAppraisal>");
+			var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sdsappraisal");
+			var session = LandscapeDBDataContext.Default;
+			var sessionUser = Connection.CurrentUser;
+			var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
+			// the rows the tables would give from the database (SQL Server is not on this machine)
+			typeof(CachedTable<AppraisalQuestion>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context.AppraisalQuestions, new List<AppraisalQuestion>
+			{
+				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.UserDefined.Grant", aqQuestion = "Grant <agreed>", aqProtected = false },
+				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.Name", aqProtected = true },
+			});
+			typeof(CachedTable<AppraisalQuestionSequence>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context.AppraisalQuestionSequences, new List<AppraisalQuestionSequence>());
+			LandscapeDBDataContext.Default = context;
+			Connection.CurrentUser = new User(false) { uID = Guid.NewGuid(), uName = "alice" };
+			try
+			{
+				Assert.True(AppraisalTools.Export(appraisal, file, Formats.XML));
+
+				var export = XElement.Load(file);
+				Assert.Equal("alice", (string)export.Attribute("currentUser"));
+				var question = Assert.Single(export.Element("UserDefinedQuestions").Elements("Question"));
+				Assert.Equal("Grant <agreed>", (string)question.Attribute("aqQuestion"));
+				var exported = Assert.Single(export.Element("Appraisals").Elements("Appraisal"));
+				Assert.Equal("Mill & Lane", (string)exported.Attribute("Name"));
+				Assert.True(XNode.DeepEquals(appraisal.aAppraisal, Assert.Single(exported.Elements())));
+			}
+			finally
+			{
+				LandscapeDBDataContext.Default = session;
+				Connection.CurrentUser = sessionUser;
+				File.Delete(file);
 			}
 		}
 
