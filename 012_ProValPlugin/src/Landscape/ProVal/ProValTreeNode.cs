@@ -182,8 +182,13 @@ namespace Landscape.ProVal {
 
 			CreateToolTip(this);
 
-			if (parent != null)
+			if (parent != null) {
+				// the units of an appraisal and the appraisals of a consolidation have the menus of the node they are under
+				Node_ContextMenu = parent.Node_ContextMenu;
+				Node_ContextMenuReadOnly = parent.Node_ContextMenuReadOnly;
+				ContextMenu = Node_ContextMenu;
 				Node_IsReadOnly = Connection.CurrentUser.IsReadOnly(id) ?? parent.Node_IsReadOnly;
+			}
 
 			PropertyChanged += ProValTreeNode_PropertyChanged;
 		}
