@@ -100,15 +100,15 @@ namespace Landscape.ProVal
     private MenuItem ctxShowDeleted;
     private MenuItem ctxOnlyMine;
 
-    private List<MenuItem> _ProjectMenu;
     private ContextMenu _AppraisalMenu;
     private ContextMenu _ReadOnlyAppraisalMenu;
     private ContextMenu _UnitDefaultMenu;
 
-    // built when first asked for: the menus follow the rights of the user who has logged on
+    // built anew for each tree the host builds (a menu item stands in one menu only), with the rights of the user logged on;
+    // the appraisal menus are built when first asked for
     private List<MenuItem> ProjectMenu
     {
-      get { return _ProjectMenu ?? (_ProjectMenu = InitProjectMenu()); }
+      get { return InitProjectMenu(); }
     }
 
     public ContextMenu AppraisalMenu
