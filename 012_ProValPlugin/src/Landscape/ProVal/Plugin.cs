@@ -53,7 +53,7 @@ namespace Landscape.ProVal
     private Plugin()
     {
       OpenAppraisals = new List<object>();
-      // read when PluginList hands over the host (after the log-on), before the host shows its view toggles
+      // read when PluginList hands over the host (after the log-on), before the host shows its view toggles; again with each project menu (the user logged on)
       _ShowInactiveAppraisals = ReadPreference(_ShowInactiveAppraisalsName);
       _ShowDeletedAppraisals = ReadPreference(_ShowDeletedAppraisalsName);
     }
@@ -134,6 +134,8 @@ namespace Landscape.ProVal
 
     private List<MenuItem> InitProjectMenu()
     {
+      _ShowInactiveAppraisals = ReadPreference(_ShowInactiveAppraisalsName);
+      _ShowDeletedAppraisals = ReadPreference(_ShowDeletedAppraisalsName);
       var readOnly = Connection.CurrentUser.IsReadOnlyUser;
       var menu = new List<MenuItem>();
 
