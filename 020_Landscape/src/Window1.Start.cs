@@ -23,6 +23,7 @@ namespace Landscape
 
         private Login _login;
         private User _loggedOnUser;
+        private ContextMenu _treeMenu;
 
         private ProVal.Plugin ProValPlugin
         {
@@ -65,7 +66,7 @@ namespace Landscape
             PreviewKeyDown += AppWindow_PreviewKeyDown;
 
             tree.RefreshTree += (s, e) => BuildTree();
-            tree.PreviewMouseRightButtonUp += (s, e) => Landscape.Plugin.Permissions.AddPermissionsContextMenu(e.OriginalSource);
+            PreviewMouseRightButtonUp += (s, e) => Landscape.Plugin.Permissions.AddPermissionsContextMenu(e.OriginalSource);
         }
 
         private void AppWindow_Closing(object sender, CancelEventArgs e)
@@ -140,7 +141,10 @@ namespace Landscape
             var plugin = ProValPlugin;
             var projects = new Projects(Connection.Context);
             var defaults = Connection.DefaultsProject;
-            var menu = plugin == null || plugin.TreeContextMenu == null ? null : new ContextMenu { ItemsSource = plugin.TreeContextMenu };
+            // one menu for every folder (its items can stand in one menu only), as the folders hand it on to their new folders
+            if (plugin != null && (_treeMenu == null || _treeMenu.ItemsSource != plugin.TreeContextMenu))
+                _treeMenu = plugin.TreeContextMenu == null ? null : new ContextMenu { ItemsSource = plugin.TreeContextMenu };
+            var menu = plugin == null ? null : _treeMenu;
             foreach (var project in projects.RootProjects.OrderBy(p => p.pName))
                 tree.Items.Add(AddProject(null, project, projects, plugin, menu, defaults != null && project.pID == defaults.pID, false));
         }
@@ -149,7 +153,7 @@ namespace Landscape
         {
             TreeNode node;
             if (isUnit)
-                node = new UnitDefaultTreeNode(parent, project, plugin) { ContextMenu = plugin?.UnitDefaultMenu };
+                node = new UnitDefaultTreeNode(parent, project, plugin) { ContextMenu = menu }; // as ProjectTreeNode.CreateProject gives it
             else if (isDefault)
                 node = new ProjectTreeNodeDefault(parent, project, plugin, tree) { ContextMenu = menu };
             else

@@ -93,14 +93,16 @@ namespace Landscape
         {
             var tab = new DRABETROTabItem { Content = control, Tag = id, ContextMenu = contextMenu };
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(header as UIElement ?? new TextBlock { Text = string.Format("{0}", header), VerticalAlignment = VerticalAlignment.Center });
+            var title = header as UIElement ?? new TextBlock { Text = string.Format("{0}", header), VerticalAlignment = VerticalAlignment.Center };
+            if (header is System.Windows.Data.BindingBase) // the appraisal's name, bound
+                ((TextBlock)title).SetBinding(TextBlock.TextProperty, (System.Windows.Data.BindingBase)header);
+            panel.Children.Add(title);
             var closeButton = closeControl as ICloseButton ?? (closeable ? new ucCloseButton() : null);
             if (closeButton != null)
             {
                 if (closeButton is UIElement)
                     panel.Children.Add((UIElement)closeButton);
-                closeButton.Close += (s, e) => CloseTab(tab, true, closeButton);
-                closeButton.Show();
+                closeButton.Close += (s, e) => CloseTab(tab, true, closeButton); // raised when it is clicked (an appraisal's asks first)
             }
             tab.Header = panel;
             _tabPlugins[tab] = plugin;
