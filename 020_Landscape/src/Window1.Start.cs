@@ -71,6 +71,8 @@ namespace Landscape
 
         private void AppWindow_Closing(object sender, CancelEventArgs e)
         {
+            foreach (var tab in documents.Items.OfType<DRABETROTabItem>().ToList())
+                CloseTab(tab, true, null); // as at log-off: the pages save, the plug-in saves and unlocks its appraisals
             LocalSettings.WindowState = WindowState;
             if (WindowState == WindowState.Normal)
             {
