@@ -80,7 +80,8 @@ namespace Landscape
 
         public void AddStatus(object newStatus)
         {
-            _statusHistory.Add(newStatus);
+            if (!(newStatus is UIElement)) // an element (an ErrorPanel) can stand in the status bar only, not in its history too
+                _statusHistory.Add(newStatus);
             Status = newStatus;
         }
 
