@@ -357,6 +357,20 @@ namespace Landscape
             new wLicenseKey { User = Connection.CurrentUser, Owner = this }.ShowDialog();
         }
 
+        /// <summary>
+        /// Puts the coded UI test of the selected appraisal (UnitTestScripter) on the clipboard.
+        /// </summary>
+        private void ScriptUITest_Click(object sender, RoutedEventArgs e)
+        {
+            var path = new List<Guid>();
+            for (var node = SelectedNodes.LastOrDefault(); node != null; node = node.ParentNode)
+                path.Insert(0, node.ID);
+            if (path.Count == 0)
+                return;
+            Clipboard.SetText(UnitTestScripter.Script(Connection.Context, path));
+            AddStatus("The UI test of the selected appraisal is on the clipboard");
+        }
+
         private void VersionCheck_Click(object sender, RoutedEventArgs e)
         {
             string link = null, error = null, errorTooltip = null;
