@@ -80,7 +80,8 @@ namespace Landscape
 
         public void AddStatus(object newStatus)
         {
-            _statusHistory.Add(newStatus);
+            if (!(newStatus is UIElement)) // an element (an ErrorPanel) can stand in the status bar only, not in its history too
+                _statusHistory.Add(newStatus);
             Status = newStatus;
         }
 
@@ -93,14 +94,16 @@ namespace Landscape
         {
             var tab = new DRABETROTabItem { Content = control, Tag = id, ContextMenu = contextMenu };
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(header as UIElement ?? new TextBlock { Text = string.Format("{0}", header), VerticalAlignment = VerticalAlignment.Center });
+            var title = header as UIElement ?? new TextBlock { Text = string.Format("{0}", header), VerticalAlignment = VerticalAlignment.Center };
+            if (header is System.Windows.Data.BindingBase) // the appraisal's name, bound
+                ((TextBlock)title).SetBinding(TextBlock.TextProperty, (System.Windows.Data.BindingBase)header);
+            panel.Children.Add(title);
             var closeButton = closeControl as ICloseButton ?? (closeable ? new ucCloseButton() : null);
             if (closeButton != null)
             {
                 if (closeButton is UIElement)
                     panel.Children.Add((UIElement)closeButton);
-                closeButton.Close += (s, e) => CloseTab(tab, true, closeButton);
-                closeButton.Show();
+                closeButton.Close += (s, e) => CloseTab(tab, true, closeButton); // raised when it is clicked (an appraisal's asks first)
             }
             tab.Header = panel;
             _tabPlugins[tab] = plugin;
@@ -352,6 +355,20 @@ namespace Landscape
         private void LicenceKey_Click(object sender, RoutedEventArgs e)
         {
             new wLicenseKey { User = Connection.CurrentUser, Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Puts the coded UI test of the selected appraisal (UnitTestScripter) on the clipboard.
+        /// </summary>
+        private void ScriptUITest_Click(object sender, RoutedEventArgs e)
+        {
+            var path = new List<Guid>();
+            for (var node = SelectedNodes.LastOrDefault(); node != null; node = node.ParentNode)
+                path.Insert(0, node.ID);
+            if (path.Count == 0)
+                return;
+            Clipboard.SetText(UnitTestScripter.Script(Connection.Context, path));
+            AddStatus("The UI test of the selected appraisal is on the clipboard");
         }
 
         private void VersionCheck_Click(object sender, RoutedEventArgs e)
