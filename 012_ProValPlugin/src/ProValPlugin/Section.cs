@@ -149,8 +149,17 @@ namespace ProValPlugin
                 panel.Children.Add(new TextBlock { Text = string.Format("This section cannot be shown: {0}", ex.Message), Foreground = Brushes.Red });
             }
 
-            if (showQuestions)
-                AddQuestions(panel, readOnly);
+            // a page with a ListGrid shows the section's questions in its own place (Fees: the scheme-level grid)
+            PropertyInfo listGrid = _page == null ? null : _page.GetType().GetProperty("ListGrid", typeof(FrameworkElement));
+            if (showQuestions || listGrid != null)
+            {
+                var questions = new StackPanel();
+                AddQuestions(questions, readOnly);
+                if (showQuestions)
+                    panel.Children.Add(questions);
+                if (listGrid != null)
+                    listGrid.SetValue(_page, questions, null);
+            }
 
             if (showSections)
             {

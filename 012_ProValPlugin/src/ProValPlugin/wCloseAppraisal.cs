@@ -6,8 +6,9 @@ using SelleRia;
 namespace ProValPlugin
 {
     /// <summary>
-    /// The close button of an appraisal's tab. Clicked, it asks what becomes of the changes (save, discard or
-    /// keep editing), keeps the answer in Choice and raises Close; the tab's ProValWindow acts on the Choice.
+    /// The close button of an appraisal's tab (the host shows it in the tab's header). Clicked, it asks what becomes
+    /// of the changes (save, discard or keep editing), keeps the answer in Choice and raises Close; the tab's
+    /// ProValWindow acts on the Choice.
     /// </summary>
     public class wCloseAppraisal : UserControl, MibeTo.ICloseButton
     {
@@ -16,7 +17,7 @@ namespace ProValPlugin
         public wCloseAppraisal()
         {
             var button = new Button { Content = "X", ToolTip = "Close".LocalisedWithComment("Tooltip") };
-            button.Click += (s, e) => Show();
+            button.Click += (s, e) => AskAndClose();
             Content = button;
             Choice = ExitOption.Save;
         }
@@ -50,9 +51,17 @@ namespace ProValPlugin
         public ExitOption Choice { get; set; }
 
         /// <summary>
-        /// Asks what becomes of the changes and closes the tab, unless the user goes on editing.
+        /// The host shows the button when it puts it in the tab's header.
         /// </summary>
         public void Show()
+        {
+            Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Asks what becomes of the changes and closes the tab, unless the user goes on editing.
+        /// </summary>
+        private void AskAndClose()
         {
             if (!IsSavable)
                 Choice = ExitOption.Discard;
