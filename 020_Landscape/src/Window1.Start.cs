@@ -143,10 +143,14 @@ namespace Landscape
             var plugin = ProValPlugin;
             var projects = new Projects(Connection.Context);
             var defaults = Connection.DefaultsProject;
-            // one menu for every folder (its items can stand in one menu only), as the folders hand it on to their new folders
-            if (plugin != null && (_treeMenu == null || _treeMenu.ItemsSource != plugin.TreeContextMenu))
-                _treeMenu = plugin.TreeContextMenu == null ? null : new ContextMenu { ItemsSource = plugin.TreeContextMenu };
-            var menu = plugin == null ? null : _treeMenu;
+            // one menu for every folder (its items can stand in one menu only), as the folders hand it on to their new folders;
+            // its items are its own, so that the permissions menu can be added to it
+            if (plugin != null && _treeMenu == null && plugin.TreeContextMenu != null)
+            {
+                _treeMenu = new ContextMenu();
+                plugin.TreeContextMenu.ForEach(item => _treeMenu.Items.Add(item));
+            }
+            var menu = _treeMenu;
             foreach (var project in projects.RootProjects.OrderBy(p => p.pName))
                 tree.Items.Add(AddProject(null, project, projects, plugin, menu, defaults != null && project.pID == defaults.pID, false));
         }
