@@ -27,6 +27,7 @@ namespace Landscape.ProVal
             if (files == null || files.Length == 0)
                 return;
             string file = files[0];
+            e.Handled = true; // imported here: the tree (LSTreeView.Import) does not import it a second time
             var node = sender as Landscape.Plugin.TreeNode;
             ImportAppraisalFile(file, Landscape.Data.Connection.Context.Projects.SingleEntity(p => p.pID == node.ID));
         }
