@@ -15,6 +15,16 @@ namespace Landscape.Tests
 {
 	public class ProValPluginTests
 	{
+		private class TimedWebClient : WebClient
+		{
+			protected override WebRequest GetWebRequest(Uri address)
+			{
+				var request = base.GetWebRequest(address);
+				request.Timeout = 10000;
+				return request;
+			}
+		}
+
 		[Fact]
 		public void CatalystsProductTypesComeFromTheServiceThatTheSettingNames()
 		{
@@ -80,12 +90,16 @@ namespace Landscape.Tests
 			var server = LSWebServer.currentWebServer;
 			try
 			{
-				using (var client = new WebClient())
+				using (var client = new TimedWebClient())
 				{
 					// a request whose parameters don't parse gets the server's error page (rendering a report needs WPF)
 					var page = client.DownloadString(string.Format("http://localhost:{0}/REPORT?type=REPORT&appraisals", server.Port));
 					Assert.Contains("<h1>Error generating report</h1>", page);
 					Assert.Contains(typeof(WrongUrlParamsException).FullName, page);
+
+					// the XML of the last report, asked for before any report was made
+					var xml = client.DownloadString(string.Format("http://localhost:{0}/REPORTXML?type=REPORT", server.Port));
+					Assert.Contains("Cannot generate the report. Report buffer is null.", xml);
 				}
 			}
 			finally

@@ -125,14 +125,13 @@ namespace ProValPlugin.WebServer {
                         output_buffer = Encoding.UTF8.GetBytes((string)response_object);
                     }
 
-                    if (output_buffer != null) {
-                        response.ContentLength64 = output_buffer.Length;
-                        using (Stream output = response.OutputStream) {
-                            output.Write(output_buffer, 0, output_buffer.Length);
-                            output.Close();
-                        }
-                    } else {
-                        RenderError(response, "Cannot generate the report. Report buffer is null.");
+                    if (output_buffer == null) {
+                        output_buffer = Encoding.UTF8.GetBytes(RenderError(response, "Cannot generate the report. Report buffer is null."));
+                    }
+                    response.ContentLength64 = output_buffer.Length;
+                    using (Stream output = response.OutputStream) {
+                        output.Write(output_buffer, 0, output_buffer.Length);
+                        output.Close();
                     }
                 } catch (Exception) {
                     if (_listener == null) {
