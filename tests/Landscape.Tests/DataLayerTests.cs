@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Landscape.Tests
 {
+	[Collection("The session of Connection")] // its tests set LandscapeDBDataContext.Default, as ProValPluginTests do: not side by side
 	public class DataLayerTests
 	{
 		private static readonly Guid ProjectID = new Guid("11111111-2222-3333-4444-555555555555");

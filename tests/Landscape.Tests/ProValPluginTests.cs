@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Landscape.Tests
 {
+	[Collection("The session of Connection")] // sets LandscapeDBDataContext.Default and Connection.CurrentUser, as DataLayerTests do
 	public class ProValPluginTests
 	{
 		private class TimedWebClient : WebClient
