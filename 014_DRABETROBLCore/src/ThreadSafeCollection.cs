@@ -317,7 +317,7 @@ namespace DRABETRO.BL.Core
 
         /// <summary>
         /// The element of the items is read into the collection itself; each element in it becomes a
-        /// new item of the type it names (<typeparamref name="T"/> or a type derived from it).
+        /// new item of the type it names (<typeparamref name="T"/> or a type derived from it), added once read.
         /// </summary>
         public override ICalculatorBase saxDeserialiseElement(string name)
         {
@@ -333,9 +333,27 @@ namespace DRABETRO.BL.Core
             if (type == null)
                 return null;
             T item = CreateInstance(this, null, type, PropertyID, CalculationWorker) as T;
+            addRead();
+            _read = item;
+            return item;
+        }
+
+        // an item is added once it has been read, so that the collection can place it by what it holds (ToYearsBase.Add)
+        private T _read;
+
+        private void addRead()
+        {
+            T item = _read;
+            _read = null;
             if (item != null)
                 Add(item);
-            return item;
+        }
+
+        public override bool? Deserialize(DRABETRO_XmlReader source)
+        {
+            bool? result = base.Deserialize(source);
+            addRead();
+            return result;
         }
 
         /// <summary>

@@ -48,5 +48,26 @@ namespace Landscape.Tests
             Assert.Contains("name=\"" + typeof(cAcquisitionCost).FullName + "\"", dtd);
             Assert.DoesNotContain("name=\"Appraisal\"", dtd); // [XmlIgnore]d
         }
+
+        [Fact]
+        public void RatesByYearHoldEachValueUpToItsYearAndAreReadBack()
+        {
+            // the inflation margins, loan rates and rents of an appraisal: a value applies up to its year
+            var rates = new ToYears(null, 6364);
+            rates.SetValueForYear(5, 0.03m);
+            rates.SetValueForYear(20, 0.025m);
+            Assert.Equal(0.03m, rates.GetValueForYear(1));
+            rates.SetValueForYear(5, 0.04m);
+            Assert.Equal(0.04m, rates.GetValueForYear(5));
+            Assert.Equal(0.025m, rates.GetValueForYear(6));
+
+            var copy = new ToYears(null, 6364);
+            copy.Deserialise(rates.Serialize());
+
+            Assert.Equal(3, copy.Count);
+            Assert.Equal(0.04m, copy.GetValueForYear(1));
+            Assert.Equal(0.025m, copy.GetValueForYear(20));
+            Assert.Equal(0m, copy.GetValueForYear(21));
+        }
     }
 }
