@@ -349,11 +349,9 @@ namespace DRABETRO.BL.Core
                 Add(item);
         }
 
-        public override bool? Deserialize(DRABETRO_XmlReader source)
+        protected override void saxElementRead()
         {
-            bool? result = base.Deserialize(source);
             addRead();
-            return result;
         }
 
         /// <summary>

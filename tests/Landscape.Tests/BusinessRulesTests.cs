@@ -69,5 +69,24 @@ namespace Landscape.Tests
             Assert.Equal(0.025m, copy.GetValueForYear(20));
             Assert.Equal(0m, copy.GetValueForYear(21));
         }
+
+        [Fact]
+        public void ManualSpreadingComesBackMonthByMonth()
+        {
+            // a cost spread by hand: only the months with an amount are written, with the count of months
+            var spreading = new ManualSpreadingData(null, null, 5391);
+            for (int month = 0; month < 6; month++)
+            {
+                var item = new ManualSpreadingItem(spreading, 5391);
+                item.Month.SetValue(month);
+                item.Value.SetValue(month == 1 ? 100m : month == 4 ? 250m : (decimal?)null);
+                spreading.Add(item);
+            }
+
+            var copy = new ManualSpreadingData(null, null, 5391);
+            copy.Deserialise(spreading.Serialize());
+
+            Assert.Equal(new decimal?[] { null, 100m, null, null, 250m, null }, copy.ToArray());
+        }
     }
 }
