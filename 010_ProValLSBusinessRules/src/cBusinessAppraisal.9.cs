@@ -756,7 +756,7 @@ namespace ProValLS.BusinessRules
                         UpdateChildSpreading(item, cDevCashflow._UnitFeesName, UnitFeesSpreading, BusinessFeeCosts, forceUpdate);
                         break;
                     case DevCashSections.OtherCosts:
-                        UpdateSpreader(FeesSpreading, item, forceUpdate);
+                        UpdateSpreader(OtherCostSpreading, item, forceUpdate);
                         UpdateChildSpreading(item, cDevCashflow._UnitOtherCostsName, UnitOtherCostSpreading, BusinessOtherCosts, forceUpdate);
                         break;
                }
