@@ -88,5 +88,24 @@ namespace Landscape.Tests
 
             Assert.Equal(new decimal?[] { null, 100m, null, null, 250m, null }, copy.ToArray());
         }
+
+        [Fact]
+        public void InflationMarginsFollowTheBaseRate()
+        {
+            // an appraisal's inflation margins (ResRentInflationMargin, ...): the effective rate of each range is
+            // the base rate plus its margin, and follows a change of either
+            var margins = new ToYearMargins(null, 6380);
+            margins.BaseRate.SetValue(0.02m);
+            margins.SetValueForYear(5, 0.01m);
+            ToYearMargin toYear5 = margins.GetToYearForYear(5);
+            Assert.Equal(0.03m, toYear5.EffectiveRate.GetValue());
+
+            margins.BaseRate.SetValue(0.025m);
+            Assert.Equal(0.035m, toYear5.EffectiveRate.GetValue());
+
+            toYear5.Value.SetValue(0.015m);
+            Assert.Equal(0.04m, toYear5.EffectiveRate.GetValue());
+            Assert.Equal(0.015m, margins.GetValueForYear(3));
+        }
     }
 }
