@@ -97,13 +97,16 @@ namespace Landscape.Tests
             var margins = new ToYearMargins(null, 6380);
             margins.BaseRate.SetValue(0.02m);
             margins.SetValueForYear(5, 0.01m);
+            margins.CalculationWorker?.ComputeSynchronously(); // a root calculator may share the workers of the pools
             ToYearMargin toYear5 = margins.GetToYearForYear(5);
             Assert.Equal(0.03m, toYear5.EffectiveRate.GetValue());
 
             margins.BaseRate.SetValue(0.025m);
+            margins.CalculationWorker?.ComputeSynchronously();
             Assert.Equal(0.035m, toYear5.EffectiveRate.GetValue());
 
             toYear5.Value.SetValue(0.015m);
+            margins.CalculationWorker?.ComputeSynchronously();
             Assert.Equal(0.04m, toYear5.EffectiveRate.GetValue());
             Assert.Equal(0.015m, margins.GetValueForYear(3));
         }
