@@ -199,6 +199,9 @@ namespace ProValLS.BusinessRules
             foreach (var i in context.KeyOutputs) AllBenchmarks[i.koID] = i;
             foreach (var i in context.AppraisalQuestions) AllQuestionData[i.aqFqName] = i;
             foreach (var i in context.SensitivityScenarios) AllScenarios[i.ssName] = i;
+            foreach (var i in context.GetTable<Landscape.Data.SummaryItem>()) AllSummaryItems[i.siID] = i;
+            foreach (var i in context.Appraisals.Where(a => a.aIsDefault && !a.aDeleted)) AllTemplates[i.aID] = i.aName;
+            AllOrganisations.AddRange(context.Organisations.Select(o => o.oName));
             foreach (var i in context.Curves) AllCurveData[i.cName] = i;
             foreach (var i in context.LifeCycleCosts) AllLifeCycleCostData[i.Key] = i;
             foreach (var i in context.DepreciationSets) AllDepreciationData[i.dsName] = i;
