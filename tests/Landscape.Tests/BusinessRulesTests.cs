@@ -48,5 +48,67 @@ namespace Landscape.Tests
             Assert.Contains("name=\"" + typeof(cAcquisitionCost).FullName + "\"", dtd);
             Assert.DoesNotContain("name=\"Appraisal\"", dtd); // [XmlIgnore]d
         }
+
+        [Fact]
+        public void RatesByYearHoldEachValueUpToItsYearAndAreReadBack()
+        {
+            // the inflation margins, loan rates and rents of an appraisal: a value applies up to its year
+            var rates = new ToYears(null, 6364);
+            rates.SetValueForYear(5, 0.03m);
+            rates.SetValueForYear(20, 0.025m);
+            Assert.Equal(0.03m, rates.GetValueForYear(1));
+            rates.SetValueForYear(5, 0.04m);
+            Assert.Equal(0.04m, rates.GetValueForYear(5));
+            Assert.Equal(0.025m, rates.GetValueForYear(6));
+
+            var copy = new ToYears(null, 6364);
+            copy.Deserialise(rates.Serialize());
+
+            Assert.Equal(3, copy.Count);
+            Assert.Equal(0.04m, copy.GetValueForYear(1));
+            Assert.Equal(0.025m, copy.GetValueForYear(20));
+            Assert.Equal(0m, copy.GetValueForYear(21));
+        }
+
+        [Fact]
+        public void ManualSpreadingComesBackMonthByMonth()
+        {
+            // a cost spread by hand: only the months with an amount are written, with the count of months
+            var spreading = new ManualSpreadingData(null, null, 5391);
+            for (int month = 0; month < 6; month++)
+            {
+                var item = new ManualSpreadingItem(spreading, 5391);
+                item.Month.SetValue(month);
+                item.Value.SetValue(month == 1 ? 100m : month == 4 ? 250m : (decimal?)null);
+                spreading.Add(item);
+            }
+
+            var copy = new ManualSpreadingData(null, null, 5391);
+            copy.Deserialise(spreading.Serialize());
+
+            Assert.Equal(new decimal?[] { null, 100m, null, null, 250m, null }, copy.ToArray());
+        }
+
+        [Fact]
+        public void InflationMarginsFollowTheBaseRate()
+        {
+            // an appraisal's inflation margins (ResRentInflationMargin, ...): the effective rate of each range is
+            // the base rate plus its margin, and follows a change of either
+            var margins = new ToYearMargins(null, 6380);
+            margins.BaseRate.SetValue(0.02m);
+            margins.SetValueForYear(5, 0.01m);
+            margins.CalculationWorker?.ComputeSynchronously(); // a root calculator may share the workers of the pools
+            ToYearMargin toYear5 = margins.GetToYearForYear(5);
+            Assert.Equal(0.03m, toYear5.EffectiveRate.GetValue());
+
+            margins.BaseRate.SetValue(0.025m);
+            margins.CalculationWorker?.ComputeSynchronously();
+            Assert.Equal(0.035m, toYear5.EffectiveRate.GetValue());
+
+            toYear5.Value.SetValue(0.015m);
+            margins.CalculationWorker?.ComputeSynchronously();
+            Assert.Equal(0.04m, toYear5.EffectiveRate.GetValue());
+            Assert.Equal(0.015m, margins.GetValueForYear(3));
+        }
     }
 }
