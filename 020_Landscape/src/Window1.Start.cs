@@ -63,6 +63,22 @@ namespace Landscape
                 ProValPlugin.ShowOnlyMyAppraisals = miOnlyMine.IsChecked;
                 BuildTree();
             };
+            // the jobs of the selected document's appraisal: the plug-in takes its tab
+            miSensitivity.Click += (s, e) => ShowAppraisalDocument("Sensitivity", ProValPlugin?.SensitivityAnalysis(documents.SelectedItem));
+            miLtcfChart.Click += (s, e) => ProValPlugin?.ShowChart(documents.SelectedItem, 0);
+            miDevChart.Click += (s, e) => ProValPlugin?.ShowChart(documents.SelectedItem, 1);
+            miCollapseAll.Click += (s, e) => ProValPlugin?.CollapseAll(documents.SelectedItem);
+            miSectionMap.Click += (s, e) => ProValPlugin?.ExpandSectionMap(documents.SelectedItem);
+            miCombinedReport.Click += (s, e) => ShowAppraisalDocument("Combined", ProValPlugin?.CombineReport(documents.SelectedItem, null, SelectedAppraisalWindow.CurrentAppraisal.Appraisal.IsConsolidation));
+            miExportXml.Click += (s, e) => ProValPlugin?.ExportToXml(documents.SelectedItem);
+            miExportJson.Click += (s, e) => ProValPlugin?.ExportToJson(documents.SelectedItem);
+            appraisalMenu.SubmenuOpened += (s, e) =>
+            {
+                var window = SelectedAppraisalWindow;
+                foreach (var item in appraisalMenu.Items.OfType<MenuItem>())
+                    item.IsEnabled = window != null;
+                miSensitivity.IsEnabled = window != null && ProValPlugin.CanShowSensitivity((Guid)((DRABETROTabItem)documents.SelectedItem).Tag);
+            };
             PreviewKeyDown += AppWindow_PreviewKeyDown;
 
             tree.RefreshTree += (s, e) => BuildTree();
@@ -174,6 +190,21 @@ namespace Landscape
             if (node is ProjectTreeNodeDefault)
                 node.Items.Add(null); // its tenure templates are loaded when it is expanded
             return node;
+        }
+
+        private ProVal.IProValWindow SelectedAppraisalWindow
+        {
+            get { return (documents.SelectedItem as DRABETROTabItem)?.Content as ProVal.IProValWindow; }
+        }
+
+        /// <summary>
+        /// Shows what the plug-in made for the selected appraisal (its sensitivity analysis, a combined report) as a document.
+        /// </summary>
+        private void ShowAppraisalDocument(string title, FrameworkElement element)
+        {
+            if (element != null)
+                ShowControl(string.Format("{0} - {1}", SelectedAppraisalWindow.CurrentAppraisal.Appraisal.Name, title), null, true, Guid.NewGuid(),
+                    element as Control ?? new UserControl { Content = element }, ProValPlugin);
         }
 
         private void AppWindow_PreviewKeyDown(object sender, KeyEventArgs e)
