@@ -661,6 +661,7 @@ where  aID = '{0}';
                 tenureId = unitType.ID;
 
             unitType.Deserialise(appraisal.GetAppraisalXml(false));
+            cUnitType.TenureAppraisalIDs[unitType.ID] = appraisal.aID;
 
             // Create our default app tenure tree node with data supplied
             var node = new DefaultTenureTreeNode(appraisal.aName, parent, unitType, this);
