@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -13,6 +14,7 @@ using MibeTo;
 using ProValLS.BusinessRules;
 using ProValPlugin.Sections;
 using Action = System.Action;
+using AnswerLightBase = DRABETRO.BL.Core.AnswerLightBase;
 
 namespace ProValPlugin
 {
@@ -182,12 +184,14 @@ namespace ProValPlugin
         private void AddQuestions(Panel panel, bool readOnly)
         {
             var shown = new HashSet<Guid>(_answers.Select(a => a.Storage.aqID));
-            var unitQuestions = new List<AppraisalQuestion>();
+            var listQuestions = new Dictionary<string, List<AppraisalQuestion>>();
             foreach (AppraisalQuestion question in AppSection.GetQuestions(_type, _aqsType).Where(q => q != null && !shown.Contains(q.aqID)))
             {
-                if (question.FqNameHeader == "UnitType")
+                if (ItemsOf(question.FqNameHeader) != null)
                 {
-                    unitQuestions.Add(question);
+                    if (!listQuestions.ContainsKey(question.FqNameHeader))
+                        listQuestions[question.FqNameHeader] = new List<AppraisalQuestion>();
+                    listQuestions[question.FqNameHeader].Add(question);
                     continue;
                 }
                 var answer = new AnswerPanel();
@@ -196,28 +200,51 @@ namespace ProValPlugin
                 panel.Children.Add(answer);
             }
 
-            if (unitQuestions.Count == 0)
-                return;
-
-            // the sheet follows the dwelling types as they are added or removed
-            DRABETROSheet sheet = UnitSheet(unitQuestions);
-            System.Collections.Specialized.NotifyCollectionChangedEventHandler follow = (s, e) =>
-                Dispatcher.BeginInvoke(new Action(() => ShowUnits(sheet, readOnly)));
-            ProVal.UnitTypes.CollectionChanged += follow;
-            _unsubscribe = () => ProVal.UnitTypes.CollectionChanged -= follow;
-            ShowUnits(sheet, readOnly);
-            panel.Children.Add(sheet);
+            foreach (KeyValuePair<string, List<AppraisalQuestion>> list in listQuestions)
+            {
+                // the sheet follows the items (dwelling types, ...) as they are added or removed
+                IEnumerable items = ItemsOf(list.Key);
+                DRABETROSheet sheet = UnitSheet(list.Value, items == ProVal.UnitTypes);
+                System.Collections.Specialized.NotifyCollectionChangedEventHandler follow = (s, e) =>
+                    Dispatcher.BeginInvoke(new Action(() => ShowUnits(sheet, items, readOnly)));
+                var changes = items as System.Collections.Specialized.INotifyCollectionChanged;
+                if (changes != null)
+                {
+                    changes.CollectionChanged += follow;
+                    _unsubscribe += () => changes.CollectionChanged -= follow;
+                }
+                ShowUnits(sheet, items, readOnly);
+                panel.Children.Add(sheet);
+            }
         }
 
         /// <summary>
-        /// A sheet with a row per question (the grants, rents and answers that vary by year in rows of their own).
+        /// The items whose answers the questions of a header are: the dwelling types for "UnitType", otherwise the one
+        /// list of the appraisal whose items are of class "c" + header (PrivateFinance: PrivateFinances); null where
+        /// the header names a property of the appraisal or no single list.
         /// </summary>
-        private DRABETROSheet UnitSheet(List<AppraisalQuestion> unitQuestions)
+        private IEnumerable ItemsOf(string header)
         {
-            var sheet = new DRABETROSheet { Columns = ProVal.UnitTypes.Count };
+            if (header == "UnitType")
+                return ProVal.UnitTypes;
+            if (string.IsNullOrEmpty(header) || header.Contains(".") || ProVal.GetType().GetProperty(header) != null)
+                return null;
+            List<PropertyInfo> lists = ProVal.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0
+                && p.PropertyType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)
+                    && i.GetGenericArguments()[0].Name == "c" + header)).ToList();
+            return lists.Count == 1 ? lists[0].GetValue(ProVal, null) as IEnumerable : null;
+        }
+
+        /// <summary>
+        /// A sheet with a row per question (for dwelling types, the grants, rents and answers that vary by year in rows of their own).
+        /// </summary>
+        private DRABETROSheet UnitSheet(List<AppraisalQuestion> unitQuestions, bool units)
+        {
+            var sheet = new DRABETROSheet { Columns = units ? ProVal.UnitTypes.Count : 0 };
             foreach (AppraisalQuestion question in unitQuestions)
             {
-                DRABETROSheetTreeItem row = question.aqFqName == "UnitType.UnitGrantInput" ? new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null)
+                DRABETROSheetTreeItem row = !units ? null
+                    : question.aqFqName == "UnitType.UnitGrantInput" ? new DRABETROSheetTreeItemSpecialized_Subsidy(ProVal, null)
                     : question.AnswerType == AnswerType.Rent ? new DRABETROSheetTreeItemSpecialized_Rent(ProVal)
                     : question.aqAnswerVariesByYear ? new DRABETROSheetTreeItemSpecialized_ToYearPanel(ProVal, question, null)
                     : (DRABETROSheetTreeItem)null;
@@ -237,13 +264,19 @@ namespace ProValPlugin
         }
 
         /// <summary>
-        /// A column per dwelling type: its name at the top, its answers in the cells of the rows.
+        /// A column per item (dwelling type, ...): its name at the top, its answers in the cells of the rows.
         /// </summary>
-        private void ShowUnits(DRABETROSheet sheet, bool readOnly)
+        private void ShowUnits(DRABETROSheet sheet, IEnumerable items, bool readOnly)
         {
-            sheet.Columns = ProVal.UnitTypes.Count;
-            for (int i = 0; i < ProVal.UnitTypes.Count; i++)
-                sheet.GetColumnElement(i).Content = new TextBlock { Text = string.Format("{0}", ProVal.UnitTypes[i].ColumnName.GetValue()), TextWrapping = TextWrapping.Wrap };
+            List<object> columns = items.Cast<object>().ToList();
+            sheet.Columns = columns.Count;
+            for (int i = 0; i < columns.Count; i++)
+            {
+                object column = columns[i];
+                AnswerLightBase name = new[] { "ColumnName", "Header", "Name" }.Select(p => column.GetType().GetProperty(p))
+                    .Select(p => p == null ? null : p.GetValue(column, null) as AnswerLightBase).FirstOrDefault(a => a != null);
+                sheet.GetColumnElement(i).Content = new TextBlock { Text = name != null ? string.Format("{0}", name.GetAnswer()) : (i + 1).ToString(), TextWrapping = TextWrapping.Wrap };
+            }
             foreach (DRABETROSheetTreeItem row in sheet.Sheet.Children)
             {
                 if (row is DRABETROSheetTreeItemSpecialized_Base)
@@ -252,8 +285,8 @@ namespace ProValPlugin
                     continue;
                 }
                 var question = (AppraisalQuestion)row.Question;
-                for (int i = 0; i < ProVal.UnitTypes.Count; i++)
-                    row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, ProVal.UnitTypes[i]), readOnly);
+                for (int i = 0; i < columns.Count; i++)
+                    row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, columns[i]), readOnly);
             }
         }
 

@@ -42,9 +42,12 @@ namespace ProValPlugin.Sections
             set { SetValue(ProValProperty, value); }
         }
 
-        public cBusinessAppraisal Appraisal
+        /// <summary>
+        /// The appraisal or consolidation the section shows (LTCFResults shows the cumulative surplus of either).
+        /// </summary>
+        public cAppraisalSharedProperies Appraisal
         {
-            get { return ProVal as cBusinessAppraisal; }
+            get { return ProVal as cAppraisalSharedProperies; }
         }
 
         public AppraisalSection AppSection { get; private set; }

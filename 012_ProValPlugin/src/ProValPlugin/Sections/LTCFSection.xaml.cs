@@ -346,7 +346,7 @@ namespace ProValPlugin.Sections {
         }
 
         private void btnCharts_Click(object sender, RoutedEventArgs e) {
-            (ProVal as cConsolidation).TriggerLTCFCalculation();
+            (ProVal as cAppraisalSharedProperies).TriggerLTCFCalculation();
 
             Converter.WriteToLog(() => { return "btnCharts clicked"; });
             LightChartUC addControl = new LightChartUC(ProVal);
