@@ -431,6 +431,7 @@ namespace Landscape.ProVal
 
                 previewWindow = new ProValWindowPreview();
                 previewWindow.Preview(appraisal);
+                OpenAppraisals.Add(previewWindow); // Dispose(id, close) closes it with its tab
 
                 Container.ShowControl(appraisal.Name, null, false, appraisal.aID, previewWindow, this, false, node?.ContextMenu);
                 previewWindow.BeginEditing += delegate

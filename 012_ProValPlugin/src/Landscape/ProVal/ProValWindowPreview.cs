@@ -47,6 +47,7 @@ namespace Landscape.ProVal
             IProVal proVal = appraisal.IsConsolidation
                 ? LoadProValConsolidation(appraisal as Appraisal, Connection.Context.ConsolidatedAppraisals.Filter(ca => ca.caDestinationConsolidationID == appraisal.aID).ToList(), appraisal.aID)
                 : LoadProValAppraisal(appraisal, appraisal.aID);
+            ((cAppraisalSharedProperies)proVal).IsReadOnly.SetValue(true); // as EditAppraisal does for read-only: the preview saves nothing
             CurrentAppraisal = proVal;
             Appraisal = proVal as cBusinessAppraisal;
             ShowSections(proVal, false);
