@@ -206,7 +206,19 @@ namespace Landscape.ProVal
                     Host?.AddStatus(string.Format("{0} could not be saved".LocalisedWithComment("Status bar"), proVal.SchemeName.GetValue()));
             }
             else if (choice == ExitOption.Discard)
+            {
+                // the auto-save has written the changes into the appraisal: it gets back the XML of the snapshot taken
+                // when it was opened (and the save worker may write no more)
+                var shared = proVal as cAppraisalSharedProperies;
+                Appraisal snapshot = Connection.Context.Appraisals.SingleEntity(a => a.aSnapshotOfAppraisalID == AppraisalId && !a.aDeleted);
+                if (shared != null && shared.Appraisal != null && snapshot != null && !shared.IsReadOnly.GetValue())
+                {
+                    shared.IsReadOnly.SetValue(true);
+                    shared.Appraisal.SetAppraisalXml(Landscape.Data.Appraisal.GetAppraisalXml(snapshot.aID, false));
+                    shared.Appraisal.SubmitChanges();
+                }
                 Plugin.UpdateAppraisalAudit(AppraisalAuditActionCode.Discard, AppraisalId, true, Guid.Empty);
+            }
 
             Connection.Context.DeleteAllSnapshotsByAppraisalID(AppraisalId);
             if (TreeNode != null && !(button != null ? button.KeepLocked : WasLockedBy != null))
