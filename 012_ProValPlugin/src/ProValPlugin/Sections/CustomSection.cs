@@ -94,10 +94,11 @@ namespace ProValPlugin.Sections
         {
             if (question == null)
                 return;
-            // "Header.Property": the property of the object that the header names
+            // "Header.Property": the property of the object that the header names ("Consolidation": the consolidation itself)
             object source = proVal;
-            foreach (string part in question.FqNameHeader.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
-                source = source == null || source.GetType().GetProperty(part) == null ? null : source.GetType().GetProperty(part).GetValue(source, null);
+            if ("c" + question.FqNameHeader != proVal.GetType().Name)
+                foreach (string part in question.FqNameHeader.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+                    source = source == null || source.GetType().GetProperty(part) == null ? null : source.GetType().GetProperty(part).GetValue(source, null);
             var answer = source == null ? null : BindingHelper.GetAnswer(question.FqNameProperty, source);
             panel.Bind(question, source == null ? null : BindingHelper.CreateBinding(question.FqNameProperty, source, BindingMode.TwoWay),
                 answer == null ? null : BindingHelper.CreateBinding("IsReadOnly", answer), readOnly);
