@@ -185,9 +185,12 @@ namespace ProValPlugin
         {
             var shown = new HashSet<Guid>(_answers.Select(a => a.Storage.aqID));
             var listQuestions = new Dictionary<string, List<AppraisalQuestion>>();
+            var lists = new Dictionary<string, IEnumerable>();
             foreach (AppraisalQuestion question in AppSection.GetQuestions(_type, _aqsType).Where(q => q != null && !shown.Contains(q.aqID)))
             {
-                if (ItemsOf(question.FqNameHeader) != null)
+                if (!lists.ContainsKey(question.FqNameHeader))
+                    lists[question.FqNameHeader] = ItemsOf(question.FqNameHeader);
+                if (lists[question.FqNameHeader] != null)
                 {
                     if (!listQuestions.ContainsKey(question.FqNameHeader))
                         listQuestions[question.FqNameHeader] = new List<AppraisalQuestion>();
@@ -203,7 +206,7 @@ namespace ProValPlugin
             foreach (KeyValuePair<string, List<AppraisalQuestion>> list in listQuestions)
             {
                 // the sheet follows the items (dwelling types, ...) as they are added or removed
-                IEnumerable items = ItemsOf(list.Key);
+                IEnumerable items = lists[list.Key];
                 DRABETROSheet sheet = UnitSheet(list.Value, items == ProVal.UnitTypes);
                 System.Collections.Specialized.NotifyCollectionChangedEventHandler follow = (s, e) =>
                     Dispatcher.BeginInvoke(new Action(() => ShowUnits(sheet, items, readOnly)));
@@ -220,8 +223,8 @@ namespace ProValPlugin
 
         /// <summary>
         /// The items whose answers the questions of a header are: the dwelling types for "UnitType", otherwise the one
-        /// list of the appraisal whose items are of class "c" + header (PrivateFinance: PrivateFinances); null where
-        /// the header names a property of the appraisal or no single list.
+        /// list of the appraisal whose items are of class "c" + header (PrivateFinance: PrivateFinances; Cost: the list
+        /// of costs the section's name names); null where the header names a property of the appraisal or no single list.
         /// </summary>
         private IEnumerable ItemsOf(string header)
         {
@@ -231,8 +234,28 @@ namespace ProValPlugin
                 return null;
             List<PropertyInfo> lists = ProVal.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0
                 && p.PropertyType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>)
-                    && i.GetGenericArguments()[0].Name == "c" + header)).ToList();
+                    && IsItemClass(i.GetGenericArguments()[0], header))).ToList();
+            if (lists.Count > 1)
+            {
+                // several lists of such items (Cost: the acquisition, works, fee and other costs): the one the section's name names
+                List<string> words = AppSection.asName.Split(' ').Select(w => w.TrimEnd('s')).Where(w => w.Length > 2).ToList();
+                Func<PropertyInfo, string, bool> names = (p, w) => p.Name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0;
+                lists = lists.Where(p => words.Any(w => names(p, w) && !lists.All(q => names(q, w)))).ToList();
+            }
             return lists.Count == 1 ? lists[0].GetValue(ProVal, null) as IEnumerable : null;
+        }
+
+        /// <summary>
+        /// The class of the items is "c" + header, or derives from "c" + header + "Base" (cFeeCost: Cost).
+        /// </summary>
+        private static bool IsItemClass(Type type, string header)
+        {
+            if (type.Name == "c" + header)
+                return true;
+            for (; type != null; type = type.BaseType)
+                if (type.Name == "c" + header + "Base")
+                    return true;
+            return false;
         }
 
         /// <summary>
