@@ -296,7 +296,7 @@ namespace ProValPlugin
             for (int i = 0; i < columns.Count; i++)
             {
                 object column = columns[i];
-                AnswerLightBase name = new[] { "ColumnName", "Header", "Name" }.Select(p => column.GetType().GetProperty(p))
+                AnswerLightBase name = new[] { "ColumnName", "Header", "Name", "Item", "Description" }.Select(p => column.GetType().GetProperty(p))
                     .Select(p => p == null ? null : p.GetValue(column, null) as AnswerLightBase).FirstOrDefault(a => a != null);
                 sheet.GetColumnElement(i).Content = new TextBlock { Text = name != null ? string.Format("{0}", name.GetAnswer()) : (i + 1).ToString(), TextWrapping = TextWrapping.Wrap };
             }
