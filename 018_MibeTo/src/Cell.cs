@@ -14,8 +14,10 @@ namespace MibeTo
     /// DefaultBackground, marks a compulsory cell left empty, and raises DRABETROComboChanged when the user changes it.
     /// A CustomComboRent cell holds a percentage or amount (CustomComboRent_ValuePercentage, shown in CustomComboRent_Format)
     /// and the way it is applied, chosen from Items (CustomComboRent_ValueSelection).
+    /// The main menu's Edit commands reach the cell that has the focus (Plugin.CurrentFocusedItem): its text box cuts, copies,
+    /// pastes; Clear empties it; CopyAcross copies its value into the cells of its row left or right of it.
     /// </summary>
-    public class Cell : DRABETROCombo, ISDSComboChanged
+    public class Cell : DRABETROCombo, ISDSComboChanged, Landscape.Plugin.IMenus
     {
         internal const double DefaultWidth = 90;
 
@@ -194,6 +196,40 @@ namespace MibeTo
             if (!string.IsNullOrEmpty(format) && value is IFormattable)
                 return ((IFormattable)value).ToString(format, CultureInfo.CurrentCulture);
             return value.ToString();
+        }
+
+        public void Clear()
+        {
+            if (!IsReadOnly)
+                SetCurrentValue(ValueProperty, null);
+        }
+
+        public void Cut()
+        {
+            if (!IsReadOnly)
+                TextBoxControl?.Cut();
+        }
+
+        public void Copy()
+        {
+            TextBoxControl?.Copy();
+        }
+
+        public void Paste()
+        {
+            if (!IsReadOnly)
+                TextBoxControl?.Paste();
+        }
+
+        public void CopyAcross(bool copyLeft, bool copyRight)
+        {
+            DRABETROSheetRowContainer row = Parent as DRABETROSheetRowContainer;
+            if (row == null)
+                return;
+            int index = row.Cells.IndexOf(this);
+            for (int i = 0; i < row.Cells.Count; i++)
+                if (((copyLeft && i < index) || (copyRight && i > index)) && !row.Cells[i].IsReadOnly)
+                    row.Cells[i].SetCurrentValue(ValueProperty, Value);
         }
 
         /// <summary>

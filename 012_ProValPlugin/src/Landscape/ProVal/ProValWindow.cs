@@ -48,6 +48,30 @@ namespace Landscape.ProVal
             layout.Children.Add(_mapPanel);
             layout.Children.Add(new ScrollViewer { Content = _sections, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
             Content = layout;
+
+            // the main menu's Edit commands go to the cell that has the focus; Undo and Redo to the appraisal of the tab shown
+            AddHandler(Keyboard.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler((s, e) => Plugin.CurrentFocusedItem = FocusedItem(e.NewFocus as FrameworkElement)));
+            Plugin.Instance.UndoEvent += Plugin_UndoEvent;
+            Plugin.Instance.RedoEvent += Plugin_RedoEvent;
+        }
+
+        private static IMenus FocusedItem(FrameworkElement element)
+        {
+            while (element != null && !(element is IMenus))
+                element = LandscapeHelper.VisualTreeHelperEx.GetParent(element) as FrameworkElement;
+            return element as IMenus;
+        }
+
+        private void Plugin_UndoEvent(object sender, EventArgs e)
+        {
+            if (IsVisible)
+                (CurrentAppraisal as cAppraisalSharedProperies)?.ActionTracker?.Undo();
+        }
+
+        private void Plugin_RedoEvent(object sender, EventArgs e)
+        {
+            if (IsVisible)
+                (CurrentAppraisal as cAppraisalSharedProperies)?.ActionTracker?.Redo();
         }
 
         /// <summary>
@@ -230,6 +254,9 @@ namespace Landscape.ProVal
 
         protected void DisposeSections()
         {
+            Plugin.Instance.UndoEvent -= Plugin_UndoEvent;
+            Plugin.Instance.RedoEvent -= Plugin_RedoEvent;
+            Plugin.CurrentFocusedItem = null;
             foreach (Section section in Sections)
                 section.Dispose();
             Sections.Clear();
