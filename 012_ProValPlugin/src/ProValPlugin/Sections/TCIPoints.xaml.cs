@@ -56,6 +56,20 @@ namespace ProValPlugin.Sections
             {
                 SomethingWentWrong();
             }
+
+            // the rows of the section's questions, a column per year of the appraisal's long-term cashflow (as LTCFSection builds them)
+            var appraisal = proVal as cAppraisalSharedProperies;
+            var ltcf = appraisal.GetLTCFBase();
+            ltcf.Appraisal = appraisal;
+            var data = new cDRABETROLongTermCashflowInfo(ltcf, 400000);
+            data.HeaderVisible.SetValue(true);
+            appraisal.LongTermCashflowStart.Value.BindOneWayAndSetValue(() => data.StartDate.Value.Value);
+            appraisal.LongTermCashflowEnd.Value.BindOneWayAndSetValue(() => data.EndDate.Value.Value);
+            data.AfterDeserialize();
+            cashflow.DataContext = data;
+            ltcf.Recalculate();
+            InitialiseSectionQuestions(proVal, section, null, ltcf, data, 0);
+            data.Recalculate();
         }
 
         private static bool showChildCashflows = false;
