@@ -256,7 +256,8 @@ namespace Landscape.ProVal
         {
             Plugin.Instance.UndoEvent -= Plugin_UndoEvent;
             Plugin.Instance.RedoEvent -= Plugin_RedoEvent;
-            Plugin.CurrentFocusedItem = null;
+            if (Plugin.CurrentFocusedItem is System.Windows.Media.Visual && ((System.Windows.Media.Visual)Plugin.CurrentFocusedItem).IsDescendantOf(this))
+                Plugin.CurrentFocusedItem = null;
             foreach (Section section in Sections)
                 section.Dispose();
             Sections.Clear();
