@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Xml.Serialization;
-using Interfaces;
 
 using DRABETRO.BL.Core;
 using Interfaces;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Interfaces;
-using ProValCashflow;
 
 using ProValCashflow;
 
