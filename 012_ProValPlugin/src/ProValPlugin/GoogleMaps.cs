@@ -21,7 +21,7 @@ namespace ProValPlugin
         /// </summary>
         public static void AddMapTab(List<Guid> ids, IHost2 host, string title)
         {
-            var mapUrl = Connection.GetGlobal<string>("Google Maps URL", "https://maps.google.com/maps", true);
+            var mapUrl = Connection.GetGlobal<string>("Google Maps URL", null, true); // no map service named: the places are listed without maps
             var page = new StringBuilder();
             page.AppendFormat("<html><head><meta charset=\"utf-8\"/><title>{0}</title></head><body style=\"font-family: sans-serif\"><h2>{0}</h2>", WebUtility.HtmlEncode(title));
 
@@ -37,8 +37,11 @@ namespace ProValPlugin
 
                 var place = Geocode.Find(postcode);
                 var query = place != null ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", place.Latitude, place.Longitude) : postcode;
-                page.AppendFormat("<h3>{0} ({1})</h3><iframe width=\"600\" height=\"400\" frameborder=\"0\" src=\"{2}?q={3}&amp;z=15&amp;output=embed\"></iframe>",
-                    WebUtility.HtmlEncode(appraisal.aName), WebUtility.HtmlEncode(postcode), mapUrl, Uri.EscapeDataString(query));
+                if (string.IsNullOrEmpty(mapUrl))
+                    page.AppendFormat("<h3>{0} ({1})</h3><p>{2}</p>", WebUtility.HtmlEncode(appraisal.aName), WebUtility.HtmlEncode(postcode), WebUtility.HtmlEncode(query));
+                else
+                    page.AppendFormat("<h3>{0} ({1})</h3><iframe width=\"600\" height=\"400\" frameborder=\"0\" src=\"{2}?q={3}&amp;z=15&amp;output=embed\"></iframe>",
+                        WebUtility.HtmlEncode(appraisal.aName), WebUtility.HtmlEncode(postcode), mapUrl, Uri.EscapeDataString(query));
             }
 
             page.Append("</body></html>");

@@ -58,14 +58,6 @@ namespace ProValPlugin
         public AppraisalSection AppSection { get; private set; }
 
         /// <summary>
-        /// The page of the section, where it has one.
-        /// </summary>
-        public FrameworkElement Page
-        {
-            get { return _page; }
-        }
-
-        /// <summary>
         /// The page class of each section ID: the controls of the assembly with a static SectionID.
         /// </summary>
         public static Type GetPageType(Guid sectionID)

@@ -37,11 +37,6 @@ namespace ProValPlugin
             Closed += (s, e) => Stop();
         }
 
-        public TimeSpan Elapsed
-        {
-            get { return _watch.Elapsed; }
-        }
-
         /// <summary>
         /// Stops the clock and logs the time taken.
         /// </summary>
