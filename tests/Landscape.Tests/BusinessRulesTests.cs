@@ -15,7 +15,7 @@ namespace Landscape.Tests
             // Clone and Load read the appraisal's XML back: the scenarios, their outputs and result rows are
             // made from their parent alone (new cSensitivityScenario(this), ...).
             var scenario = new cSensitivityScenario(null);
-            scenario.Name.SetValue("Rent +1%");
+            scenario.Name.SetValue("Rent +1% <A> & \"B\"");
             var output = new cSensitivityScenarioInputOutput(scenario);
             scenario.Outputs.Add(output);
             output.Variation.SetValue(0.01);
@@ -27,7 +27,7 @@ namespace Landscape.Tests
             var copy = new cSensitivityScenario(null);
             copy.Deserialise(scenario.Serialize());
 
-            Assert.Equal("Rent +1%", copy.Name.GetValue());
+            Assert.Equal("Rent +1% <A> & \"B\"", copy.Name.GetValue());
             var copiedOutput = Assert.Single(copy.Outputs);
             Assert.Equal(0.01, copiedOutput.Variation.GetValue());
             var copiedRow = Assert.Single(copiedOutput);

@@ -85,10 +85,62 @@ namespace Landscape.Tests
         }
     }
 
+    // The attribute forms that the business rules of 010 write with their ID constants:
+    // [DependsOn(id, id, id, ...)] (cUnitType.8) and [Affects(collection, property)] (cAppraisalSharedProperies.5).
+    public class IdFormsCalc : CalculatorBase
+    {
+        public IdFormsCalc(CalculationWorker worker) : base(null, null, 1, worker) { }
+
+        [PropID(1)]
+        public Answer<decimal> Rate { get; internal set; }
+
+        [PropID(2)]
+        public Answer<decimal> Units { get; internal set; }
+
+        [PropID(3)]
+        public Answer<decimal> Discount { get; internal set; }
+
+        [PropID(4)]
+        public AnswerLight<decimal> Cost { get; internal set; }
+
+        [PropID(10)]
+        public EngineItems Items { get; internal set; }
+
+        [PropID(12)]
+        public AnswerLight<decimal> Total { get; internal set; }
+
+        public int TotalRuns;
+
+        public QueueNode QueueNode_CalculateTotal { get; set; }
+        public QueueNode QueueNode_SpreadRate { get; set; }
+
+        [DependsOn(1, 2, 3)]
+        public void CalculateCost()
+        {
+            Cost.SetValue(Rate.GetValue() * Units.GetValue() - Discount.GetValue());
+        }
+
+        [DependsOn(1)]
+        [DependsOn(10, 11)]
+        public void CalculateTotal()
+        {
+            TotalRuns++;
+            Total.SetValue(Items.Sum(i => i.Amount.GetValue()));
+        }
+
+        [DependsOn(1)]
+        [Affects(nameof(Items), nameof(EngineItem.Amount))]
+        public void SpreadRate()
+        {
+            foreach (EngineItem item in Items)
+                item.Amount.SetValue(Rate.GetValue());
+        }
+    }
+
     public class CalculationEngineTests
     {
         [Fact]
-        public void AnswerChangeReachesItsDependentsThroughTheQueue()
+        public void QueuedNodeRunsOnceTheCalculationThatWritesItsInputHasRun()
         {
             var worker = new CalculationWorker(null);
             var calc = new EngineCalc(worker);
@@ -98,17 +150,6 @@ namespace Landscape.Tests
             worker.ComputeSynchronously();
 
             Assert.Equal(120m, calc.Gross.GetValue());
-        }
-
-        [Fact]
-        public void QueuedNodeRunsOnceTheCalculationThatWritesItsInputHasRun()
-        {
-            var worker = new CalculationWorker(null);
-            var calc = new EngineCalc(worker);
-
-            calc.Net.SetValue(100m);
-            worker.ComputeSynchronously();
-
             Assert.Equal(20m, calc.Margin.GetValue());
             Assert.Equal(1, calc.MarginRuns);
         }
@@ -173,30 +214,46 @@ namespace Landscape.Tests
         }
 
         [Fact]
-        public void CalculatorIsWrittenAndReadBackThroughTheXmlWriterAndReader()
+        public void DependsOnWithThreeIdsFiresOnEachOfThem()
         {
-            var calc = new EngineCalc(null);
-            calc.Net.SetValue(12.5m);
-            calc.Name.SetValue("Scheme <A> & \"B\"");
-            var item = new EngineItem(calc.Items, null, 10);
-            item.Amount.SetValue(3m);
-            calc.Items.Add(item);
-
-            string xml = calc.Serialize();
             var worker = new CalculationWorker(null);
-            var copy = new EngineCalc(worker);
-            copy.Deserialise(xml);
+            var calc = new IdFormsCalc(worker);
+            calc.Rate.SetValue(10m);
+            calc.Units.SetValue(3m);
             worker.ComputeSynchronously();
+            Assert.Equal(30m, calc.Cost.GetValue());
 
-            Assert.Equal(12.5m, copy.Net.GetValue());
-            Assert.Equal(15m, copy.Gross.GetValue());
-            Assert.Equal("Scheme <A> & \"B\"", copy.Name.GetValue());
-            Assert.Single(copy.Items);
-            Assert.Same(copy.Items, copy.Items[0].ParentElement);
-            Assert.Equal(3m, copy.Items[0].Amount.GetValue());
-            Assert.Equal(3m, copy.Total.GetValue());
+            calc.Discount.SetValue(5m);
+            worker.ComputeSynchronously();
+            Assert.Equal(25m, calc.Cost.GetValue());
         }
 
+        [Fact]
+        public void AffectsByCollectionAndPropertyNameMakesTheReaderWait()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new IdFormsCalc(worker);
+            calc.Items.Add(new EngineItem(calc.Items, null, 10));
+            calc.Items.Add(new EngineItem(calc.Items, null, 10));
+            worker.ComputeSynchronously();
+            calc.TotalRuns = 0;
+
+            calc.Rate.SetValue(4m);
+            worker.ComputeSynchronously();
+
+            Assert.Equal(8m, calc.Total.GetValue());
+            Assert.Equal(1, calc.TotalRuns);
+        }
+    }
+
+    // JobPool.Disable is the program's one switch for every pool, and the workers the pools start are shared by the
+    // calculators made after them (CalculatorBase.workerQueue): this runs alone, after the other tests.
+    [CollectionDefinition("The job pools", DisableParallelization = true)]
+    public class JobPoolCollection { }
+
+    [Collection("The job pools")]
+    public class JobPoolTests
+    {
         [Fact]
         public void JobPoolRunsTheWorkerInTheBackgroundUntilDisabled()
         {

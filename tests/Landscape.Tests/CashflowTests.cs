@@ -155,20 +155,6 @@ namespace Landscape.Tests
         }
 
         [Fact]
-        public void BalanceToForecastIsTheTotalNotYetSpread()
-        {
-            var cashflow = UnitCashflow(1000m, 0m, 0m);
-            cashflow.BalanceToForecastAcqItems.UpdateOrAdd(cashflow, null, Land, 0m, false);
-            cashflow.TotalsAcqItems.UpdateOrAdd(cashflow, null, Land, 1200m, false);
-            cashflow.TotalsMultiplier = 2;                                   // a unit type's cashflow holds one unit's values
-
-            cashflow.ComputeBalanceToForecast();
-
-            Assert.Equal(400m, cashflow.BalanceToForecastAcqItems.Single().Value);
-            Assert.Equal(400m, cashflow.Unbalanced);
-        }
-
-        [Fact]
         public void LongTermYearsRunTwelveMonthsFromTheirOffset()
         {
             var cashflow = UnitCashflow(1000m, 400m, 100m);

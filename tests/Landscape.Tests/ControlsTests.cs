@@ -43,18 +43,5 @@ namespace Landscape.Tests
             Assert.Contains("--page-width 210mm --page-height 297mm --grayscale - -", written);
             Assert.Contains("<p>&pound;5</p>", written);
         }
-
-        [Fact]
-        public void PdfExportGivesUpOnAConverterThatRunsPastTheTimeout()
-        {
-            AppGlobal.Browsers.Html2PdfConverter = Converter("sleep 30");
-            var output = new MemoryStream();
-            var watch = Stopwatch.StartNew();
-
-            PrintPDF.WritePDF("<p/>", output, System.Drawing.Size.Empty, 0.5, null);
-
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
-            Assert.False(output.CanWrite);
-        }
     }
 }

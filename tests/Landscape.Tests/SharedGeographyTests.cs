@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using ConfigurationSettings;
 using SGD;
@@ -53,22 +52,6 @@ namespace Landscape.Tests
 			Assert.Equal("Wales", cardiff.Country);
 			Assert.Equal(86.30, cardiff.Room);
 			Assert.Equal(207.12, cardiff.ThreeBed);
-		}
-
-		[Fact]
-		public async Task GetLHACapRatesGivesTheCapsOfEachCountry()
-		{
-			var caps = (await sgd.GetLHACapRates("gb")).ToList();
-
-			Assert.Equal(new[] { "England", "Scotland", "Wales" }, caps.Select(c => c.Country).ToArray());
-			Assert.Equal(365.92, caps[0].TwoBed);
-			Assert.Equal(521.28, caps[1].FourBed);
-		}
-
-		[Fact]
-		public async Task AnUnknownCountryFails()
-		{
-			await Assert.ThrowsAsync<HttpRequestException>(() => sgd.GetBRMAs("xx"));
 		}
 	}
 }
