@@ -87,8 +87,13 @@ namespace Landscape.Tests
 		[Fact]
 		public void TheReportWebServerAnswersAReportRequestOnThisMachine()
 		{
-			LSWebServer.SetupWebServer();
+			// it takes port 1234 (or the first free one below); where another process on this machine (another test run)
+			// holds 1234, Mono fails with a SocketException, not the HttpListenerException that moves it on: wait for the port
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			for (LSWebServer.SetupWebServer(); LSWebServer.currentWebServer == null && watch.ElapsedMilliseconds < 20000; LSWebServer.SetupWebServer())
+				System.Threading.Thread.Sleep(100);
 			var server = LSWebServer.currentWebServer;
+			Assert.NotNull(server);
 			try
 			{
 				using (var client = new TimedWebClient())
