@@ -48,5 +48,25 @@ namespace Landscape.Tests
             Assert.Equal(800m, npv);
             Assert.Equal(Start.AddYears(3), breakeven);
         }
+
+        [Fact]
+        public void ASchemeTakesItsUnitsRentsTimesTheUnitsUpToTheEndDate()
+        {
+            // cSchemeLTCF: a block's net rents, times its units, paid at the end of the month where the tenant pays so
+            var scheme = new Cashflow();
+            scheme.AddFlow(Start.AddDays(30), 50m);
+            var rents = new SortedDictionary<DateTime, decimal> { [Start] = 100m, [Start.AddMonths(1)] = 100m, [Start.AddMonths(2)] = 100m };
+
+            scheme.Merge(rents, new DateTime(2020, 3, 2), 3, new TimeSpan(30, 0, 0, 0));
+
+            Assert.Equal(new Dictionary<DateTime, decimal> { [new DateTime(2020, 1, 31)] = 350m, [new DateTime(2020, 3, 2)] = 300m }, scheme.Flows);
+        }
+
+        [Fact]
+        public void AMonthlyRateCompoundsToTheYearlyRate()
+        {
+            decimal monthly = Cashflow.GetMonthlyRate(0.12m);
+            Assert.Equal(0.12, Math.Pow(1 + (double)monthly, 12) - 1, 9);
+        }
     }
 }
