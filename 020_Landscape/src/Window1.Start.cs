@@ -110,6 +110,7 @@ namespace Landscape
                     CloseTab(tab, true, null);
                 tree.Items.Clear();
                 propertyTree.Items.Clear();
+                _treeMenu = null; // built anew with the rights of the next user
                 _loggedOnUser = null;
                 ShowWorkspace(false);
                 return;

@@ -113,17 +113,28 @@ namespace Landscape.ProVal
 
     public ContextMenu AppraisalMenu
     {
-      get { return _AppraisalMenu ?? (_AppraisalMenu = InitTreeContextMenu(false)); }
+      get { ForgetMenusOfAnotherUser(); return _AppraisalMenu ?? (_AppraisalMenu = InitTreeContextMenu(false)); }
     }
 
     public ContextMenu ReadOnlyAppraisalMenu
     {
-      get { return _ReadOnlyAppraisalMenu ?? (_ReadOnlyAppraisalMenu = InitTreeContextMenu(true)); }
+      get { ForgetMenusOfAnotherUser(); return _ReadOnlyAppraisalMenu ?? (_ReadOnlyAppraisalMenu = InitTreeContextMenu(true)); }
     }
 
     public ContextMenu UnitDefaultMenu
     {
-      get { return _UnitDefaultMenu ?? (_UnitDefaultMenu = InitUnitDefaultContextMenu(Connection.CurrentUser.IsReadOnlyUser)); }
+      get { ForgetMenusOfAnotherUser(); return _UnitDefaultMenu ?? (_UnitDefaultMenu = InitUnitDefaultContextMenu(Connection.CurrentUser.IsReadOnlyUser)); }
+    }
+
+    private Landscape.Data.User _MenusUser;
+
+    // the menus hold the rights of the user they were built for: after a log-on as another user they are built anew
+    private void ForgetMenusOfAnotherUser()
+    {
+      if (_MenusUser == Connection.CurrentUser)
+        return;
+      _AppraisalMenu = _ReadOnlyAppraisalMenu = _UnitDefaultMenu = null;
+      _MenusUser = Connection.CurrentUser;
     }
 
     private static bool ReadPreference(string name)
