@@ -27,7 +27,7 @@ namespace Landscape.Data
 
 		public override string ToString()
 		{
-			return aqFqName;
+			return string.Format("{0} ({1})", LocalisedQuestion, aqFqName);
 		}
 
 		public string Format
