@@ -383,7 +383,7 @@ namespace Landscape
             prop.QuestionText = "Include in Traffic Light";
             prop.SetBinding(DRABETROPropertyPageControlPropertyElement.QuestionAnswerProperty, new Binding
             {
-                Path = new PropertyPath("acIncludeInTrafficLight"),
+                Path = new PropertyPath("acIncludeInTrafficLights"),
                 Source = accode,
                 Mode = BindingMode.TwoWay
             });

@@ -161,7 +161,10 @@ namespace Landscape
         private bool CloseTab(DRABETROTabItem tab, bool save, ICloseButton closeButton)
         {
             if (save && tab.Content is IClose)
+            {
                 ((IClose)tab.Content).Close();
+                Connection.SubmitChanges(Connection.Context); // the edits bound to the shared context (PPMain); log-off and exit close their tabs here too
+            }
             IPlugin plugin;
             _tabPlugins.TryGetValue(tab, out plugin);
             bool allowed = true;
