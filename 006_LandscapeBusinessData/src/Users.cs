@@ -78,7 +78,7 @@ namespace Landscape.Business.Data
 
 		public static bool IsDRABETROAdmin(User user)
 		{
-			return user != null && (user.IsDRABETROAdmin || IsDRABETROAdmin(user.uLogOnName));
+			return user != null && IsDRABETROAdmin(user.uLogOnName); // the log-on name, as CheckLicense exempts: not the display name (uName) that an administrator sets
 		}
 
 		/// <summary>
@@ -180,7 +180,7 @@ namespace Landscape.Business.Data
 				var byName = db.Users.Where(u => u.uLogOnName == logOnName).FirstOrDefault();
 				if (byName != null)
 					return byName;
-				return string.IsNullOrEmpty(sid) ? null : db.Users.Where(u => u.uWinSecurityId == sid).FirstOrDefault();
+				return string.IsNullOrEmpty(sid) ? null : db.Users.AsEnumerable().FirstOrDefault(u => u.uWinSecurityId == sid && !IsDRABETROAdmin(u));
 			}
 			return db.Users.Where(u => u.uLogOnName == logOnName).FirstOrDefault();
 		}
@@ -194,15 +194,15 @@ namespace Landscape.Business.Data
 		{
 			var stored = user.uPassword == null ? null : user.uPassword.ToArray();
 			if (stored == null || stored.Length == 0)
-				return string.IsNullOrEmpty(password);
+				return false; // no password: only the Windows-account log-on lets the user in
 			return AreEqual(stored, User.Scramble(password ?? string.Empty));
 		}
 
 		/// <summary>
 		/// Logs the user on: a domain log-on is taken on the Windows account, an account signed in through
-		/// OAuth on its e-mail, any other on its password. Returns null when the log-on is refused.
+		/// OAuth on its e-mail (<paramref name="signedEmail"/>, the token's), any other on its password. Returns null when the log-on is refused.
 		/// </summary>
-		public User LogOn(string logOnName, string password, string sid, bool isSigned)
+		public User LogOn(string logOnName, string password, string sid, string signedEmail)
 		{
 			var user = Find(logOnName, sid);
 			if (user == null)
@@ -216,7 +216,7 @@ namespace Landscape.Business.Data
 				accepted = !string.IsNullOrEmpty(windowsSid)
 					&& (string.IsNullOrEmpty(user.uWinSecurityId) || user.uWinSecurityId == windowsSid);
 			}
-			else if (isSigned && !IsDRABETROAdmin(user))
+			else if (!string.IsNullOrEmpty(signedEmail) && !IsDRABETROAdmin(user) && string.Equals(user.uLogOnName, signedEmail, StringComparison.InvariantCultureIgnoreCase))
 				accepted = true;
 			else
 				accepted = PasswordMatches(user, password);

@@ -35,6 +35,8 @@ namespace Landscape.Data
 	{
 		private const string UnfiledFolderName = "Unfiled";
 		private const string DefaultsFolderName = "Defaults";
+		/// <summary>The program name of the program's connections, which the logged-on users window (wListLogOnUsers) looks for.</summary>
+		private const string ApplicationName = "RalriNex";
 
 		/// <summary>
 		/// The data context of the session (LandscapeDBDataContext.Default).
@@ -78,8 +80,8 @@ namespace Landscape.Data
 		/// </summary>
 		public static void Initialise(string connectionString)
 		{
-			var connection = new fcSqlConnectionString(connectionString);
-			if (UseSSPI)
+			var connection = new fcSqlConnectionString(connectionString) { ApplicationName = ApplicationName };
+			if (UseSSPI || string.IsNullOrEmpty(connection.UserName))
 			{
 				connection.TrustedConnection = true;
 				connection.UserName = null;
@@ -93,12 +95,12 @@ namespace Landscape.Data
 		}
 
 		/// <summary>
-		/// The connection string for a database on a server, with the given login (or Windows authentication when UseSSPI is set).
+		/// The connection string for a database on a server, with the given login (or Windows authentication when UseSSPI is set or no login is given).
 		/// </summary>
 		public static string GetConnectionString(string server, string database, string user, string password)
 		{
-			var connection = new fcSqlConnectionString { Server = server, Database = database, MultipleActiveResultSets = true };
-			if (UseSSPI)
+			var connection = new fcSqlConnectionString { Server = server, Database = database, MultipleActiveResultSets = true, ApplicationName = ApplicationName };
+			if (UseSSPI || string.IsNullOrEmpty(user))
 				connection.TrustedConnection = true;
 			else
 			{
@@ -211,13 +213,14 @@ namespace Landscape.Data
 		#region Action log
 
 		/// <summary>
-		/// Writes an entry to the action log; returns its ID.
+		/// Writes an entry to the action log; returns its ID, or Guid.Empty (written to the local log instead) when the database can't be reached.
 		/// </summary>
 		public static Guid Log(Guid? projectID, ActionType type, string source, string message)
 		{
-			var context = CloneContext();
+			LandscapeDBDataContext context = null;
 			try
 			{
+				context = CloneContext();
 				var entry = new ActionLog(false)
 				{
 					alID = Guid.NewGuid(),
@@ -233,9 +236,14 @@ namespace Landscape.Data
 				context.SubmitChanges();
 				return entry.alID;
 			}
+			catch (Exception e)
+			{
+				Converter.WriteToLog(e);
+				return Guid.Empty;
+			}
 			finally
 			{
-				context.CloseConnection();
+				context?.CloseConnection();
 			}
 		}
 

@@ -944,7 +944,7 @@ namespace Landscape
 
                         passwordBox.Clear();
 
-                        User usr = u.LogOn(CurrentUser, pwd, await WaitForCurrentSID(), State.IsSigned);
+                        User usr = u.LogOn(CurrentUser, pwd, await WaitForCurrentSID(), State.Token?.Email);
                         if (Connection.CurrentUser != null)
                         {
                             var site = Connection.CurrentUser.UserSites.FirstOrDefault();
@@ -1027,7 +1027,7 @@ namespace Landscape
                             if (!string.IsNullOrEmpty(App.ConnectionString))
                                 ConnectionString = App.ConnectionString + $";MultipleActiveResultSets=true;uid={Connection.CurrentConnectionString.UserName};pwd={Connection.CurrentConnectionString.Password}";
 
-                            if (!usr.IsDRABETROAdmin && !CurrentUser.IsEquivalentTo(Users.DomainLogin, StringComparison.InvariantCultureIgnoreCase) && !PasswordStrength.isPasswordStrongEnough(pwd))
+                            if (!usr.IsDRABETROAdmin && !CurrentUser.IsEquivalentTo(Users.DomainLogin, StringComparison.InvariantCultureIgnoreCase) && !CurrentUser.IsEquivalentTo(State.Token?.Email, StringComparison.InvariantCultureIgnoreCase) && !PasswordStrength.isPasswordStrongEnough(pwd))
                             {
                                 MessageBox.Show(Log("Your password is not strong enough. Please change it.", LogLevels.WARNING), "ProVal LS - Password", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                 ShowChangingPassword();

@@ -47,7 +47,7 @@ namespace Landscape.PerformanceChecker
             Connection.Initialise(ConnectionString(database, server, username, userpassword));
             using (var users = new Users(Connection.Context))
             {
-                User user = users.LogOn(username, userpassword, null, false);
+                User user = users.LogOn(username, userpassword, null, null);
                 if (user == null)
                     throw new UnauthorizedAccessException(string.Format("{0} could not log on to {1} on {2}", username, database, server));
                 string refusal = LicenceRefusal(user);

@@ -125,20 +125,25 @@ namespace Landscape
                 Plugins = new PluginList(this);
             adminMenu.Visibility = propertyPagesTab.Visibility = usr.IsAdmin ? Visibility.Visible : Visibility.Collapsed;
             var plugin = ProValPlugin;
+            BuildTree(); // reads the user's saved view choices (the plug-in's tree menu), which the View menu's ticks show
             if (plugin != null)
             {
                 miShowInactive.IsChecked = plugin.ShowInactiveAppraisals;
                 miShowDeleted.IsChecked = plugin.ShowDeletedAppraisals;
                 miOnlyMine.IsChecked = plugin.ShowOnlyMyAppraisals;
             }
-            BuildTree();
             if (usr.IsAdmin)
                 BuildPropertyTree();
 
-            foreach (var file in new[] { App._DRABETROAppraisalToImport, App._DRABETROReportToImport }.Where(f => !string.IsNullOrEmpty(f)))
+            foreach (var file in new[] { App._DRABETROAppraisalToImport }.Where(f => !string.IsNullOrEmpty(f)))
             {
                 if (plugin == null || !plugin.Import(file, true))
                     AddStatus(string.Format("Unable to import {0}", file));
+            }
+            if (!string.IsNullOrEmpty(App._DRABETROReportToImport)) // a report file adds its report to the reports offered
+            {
+                var reports = ProVal.Plugin.ImportReports(App._DRABETROReportToImport);
+                LandscapeHelper.International.MessageBox.Show(reports.Count > 0 ? string.Format("Imported the report {0}.", string.Join(", ", reports)) : string.Format("Unable to import {0}", App._DRABETROReportToImport));
             }
             App._DRABETROAppraisalToImport = App._DRABETROReportToImport = null;
         }

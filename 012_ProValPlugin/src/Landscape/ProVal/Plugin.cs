@@ -237,6 +237,35 @@ namespace Landscape.ProVal
       return ReportsTable.Where(r => r.rParentID == parentID);
     }
 
+    /// <summary>
+    /// Adds the reports of a report file (.sdsreport, as ReportData reads it) to the Reports table, each under a new rID,
+    /// so that they are among the reports offered; returns their names (none when the file can't be read).
+    /// </summary>
+    public static List<string> ImportReports(string file)
+    {
+      var names = new List<string>();
+      try
+      {
+        foreach (Interfaces.ReportData data in Interfaces.ReportData.ExtractReportData(file))
+        {
+          Connection.Context.InsertOnSubmit(new Report
+          {
+            rID = data.rID, rParentID = data.rParentID, rName = data.rName, rBaseTable = data.rBaseTable, rXsltHtml = data.XsltHtml, rXsltExcel = data.XsltExcel,
+            rMinimumSelectedAppraisalCount = data.rMinimumSelectedAppraisalCount, rMaximumSelectedAppraisalCount = data.rMaximumSelectedAppraisalCount,
+            rReadOnly = data.rReadOnly, rType = data.rType, rTagName = data.rTagName, rSqlQuery = data.rSqlQuery,
+          });
+          names.Add(data.rName);
+        }
+        Connection.SubmitChanges(Connection.Context);
+      }
+      catch (Exception e)
+      {
+        DebugOnlyBase.Break(e);
+        names.Clear();
+      }
+      return names;
+    }
+
     public static IEnumerable<Interfaces.IReport> RootAppraisalReports
     {
       get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Standard || r.rType == 2); }
