@@ -244,11 +244,13 @@ namespace Landscape.ProVal
     public static List<string> ImportReports(string file)
     {
       var names = new List<string>();
+      LandscapeDBDataContext context = null; // a context of its own, as Connection.Log's: a refused row stays out of the session's changes
       try
       {
+        context = Connection.CloneContext();
         foreach (Interfaces.ReportData data in Interfaces.ReportData.ExtractReportData(file))
         {
-          Connection.Context.InsertOnSubmit(new Report
+          context.InsertOnSubmit(new Report(false)
           {
             rID = data.rID, rParentID = data.rParentID, rName = data.rName, rBaseTable = data.rBaseTable, rXsltHtml = data.XsltHtml, rXsltExcel = data.XsltExcel,
             rMinimumSelectedAppraisalCount = data.rMinimumSelectedAppraisalCount, rMaximumSelectedAppraisalCount = data.rMaximumSelectedAppraisalCount,
@@ -256,12 +258,16 @@ namespace Landscape.ProVal
           });
           names.Add(data.rName);
         }
-        Connection.SubmitChanges(Connection.Context);
+        context.SubmitChanges();
       }
       catch (Exception e)
       {
         DebugOnlyBase.Break(e);
         names.Clear();
+      }
+      finally
+      {
+        context?.CloseConnection();
       }
       return names;
     }
