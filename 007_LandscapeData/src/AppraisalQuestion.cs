@@ -104,7 +104,7 @@ namespace Landscape.Data
 		}
 
 		/// <summary>
-		/// The items of a list question: the name of the property of <paramref name="itemsSource"/> that holds them when its
+		/// The items of a list question: the list the property of <paramref name="itemsSource"/> (the appraisal) holds when its
 		/// only option names one, else the displays of its options (null when it has none).
 		/// </summary>
 		public object getComboItems(object itemsSource)
@@ -114,7 +114,7 @@ namespace Landscape.Data
 				return null;
 			if (options.Count == 1 && itemsSource != null && !string.IsNullOrEmpty(options[0].aqoDisplay)
 				&& itemsSource.GetType().GetProperty(options[0].aqoDisplay) != null)
-				return options[0].aqoDisplay;
+				return itemsSource.GetType().GetProperty(options[0].aqoDisplay).GetValue(itemsSource, null);
 			return options.Select(o => o.aqoDisplay).ToList();
 		}
 

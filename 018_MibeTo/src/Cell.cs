@@ -54,7 +54,6 @@ namespace MibeTo
             Width = DefaultWidth;
             ValueChanged += (s, e) =>
             {
-                CheckCompulsory();
                 if (IsKeyboardFocusWithin)
                     DRABETROComboChanged?.Invoke(this, EventArgs.Empty);
             };
@@ -123,6 +122,8 @@ namespace MibeTo
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
+            if (e.Property == ValueProperty)
+                CheckCompulsory();
             PropertyChanged?.Invoke(this, e);
         }
 
@@ -159,9 +160,8 @@ namespace MibeTo
             _rentAmount.LostFocus += (s, e) =>
             {
                 decimal amount;
-                string text = _rentAmount.Text.Replace("%", string.Empty);
-                if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.CurrentCulture, out amount))
-                    CustomComboRent_ValuePercentage = CustomComboRent_Format != null && CustomComboRent_Format.Contains("%") ? amount / 100 : amount;
+                if (TryParseNumber(_rentAmount.Text, CustomComboRent_Format, out amount))
+                    CustomComboRent_ValuePercentage = amount;
                 ShowRentAmount();
                 DRABETROComboChanged?.Invoke(this, EventArgs.Empty);
             };
@@ -189,6 +189,11 @@ namespace MibeTo
             return FormatValue(value, Format);
         }
 
+        protected override string NumberFormat
+        {
+            get { return Format; }
+        }
+
         private static string FormatValue(object value, string format)
         {
             if (value == null)
@@ -201,7 +206,10 @@ namespace MibeTo
         public void Clear()
         {
             if (!IsReadOnly)
-                SetCurrentValue(ValueProperty, null);
+            {
+                Commit(null);
+                ShowValue();
+            }
         }
 
         public void Cut()
@@ -229,7 +237,10 @@ namespace MibeTo
             int index = row.Cells.IndexOf(this);
             for (int i = 0; i < row.Cells.Count; i++)
                 if (((copyLeft && i < index) || (copyRight && i > index)) && !row.Cells[i].IsReadOnly)
-                    row.Cells[i].SetCurrentValue(ValueProperty, Value);
+                {
+                    row.Cells[i].Commit(Value);
+                    row.Cells[i].ShowValue();
+                }
         }
 
         /// <summary>

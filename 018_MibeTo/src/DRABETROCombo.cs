@@ -273,7 +273,7 @@ namespace MibeTo
             else if (ControlType == DRABETROComboBoxTypes.Numeric)
             {
                 decimal number;
-                if (decimal.TryParse(Text, NumberStyles.Any, CultureInfo.CurrentCulture, out number))
+                if (TryParseNumber(Text, NumberFormat, out number))
                     Commit(number);
                 else if (string.IsNullOrEmpty(Text))
                     Commit(null);
@@ -297,37 +297,77 @@ namespace MibeTo
             }
         }
 
+        /// <summary>
+        /// A value from the source (the answer, an undo) is shown; an edit in the editor (Commit) raises ValueChanged.
+        /// </summary>
         private void OnValueChanged(object oldValue, object newValue)
         {
             SetCurrentValue(SelectedValueProperty, newValue);
             if (!_updating)
             {
-                _updating = true;
-                try
-                {
-                    ShowValue();
-                }
-                finally
-                {
-                    _updating = false;
-                }
+                ShowValue();
+                return;
             }
 
             BindingExpression binding = GetBindingExpression(ValueProperty);
-            ValueChanged?.Invoke(this, new ValueChangedEventArgs(binding != null ? binding.ResolvedSource : DataContext, oldValue, newValue));
+            ValueChanged?.Invoke(this, new ValueChangedEventArgs(binding != null ? ChangedObject(binding) : DataContext, oldValue, newValue));
+        }
+
+        /// <summary>
+        /// The object whose value a binding edits: for a path "….Value.Value" the answer (the binding's own source is the answer's Bindable).
+        /// </summary>
+        public static object ChangedObject(BindingExpression binding)
+        {
+            string path = "." + binding.ParentBinding.Path?.Path;
+            if (!path.EndsWith(".Value.Value"))
+                return binding.ResolvedSource;
+            object item = binding.DataItem;
+            foreach (string name in path.Substring(0, path.Length - 12).Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
+                item = item?.GetType().GetProperty(name)?.GetValue(item, null);
+            return item;
         }
 
         protected void ShowValue()
         {
-            object value = Value;
-            if (_editor is DatePicker)
-                ((DatePicker)_editor).SelectedDate = value as DateTime?;
-            else if (_editor is CheckBox)
-                ((CheckBox)_editor).IsChecked = value as bool?;
-            else if (_editor is ComboBox && value != null && ((ComboBox)_editor).Items.Contains(value))
-                ((ComboBox)_editor).SelectedItem = value;
-            else
-                SetCurrentValue(TextProperty, ValueText(value));
+            bool updating = _updating;
+            _updating = true;
+            try
+            {
+                object value = Value;
+                if (_editor is DatePicker)
+                    ((DatePicker)_editor).SelectedDate = value as DateTime?;
+                else if (_editor is CheckBox)
+                    ((CheckBox)_editor).IsChecked = value as bool?;
+                else if (_editor is ComboBox && value != null && ((ComboBox)_editor).Items.Contains(value))
+                    ((ComboBox)_editor).SelectedItem = value;
+                else
+                    SetCurrentValue(TextProperty, ValueText(value));
+            }
+            finally
+            {
+                _updating = updating;
+            }
+        }
+
+        /// <summary>
+        /// The format numbers are shown in (a Cell's Format).
+        /// </summary>
+        protected virtual string NumberFormat
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The number a typed text stands for; in a percent format "6" and "6%" are both 6% (0.06).
+        /// </summary>
+        protected static bool TryParseNumber(string text, string format, out decimal number)
+        {
+            bool percent = format != null && format.Contains("%");
+            if (!decimal.TryParse(text.Replace("%", string.Empty), NumberStyles.Any, CultureInfo.CurrentCulture, out number))
+                return false;
+            if (percent)
+                number /= 100;
+            return true;
         }
 
         /// <summary>

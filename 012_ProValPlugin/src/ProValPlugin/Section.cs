@@ -301,7 +301,11 @@ namespace ProValPlugin
                 }
                 var question = (AppraisalQuestion)row.Question;
                 for (int i = 0; i < columns.Count; i++)
+                {
                     row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, columns[i]), readOnly);
+                    row.RowContainer.Cells[i].ValueChanged -= AnswerPanel.RecordEdit;
+                    row.RowContainer.Cells[i].ValueChanged += AnswerPanel.RecordEdit;
+                }
             }
         }
 

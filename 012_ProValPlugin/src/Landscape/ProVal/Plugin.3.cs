@@ -468,6 +468,7 @@ namespace Landscape.ProVal
                 {
                     string name = String.Format("{0} (Read Only)", appraisal.Name);
                     appToEdit = appraisal.Clone(name);
+                    Connection.SubmitChanges(Connection.Context, true); // the copy is written once, here: Load reads it from the database (snapshot, audit)
                     appToEdit.aIsActive = false;
                 }
                 appToEdit.OpenInReadOnlyMode = true;

@@ -245,6 +245,8 @@ namespace Landscape.ProVal
             }
 
             Connection.Context.DeleteAllSnapshotsByAppraisalID(AppraisalId);
+            if (proVal != null && proVal.Appraisal.OpenInReadOnlyMode && !proVal.Appraisal.IsConsolidation)
+                Connection.Context.DeleteAppraisalImmediately(AppraisalId); // the "(Read Only)" copy that EditAppraisal made
             if (TreeNode != null && !(button != null ? button.KeepLocked : WasLockedBy != null))
                 TreeNode.Unlock();
 

@@ -3,8 +3,10 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using DRABETRO.BL.Core;
 using Landscape.Data;
 using MibeTo;
+using ProValLS.BusinessRules;
 
 namespace ProValPlugin.Sections
 {
@@ -36,6 +38,7 @@ namespace ProValPlugin.Sections
             _cell.SetBinding(Cell.FormatProperty, new Binding("Format") { Source = this });
             _cell.SetBinding(DRABETROCombo.ValueProperty, new Binding("Value") { Source = this, Mode = BindingMode.TwoWay });
             _cell.DRABETROComboChanged += Cell_DRABETROComboChanged;
+            _cell.ValueChanged += (s, e) => RecordEdit(this, new ValueChangedEventArgs(DRABETROCombo.ChangedObject(GetBindingExpression(ValueProperty)), e.OldValue, e.NewValue));
 
             var panel = new DockPanel { Margin = new Thickness(0, 1, 0, 1) };
             DockPanel.SetDock(_text, Dock.Left);
@@ -92,9 +95,9 @@ namespace ProValPlugin.Sections
         public AppraisalQuestion Storage { get; set; }
 
         /// <summary>
-        /// Shows the question; value is the binding to its answer (none: the panel shows the question only).
+        /// Shows the question of appraisal; value is the binding to its answer (none: the panel shows the question only).
         /// </summary>
-        public void Bind(AppraisalQuestion question, BindingBase value, BindingBase isReadOnly, bool readOnly)
+        public void Bind(AppraisalQuestion question, object appraisal, BindingBase value, BindingBase isReadOnly, bool readOnly)
         {
             if (question == null)
                 return;
@@ -105,7 +108,7 @@ namespace ProValPlugin.Sections
             SetBinding(FormatProperty, new Binding("aqFormat") { Source = question, Mode = BindingMode.OneWay });
             SetBinding(QuestionTextProperty, new Binding("LocalisedQuestion") { Source = question, Mode = BindingMode.OneWay });
             ToolTip = string.IsNullOrEmpty(question.aqComments) ? null : question.LocalisedHelp;
-            _cell.ItemsSource = question.getComboItems(null) as IEnumerable;
+            _cell.ItemsSource = question.getComboItems(appraisal) as IEnumerable;
             if (value != null)
                 SetBinding(ValueProperty, value);
             if (isReadOnly != null)
@@ -129,6 +132,19 @@ namespace ProValPlugin.Sections
         private void Cell_DRABETROComboChanged(object sender, EventArgs e)
         {
             DRABETROComboChanged?.Invoke(this, e);
+        }
+
+        /// <summary>
+        /// An edit of an answer (e.Target) goes to the undo list (ActionTracker) of its appraisal.
+        /// </summary>
+        internal static void RecordEdit(object sender, ValueChangedEventArgs e)
+        {
+            var answer = e.Target as AnswerBase;
+            var appraisal = answer?.TopParentElement as cAppraisalSharedProperies;
+            if (appraisal == null)
+                return;
+            appraisal.ActionTracker.Do(answer, e.OldValue, e.NewValue);
+            appraisal.Appraisal.IsNew = false;
         }
 
         public void Dispose()

@@ -100,7 +100,7 @@ namespace ProValPlugin.Sections
                 foreach (string part in question.FqNameHeader.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
                     source = source == null || source.GetType().GetProperty(part) == null ? null : source.GetType().GetProperty(part).GetValue(source, null);
             var answer = source == null ? null : BindingHelper.GetAnswer(question.FqNameProperty, source);
-            panel.Bind(question, source == null ? null : BindingHelper.CreateBinding(question.FqNameProperty, source, BindingMode.TwoWay),
+            panel.Bind(question, proVal, source == null ? null : BindingHelper.CreateBinding(question.FqNameProperty, source, BindingMode.TwoWay),
                 answer == null ? null : BindingHelper.CreateBinding("IsReadOnly", answer), readOnly);
         }
 
