@@ -35,11 +35,11 @@ namespace DRABETRO.UI.Controls
         }
 
         /// <summary>
-        /// Points the editor at a database (a connection string in any of the forms fcSqlConnectionString reads).
+        /// Points the editor at a database (the session's connection string, as SqlConnection takes it).
         /// </summary>
         public void Init(string connectionString)
         {
-            _connectionString = new fcSqlConnectionString(connectionString).ConnectionString;
+            _connectionString = connectionString;
             _status.Text = string.Empty;
         }
 
