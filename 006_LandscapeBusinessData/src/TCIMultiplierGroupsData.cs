@@ -12,7 +12,7 @@ namespace Landscape.Business.Data
 	/// </summary>
 	public class TCIMultiplierGroupsData : TCIRowData, ISortable
 	{
-		/// <summary>The build types (tmBuildCategory) of a group split by build type.</summary>
+		/// <summary>The build types (tmBuildCategory) of a group split by build type when no row loaded has one.</summary>
 		static readonly string[] BuildTypes = { "NB", "RH" };
 
 		Guid _ID;
@@ -26,7 +26,7 @@ namespace Landscape.Business.Data
 			Manager = manager;
 			_ID = Guid.NewGuid();
 			DataSingle = new TCIMultiplierGroupsDataChildren(this, "");
-			DataCollection = new ObservableCollection<TCIMultiplierGroupsDataChildren>(BuildTypes.Select(b => new TCIMultiplierGroupsDataChildren(this, b)));
+			DataCollection = new ObservableCollection<TCIMultiplierGroupsDataChildren>((manager.BuildTypes.Length > 0 ? manager.BuildTypes : BuildTypes).Select(b => new TCIMultiplierGroupsDataChildren(this, b)));
 		}
 
 		public TCIMultipliersManager Manager { get; }

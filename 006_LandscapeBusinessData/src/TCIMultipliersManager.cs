@@ -12,6 +12,9 @@ namespace Landscape.Business.Data {
         bool sorting;
         List<TCIMultiplierGroupsData> _deletedItems = new List<TCIMultiplierGroupsData>();
 
+        /// <summary>The build types (tmBuildCategory) of the rows loaded: those of each group split by build type.</summary>
+        public string[] BuildTypes { get; private set; }
+
         public TCIMultipliersManager() {
             Initialise();
         }
@@ -21,6 +24,7 @@ namespace Landscape.Business.Data {
 
             DataTable tGroup = Connection.GetDataTable(@"Select mgID, mgName, mgMultiselect, mgOrder from MultiplierGroups order by mgOrder;");
             DataTable tData = Connection.GetDataTable(@"Select tmID, tmGroup, tmName, tmBuildCategory, tmCostGroup, tmMultiplier, tmLineNumber, tmOrder from TCIMultipliers order by tmOrder,tmLineNumber;");
+            BuildTypes = tData.Rows.Cast<DataRow>().Select(r => r[3] as string).Where(b => !string.IsNullOrEmpty(b)).Distinct().OrderBy(b => b).ToArray();
 
             foreach (DataRow group in tGroup.Rows) {
                 var gr = this.AddNew("New Category");
