@@ -308,7 +308,7 @@ namespace Landscape {
 			if (!((sender as ToggleButton).Tag is LandscapeData.ProductType pt))
 				return;
 
-			pt.DeleteOnSubmit(LandscapeData.Connection.Context);
+			pt.DeleteOnSubmit(Manager.Context);
 			Manager.ProductTypes.Remove(pt);
 		}
 		#endregion

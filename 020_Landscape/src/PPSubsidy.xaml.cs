@@ -286,7 +286,7 @@ namespace Landscape
             var source = (sender as ToggleButton).Tag as SubsidySource;
             if (source == null) return;
 
-            source.DeleteOnSubmit(Data.Connection.Context);
+            source.DeleteOnSubmit(Manager.Context);
             Manager.SubsidySources.Remove(source);
         }
     }
