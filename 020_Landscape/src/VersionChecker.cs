@@ -63,7 +63,7 @@ namespace Landscape
 				{
 					try
 					{
-						var uri = url;
+						var uri = Uri.TryCreate(new Uri(urls[0], UriKind.RelativeOrAbsolute), url, out var resolved) ? resolved.AbsoluteUri : url; // the second relative to the first
 
 						var response = wc.Post(uri, reqparm);
 						var result = Encoding.UTF8.GetString(response);
