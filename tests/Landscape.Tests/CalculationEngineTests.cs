@@ -15,6 +15,18 @@ namespace Landscape.Tests
 
         [PropID(11)]
         public AnswerLight<decimal> Amount { get; internal set; }
+
+        [PropID(15)]
+        public AnswerLight<string> Label { get; internal set; }
+
+        // a unit's dependencies on its appraisal (cUnitType): a property of the root, by name and by PropID
+        [DependsOn(nameof(EngineCalc.Name))]
+        [DependsOn(14)]
+        public void CalculateLabel()
+        {
+            EngineCalc root = (EngineCalc)TopParentElement;
+            Label.SetValue(root.Name.GetValue() + root.Margin.GetValue());
+        }
     }
 
     public class EngineItems : ThreadSafeCollection<EngineItem>
@@ -169,6 +181,23 @@ namespace Landscape.Tests
             calc.Items[1].Amount.SetValue(7m);
             worker.ComputeSynchronously();
             Assert.Equal(12m, calc.Total.GetValue());
+        }
+
+        [Fact]
+        public void DependencyOnAPropertyOfTheRootRunsOnTheItem()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
+            var item = new EngineItem(calc.Items, null, 10);
+            calc.Items.Add(item);
+
+            calc.Name.SetValue("a");
+            worker.ComputeSynchronously();
+            Assert.Equal("a0", item.Label.GetValue());
+
+            calc.Margin.SetValue(5m);
+            worker.ComputeSynchronously();
+            Assert.Equal("a5", item.Label.GetValue());
         }
 
         [Fact]
