@@ -17,7 +17,8 @@ namespace ProVal
         public const int BRMAObject = 5798;
         public const int Commercial = 5997;
         public const int CommercialCostRentPerWeek = 5188;
-        public const int DiscountRate = 5465;
+        public const int DiscountRate = 6210;
+        public const int EstimatedWorksCosts = 5332;
         public const int GrantValRcvd = 5244;
         public const int IsRented = 5279;
         public const int LHADateStamp = 5796;
@@ -26,6 +27,8 @@ namespace ProVal
         public const int LHARoomRate = 5791;
         public const int LHAThreeBedRate = 5794;
         public const int LHATwoBedRate = 5793;
+        public const int LandPurchaseCost = 5330;
+        public const int LandPurchaseCostOverride = 6328;
         public const int MarketRent = 5028;
         public const int MarketRentWeek = 5028;
         public const int MarketValue = 6049;
@@ -50,8 +53,12 @@ namespace ProVal
         public const int NetPresentValueOfNetRentPlusCapValMinusLoan = 5113;
         public const int NumberOfPersonsInRentedUnits = 5705;
         public const int NumberOfRentedUnits = 5706;
+        public const int OtherCosts = 5333;
+        public const int OtherCostsIP = 5821;
         public const int OtherCostsOverride = 6331;
         public const int Persons = 6086;
+        public const int ProfessionalFees = 5331;
+        public const int ProfessionalFeesOverride = 6330;
         public const int RentAtChosenYield = 5183;
         public const int RentCap = 6089;
         public const int ResidentialCostRentPerWeek = 5115;
@@ -61,6 +68,8 @@ namespace ProVal
         public const int TargetRent = 6142;
         public const int TargetValueToLoanRatioAppraisal = 5833;
         public const int TotalCommercialUnits = 5848;
+        public const int TotalFeesArranger = 5817;
+        public const int TotalLandPc = 5813;
         public const int TotalMarketSalesValue = 5871;
         public const int TotalNetPresentValueAtLandAcquisitionDate = 6266;
         public const int TotalNetPresentValueAtSchemeCompletition = 6265;
@@ -71,6 +80,7 @@ namespace ProVal
         public const int TotalResidentialUnits = 5881;
         public const int TotalSchemeCost = 5888;
         public const int TotalSchemeCostPcMSV = 5896;
+        public const int TotalWorksCostIP = 5824;
         public const int Type = 6121;
         public const int UnitAffordableLoanOnRent = 5955;
         public const int UnitTotalSchemeCost = 6149;
@@ -87,31 +97,21 @@ namespace ProVal
         public const int ContingencyValue = 990005;
         public const int DisregardLandATF = 990006;
         public const int DisregardLandMMF = 990007;
-        public const int EstimatedWorksCosts = 990008;
         public const int FinalPurchaseDate = 990009;
         public const int GrantCategory = 990010;
         public const int InternalLendingOn = 990012;
-        public const int LandPurchaseCost = 990013;
         public const int LandPurchaseCostHidden = 990014;
-        public const int LandPurchaseCostOverride = 990015;
         public const int LandPurchaser = 990016;
         public const int LandReceiptUsesATF = 990017;
         public const int MarketRentOffSet = 990018;
-        public const int OtherCosts = 990022;
         public const int OtherCostsHidden = 990023;
-        public const int OtherCostsIP = 990024;
         public const int OtherSubsidyHidden = 990025;
-        public const int ProfessionalFees = 990026;
         public const int ProfessionalFeesHidden = 990027;
-        public const int ProfessionalFeesOverride = 990028;
         public const int PurchaserOverride = 990029;
         public const int RentalOffSetPeriod = 990030;
         public const int SubsidyCategory = 990033;
-        public const int TotalFeesArranger = 990034;
         public const int TotalGrant = 990035;
-        public const int TotalLandPc = 990036;
         public const int TotalUnits = 990037;
-        public const int TotalWorksCostIP = 990038;
         public const int WorkCostsHidden = 990041;
     }
 

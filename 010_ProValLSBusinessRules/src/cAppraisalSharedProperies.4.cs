@@ -542,7 +542,7 @@ namespace ProValLS.BusinessRules
             this.CalculateAllUnits((cUnitType u) => { u.CalculateRentAtChosenYield(); });
         }
 
-        [DependsOn(nQuestion.DiscountRate)]
+        [DependsOn(nRepeater.Unit, nQuestion.DiscountRate)]
         [Affects(nRepeater.Unit, nQuestion.NPVAssetValue)]
         public void CalculateNPVAssetValue()
         {

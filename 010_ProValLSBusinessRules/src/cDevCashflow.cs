@@ -1072,7 +1072,7 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(6560, 6561)]
+        [DependsOn(6647, 6561)]
         public void MilestoneDate_StartDateChanged()
         {
             if (Milestones.StartDate.GetValue().HasValue)
@@ -1094,15 +1094,15 @@ namespace ProValLS.BusinessRules
             }
         }
 
-        [DependsOn(6560)]
-        [DependsOn(6560, 6566)]
-        [DependsOn(6560, 6563)]
-        [DependsOn(6560, 6568)]
-        [DependsOn(6560, 6569)]
-        [DependsOn(6560, 6567)]
-        [DependsOn(6560, 6564)]
-        [DependsOn(6560, 6565)]
-        [DependsOn(6560, 6570)]
+        [DependsOn(6647)]
+        [DependsOn(6647, 6566)]
+        [DependsOn(6647, 6563)]
+        [DependsOn(6647, 6568)]
+        [DependsOn(6647, 6569)]
+        [DependsOn(6647, 6567)]
+        [DependsOn(6647, 6564)]
+        [DependsOn(6647, 6565)]
+        [DependsOn(6647, 6570)]
         public void MilestoneDate_DatesChanged()
         {
             Appraisal.MilestoneDate_ExchangeOfContracts.SetValue(Milestones.DateExchangeOfContracts.GetValue());

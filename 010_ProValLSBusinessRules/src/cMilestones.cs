@@ -542,8 +542,8 @@ namespace ProValLS.BusinessRules
         }
 
 
-        [DependsOn(6560)]
-        [DependsOn(6560, 6550)]
+        [DependsOn(6647)]
+        [DependsOn(6647, 6550)]
         public void Sort()
         {
             var nuSort = new SortedDictionary<string, cMilestone>();
