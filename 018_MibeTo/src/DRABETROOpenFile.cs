@@ -3,13 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace MibeTo
 {
     /// <summary>
     /// A file chooser: the folders and files under InitialDirectory (or the drives) as a tree whose folders load when
-    /// they open. Double-clicking a file, or Enter on it, raises SelectedItemChanged with its path.
+    /// they open. Selecting a file raises SelectedItemChanged with its path.
     /// </summary>
     public class DRABETROOpenFile : UserControl
     {
@@ -22,8 +21,7 @@ namespace MibeTo
 
         public DRABETROOpenFile()
         {
-            _tree.MouseDoubleClick += (s, e) => Choose();
-            _tree.KeyDown += (s, e) => { if (e.Key == Key.Return) Choose(); };
+            _tree.SelectedItemChanged += (s, e) => Choose();
             Content = _tree;
             Fill();
         }

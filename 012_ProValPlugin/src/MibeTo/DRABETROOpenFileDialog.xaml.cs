@@ -188,9 +188,7 @@ namespace MibeTo
 
         private void SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
         {
-            OK = true;
             FileSelected = e.File;
-            Close();
         }
 
         public List<string> FileType
