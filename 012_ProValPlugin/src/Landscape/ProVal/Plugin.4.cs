@@ -26,10 +26,8 @@ namespace Landscape.ProVal
             string[] files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as string[];
             if (files == null || files.Length == 0)
                 return;
-            string file = files[0];
-            e.Handled = true; // imported here: the tree (LSTreeView.Import) does not import it a second time
-            var node = sender as Landscape.Plugin.TreeNode;
-            ImportAppraisalFile(file, Landscape.Data.Connection.Context.Projects.SingleEntity(p => p.pID == node.ID));
+            // the tree imports them next (LSTreeView.Import: every dropped file, and the files of a dropped folder); then it is built anew to show them
+            NotifyRebuildTree();
         }
 
         #endregion
