@@ -15,7 +15,13 @@ namespace Landscape.Data
 			get { return rName; }
 		}
 
-		public bool IsChecked { get; set; }
+		private bool _IsChecked;
+
+		public bool IsChecked
+		{
+			get { return _IsChecked; }
+			set { _IsChecked = value; RaisePropertyChanged(nameof(IsChecked)); }
+		}
 
 		public bool IsCompiling { get; set; }
 
