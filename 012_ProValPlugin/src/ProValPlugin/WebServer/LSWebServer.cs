@@ -456,8 +456,12 @@ namespace ProValPlugin.WebServer {
                             StringBuilder sqlBuilder = new StringBuilder();
                             sqlBuilder.Clear();
                             var sql = new DRABETRO.UI.Controls.fcSql(Connection.Context.ConnectionString);
-                            ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).UserName = "<sql-user>";
-                            ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).Password = "<sql-password>";
+                            // the reports' log-on: the global setting "Report SQL Logon" ("User ID=...;Password=..."), else the session's own
+                            var logOn = new System.Data.SqlClient.SqlConnectionStringBuilder(Connection.GetGlobal("Report SQL Logon") ?? "");
+                            if (!string.IsNullOrEmpty(logOn.UserID)) {
+                                ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).UserName = logOn.UserID;
+                                ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).Password = logOn.Password;
+                            }
 
                             var rows = sql.GetRows(report.rSqlQuery);
                             var columnArrays = new List<string>();
