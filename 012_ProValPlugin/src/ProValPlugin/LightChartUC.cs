@@ -99,7 +99,7 @@ namespace ProValPlugin
 
         private static bool IsSecondary(SeriesInfo series)
         {
-            return series.YAxis != YAxis.Primary || series.Type == SeriesType.ltv;
+            return series.YAxis == YAxis.Secondary || series.YAxis == YAxis.right || series.Type == SeriesType.ltv;
         }
 
         protected override void OnRender(DrawingContext dc)
