@@ -11,7 +11,8 @@ using Landscape.Plugin;
 namespace ProValPlugin
 {
     /// <summary>
-    /// The "Show in Map" tab: the sites of the appraisals (their postcodes, placed by Geocode) on map pages in a browser tab.
+    /// The "Show in Map" tab: the sites of the appraisals (their stored latitude and longitude, else their postcodes placed by
+    /// Geocode) on map pages in a browser tab.
     /// The map service is the one that the global setting "Google Maps URL" names.
     /// </summary>
     public static class GoogleMaps
@@ -28,15 +29,19 @@ namespace ProValPlugin
             foreach (var appraisal in ids.SelectMany(id => Connection.Context.Appraisals.Filter(a => (a.aID == id || a.aProjectID == id) && !a.aDeleted)).Distinct())
             {
                 var xml = appraisal.GetAppraisalXml(false);
-                var postcode = string.IsNullOrEmpty(xml) ? null : XElement.Parse(xml).Descendants("SiteAddressPostCode").FirstOrDefault()?.Attribute("Value")?.Value;
+                var root = string.IsNullOrEmpty(xml) ? null : XElement.Parse(xml);
+                var postcode = root?.Descendants("SiteAddressPostCode").FirstOrDefault()?.Attribute("Value")?.Value;
                 if (string.IsNullOrWhiteSpace(postcode))
                 {
                     page.AppendFormat("<h3>{0}</h3><p>No site postcode.</p>", WebUtility.HtmlEncode(appraisal.aName));
                     continue;
                 }
 
-                var place = Geocode.Find(postcode);
-                var query = place != null ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", place.Latitude, place.Longitude) : postcode;
+                // the latitude and longitude that the geography lookup stored in the appraisal, else the postcode's place
+                var stored = new[] { "Latitude", "Longitude" }.Select(n => root.Descendants(n).FirstOrDefault()?.Attribute("Value")?.Value).ToArray();
+                var located = stored.All(v => !string.IsNullOrEmpty(v));
+                var place = located ? null : Geocode.Find(postcode);
+                var query = located ? string.Join(",", stored) : place != null ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", place.Latitude, place.Longitude) : postcode;
                 if (string.IsNullOrEmpty(mapUrl))
                     page.AppendFormat("<h3>{0} ({1})</h3><p>{2}</p>", WebUtility.HtmlEncode(appraisal.aName), WebUtility.HtmlEncode(postcode), WebUtility.HtmlEncode(query));
                 else
