@@ -2,7 +2,8 @@
 // these machines. It answers, on this machine only, the four JSON requests that ProValPlugin.CatalystImporter
 // posts to "<Catalyst URL>/JSON/": GETORGANISATIONKEY, IMPORTAPPRAISALS, IMPORTSUBMISSION and LISTPRODUCTTYPES,
 // and keeps what it receives. Point the global setting "Catalyst URL" at it (http://localhost:<port>).
-// Run alone: CatalystStandIn.exe [port] [productType ...]
+// Run alone: CatalystStandIn.exe [port] [productType ...]; its accounts are the lines "e-mail<TAB>password" of
+// CatalystAccounts.txt next to it (the password as CatalystImporter sends it: the hex of the user's stored password hash).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +58,10 @@ namespace Catalyst
             using (var server = new CatalystStandIn(args.Length > 0 ? int.Parse(args[0]) : 8790))
             {
                 server.ProductTypes.AddRange(args.Skip(1));
+                var accounts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CatalystAccounts.txt");
+                if (File.Exists(accounts))
+                    foreach (var account in File.ReadAllLines(accounts).Select(l => l.Split('\t')).Where(a => a.Length == 2))
+                        server.Users[account[0].Trim()] = account[1].Trim();
                 Console.WriteLine("Catalyst stand-in on " + server.Url + "; Enter stops it.");
                 Console.ReadLine();
             }

@@ -27,7 +27,7 @@ namespace Landscape.Tests
 		}
 
 		[Fact]
-		public void CatalystsProductTypesComeFromTheServiceThatTheSettingNames()
+		public void CatalystAtTheSettingsAddressGivesItsProductTypesAndTakesTheExportOfAUserWithAnAccountButNotAWrongPassword()
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -43,7 +43,44 @@ namespace Landscape.Tests
 
 				Assert.Equal(new[] { "Social Rent", "Shared Ownership" }, CatalystImporter.GetCatalystProductTypes());
 				Assert.Equal("LISTPRODUCTTYPES", Assert.Single(catalyst.Received).Key);
+
+				// UploadAppraisals maps the product types (ProductType, which has a WPF member, does not load under Mono): the
+				// test posts its IMPORTAPPRAISALS request of the export file itself, through CatalystImporter's own fetch
+				var appraisal = new Appraisal(false) { aID = Guid.NewGuid(), aName = "Mill Lane" };
+				appraisal.SetAppraisalXml("<cBusinessAppraisal><Name Value=\"Mill Lane\" /></cBusinessAppraisal>");
+				var session = LandscapeDBDataContext.Default;
+				var sessionUser = Connection.CurrentUser;
+				var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
+				Rows(context.AppraisalQuestions);
+				Rows(context.AppraisalQuestionSequences);
+				LandscapeDBDataContext.Default = context;
+				Connection.CurrentUser = new User(false) { uID = Guid.NewGuid(), uName = "alice", uPassword = new System.Data.Linq.Binary(new byte[] { 0xab, 0x01 }), Address = new Address(false) { aID = Guid.NewGuid(), aEmail = "alice@example.org" } };
+				catalyst.Users["alice@example.org"] = "ab01";
+				var fetch = typeof(CatalystImporter).GetMethod("fetch", BindingFlags.NonPublic | BindingFlags.Static);
+				Func<string> importAppraisals = () => (string)fetch.Invoke(null, new object[] { Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, string>
+				{
+					{ "content", AppraisalTools.Export(appraisal, Formats.XML) }, { "email", CatalystImporter.Username }, { "password", CatalystImporter.Password },
+				}), CatalystImporter.BASE_WEBSITE_URL + "IMPORTAPPRAISALS" });
+				try
+				{
+					var answer = Newtonsoft.Json.Linq.JObject.Parse(importAppraisals());
+					Assert.Equal("validated", (string)answer["Mill Lane"]["status"]);
+
+					Connection.CurrentUser.uPassword = new System.Data.Linq.Binary(new byte[] { 0xab, 0x02 });
+					Assert.IsType<WrongCredentialsException>(Assert.Throws<TargetInvocationException>(importAppraisals).InnerException);
+					Assert.Equal(new[] { "LISTPRODUCTTYPES", "IMPORTAPPRAISALS", "IMPORTAPPRAISALS" }, catalyst.Received.ConvertAll(r => r.Key));
+				}
+				finally
+				{
+					LandscapeDBDataContext.Default = session;
+					Connection.CurrentUser = sessionUser;
+				}
 			}
+		}
+
+		private static void Rows<T>(CachedTable<T> table, params T[] rows) where T : LightBindingDataSource
+		{
+			typeof(CachedTable<T>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(table, new List<T>(rows));
 		}
 
 		[Fact]
@@ -56,12 +93,10 @@ namespace Landscape.Tests
 			var sessionUser = Connection.CurrentUser;
 			var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
 			// the rows the tables would give from the database (SQL Server is not on this machine)
-			typeof(CachedTable<AppraisalQuestion>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context.AppraisalQuestions, new List<AppraisalQuestion>
-			{
+			Rows(context.AppraisalQuestions,
 				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.UserDefined.Grant", aqQuestion = "Grant <agreed>", aqProtected = false },
-				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.Name", aqProtected = true },
-			});
-			typeof(CachedTable<AppraisalQuestionSequence>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context.AppraisalQuestionSequences, new List<AppraisalQuestionSequence>());
+				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.Name", aqProtected = true });
+			Rows(context.AppraisalQuestionSequences);
 			LandscapeDBDataContext.Default = context;
 			Connection.CurrentUser = new User(false) { uID = Guid.NewGuid(), uName = "alice" };
 			try
