@@ -150,7 +150,7 @@ namespace Landscape.ProVal
       var readOnly = Connection.CurrentUser.IsReadOnlyUser;
       var menu = new List<MenuItem>();
 
-      var newMenu = new DRABETROMenuItem { Name = "ctxNewAppraisal", Header = International.LocalisedWithComment("New Appraisal", "Menu option"), IsEnabled = !readOnly };
+      var newMenu = new DRABETROMenuItem { Name = "ctxNew", Header = International.LocalisedWithComment("New Appraisal", "Menu option"), IsEnabled = !readOnly };
       newMenu.SetValue(AutomationProperties.AutomationIdProperty, "MainTreeContextMenu_Projects_NewAppraisal");
       foreach (var type in Connection.Context.AppraisalTypes.Where(t => t.atIsVisible).OrderBy(t => t.atOrder))
       {
@@ -172,8 +172,8 @@ namespace Landscape.ProVal
       };
       menu.Add(fromTemplate);
 
-      menu.Add(NewProjectMenuItem("ctxImportXML", "Import Appraisal...", this.ctxImportXML_Click, readOnly));
-      menu.Add(NewProjectMenuItem("ctxImportUnitXML", "Import as Dwelling Type...", this.ctxImportUnitXML_Click, readOnly));
+      menu.Add(NewProjectMenuItem("ctxImport", "Import Appraisal...", this.ctxImportXML_Click, readOnly));
+      menu.Add(NewProjectMenuItem("ctxImportUnit", "Import as Dwelling Type...", this.ctxImportUnitXML_Click, readOnly));
       menu.Add(NewProjectMenuItem("ctxArchive", "Archive...", this.ctxArchive_Click, false));
       menu.Add(NewProjectMenuItem("ctxCopyStructure", "Copy Structure", this.ctxCopyStructure_Click, readOnly));
 
