@@ -237,6 +237,17 @@ namespace Landscape.Plugin
             return true;
         }
 
+        /// <summary>
+        /// A node cut and pasted here (on the right mouse button's release) is no longer shown as cut
+        /// </summary>
+        protected override void OnPreviewMouseRightButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var cut = PerformActionToNode as TreeNode;
+            base.OnPreviewMouseRightButtonUp(e);
+            if (cut != null && PerformActionToNode == null)
+                cut.IsCut = false;
+        }
+
         public override List<object> GetListOfHeaders()
         {
             List<object> ret = new List<object>();

@@ -155,6 +155,7 @@ namespace Landscape
         /// </summary>
         partial void BuildTree()
         {
+            Unload(tree);
             tree.Items.Clear();
             tree.SelectedNodes.Clear();
             var plugin = ProValPlugin;
@@ -166,10 +167,21 @@ namespace Landscape
             {
                 _treeMenu = new ContextMenu();
                 plugin.TreeContextMenu.ForEach(item => _treeMenu.Items.Add(item));
+                AddFolderMenuItems(_treeMenu);
             }
             var menu = _treeMenu;
             foreach (var project in projects.RootProjects.OrderBy(p => p.pName))
                 tree.Items.Add(AddProject(null, project, projects, plugin, menu, defaults != null && project.pID == defaults.pID, false));
+        }
+
+        // the nodes of the tree built before stay subscribed to their projects' additions: unloaded, they leave the tree be
+        private static void Unload(ItemsControl nodes)
+        {
+            foreach (var node in nodes.Items.OfType<TreeNode>())
+            {
+                node.IsNodeLoaded = false;
+                Unload(node);
+            }
         }
 
         private TreeNode AddProject(TreeNode parent, Project project, Projects projects, ProVal.Plugin plugin, ContextMenu menu, bool isDefault, bool isUnit)
@@ -188,9 +200,69 @@ namespace Landscape
 
             if (plugin != null)
                 plugin.Populate(node);
-            if (node is ProjectTreeNodeDefault)
+            if (node is ProjectTreeNodeDefault && !node.IsNodeLoaded) // an appraisal added has expanded it: loaded
                 node.Items.Add(null); // its tenure templates are loaded when it is expanded
+            else if (node is ProjectTreeNode)
+                node.IsNodeLoaded = true;
             return node;
+        }
+
+        /// <summary>
+        /// The folder items of the tree's menu, named as ProjectTreeNode.SetContextMenuVisibility shows and hides them;
+        /// each acts on the selected folders. Their permission IDs are registered as the plug-in registers its menus'.
+        /// </summary>
+        private void AddFolderMenuItems(ContextMenu menu)
+        {
+            var newFolder = Shared.MenusAndTabsPermissions.NEW_FOLDER;
+            AddFolderMenuItem(menu, "ctxFolder", "New Folder", newFolder).Click += (s, e) => ForSelected<ProjectTreeNode>(n => NewProject(n, "New Folder", new Projects(Connection.Context).CreateFolderProject));
+            AddFolderMenuItem(menu, "ctxScheme", "New Scheme", newFolder).Click += (s, e) => ForSelected<ProjectTreeNode>(n => NewProject(n, "New Scheme", new Projects(Connection.Context).CreateSchemeProject));
+            AddFolderMenuItem(menu, "ctxOrganisation", "New Organisation", newFolder).Click += (s, e) => ForSelected<ProjectTreeNode>(n => NewProject(n, "New Organisation", new Projects(Connection.Context).CreateOrganisationProject));
+            AddFolderMenuItem(menu, "ctxRename", "Rename", null).Click += (s, e) => ForSelected<TreeNode>(n => n.IsEditing = true);
+            AddFolderMenuItem(menu, "ctxDelete", "Delete", null).Click += (s, e) => DeleteAllSelectedNodes();
+            AddFolderMenuItem(menu, "ctxCut", "Cut", null).Click += (s, e) => ForSelected<TreeNode>(n =>
+            {
+                tree.PerformActionToNode = n; // pasted on the node where the right mouse button is released next
+                tree.PerformActionToNodeType = ActionPerfomedType.Cut;
+                n.IsCut = true;
+            });
+            AddFolderMenuItem(menu, "ctxLock", "Lock/Unlock", null).Click += (s, e) => ForSelected<TreeNode>(n =>
+            {
+                if (Connection.Context.IsLocked(n.ID)) n.Unlock();
+                else n.Lock();
+            });
+            AddFolderMenuItem(menu, "ctxPromote", "Promote", null).Click += (s, e) => ForSelected<ProjectTreeNode>(n => n.Promote());
+            AddFolderMenuItem(menu, "ctxRefresh", "Refresh", null).Click += (s, e) => BuildTree();
+            AddFolderMenuItem(menu, "ctxProperties", "Properties", null).Click += (s, e) => ShowPage(nameof(PPProject), "Projects", () => new PPProject());
+            Landscape.Plugin.Permissions.SavePermissionsFor(menu);
+        }
+
+        private static MenuItem AddFolderMenuItem(ContextMenu menu, string name, string header, Guid? whatID)
+        {
+            var item = whatID.HasValue ? new SecuredMenuItem(whatID.Value) : new DRABETROMenuItem();
+            item.Name = name;
+            item.Header = SelleRia.International.LocalisedWithComment(header, "Tree context menu");
+            item.SetValue(MibeTo.Permissions.DisplayNameProperty, header);
+            menu.Items.Add(item);
+            return item;
+        }
+
+        private void ForSelected<T>(Action<T> action) where T : TreeNode
+        {
+            tree.SelectedNodes.OfType<T>().ToList().ForEach(action);
+        }
+
+        /// <summary>
+        /// A new project (made by create) under the folder, added to the tree for the user to name it.
+        /// </summary>
+        private void NewProject(ProjectTreeNode folder, string name, Func<string, Guid, Guid?, Guid?, Project> create)
+        {
+            var project = create(SelleRia.International.LocalisedWithComment(name, "Name of a new folder"), Connection.CurrentUser.uID, folder.Project.pID, folder.Project.pRegionID);
+            var isDefault = folder is ProjectTreeNodeDefault;
+            var node = AddProject(folder, project, new Projects(Connection.Context), ProValPlugin, _treeMenu, isDefault, isDefault && folder.Text == UnitTypesFolderName);
+            folder.Insert(node);
+            folder.IsExpanded = true;
+            node.IsSelected = true;
+            node.IsEditing = true;
         }
 
         private ProVal.IProValWindow SelectedAppraisalWindow
