@@ -114,5 +114,38 @@ namespace Landscape.Tests
 				LSWebServer.currentWebServer = null;
 			}
 		}
+
+		private static void SetRows<T>(CachedTable<T> table, params T[] rows) where T : LightBindingDataSource
+		{
+			typeof(CachedTable<T>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(table, new List<T>(rows));
+		}
+
+		[Fact]
+		public void ATreeNodeCanBeLockedOnlyByAUserForWhomItsItemIsNotReadOnly()
+		{
+			var folder = Guid.NewGuid(); // a tree node's WhatID: the ID of its item, which the permission rows are keyed by
+			var alice = new User(false) { uID = Guid.NewGuid(), uName = "alice" };
+			var editors = new Role(false) { rID = Guid.NewGuid(), rName = "Editors" };
+			var session = LandscapeDBDataContext.Default;
+			var sessionUser = Connection.CurrentUser;
+			var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
+			// the rows the tables would give from the database (SQL Server is not on this machine): the folder is read-only for the editors
+			SetRows(context.Users, alice);
+			SetRows(context.Roles, editors, new Role(false) { rID = Guid.NewGuid(), rName = "All Users" });
+			SetRows(context.UserRoles, new UserRole(false) { urUserID = alice.uID, urRoleID = editors.rID });
+			SetRows(context.Securities, new Security(false) { sID = Guid.NewGuid(), sWhoID = editors.rID, sRoleID = editors.rID, sWhatID = folder, sReadOnly = 1 });
+			LandscapeDBDataContext.Default = context;
+			Connection.CurrentUser = alice;
+			try
+			{
+				Assert.False(Landscape.Plugin.Permissions.IsFullAccess(folder, alice.uID));
+				Assert.True(Landscape.Plugin.Permissions.IsFullAccess(Guid.NewGuid(), alice.uID));
+			}
+			finally
+			{
+				LandscapeDBDataContext.Default = session;
+				Connection.CurrentUser = sessionUser;
+			}
+		}
 	}
 }
