@@ -31,7 +31,7 @@ namespace ProValLS.BusinessRules {
                     loan.IsDeleteVisible.SetValue(true);
             }
             if (this.GetLTCF() is cSchemeLTCF)
-                ((this.GetLTCF() as cSchemeLTCF)).RecalcDependents("RebuildLoanRepayments");
+                ((this.GetLTCF() as cSchemeLTCF)).OnChange("RebuildLoanRepayments");
 
         }
 
