@@ -150,11 +150,6 @@ namespace Landscape.Tests
 			}
 		}
 
-		private static void SetRows<T>(CachedTable<T> table, params T[] rows) where T : LightBindingDataSource
-		{
-			typeof(CachedTable<T>).GetField("_Rows", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(table, new List<T>(rows));
-		}
-
 		[Fact]
 		public void ATreeNodeCanBeLockedOnlyByAUserForWhomItsItemIsNotReadOnly()
 		{
@@ -165,10 +160,10 @@ namespace Landscape.Tests
 			var sessionUser = Connection.CurrentUser;
 			var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
 			// the rows the tables would give from the database (SQL Server is not on this machine): the folder is read-only for the editors
-			SetRows(context.Users, alice);
-			SetRows(context.Roles, editors, new Role(false) { rID = Guid.NewGuid(), rName = "All Users" });
-			SetRows(context.UserRoles, new UserRole(false) { urUserID = alice.uID, urRoleID = editors.rID });
-			SetRows(context.Securities, new Security(false) { sID = Guid.NewGuid(), sWhoID = editors.rID, sRoleID = editors.rID, sWhatID = folder, sReadOnly = 1 });
+			Rows(context.Users, alice);
+			Rows(context.Roles, editors, new Role(false) { rID = Guid.NewGuid(), rName = "All Users" });
+			Rows(context.UserRoles, new UserRole(false) { urUserID = alice.uID, urRoleID = editors.rID });
+			Rows(context.Securities, new Security(false) { sID = Guid.NewGuid(), sWhoID = editors.rID, sRoleID = editors.rID, sWhatID = folder, sReadOnly = 1 });
 			LandscapeDBDataContext.Default = context;
 			Connection.CurrentUser = alice;
 			try
