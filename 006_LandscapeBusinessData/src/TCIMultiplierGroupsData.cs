@@ -12,7 +12,7 @@ namespace Landscape.Business.Data
 	/// </summary>
 	public class TCIMultiplierGroupsData : TCIRowData, ISortable
 	{
-		/// <summary>The build types (tmBuildCategory) of a group split by build type when no row loaded has one.</summary>
+		/// <summary>The build types (tmBuildCategory) of a group split by build type, the page's two tabs, before those of the rows loaded.</summary>
 		static readonly string[] BuildTypes = { "NB", "RH" };
 
 		Guid _ID;
@@ -26,7 +26,7 @@ namespace Landscape.Business.Data
 			Manager = manager;
 			_ID = Guid.NewGuid();
 			DataSingle = new TCIMultiplierGroupsDataChildren(this, "");
-			DataCollection = new ObservableCollection<TCIMultiplierGroupsDataChildren>((manager.BuildTypes.Length > 0 ? manager.BuildTypes : BuildTypes).Select(b => new TCIMultiplierGroupsDataChildren(this, b)));
+			DataCollection = new ObservableCollection<TCIMultiplierGroupsDataChildren>(BuildTypes.Union(manager.BuildTypes).Select(b => new TCIMultiplierGroupsDataChildren(this, b)));
 		}
 
 		public TCIMultipliersManager Manager { get; }
@@ -53,13 +53,14 @@ namespace Landscape.Business.Data
 			return $"Exec Upsert_MultiplierGroups {LandscapeDBDataContext.ToSql(ID)}, {LandscapeDBDataContext.ToSql(Name)}, {LandscapeDBDataContext.ToSql(Multiselect)}, {LandscapeDBDataContext.ToSql(Order)};";
 		}
 
-		/// <summary>The SQL that rewrites the group's multipliers: those of the build types in use, or of the single list.</summary>
+		/// <summary>Writes the group and its multipliers (those of the build types in use, or of the single list); returns the SQL that rewrites the multipliers.</summary>
 		public string Save()
 		{
 			var sb = new StringBuilder();
 			sb.AppendLine($"Delete dbo.TCIMultipliers where tmGroup = {LandscapeDBDataContext.ToSql(ID)};");
 			foreach (var children in SplitByBuildType ? DataCollection.ToArray() : new[] { DataSingle })
 				sb.Append(children.ToSql());
+			Connection.ExecuteNonQuery(ToSql_UpdateOrInsert() + Environment.NewLine + sb);
 			return sb.ToString();
 		}
 	}

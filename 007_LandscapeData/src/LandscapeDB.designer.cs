@@ -4832,6 +4832,7 @@ Update	dbo.SecurityLog
 		private byte _rType;
 		private string _rTagName;
 		private string _rSqlQuery;
+		private string _rDescription;
 
 		public void ScriptDelete(StringBuilder output)
 		{
@@ -4843,14 +4844,14 @@ Update	dbo.SecurityLog
 			if (this.OverrideScriptInsert(output))
 				return;
 			string procName = "dbo.Reports".Substring(4);
-			output.AppendFormat("\r\n\tExec Upsert_{0} {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}", procName, LandscapeDBDataContext.ToSql(this.rID), LandscapeDBDataContext.ToSql(this.rParentID), LandscapeDBDataContext.ToSql(this.rName), LandscapeDBDataContext.ToSql(this.rReportLayout), LandscapeDBDataContext.ToSql(this.rDataSpec), LandscapeDBDataContext.ToSql(this.rBaseTable), LandscapeDBDataContext.ToSql(this.rXsltHtml), LandscapeDBDataContext.ToSql(this.rXsltExcel), LandscapeDBDataContext.ToSql(this.rMinimumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rMaximumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rReadOnly), LandscapeDBDataContext.ToSql(this.rType), LandscapeDBDataContext.ToSql(this.rTagName), LandscapeDBDataContext.ToSql(this.rSqlQuery));
+			output.AppendFormat("\r\n\tExec Upsert_{0} {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}", procName, LandscapeDBDataContext.ToSql(this.rID), LandscapeDBDataContext.ToSql(this.rParentID), LandscapeDBDataContext.ToSql(this.rName), LandscapeDBDataContext.ToSql(this.rReportLayout), LandscapeDBDataContext.ToSql(this.rDataSpec), LandscapeDBDataContext.ToSql(this.rBaseTable), LandscapeDBDataContext.ToSql(this.rXsltHtml), LandscapeDBDataContext.ToSql(this.rXsltExcel), LandscapeDBDataContext.ToSql(this.rMinimumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rMaximumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rReadOnly), LandscapeDBDataContext.ToSql(this.rType), LandscapeDBDataContext.ToSql(this.rTagName), LandscapeDBDataContext.ToSql(this.rSqlQuery), LandscapeDBDataContext.ToSql(this.rDescription));
 		}
 
 		public void ScriptUpdate(StringBuilder output)
 		{
 			if (this.OverrideScriptUpdate(output))
 				return;
-			output.AppendFormat("\r\nUpdate\tdbo.Reports\r\n\tset\t\trParentID = {0}, rName = {1}, rReportLayout = {2}, rDataSpec = {3}, rBaseTable = {4}, rXsltHtml = {5}, rXsltExcel = {6}, rMinimumSelectedAppraisalCount = {7}, rMaximumSelectedAppraisalCount = {8}, rReadOnly = {9}, rType = {10}, rTagName = {11}, rSqlQuery = {12}\r\n\twhere\trID = {13}", LandscapeDBDataContext.ToSql(this.rParentID), LandscapeDBDataContext.ToSql(this.rName), LandscapeDBDataContext.ToSql(this.rReportLayout), LandscapeDBDataContext.ToSql(this.rDataSpec), LandscapeDBDataContext.ToSql(this.rBaseTable), LandscapeDBDataContext.ToSql(this.rXsltHtml), LandscapeDBDataContext.ToSql(this.rXsltExcel), LandscapeDBDataContext.ToSql(this.rMinimumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rMaximumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rReadOnly), LandscapeDBDataContext.ToSql(this.rType), LandscapeDBDataContext.ToSql(this.rTagName), LandscapeDBDataContext.ToSql(this.rSqlQuery), LandscapeDBDataContext.ToSql(this.rID));
+			output.AppendFormat("\r\nUpdate\tdbo.Reports\r\n\tset\t\trParentID = {0}, rName = {1}, rReportLayout = {2}, rDataSpec = {3}, rBaseTable = {4}, rXsltHtml = {5}, rXsltExcel = {6}, rMinimumSelectedAppraisalCount = {7}, rMaximumSelectedAppraisalCount = {8}, rReadOnly = {9}, rType = {10}, rTagName = {11}, rSqlQuery = {12}, rDescription = {13}\r\n\twhere\trID = {14}", LandscapeDBDataContext.ToSql(this.rParentID), LandscapeDBDataContext.ToSql(this.rName), LandscapeDBDataContext.ToSql(this.rReportLayout), LandscapeDBDataContext.ToSql(this.rDataSpec), LandscapeDBDataContext.ToSql(this.rBaseTable), LandscapeDBDataContext.ToSql(this.rXsltHtml), LandscapeDBDataContext.ToSql(this.rXsltExcel), LandscapeDBDataContext.ToSql(this.rMinimumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rMaximumSelectedAppraisalCount), LandscapeDBDataContext.ToSql(this.rReadOnly), LandscapeDBDataContext.ToSql(this.rType), LandscapeDBDataContext.ToSql(this.rTagName), LandscapeDBDataContext.ToSql(this.rSqlQuery), LandscapeDBDataContext.ToSql(this.rDescription), LandscapeDBDataContext.ToSql(this.rID));
 		}
 
 		private void OnCreated()
@@ -4880,6 +4881,7 @@ Update	dbo.SecurityLog
 			this.rType = source.rType;
 			this.rTagName = source.rTagName;
 			this.rSqlQuery = source.rSqlQuery;
+			this.rDescription = source.rDescription;
 		}
 
 		public static bool Cacheable = true;
@@ -5153,6 +5155,23 @@ Update	dbo.SecurityLog
 					return;
 				this._rSqlQuery = value;
 				this.OnChange(283, value);
+			}
+		}
+
+		[global::Landscape.Helper.ThreadedCollections.old.PropID(512)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_rDescription", DbType="NVarChar(MAX)")]
+		public string rDescription
+		{
+			get
+			{
+				return this._rDescription;
+			}
+			set
+			{
+				if (string.Equals(this._rDescription, value, StringComparison.InvariantCulture))
+					return;
+				this._rDescription = value;
+				this.OnChange(512, value);
 			}
 		}
 

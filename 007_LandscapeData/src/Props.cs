@@ -519,5 +519,6 @@ namespace Landscape.Data
 		TCIRentMultiplier_trmYearEnd = 509,
 		TCIRentMultiplier_trmInternalRentMultiplier = 510,
 		TCIRentMultiplier_trmOfficialRentMultiplier = 511,
+		Report_rDescription = 512,
 	}
 }

@@ -385,6 +385,7 @@ namespace Landscape
             {
                 Path = new PropertyPath("acIncludeInTrafficLights"),
                 Source = accode,
+                Converter = new ByteToBoolConverter(),
                 Mode = BindingMode.TwoWay
             });
             prop.ControlType = DRABETROComboBoxTypes.Boolean;

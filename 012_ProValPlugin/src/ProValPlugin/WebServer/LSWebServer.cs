@@ -455,10 +455,11 @@ namespace ProValPlugin.WebServer {
                         try {
                             StringBuilder sqlBuilder = new StringBuilder();
                             sqlBuilder.Clear();
-                            var sql = new DRABETRO.UI.Controls.fcSql(Connection.Context.ConnectionString);
+                            var sql = new DRABETRO.UI.Controls.fcSql(Connection.CurrentConnectionString.ConnectionString);
                             // the reports' log-on: the global setting "Report SQL Logon" ("User ID=...;Password=..."), else the session's own
                             var logOn = new System.Data.SqlClient.SqlConnectionStringBuilder(Connection.GetGlobal("Report SQL Logon") ?? "");
                             if (!string.IsNullOrEmpty(logOn.UserID)) {
+                                ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).TrustedConnection = false;
                                 ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).UserName = logOn.UserID;
                                 ((DRABETRO.UI.Controls.fcSqlConnectionString)sql).Password = logOn.Password;
                             }
