@@ -13,12 +13,12 @@ namespace ProValLS.BusinessRules
         {
         }
 
-        public int Do(AnswerBase target, Object oldvalue, Object newvalue)
+        public int Do(AnswerLightBase target, Object oldvalue, Object newvalue)
         {
             var appraisal = search(); // The parent is not yet set - so try and find the appraisal by going up.
             appraisal?.CheckSensitivity();
 
-            return base.Do((AnswerLightBase)target, oldvalue, newvalue, DRABETRO.BL.Core.CalculatorBase.CurrentUsername, DateTime.Now);
+            return base.Do(target, oldvalue, newvalue, DRABETRO.BL.Core.CalculatorBase.CurrentUsername, DateTime.Now);
         }
 
         public int Do(IThreadSafeCollection target, Type childType, PropertyInfo childParentProperty, 

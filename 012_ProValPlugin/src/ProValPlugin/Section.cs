@@ -302,6 +302,8 @@ namespace ProValPlugin
                 var question = (AppraisalQuestion)row.Question;
                 for (int i = 0; i < columns.Count; i++)
                 {
+                    row.RowContainer.Cells[i].ControlType = DRABETROCombo.GetControlType(question.AnswerType);
+                    row.RowContainer.Cells[i].ItemsSource = question.getComboItems(ProVal) as IEnumerable;
                     row.RowContainer.Cells[i].SetFullBinding(BindingHelper.GetAnswer(question.FqNameProperty, columns[i]), readOnly);
                     row.RowContainer.Cells[i].ValueChanged -= AnswerPanel.RecordEdit;
                     row.RowContainer.Cells[i].ValueChanged += AnswerPanel.RecordEdit;

@@ -139,7 +139,7 @@ namespace ProValPlugin.Sections
         /// </summary>
         internal static void RecordEdit(object sender, ValueChangedEventArgs e)
         {
-            var answer = e.Target as AnswerBase;
+            var answer = e.Target as AnswerLightBase;
             var appraisal = answer?.TopParentElement as cAppraisalSharedProperies;
             if (appraisal == null)
                 return;
