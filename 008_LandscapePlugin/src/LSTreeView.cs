@@ -145,6 +145,8 @@ namespace Landscape.Plugin
 
         public override void Import(string path, DRABETROTreeViewItem destination)
         {
+            while (destination is TreeNode && !(destination.Tag is Landscape.Data.Project)) // an appraisal, unit or consolidation: the nearest folder above it
+                destination = (destination as TreeNode).ParentNode;
             DoAction(new ActionInTreeEventArgs(destination, TreeActionType.ImportFile) { Tag = path });
         }
 
@@ -243,6 +245,8 @@ namespace Landscape.Plugin
         protected override void OnPreviewMouseRightButtonUp(System.Windows.Input.MouseButtonEventArgs e)
         {
             var cut = PerformActionToNode as TreeNode;
+            if (cut != null && !cut.IsCut && PerformActionToNodeType == ActionPerfomedType.Cut)
+                PerformActionToNode = cut = null; // its cut was cancelled (Escape)
             base.OnPreviewMouseRightButtonUp(e);
             if (cut != null && PerformActionToNode == null)
                 cut.IsCut = false;

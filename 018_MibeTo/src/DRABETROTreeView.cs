@@ -126,7 +126,7 @@ namespace MibeTo
 
             if (source == null || source == target || source.ParentTree != this)
                 return DragDropEffects.None;
-            if (target != null ? !target.IsValidDropTarget(source) || IsInside(target, source) : !IsValidDropTarget(source))
+            if (target == null || !target.IsValidDropTarget(source) || IsInside(target, source)) // no move to the root: only to a node
                 return DragDropEffects.None;
 
             if ((e.KeyStates & DragDropKeyStates.ControlKey) != 0 || ForceCopy(source, target))
@@ -180,8 +180,8 @@ namespace MibeTo
                 return;
             if (target != null)
             {
+                target.IsExpanded = true; // loaded before the node is added, so that the load does not add it again
                 target.AddItem(source);
-                target.IsExpanded = true;
             }
             else
                 Items.Add(source);
@@ -200,7 +200,7 @@ namespace MibeTo
             base.OnPreviewMouseRightButtonUp(e);
             DRABETROTreeViewItem source = PerformActionToNode;
             DRABETROTreeViewItem target = NodeAt(e.OriginalSource);
-            if (source == null || target == null || source == target || !target.IsValidDropTarget(source) || IsInside(target, source))
+            if (source == null || target == null || source == target || !source.AllowDragAndDrop || !target.IsValidDropTarget(source) || IsInside(target, source))
                 return;
 
             PerformActionToNode = null;

@@ -660,6 +660,7 @@ where       pID = {0}";
                 this.CopySecurity(this.Project.pID, treenode.Project.pID);
 
                 project.Project1 = Project;
+                treenode.ParentNode = this;
             }
             else if (node is Landscape.ProVal.AppraisalTreeNode)
             {
@@ -710,6 +711,7 @@ where       pID = {0}";
                 if (app == null) return;
 
                 app.SetProject(Project);
+                treenode.ParentNode = this;
 
                 var appraisal = Connection.Context.Appraisals.SingleEntity(a => a.aID == app.aID);
                 if (appraisal != null) appraisal.aProjectID = Project.pID;
@@ -769,7 +771,7 @@ where       pID = {0}";
                 if (project == null) return;
 
                 var copy = project.Clone(this.Project, Connection.Context);
-                var tn = CreateProject(project, this, false);
+                var tn = CreateProject(copy, this, false);
             }
             else if (node is Landscape.ProVal.AppraisalTreeNode)
             {

@@ -163,6 +163,7 @@ namespace Landscape
             Unload(tree);
             tree.Items.Clear();
             tree.SelectedNodes.Clear();
+            tree.PerformActionToNode = null; // a node cut before (or before the log-off) is no longer pasted
             var plugin = ProValPlugin;
             var projects = new Projects(Connection.Context);
             var defaults = Connection.DefaultsProject;
@@ -202,6 +203,13 @@ namespace Landscape
             bool childrenAreUnits = isUnit || (isDefault && project.pName == UnitTypesFolderName);
             foreach (var child in projects.GetChildProjects(project.pID).OrderBy(p => p.pName))
                 node.Items.Add(AddProject(node, child, projects, plugin, menu, isDefault, childrenAreUnits));
+            foreach (var link in Connection.Context.ProjectLinks.Filter(l => l.plDestinationID == project.pID).ToList()) // the folders linked here, as LinkItem shows them
+            {
+                var linked = isUnit ? (TreeNode)new UnitDefaultTreeNode(node, link.Project, plugin) : isDefault ? new ProjectTreeNodeDefault(node, link.Project, plugin, tree) : new ProjectTreeNode(node, link.Project, plugin, tree);
+                linked.ContextMenu = menu;
+                linked.Node_IsLink = true;
+                node.Items.Add(linked);
+            }
 
             if (plugin != null)
                 plugin.Populate(node);
@@ -224,7 +232,7 @@ namespace Landscape
             AddFolderMenuItem(menu, "ctxOrganisation", "New Organisation", newFolder).Click += (s, e) => ForSelected<ProjectTreeNode>(n => NewProject(n, "New Organisation", new Projects(Connection.Context).CreateOrganisationProject));
             AddFolderMenuItem(menu, "ctxRename", "Rename", null).Click += (s, e) => ForSelected<TreeNode>(n => n.IsEditing = true);
             AddFolderMenuItem(menu, "ctxDelete", "Delete", null).Click += (s, e) => DeleteAllSelectedNodes();
-            AddFolderMenuItem(menu, "ctxCut", "Cut", null).Click += (s, e) => ForSelected<TreeNode>(n =>
+            AddFolderMenuItem(menu, "ctxCut", "Cut", null).Click += (s, e) => tree.SelectedNodes.Take(1).ToList().ForEach(n => // one node, as the plug-in's Cut
             {
                 tree.PerformActionToNode = n; // pasted on the node where the right mouse button is released next
                 tree.PerformActionToNodeType = ActionPerfomedType.Cut;
