@@ -267,6 +267,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(5737, 6223)]
         [DependsOn(5312, 6223)]
         [DependsOn(5737)]
+        [DependsOn(5312, 5997)]
         [Affects(5811)]
         public void CalculateSubsidyPerResidentialUnit()
         {
@@ -286,6 +287,8 @@ namespace ProValLS.BusinessRules
         [DependsOn(5312)]
         [DependsOn(5312, 6223)]
         [DependsOn(5737, 6086)]
+        [DependsOn(5312, 6086)]
+        [DependsOn(5312, 5997)]
         [Affects(5810)]
         public void CalculateSubsidyPerResidentialPerson()
         {
@@ -305,6 +308,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(5737, 6223)]
         [DependsOn(5312, 6223)]
         [DependsOn(5888)]
+        [DependsOn(5312, 5997)]
         [Affects(5736)]
         //Residential total scheme cost
         public void CalculateResidentialTotalSchemeCost()

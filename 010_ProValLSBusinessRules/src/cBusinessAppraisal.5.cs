@@ -241,8 +241,8 @@ namespace ProValLS.BusinessRules
         }
 
         [DependsOn(5083)]
-        [DependsOn(6560, 6563)]
-        [DependsOn(6560, 6564)]
+        [DependsOn(5315, 6563)]
+        [DependsOn(5315, 6564)]
         [DependsOn(5203)]
         [DependsOn(5256)]
         [DependsOn(5312, 6017)]

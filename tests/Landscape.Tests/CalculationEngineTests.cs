@@ -19,6 +19,9 @@ namespace Landscape.Tests
         [PropID(15)]
         public AnswerLight<string> Label { get; internal set; }
 
+        [PropID(20)]
+        public EngineRuledItems Dated { get; internal set; }
+
         // a unit's dependencies on its appraisal (cUnitType): a property of the root, by name and by PropID
         [DependsOn(nameof(EngineCalc.Name))]
         [DependsOn(14)]
@@ -32,6 +35,31 @@ namespace Landscape.Tests
     public class EngineItems : ThreadSafeCollection<EngineItem>
     {
         public EngineItems(ICalculator parent, PropertyInfo parentProperty, int propID) : base(parent, parentProperty, propID) { }
+    }
+
+    // A collection with rules of its own, below the root as cMilestones (6647) is in cDevCashflow: [DependsOn(its PropID)]
+    // on its items (cMilestones.UpdateDates) and [DependsOn(its items' PropID, ...)] (cDevCashflow.CalculateEarliestDate, 401000).
+    public class EngineRuledItems : ThreadSafeCollection<EngineItem>
+    {
+        public EngineRuledItems(ICalculator parent, PropertyInfo parentProperty, int propID) : base(parent, parentProperty, propID) { }
+
+        [PropID(21)]
+        public AnswerLight<int> Counted { get; internal set; }
+
+        [PropID(22)]
+        public AnswerLight<decimal> Total { get; internal set; }
+
+        [DependsOn(20)]
+        public void CountItems()
+        {
+            Counted.SetValue(Count);
+        }
+
+        [DependsOn(30, 11)]
+        public void CalculateTotal()
+        {
+            Total.SetValue(this.Sum(i => i.Amount.GetValue()));
+        }
     }
 
     public class EngineCalc : CalculatorBase
@@ -198,6 +226,23 @@ namespace Landscape.Tests
             calc.Margin.SetValue(5m);
             worker.ComputeSynchronously();
             Assert.Equal("a5", item.Label.GetValue());
+        }
+
+        [Fact]
+        public void ACollectionsOwnRulesRunWhenItemsAreAddedAndWhenAnItemChangesUnderItsOwnPropID()
+        {
+            var worker = new CalculationWorker(null);
+            var calc = new EngineCalc(worker);
+            calc.Items.Add(new EngineItem(calc.Items, null, 10));
+            EngineRuledItems dated = calc.Items[0].Dated;
+            var item = new EngineItem(dated, null, 30);
+            dated.Add(item);
+            worker.ComputeSynchronously();
+            Assert.Equal(1, dated.Counted.GetValue());
+
+            item.Amount.SetValue(7m);
+            worker.ComputeSynchronously();
+            Assert.Equal(7m, dated.Total.GetValue());
         }
 
         [Fact]
