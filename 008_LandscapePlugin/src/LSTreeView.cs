@@ -245,8 +245,8 @@ namespace Landscape.Plugin
         protected override void OnPreviewMouseRightButtonUp(System.Windows.Input.MouseButtonEventArgs e)
         {
             var cut = PerformActionToNode as TreeNode;
-            if (cut != null && !cut.IsCut && PerformActionToNodeType == ActionPerfomedType.Cut)
-                PerformActionToNode = cut = null; // its cut was cancelled (Escape)
+            if (cut != null && (!cut.IsCut || cut.Parent == null) && PerformActionToNodeType == ActionPerfomedType.Cut)
+                PerformActionToNode = cut = null; // its cut was cancelled (Escape), or it was deleted from the tree
             base.OnPreviewMouseRightButtonUp(e);
             if (cut != null && PerformActionToNode == null)
                 cut.IsCut = false;

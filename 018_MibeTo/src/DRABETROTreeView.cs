@@ -159,6 +159,8 @@ namespace MibeTo
                 return;
             }
 
+            if (target != null && effect != DragDropEffects.Move)
+                target.IsExpanded = true; // loaded before the copy or link is added, as Move does
             if (effect == DragDropEffects.Copy)
             {
                 if (target != null)
@@ -205,7 +207,10 @@ namespace MibeTo
 
             PerformActionToNode = null;
             if (PerformActionToNodeType == ActionPerfomedType.Copy)
+            {
+                target.IsExpanded = true; // loaded before the copy is added, as Move does
                 target.CopyItem(source);
+            }
             else
                 Move(source, target);
             e.Handled = true;

@@ -200,7 +200,7 @@ namespace Landscape
                     return;
 
                 Data.Project copyOfDefaultStandard = defaultStandard.Clone(this.Project, Landscape.Data.Connection.Context);
-                this.CreateProject(defaultStandard, this, false);
+                this.CreateProject(copyOfDefaultStandard, this, false);
             }
             else if( node is ProVal.AppraisalTreeNode )
             {
