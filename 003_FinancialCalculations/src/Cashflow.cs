@@ -199,7 +199,7 @@ namespace FinancialCalculations
             }
             catch (Exception)
             {
-                return decimal.Zero;
+                throw new OverflowException("Unable to discount");
             }
         }
         public static decimal FastNpvWithBreakeven(decimal discountRate, DateTime date, DateTime? endDate,
@@ -270,6 +270,7 @@ namespace FinancialCalculations
                     if (blnEndForeCast && endDate != null && item.Key >= endDate.Value)
                     {
                         blnEndForeCast = false;
+                        break;
                     }
                     else
                     {
