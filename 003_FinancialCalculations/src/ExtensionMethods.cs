@@ -30,6 +30,7 @@ namespace FinancialCalculations
             var retVal = date.ToEndMonthDate();
             retVal = retVal.AddYears(1);
             retVal = retVal.AddMonths(-retVal.Month);
+            retVal = retVal.ToEndMonthDate();
             return retVal;
         }
 
