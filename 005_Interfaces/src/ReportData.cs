@@ -206,7 +206,7 @@ namespace Interfaces
                 // Load the xml into memory.
                 var reportSettings = new XsltSettings { EnableScript = true };
 
-                var reportXml = reportXsl.Replace("\"\"", "\""); // Perform conversion for inline quotation
+                var reportXml = reportXsl.Replace("\"\"", "\"").Replace("''", "'"); // Perform conversion for inline quotation
 
                 // Validate
                 var document = new System.Xml.XmlDocument();
