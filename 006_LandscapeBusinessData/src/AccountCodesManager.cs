@@ -66,7 +66,7 @@ namespace Landscape.Business.Data {
         }
 
         public void SubmitChanges() {
-            Connection.SubmitChanges(Connection.Context);
+            Connection.SubmitChanges(Context);
         }
         public void CommitChanges() {
             SubmitChanges();
