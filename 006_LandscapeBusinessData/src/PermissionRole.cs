@@ -250,13 +250,13 @@ namespace Landscape.Business.Data
             if (Role != null)
             {
                 if (Security == null)
-                    Security = Security.Create(WhoID, WhatID, Permission.Permissions.Context);
+                    _Security = Security.Create(WhoID, WhatID, Permission.Permissions.Context);
 
                 Security.sReadOnly = value;
                 if (WhatID != Guid.Empty)
                 {
                     Connection.Log(null, Landscape.Data.ActionType.AccessControl, "Permissions", string.Format("Editable [{0}] set to [{1}] for [{2}]",
-                        (object)SecurityElement == null ? Security.SecurityElement.seName : SecurityElement.seName,
+                        (object)SecurityElement == null ? (Security.SecurityElement == null ? WhatID.ToString() : Security.SecurityElement.seName) : SecurityElement.seName,
                         Editable, Role.rName));
                 }
             }
@@ -286,7 +286,7 @@ namespace Landscape.Business.Data
             if (Role != null)
             {
                 if (Security == null)
-                    Security = Security.Create(WhoID, WhatID, Permission.Permissions.Context);
+                    _Security = Security.Create(WhoID, WhatID, Permission.Permissions.Context);
 
                 Security.sHidden = value;
                 if (WhatID != Guid.Empty)
