@@ -27,6 +27,7 @@ namespace Landscape.Business.Data {
             BuildTypes = tData.Rows.Cast<DataRow>().Select(r => r[3] as string).Where(b => !string.IsNullOrEmpty(b)).Distinct().OrderBy(b => b).ToArray();
 
             foreach (DataRow group in tGroup.Rows) {
+                catDictionary.Clear();
                 var gr = this.AddNew("New Category");
                 gr.ID = (Guid)group.ItemArray[0];
                 gr.Name = (string)group.ItemArray[1];
