@@ -205,6 +205,7 @@ namespace Landscape.Business.Data
 		{
 			if (CurrentSequence == null) return;
 			Connection.Context.DeleteOnSubmit(CurrentSequence);
+			Save();
 			CurrentSequences.Remove(CurrentSequence);
 			CurrentSequence = null;
 		}
