@@ -58,7 +58,7 @@ namespace Landscape.Data
         public void CheckAccountCodeMapName()
         {
             var relatedMaps = Connection.Context.AccountCodeMaps.Filter(c => c.acmAccountCodeID == acmAccountCodeID && c.acmMapCode.StartsWith(acmMapCode)).OrderBy(c => c.acmMapCode);
-            if (relatedMaps.Count() > 1)
+            if (relatedMaps.Count(c => c.acmMapCode == acmMapCode) > 1)
             {
                 AccountCodeMap mostRecentMap = null;
                 foreach (var map in relatedMaps)
