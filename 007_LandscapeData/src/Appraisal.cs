@@ -259,7 +259,13 @@ namespace Landscape.Data
 		/// </summary>
 		public Appraisal Clone(string newName, Project newProject, bool copyData, bool fromTemplate)
 		{
-			return Clone(newName, newProject, copyData || fromTemplate);
+			var copy = Clone(newName, newProject, copyData || fromTemplate);
+			if (fromTemplate)
+			{
+				copy.aIsDefault = false;
+				copy.aDefaultID = aID;
+			}
+			return copy;
 		}
 
 		public IEditableAppraisal Clone(string newName)
