@@ -102,6 +102,7 @@ Update	dbo.AppraisalQuestionSequence
             aqsFrequency = o.aqsFrequency;
             aqsQuestionSummaryID = o.aqsQuestionSummaryID;
             aqsAppliesTo = o.aqsAppliesTo;
+            _IncludeInAppraisalTemplate = _IncludeInUnitTemplate = _IncludeInAppraisals = null;
         }
 
         public AppraisalQuestionSequence() : this(true)
