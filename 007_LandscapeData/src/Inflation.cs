@@ -60,7 +60,7 @@ namespace Landscape.Data
         public static double GetInflation(short fromYear, short toYear)
         {
             var inflation = 1.0;
-            for (short year = fromYear; year <= toYear + 1; year++)
+            for (short year = fromYear; year <= toYear; year++)
             {
                 var inYear = GetRateForYear(year);
                 inflation *= inYear;
