@@ -90,7 +90,8 @@ namespace Landscape.Data
             get
             {
                 foreach (var productType in Connection.Context.ProductTypes.OrderBy(pt => pt.ptName))
-                    yield return productType;
+                    if (IsAllowed(productType, true))
+                        yield return productType;
             }
         }
 
@@ -99,7 +100,8 @@ namespace Landscape.Data
             get
             {
                 foreach (var productType in Connection.Context.ProductTypes.OrderBy(pt => pt.ptName))
-                    yield return productType.ptName;
+                    if (IsAllowed(productType, true))
+                        yield return productType.ptName;
             }
         }
 
@@ -108,7 +110,7 @@ namespace Landscape.Data
             get
             {
                 foreach (var productType in Connection.Context.ProductTypes.OrderBy(pt => pt.ptName))
-                    yield return new SelectableProductType(productType, this, true);
+                    yield return new SelectableProductType(productType, this, IsAllowed(productType, false));
             }
         }
 
@@ -174,7 +176,7 @@ namespace Landscape.Data
         public double GetInflation(short fromYear, short toYear, DeflationExemptionStatus exemption)
         {
             double result = 1d;
-            for (short year = fromYear; year <= toYear + 1; year++)
+            for (short year = fromYear; year <= toYear; year++)
             {
                 double inflation = GetInflation(year, exemption);
                 result *= inflation;
