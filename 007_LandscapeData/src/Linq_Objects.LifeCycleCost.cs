@@ -83,12 +83,14 @@ namespace Landscape.Data
 		{
 			lock (this)
 			{
-				CostsByYear = new Dictionary<byte, decimal>();
+				var costs = new Dictionary<byte, decimal>();
 
 				for (byte i = 0; i < 255; i++)
 				{
-					CostsByYear.Add(i, CalculateCostByYear(i, LifeCycleCostDetails.ToList()));
+					costs.Add(i, CalculateCostByYear(i, LifeCycleCostDetails.ToList()));
 				}
+
+				CostsByYear = costs;
 			}
 		}
 
