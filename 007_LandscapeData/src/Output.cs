@@ -239,6 +239,7 @@ namespace Landscape.Data
         if (Converter.IsEquivalentTo(this._koInputBasis, value)) return;
         this._koInputBasis = value;
         base.OnChange(195, value);
+        Input = (Interfaces.InputBasis)(int)value;
       }
     }
     
