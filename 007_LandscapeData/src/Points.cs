@@ -184,10 +184,6 @@ namespace Landscape.Data
                 {
                     return;
                 }
-                if ((_Group.HasLoadedOrAssignedValue))
-                {
-                    throw new ForeignKeyReferenceAlreadyHasValueException();
-                }
                 this._pID = value;
                 this.OnChange(462,value);
             }
@@ -206,6 +202,10 @@ namespace Landscape.Data
                 if (System.Converter.IsEquivalentTo(this._pGroup, value))
                 {
                     return;
+                }
+                if ((_Group.HasLoadedOrAssignedValue))
+                {
+                    _Group = default(EntityRef<PointGroup>);
                 }
                 this._pGroup = value;
                 this.OnChange(463, value);
