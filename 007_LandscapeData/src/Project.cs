@@ -263,6 +263,7 @@ namespace Landscape.Data {
 		public bool IsLocked => Connection.Context.IsLocked(pID);
 
 		static bool? hasPermissionToDelete = null;
+		static object hasPermissionToDeleteUser = null;
 		public bool CanDelete
 		{
 			get
@@ -273,8 +274,9 @@ namespace Landscape.Data {
 				// DRABETRO Admin users always have permission to delete all projects.
 				if (Connection.CurrentUser.IsDRABETROAdmin) return true;
 				if (IsLocked) return false;
-				if (hasPermissionToDelete == null)
+				if (hasPermissionToDelete == null || !ReferenceEquals(hasPermissionToDeleteUser, Connection.CurrentUser))
 				{
+					hasPermissionToDeleteUser = Connection.CurrentUser;
 					if (Connection.CurrentUser.IsReadOnly(new Guid("42EF34B1-7ECC-4B39-9DC5-C59B27315B63")) == true)
 						hasPermissionToDelete = false;
 					else if (Connection.CurrentUser.IsHidden(new Guid("42EF34B1-7ECC-4B39-9DC5-C59B27315B63")) == true)
@@ -428,6 +430,8 @@ namespace Landscape.Data {
 		{
 			var source = (Project)other;
 			pName = source.pName;
+			if (!this._pParentID.IsEquivalentTo(source.pParentID))
+				this._Project1 = default(EntityRef<Project>);
 			pParentID = source.pParentID;
 			pOwnerID = source.pOwnerID;
 			pRegionID = source.pRegionID;
