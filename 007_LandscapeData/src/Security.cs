@@ -384,7 +384,7 @@ LandscapeDBDataContext.ToSql(this.sHidden)
                 try
                 {
                     if ((!this._Project.HasLoadedOrAssignedValue && !this._Project.HasLoadedOrAssignedValue))
-                        this._Project.Entity = LandscapeDBDataContext.Default.Projects[this.sWhatID].First();
+                        this._Project.Entity = LandscapeDBDataContext.Default.Projects[this.sWhatID].FirstOrDefault();
                     return this._Project.Entity;
                 }
                 catch (SqlException e) 
@@ -474,7 +474,7 @@ LandscapeDBDataContext.ToSql(this.sHidden)
                 try
                 {
                     if ((!this._SecurityElement.HasLoadedOrAssignedValue && !this._SecurityElement.HasLoadedOrAssignedValue))
-                        this._SecurityElement.Entity = LandscapeDBDataContext.Default.SecurityElements[this.sWhatID].First();
+                        this._SecurityElement.Entity = LandscapeDBDataContext.Default.SecurityElements[this.sWhatID].FirstOrDefault();
                     return this._SecurityElement.Entity;
                 }
                 catch (SqlException e) 
@@ -564,7 +564,7 @@ LandscapeDBDataContext.ToSql(this.sHidden)
                 try
                 {
                     if ((!this._Appraisal.HasLoadedOrAssignedValue && !this._Appraisal.HasLoadedOrAssignedValue))
-                        this._Appraisal.Entity = LandscapeDBDataContext.Default.Appraisals[this.sWhatID].First();
+                        this._Appraisal.Entity = LandscapeDBDataContext.Default.Appraisals[this.sWhatID].FirstOrDefault();
                     return this._Appraisal.Entity;
                 }
                 catch (SqlException e) 
@@ -609,7 +609,7 @@ LandscapeDBDataContext.ToSql(this.sHidden)
                 try
                 {
                     if ((!this._AppraisalQuestion.HasLoadedOrAssignedValue && !this._AppraisalQuestion.HasLoadedOrAssignedValue))
-                        this._AppraisalQuestion.Entity = LandscapeDBDataContext.Default.AppraisalQuestions[this.sWhatID].First();
+                        this._AppraisalQuestion.Entity = LandscapeDBDataContext.Default.AppraisalQuestions[this.sWhatID].FirstOrDefault();
                     return this._AppraisalQuestion.Entity;
                 }
                 catch (SqlException e) 
@@ -647,7 +647,13 @@ LandscapeDBDataContext.ToSql(this.sHidden)
 
         public static Security Create(User user, Role role, Project project, Appraisal appraisal, AppraisalQuestion question, SecurityElement se, LandscapeDBDataContext context)
         {
-            Security s = new Security { sID = Guid.NewGuid(), User = user, Role = role, Project = project, Appraisal = appraisal, AppraisalQuestion = question, SecurityElement = se };
+            Security s = new Security { sID = Guid.NewGuid() };
+            if (user != null) s.User = user;
+            if (role != null) s.Role = role;
+            if (project != null) s.Project = project;
+            if (appraisal != null) s.Appraisal = appraisal;
+            if (question != null) s.AppraisalQuestion = question;
+            if (se != null) s.SecurityElement = se;
             context.InsertOnSubmit(s);
             return s;
         }
