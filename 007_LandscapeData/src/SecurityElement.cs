@@ -49,7 +49,7 @@ namespace Landscape.Data{
 		private string getHierarchicalName(SecurityElement sE, string name)
 		{
 			foreach (var securityElement in Connection.Context.SecurityElements.Filter(s=>s.seID==sE.seParentID)) {
-				name = getHierarchicalName(securityElement, name) + "-" + name;
+				name = getHierarchicalName(securityElement, securityElement.seName) + "-" + name;
 			}
 			return name;
 		}
