@@ -238,7 +238,11 @@ Update	dbo.SensitivityScenariosProductTypes
 		public override void Update(LightBindingDataSource other)
 		{
 			var value = (SensitivityScenariosProductType)other;
+			if (this._ssptSensitivityScenarioID != value.ssptSensitivityScenarioID)
+				this._SensitivityScenario = default(EntityRef<SensitivityScenario>);
 			ssptSensitivityScenarioID =value.ssptSensitivityScenarioID;
+			if (this._ssptProductTypeID != value.ssptProductTypeID)
+				this._ProductType = default(EntityRef<ProductType>);
 			ssptProductTypeID =value.ssptProductTypeID;
 		}
 
