@@ -26,7 +26,7 @@ namespace Landscape.Data
 
         public static UserPreference Create(Guid userID, string name, LandscapeDBDataContext context)
         {
-            var result = new UserPreference { upUserID = userID, upName = name };
+            var result = new UserPreference { upUserID = userID, upName = name, upID = Guid.NewGuid() };
             context.InsertOnSubmit(result);
             return result;
         }
