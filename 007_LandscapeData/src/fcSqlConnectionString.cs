@@ -271,6 +271,7 @@ namespace Landscape.Data
         }
 
         [SqlConnectionPropertyAlias("max pool size")]
+        [DefaultValue(100)]
         public int MaxPoolSize
         {
             get { return this._maxPoolSize; }
@@ -284,7 +285,6 @@ namespace Landscape.Data
         }
 
         [SqlConnectionPropertyAlias("min pool size")]
-        [DefaultValue(100)]
         public int MinPoolSize
         {
             get { return this._minPoolSize; }
@@ -820,6 +820,9 @@ namespace Landscape.Data
         /// <returns>The value's boolean representation.</returns>
         private bool ToBool(Object value)
         {
+            String text = (value as String)?.Trim();
+            if (String.Compare(text, "yes", true) == 0 || String.Compare(text, "sspi", true) == 0)
+                return true;
             return Converter.TryConvert(value, false);
         }
 
@@ -838,11 +841,16 @@ namespace Landscape.Data
             }
             set
             {
-                key = key.ToLower();
+                key = key.Trim().ToLower();
                 if (_Aliases.ContainsKey(key))
                 {
                     PropertyInfo property = _Aliases[key];
-                    value = Convert.ChangeType(value, property.PropertyType);
+                    if (property.PropertyType == typeof(bool))
+                        value = ToBool(value);
+                    else if (property.PropertyType == typeof(int))
+                        value = ToInt(value);
+                    else
+                        value = Convert.ChangeType(value, property.PropertyType);
                     property.SetValue(this, value, _NullArray);
                     return;
                 }
