@@ -302,6 +302,7 @@ namespace Landscape.Plugin
 
         private static void SavePermissionsFor(MenuItem item, StringBuilder sb)
         {
+            if (item == null) return;
             var id = item.GetValue(MibeTo.Permissions.WhatIDProperty);
             if (id != null)
             {
