@@ -29,11 +29,12 @@ namespace Landscape.Plugin
 
         void PermissionsGrid_Unloaded(object sender, RoutedEventArgs e)
         {
+            alreadyUnloaded = false;
         }
 
         public MenuItem Menu { get; set; }
 
-        public static readonly DependencyProperty InfoProperty = DependencyProperty.Register("Info", typeof(PermissionRoles), typeof(PermissionsGrid), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty InfoProperty = DependencyProperty.Register("Info", typeof(PermissionRoles), typeof(PermissionsGrid), new UIPropertyMetadata(null, (d, e) => ((PermissionsGrid)d).alreadyUnloaded = false));
         public PermissionRoles Info
         {
             get { return (PermissionRoles)GetValue(InfoProperty); }
