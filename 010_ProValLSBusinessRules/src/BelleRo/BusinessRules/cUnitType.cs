@@ -545,7 +545,7 @@ namespace ProValLS.BusinessRules
 
                         if (Appraisal.SmoothTennantPayments.GetValue())
                         {
-                            RepaymentPerMonth = NetRentList.Values.ElementAt(j);
+                            RepaymentPerMonth = NetRentList.Values.ElementAt(j - FirstRestRow);
                         }
 
 
