@@ -16,7 +16,8 @@ namespace ProValLS.BusinessRules
         public override void Add(cLTCFItemBase item)
         {
             base.Add(item);
-            (this.ParentElement as cLTCFBase).InternalItems.Add(item);
+            if (!(this.ParentElement as cLTCFBase).InternalItems.Contains(item))
+                (this.ParentElement as cLTCFBase).InternalItems.Add(item);
         }
     }
 
