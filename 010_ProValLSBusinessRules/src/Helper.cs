@@ -49,13 +49,22 @@ namespace ProValLS.BusinessRules
                     {
                         fundingYearEnd = funding;
                     }
+                    else if (DateTime.TryParse(yearParts[0], out DateTime dateTime))
+                    {
+                        fundingYearEnd = dateTime.Month < 4 ? dateTime.Year : dateTime.Year + 1;
+                    }
                     if (fundingYearEnd < MAX_LTCF_YEARS)
                     {
                         fundingYearEnd += 2000;
                     }
                     else if (fundingYearEnd > 9999) // Some dumb formatted dates like 20151501 (yyyymmdd)
                     {
-                        if (int.TryParse(yearParts[0].Substring(0, 4), out funding))
+                        if (yearParts[0].Length < 8 && fundingYearEnd < DateTime.MaxValue.ToOADate())
+                        {
+                            DateTime serialDate = DateTime.FromOADate(fundingYearEnd);
+                            fundingYearEnd = serialDate.Month < 4 ? serialDate.Year : serialDate.Year + 1;
+                        }
+                        else if (int.TryParse(yearParts[0].Substring(0, 4), out funding))
                         {
                             fundingYearEnd = funding + 1;
                         }
