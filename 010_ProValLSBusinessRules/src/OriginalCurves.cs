@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -48,7 +49,7 @@ namespace ProValLS.BusinessRules
                     foreach (string item in Pair)
                     {
                         string[] Coords = item.Split(new char[] { ',' });
-                        rtnValue.Add(new Point(double.Parse(Coords[0]), double.Parse(Coords[1])));
+                        rtnValue.Add(new Point(double.Parse(Coords[0], CultureInfo.InvariantCulture), double.Parse(Coords[1], CultureInfo.InvariantCulture)));
                     }
                 }
                 return rtnValue;
@@ -79,7 +80,7 @@ namespace ProValLS.BusinessRules
                         OriginalCurve tmp = new OriginalCurve(this, -1);
                         tmp.ID.SetValue(curve.cID);
                         tmp.Name.SetValue(curve.cName);
-                        string pointString = string.Join(";", curve.Points.Select(point => string.Format("{0},{1}", point.X, point.Y)));
+                        string pointString = string.Join(";", curve.Points.Select(point => string.Format(CultureInfo.InvariantCulture, "{0},{1}", point.X, point.Y)));
                         tmp.PointString.SetValue(pointString);
                         var existing = this.FirstOrDefault(item => item.cName == curve.cName);
                         if (existing != null)
