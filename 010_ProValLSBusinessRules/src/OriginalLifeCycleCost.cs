@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Reflection;
+using System.Globalization;
 
 using DRABETRO.BL.Core;
 using Interfaces;
@@ -30,7 +31,7 @@ namespace ProValLS.BusinessRules
 
         public decimal GetCostByYear(byte year)
         {
-            return AnnualCosts[year];
+            return AnnualCosts[year - 1];
         }
 
         public string Key { get { return Name.GetValue(); } }
@@ -51,7 +52,7 @@ namespace ProValLS.BusinessRules
                     costsByYear = new decimal[Helper.MAX_LTCF_YEARS];
                     foreach (var cost in CostString.GetValue().Split(new char[] { ',' }))
                     {
-                        costsByYear[i++] = decimal.Parse(cost);
+                        costsByYear[i++] = decimal.Parse(cost, CultureInfo.InvariantCulture);
                     }
                 }
                 return costsByYear;
@@ -84,10 +85,10 @@ namespace ProValLS.BusinessRules
                         OriginalLifeCycleCost tmp = new OriginalLifeCycleCost(this, -1);
                         tmp.Name.SetValue(allData.Key);
                         var sb = new StringBuilder();
-                        sb.Append(allData.GetCostByYear(1));
+                        sb.Append(allData.GetCostByYear(1).ToString(CultureInfo.InvariantCulture));
                         for (byte i = 2; i <= Helper.MAX_LTCF_YEARS; i++)
                         {
-                            sb.AppendFormat(",{0}", allData.GetCostByYear(i));
+                            sb.AppendFormat(CultureInfo.InvariantCulture, ",{0}", allData.GetCostByYear(i));
                         }
                         tmp.CostString.SetValue(sb.ToString());
                         var existing = this.FirstOrDefault(item => item.Key == allData.Key);
