@@ -616,7 +616,7 @@ namespace ProValLS.BusinessRules
         {
             get
             {
-                var objects = this.Where((source) => source.Source.GetValue().ToLower() == sourceName.ToLower());
+                var objects = this.Where((source) => source.Source.GetValue()?.ToLower() == sourceName.ToLower());
                 cSubsidySource obj = objects.GetFirst();
                 cSubsidySource unique = obj?.Unique;
                 return unique;
