@@ -60,7 +60,7 @@ namespace ProValLS.BusinessRules
         /// <returns>The cap rate of the unit or null.</returns>
         public static double? GetLHACap(bool isBedsit, int bedrooms, string brmaCountry, string country = null)
         {
-            var taskRates = SGDHelper.GetLHACapRates(country);
+            var taskRates = Task.Run(() => SGDHelper.GetLHACapRates(country));
             taskRates.Wait();
             var capRates = taskRates.Result;
             var capRate = capRates.FirstOrDefault(c => c.Country == brmaCountry);
