@@ -493,8 +493,26 @@ namespace ProValLS.BusinessRules
                 else if (this is cOtherCost) { list = cashflow.OtherCostsItems; }
                 else if (this is cSubsidyTotalPerUnit) { list = cashflow.SubsidySources; }
 
-                var source = list.FirstOrDefault(settingItem => settingItem.ID == this.GetID());
-                if (source == null || !string.Equals(source.Value, this.GetName()))
+                CombinedCashflowItemSettings<string> source = null;
+                if (list != null) //quick lookup with a known list
+                {
+                    source = list.FirstOrDefault(settingItem => settingItem.ID == this.GetID());
+                }
+                else //we don't know the list therefore let's do a search of all lists to find a match for the ID
+                {
+                    MTObservableCollection<CombinedCashflowItemSettings<string>>[] allLists = new MTObservableCollection<CombinedCashflowItemSettings<string>>[]
+                    { cashflow.AcqItems, cashflow.WksItems, cashflow.FeesItems, cashflow.OtherCostsItems, cashflow.SubsidySources }; //array of lists to check
+                    foreach (MTObservableCollection<CombinedCashflowItemSettings<string>> itemList in allLists)
+                    {
+                        source = itemList.FirstOrDefault(settingItem => settingItem.ID == this.GetID());
+                        if (source != null) //once found set the list we need and break out of the loop
+                        {
+                            list = itemList;
+                            break;
+                        }
+                    }
+                }
+                if (list == null || source == null || !string.Equals(source.Value, this.GetName()))
                 {
                     throw new Exception("Spreading aborted because lists are out of sync.");
                 }
@@ -524,8 +542,8 @@ namespace ProValLS.BusinessRules
                             if (possibleValue.HasValue && month.Value != possibleValue.Value)
                             {
                                 list_item.Value = possibleValue.Value;
-                                quarterValue += possibleValue.Value;
                             }
+                            quarterValue += list_item.Value;
                         }
                         if (quarterValue != 0)
                         {
