@@ -80,16 +80,16 @@ namespace ProValLS.BusinessRules
         /// <returns>The new ToYear Object</returns>
         public T AddNew()
         {
-            int year = Helper.MAX_LTCF_YEARS;
+            int year = 1;
             while (ContainsToYear((short)year)) { year++; }
             return AddNew((short)year,
-                (short)year);
+                (int?)null);
         }
 
         public T AddNew(short year)
         {
             return AddNew(year,
-                (short)Helper.MAX_LTCF_YEARS);
+                (int?)null);
         }
 
         public T AddNew(short year, int? idx)
@@ -152,12 +152,12 @@ namespace ProValLS.BusinessRules
                 {
                     if ((short)tmpItem.Year > (short)item.Year)
                     {
-                        base.Insert(i, item, !IsDeserializing);
+                        Insert(i, item, !IsDeserializing);
                         return;
                     }
                     i++;
                 }
-                base.Add(item, !IsDeserializing);
+                Add(item, !IsDeserializing);
             }
         }
 
@@ -244,6 +244,7 @@ namespace ProValLS.BusinessRules
                 if ((short)tmpItem.Year > (short)item.Year)
                 {
                     base.Insert(i, item, !IsDeserializing);
+                    IsDeserializing = false;
                     return;
                 }
                 i++;
