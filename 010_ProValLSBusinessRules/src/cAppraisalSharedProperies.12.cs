@@ -274,7 +274,6 @@ namespace ProValLS.BusinessRules {
                     lockTimer = new Stopwatch();
                     lockTimer.Start();
                 }
-            }
             if (lockTimer != null) lockTimer.Stop();
             try {
 
@@ -365,7 +364,8 @@ namespace ProValLS.BusinessRules {
 
                 foreach (var unit in this.ValidUnits) {
                     if (unit.DrabetroProductType.GetValue() != null) {
-                        var productSummary = productSummaryCache[(string)unit.DrabetroProductType];
+                        cUnitSummaryData productSummary;
+                        if (!productSummaryCache.TryGetValue((string)unit.DrabetroProductType, out productSummary)) continue;
                         string unitName = unit.GetName();
                         var childSummary = productSummary.Children.FirstOrDefault(child => (string)child.Title == unitName);
                         if (childSummary == null) {
@@ -403,6 +403,7 @@ namespace ProValLS.BusinessRules {
                 Trace.Write(e.ToString());
             }
             collection.NotifyChanged();
+            }
         }
         #endregion
 
