@@ -341,6 +341,7 @@ namespace ProValLS.BusinessRules
             catch (Exception ex)
             {
                 HelperFuncs.Writeline(ex);
+                return null;
             }
             return sSave;
         }
