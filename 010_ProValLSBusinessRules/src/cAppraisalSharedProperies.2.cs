@@ -283,6 +283,7 @@ namespace ProValLS.BusinessRules
         [Affects(5135)]
         public void CalculateYearXGrossRent()
         {
+            YearXGrossRent.SetValue(null);
             if (!YearXRentYieldYear.GetValue().HasValue)
             {
                 return;
