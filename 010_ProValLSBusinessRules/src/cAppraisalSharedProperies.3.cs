@@ -431,7 +431,7 @@ namespace ProValLS.BusinessRules
         [Affects(5884)]
         public void CalculateTotalRSLFunding()
         {
-            this.TotalRSLFunding.SetValue(NetLoan.GetValue() - TotalInitialSales.GetValue() + LoanAdjustmentAmount.GetValue() + RslContribution.GetValue());
+            this.TotalRSLFunding.SetValue(NetLoan.GetValue() + LoanAdjustmentAmount.GetValue() + RslContribution.GetValue());
         }
 
         [DependsOn(5884)]
