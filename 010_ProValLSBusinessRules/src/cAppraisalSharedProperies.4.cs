@@ -316,7 +316,7 @@ namespace ProValLS.BusinessRules
             this.NPVPerRentedUnit.SetValue(TotalRentedNPV.GetValue().Divide(NumberOfRentedUnits.GetValue()));
         }
 
-        [DependsOn((int)nQuestion.NPV)]
+        [DependsOn((int)nQuestion.TotalRentedNPV)]
         [DependsOn((int)nQuestion.NumberOfPersonsInRentedUnits)]
         [Affects((int)nQuestion.NPVPerPersonInRentedUnits)]
         public void CalculateNPVPerPersonInRentedUnits()
