@@ -750,7 +750,7 @@ namespace ProValLS.BusinessRules
                 return;
             }
 
-            if (GrossResFloorArea.GetValue() == 0m)
+            if (GrossComFloorArea.GetValue() == 0m)
             {
                 return;
             }
