@@ -84,7 +84,11 @@ namespace ProValLS.BusinessRules
                 }
             }
 
-            this.TotalUnitsAdditionalArea.SetValue(sum);
+            this.TotalUnitsAdditionalAreaPercent.SetValue(
+                    Converter.Divide(sum,
+                        this.NetFloorAreaM2.GetValue()
+                    ).GetValueOrDefault()
+            );
         }
 
         [Calc]
