@@ -27,21 +27,29 @@ namespace ProValLS.BusinessRules
             var unitTotalOtherCosts = UnitTotalOtherCosts_GrossTotal.GetValue() ?? 0;
             UpdateCashflowUnitOtherTotals(Cashflow, unitTotalOtherCosts);
 
+            foreach (cLoan loan in this.LoansWithCashflows)
+            {
+                decimal unitTotalLoanOtherCosts = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name).Sum(unit => unit.SafeUnits * unit.UnitOtherCosts_GrossTotal.GetValue() ?? 0);
+                UpdateCashflowUnitOtherTotals(loan.Cashflow, unitTotalLoanOtherCosts);
+            }
+
+            foreach (cUnitType unit in UnitTypes)
+            {
+                decimal unitAmount = unit.UnitOtherCosts_GrossTotal.GetValue() ?? 0;
+                UpdateCashflowUnitOtherTotals(unit.Cashflow, unitAmount);
+            }
+
             foreach (cCostBase cost in GetAllOtherCosts())
             {
                 UpdateOrAddAllocatedOtherCashflowRowsForCost(cost, Cashflow, this);
 
                 foreach (cLoan loan in this.LoansWithCashflows)
                 {
-                    decimal unitTotalLoanOtherCosts = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name).Sum(unit => unit.SafeUnits * unit.UnitOtherCosts_GrossTotal.GetValue() ?? 0);
-                    UpdateCashflowUnitOtherTotals(loan.Cashflow, unitTotalLoanOtherCosts);
                     UpdateOrAddAllocatedOtherCashflowRowsForCost(cost, loan.Cashflow, loan);
                 }
 
                 foreach (cUnitType unit in UnitTypes)
                 {
-                    decimal unitAmount = unit.UnitOtherCosts_GrossTotal.GetValue() ?? 0;
-                    UpdateCashflowUnitOtherTotals(unit.Cashflow, unitAmount);
                     UpdateOrAddAllocatedOtherCashflowRowsForCost(cost, unit.Cashflow, unit);
                 }
             }
@@ -58,21 +66,29 @@ namespace ProValLS.BusinessRules
             decimal unitTotalFees = this.UnitTotalFeesCosts_GrossTotal.GetValue() ?? 0;
             this.UpdateCashflowUnitFeesTotals(Cashflow, unitTotalFees);
 
+            foreach (cLoan loan in this.LoansWithCashflows)
+            {
+                decimal unitTotalLoanFees = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name).Sum(unit => unit.SafeUnits * unit.UnitFeesCost_GrossTotal.GetValue() ?? 0);
+                this.UpdateCashflowUnitFeesTotals(loan.Cashflow, unitTotalLoanFees);
+            }
+
+            foreach (cUnitType unit in this.UnitTypes)
+            {
+                decimal unitAmount = unit.UnitFeesCost_GrossTotal.GetValue() ?? 0;
+                this.UpdateCashflowUnitFeesTotals(unit.Cashflow, unitAmount);
+            }
+
             foreach (cCostBase cost in this.GetAllFees())
             {
                 this.UpdateOrAddAllocatedFeesCashflowRowsForCost(cost, Cashflow, this);
 
                 foreach (cLoan loan in this.LoansWithCashflows)
                 {
-                    decimal unitTotalLoanFees = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name).Sum(unit => unit.SafeUnits * unit.UnitFeesCost_GrossTotal.GetValue() ?? 0);
-                    this.UpdateCashflowUnitFeesTotals(loan.Cashflow, unitTotalLoanFees);
                     this.UpdateOrAddAllocatedFeesCashflowRowsForCost(cost, loan.Cashflow, loan);
                 }
 
                 foreach (cUnitType unit in this.UnitTypes)
                 {
-                    decimal unitAmount = unit.UnitFeesCost_GrossTotal.GetValue() ?? 0;
-                    this.UpdateCashflowUnitFeesTotals(unit.Cashflow, unitAmount);
                     this.UpdateOrAddAllocatedFeesCashflowRowsForCost(cost, unit.Cashflow, unit);
                 }
             }
