@@ -156,7 +156,7 @@ namespace ProValLS.BusinessRules
         [Affects(5707)]
         public void CalculateCumulativeSurplusPerUnit()
         {
-            CumulativeSurplusPerUnit.SetValue(CumulativeSurplus.GetValue() / SumUnits.GetValue());
+            CumulativeSurplusPerUnit.SetValue(CumulativeSurplus.GetValue().Divide(SumUnits.GetValue()) ?? 0.0m);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace ProValLS.BusinessRules
         [Affects(5708)]
         public void CalculateCumulativeSurplusPerPerson()
         {
-            CumulativeSurplusPerPerson.SetValue(CumulativeSurplus.GetValue() / TotalPersons.GetValue());
+            CumulativeSurplusPerPerson.SetValue(CumulativeSurplus.GetValue().Divide(TotalPersons.GetValue()) ?? 0.0m);
         }
 
         /// <summary>
@@ -463,7 +463,7 @@ namespace ProValLS.BusinessRules
             {
                 totalOpeningBalance += unit.SafeUnits * unit.AllocatedOpeningLoanIncSales;
             }
-            NetYieldOverLoan.SetValue(Year1NetRent.GetValue() / totalOpeningBalance);
+            NetYieldOverLoan.SetValue(Year1NetRent.GetValue().Divide(totalOpeningBalance) ?? 0.0m);
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(5312, 6358)]
         [DependsOn(5312, 6223)]
         [DependsOn(5312, 6074)]
-        [Affects(5697)]
+        [Affects(5698)]
         public void CalculateNPVOfStaircasing()
         {
             decimal totalNPViscounted = 0.0m;
