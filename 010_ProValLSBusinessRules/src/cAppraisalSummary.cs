@@ -81,7 +81,7 @@ namespace ProValLS.BusinessRules
                                 if (t == typeof(decimal) || t == typeof(Nullable<decimal>))
                                 {
                                     var x1 = getValue<decimal?>(pn1,app);
-                                    var x2 = getValue<decimal?>(pn2, app);
+                                    var x2 = pn2 == null ? 1m : getValue<decimal?>(pn2, app);
                                     var y1 = getValue<decimal?>(pd1, app);
                                     var y2 = getValue<decimal?>(pd2, app);
 
@@ -90,7 +90,7 @@ namespace ProValLS.BusinessRules
                                 else if (t == typeof(int) || t == typeof(Nullable<int>))
                                 {
                                     var x1 = getValue<int?>(pn1, app);
-                                    var x2 = getValue<int?>(pn2, app);
+                                    var x2 = pn2 == null ? 1 : getValue<int?>(pn2, app);
                                     var y1 = getValue<int?>(pd1, app);
                                     var y2 = getValue<int?>(pd2, app);
 
@@ -105,12 +105,14 @@ namespace ProValLS.BusinessRules
                                     var x1 = getValue<decimal?>(pn1, app);
                                     var x2 = getValue<decimal?>(pn2, app);
                                     value = x1 * x2;
+                                    if (pd1 != null) value = Converter.Divide(x1 * x2, getValue<decimal?>(pd1, app));
                                 }
                                 else if (t == typeof(int) || t == typeof(Nullable<int>))
                                 {
                                     var x1 = getValue<int?>(pn1, app);
                                     var x2 = getValue<int?>(pn2, app);
                                     value = x1 * x2;
+                                    if (pd1 != null) value = Converter.Divide(x1 * x2, getValue<int?>(pd1, app));
                                 }
                             }
                             else if (pd1 != null)
