@@ -417,6 +417,7 @@ namespace  ProValLS.BusinessRules
             CalculateTotalOtherCostPerM2();
             CalculateTotalOtherCostPerHabRoom();
             CalculateTotalOtherCostExVat();
+            CalculateBusinessOtherCost_Total();
             CalculateAllocatedOtherCost();
         }
 
