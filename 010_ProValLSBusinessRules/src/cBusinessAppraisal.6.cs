@@ -552,7 +552,7 @@ namespace ProValLS.BusinessRules
                     }
             }
 
-            this.SubTotalFeesCosts_Total.SetValue(null);
+            this.SubTotalFeesCosts_Total.SetValue(lSubTotalAcquisitionCosts_Total);
         }
 
         [DependsOn(5084/*AnalyseFees*/)]
