@@ -73,7 +73,7 @@ namespace ProValLS.BusinessRules
         public void CalculateUnitTotalFeesCosts_VatAmount()
         {
             decimal total = 0.00m;
-            if (this.UnitTypes != null)
+            if (this.UnitTypes != null && this.UseUnitFees == true)
             {
                 foreach (var x in this.ValidUnits)
                 {
