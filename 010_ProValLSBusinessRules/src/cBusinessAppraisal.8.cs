@@ -554,7 +554,7 @@ namespace ProValLS.BusinessRules
 		[DependsOn(Units.UnitTypes, Metric.OpeningLoan)]
 		public void OpeningLoanChanged()
 		{
-			PrivateFinances.ComputeNetLoan();
+			PrivateFinances?.ComputeNetLoan();
 		}
 
 		[DependsOn(Units.UnitTypes)]
