@@ -210,6 +210,7 @@ namespace ProValLS.BusinessRules
                         catch (Exception ex)
                         {
                             Converter.WriteToLog(() => ex.ToString());
+                            devCashflowSync_Subsidy.Set();
 
                             // Likely locked at the moment.
                             e.NextInterval = 500;
@@ -254,6 +255,7 @@ namespace ProValLS.BusinessRules
                         catch (Exception ex)
                         {
                             Converter.WriteToLog(() => ex.ToString());
+                            devCashflowSync_Acquisition.Set();
 
                             // Likely locked at the moment.
                             e.NextInterval = 500;
@@ -299,6 +301,7 @@ namespace ProValLS.BusinessRules
                         catch (Exception ex)
                         {
                             Converter.WriteToLog(() => ex.ToString());
+                            devCashflowSync_Works.Set();
 
                             // Likely locked at the moment.
                             e.NextInterval = 500;
@@ -342,6 +345,7 @@ namespace ProValLS.BusinessRules
                         catch (Exception ex)
                         {
                             Converter.WriteToLog(() => ex.ToString());
+                            devCashflowSync_Fees.Set();
 
                             // Likely locked at the moment.
                             e.NextInterval = 500;
@@ -385,6 +389,7 @@ namespace ProValLS.BusinessRules
                         catch (Exception ex)
                         {
                             Converter.WriteToLog(() => ex.ToString());
+                            devCashflowSync_Other.Set();
 
                             // Likely locked at the moment.
                             e.NextInterval = 500;
