@@ -222,7 +222,7 @@ namespace ProValLS.BusinessRules
 			}
 			else if (multiplier < 0)
 			{
-				monthIncrements *= Convert.ToInt32(Math.Pow(.5, Math.Abs(multiplier)));
+				monthIncrements = Math.Max(1, monthIncrements * Convert.ToInt32(Math.Pow(.5, Math.Abs(multiplier))));
 			}
 
 			DateTime? oldInputDate = inputDate;
@@ -252,7 +252,7 @@ namespace ProValLS.BusinessRules
 			}
 			else if (multiplier < 0)
 			{
-				integerIncrements *= Convert.ToInt32(Math.Pow(.5, Math.Abs(multiplier)));
+				integerIncrements = Math.Max(1, integerIncrements * Convert.ToInt32(Math.Pow(.5, Math.Abs(multiplier))));
 			}
 
 			int? oldInputInteger = inputInteger;
