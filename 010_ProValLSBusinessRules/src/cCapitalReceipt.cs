@@ -75,7 +75,7 @@ namespace ProValLS.BusinessRules
                         AmountReceived.SetValue(null);
                         return;
                     }
-                    AmountReceived.SetValue(cBusinessAppraisal.Inflate(Amount.GetValue() ?? 0, (decimal)inflationRate, (byte)(yearOfReceipt - 1)));
+                    AmountReceived.SetValue(cBusinessAppraisal.Inflate(Amount.GetValue() ?? 0, (decimal)inflationRate, (byte)System.Math.Max(0, yearOfReceipt - 1)));
                 }
                 else
                 {
