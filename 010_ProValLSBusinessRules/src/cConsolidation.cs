@@ -542,6 +542,9 @@ namespace ProValLS.BusinessRules
                     }
                 }
 
+                PeakDevCashflow.SetValue(peakCost);
+                PeakDevCashflowDate.SetValue(peakMonth);
+
                 IsDevCashflowComplete.SetValue(devComplete);
             }
             catch (Exception e) 
@@ -861,7 +864,7 @@ namespace ProValLS.BusinessRules
                         {
                             AnswerLightBase answer = (AnswerLightBase)otherProperty.GetValue(app, null);
 
-                            sum += (decimal?)answer.GetAnswer();
+                            sum += (decimal?)answer.GetAnswer() ?? 0M;
                         }
 
                         ((AnswerLightBase)totalsProperty).SetAnswer(sum ?? 0M);
@@ -877,7 +880,7 @@ namespace ProValLS.BusinessRules
                         {
                             AnswerLightBase answer = (AnswerLightBase)otherProperty.GetValue(app, null);
 
-                            sum += (int?)answer.GetAnswer();
+                            sum += (int?)answer.GetAnswer() ?? 0;
                         }
 
                         ((AnswerLightBase)totalsProperty).SetAnswer(sum ?? 0);
@@ -1559,7 +1562,7 @@ namespace ProValLS.BusinessRules
                     }
                 }
 
-                return System.Text.Encoding.ASCII.GetString(mem.ToArray());
+                return System.Text.Encoding.UTF8.GetString(mem.ToArray());
             }
         }
 
