@@ -222,6 +222,14 @@ namespace ProValLS.BusinessRules
                 {
                     VatAmount.SetValue(InflatedAppliedTotal.GetValue() * VatPercent.GetValue().GetValueOrDefault());
                 }
+                else
+                {
+                    VatAmount.SetValue((decimal?)0m);
+                }
+            }
+            else
+            {
+                VatAmount.SetValue((decimal?)null);
             }
         }
 
