@@ -53,7 +53,7 @@ namespace ProValLS.BusinessRules
 		[DependsOn((int)Props2.EndDate)]
 		public void LoadCashflow()
 		{
-			if (EndDate.GetValue() == DateTime.MinValue)
+			if (EndDate.GetValue() == DateTime.MinValue && StartDate.GetValue() != DateTime.MinValue)
 			{
 				EndDate.SetValue(StartDate.GetValue().AddYears(Helper.MAX_LTCF_YEARS));
 				return;
