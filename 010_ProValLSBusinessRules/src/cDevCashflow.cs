@@ -1320,6 +1320,10 @@ namespace ProValLS.BusinessRules
                     {
                         total = total + balance[i] + cshflDelta / 2;
                     }
+                    else
+                    {
+                        total += balance[i];
+                    }
 
                     total += handValue;
 
@@ -2797,7 +2801,7 @@ namespace ProValLS.BusinessRules
             Appraisal.OriginalCurves.CompleteLoading();
             base.saxFinishDeferredSerialisation();
 
-            if (this.Count > 0)
+            if (this.Count > 0 && this[DevCashSections.Subsidy] != null)
             {
                 Columns.SetValue(this[DevCashSections.Subsidy].Count);
             }
