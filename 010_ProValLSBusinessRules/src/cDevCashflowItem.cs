@@ -1057,9 +1057,9 @@ namespace ProValLS.BusinessRules
             {
                 return 0;
             }
-            if (month > this.Count())
+            if (month >= this.Count())
             {
-                return this.Count();
+                return Math.Max(0, this.Count() - 1);
             }
 
             return month;
