@@ -98,7 +98,7 @@ namespace ProValLS.BusinessRules
 			using (var lck = Lock.TryLock(LOCK, nameof(RecalculateInflationRates))) {
 				bool changed = false;
 				Decimal baseInflationRate = BaseInflationRate;
-				if (_ListOfInflationRates == null) {
+				if (_ListOfInflationRates == null || _ListOfInflationRates.Length != numOfYears) {
 					_ListOfInflationRates = new Decimal[numOfYears];
 					changed = true;
 				}
