@@ -301,7 +301,7 @@ namespace ProValLS.BusinessRules {
           repaymentYear = item.GetYear();
         }
       }
-      return null;
+      return repaymentYear;
     }
     /// <summary>
     /// Loops through each year and finds
