@@ -152,8 +152,9 @@ namespace ProValLS.BusinessRules
         public decimal GetStaircasingReceipts() { return StaircasingReceipts; }
         public void SetStaircasingReceipts(decimal value) { StaircasingReceipts = value; }
 
-        public decimal GetStaircasingPercent() { return StaircasingReceipts; }
-        public void SetStaircasingPercent(decimal value) { StaircasingReceipts = value; }
+        private decimal staircasingPercent;
+        public decimal GetStaircasingPercent() { return staircasingPercent; }
+        public void SetStaircasingPercent(decimal value) { staircasingPercent = value; }
 
         public decimal GetGroundRentSalesReceipts() { return GroundRentSalesReceipts; }
         public void SetGroundRentSalesReceipts(decimal value) { GroundRentSalesReceipts = value; }
