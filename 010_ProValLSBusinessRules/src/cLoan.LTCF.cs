@@ -257,7 +257,7 @@ namespace ProValLS.BusinessRules
 
                 SetTotalIncome(item, year);
 
-                if (item.ClosingLoan > 0)
+                if (item.ClosingLoan > 0 && Loan != null)
                 {
                     item.Interest.SetValue(item.InterestBeforeCrossSubsidy.GetValue() - (item.CrossSubsidy.GetValue() *
                         (Appraisal.LoanRateChange.GetValue() +
@@ -819,7 +819,7 @@ namespace ProValLS.BusinessRules
         private void SetInterestOnBalance(cLTCFItemLoan item, byte year)
         {
             decimal result = 0m;
-            decimal? interestRate = Loan.InterestRateOnSurpluses.GetValue();
+            decimal? interestRate = Loan?.InterestRateOnSurpluses.GetValue();
             if (interestRate.HasValue && item.Previous != null)
             {
                 result = item.Previous.GetCumulativeBalance() * interestRate.Value;
