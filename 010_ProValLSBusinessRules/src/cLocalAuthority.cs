@@ -210,7 +210,7 @@ namespace ProValLS.BusinessRules
                 try
                 {
                     isInitializingLocalAuthorities = true;
-                    cache = new Dictionary<string, cLocalAuthority>();
+                    var newCache = new Dictionary<string, cLocalAuthority>();
 
                     var duplicates = new List<string>();
                     var rows = cProValBase.AllLocalAuthorityData.Values.ToList();
@@ -219,7 +219,7 @@ namespace ProValLS.BusinessRules
                         foreach (var row in rows)
                         {
                             string laName = MakeNameInvariant(row.laName);
-                            if (!cache.ContainsKey(laName))
+                            if (!newCache.ContainsKey(laName))
                             {
                                 cLocalAuthority newla = new cLocalAuthority(null, int.MinValue);
                                 newla.HC_Code.SetValue((int)row.laCode);
@@ -230,7 +230,7 @@ namespace ProValLS.BusinessRules
                                 newla.InvestmentRegion.SetValue(row.laInvRegion);
                                 newla.Earnings.SetValue((decimal)row.laEarnings);
 
-                                cache.Add(laName, newla);
+                                newCache.Add(laName, newla);
                             }
                             else
                             {
@@ -243,9 +243,10 @@ namespace ProValLS.BusinessRules
 
                         foreach (var duplicate in duplicates)
                         {
-                            cache.Remove(duplicate);
+                            newCache.Remove(duplicate);
                         }
                     }
+                    cache = newCache;
                 }
                 finally
                 {
