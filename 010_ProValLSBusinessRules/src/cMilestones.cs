@@ -551,11 +551,14 @@ namespace ProValLS.BusinessRules
 
             foreach (var item in this)
             {
-                var nuK = string.Format("{0}{1}", item.Date.GetValue().HasValue ? item.Date.GetValue().Value.ToString("yyyyMM") : "", item.Abbreviation.GetValue());
+                var nuK = string.Format("{0}{1}", item.Date.GetValue().HasValue ? item.Date.GetValue().Value.ToString("yyyyMMddHHmmssfffffff") : "", item.Abbreviation.GetValue());
                 if (nuSort.ContainsKey(nuK))
                 {
                     HelperFuncs.Writeline("Milestones are not consistent. Duplicates exist.");
-                    continue;
+                    while (nuSort.ContainsKey(nuK))
+                    {
+                        nuK += "~";
+                    }
                 }
 
                 nuSort.Add(nuK, item);
