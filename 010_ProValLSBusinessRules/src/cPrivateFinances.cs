@@ -59,7 +59,7 @@ namespace ProValLS.BusinessRules
 
 				foreach (var unit in Appraisal.UnitTypes)
 				{
-					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
+					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue() != null && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
 						unit.LoanAdjustment.SetValue(Converter.Divide(value, total) ?? 0);
 				}
 			}
@@ -73,7 +73,7 @@ namespace ProValLS.BusinessRules
 
 				foreach (var unit in Appraisal.UnitTypes)
 				{
-					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
+					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue() != null && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
 						unit.AdditionalLoanAdjustmentReason.SetValue(value);
 				}
 			}
@@ -88,7 +88,7 @@ namespace ProValLS.BusinessRules
 				int total = 0;
 				foreach (var unit in Appraisal.UnitTypes)
 				{
-					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
+					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue() != null && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
 						total += unit.SafeUnits;
 				}
 
@@ -97,7 +97,7 @@ namespace ProValLS.BusinessRules
 					
 				foreach (var unit in Appraisal.UnitTypes)
 				{
-					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
+					if ((bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue() != null && unit.DrabetroProductTypeObject.GetValue().ptID == pt.ptID)
 						unit.AdditionalCapitalContribution.SetValue(Converter.Divide(value, total) ?? 0);
 				}
 			}
@@ -162,7 +162,7 @@ namespace ProValLS.BusinessRules
 							var currentVal = valuation.MarketSalesValue.GetValue();
 							var newVal = (unit.MarketValue.GetValue() * unit.SafeUnits);
 
-							marketSalesValue.SetValue((currentVal + newVal) ?? 0); 
+							marketSalesValue.SetValue(currentVal + (newVal ?? 0)); 
 
 							valuation.NetLoan.SetValue(valuation.NetLoan.GetValue() + (unit.NetLoan.GetValue() * unit.SafeUnits));
 							valuation.SchemeCost.SetValue(valuation.SchemeCost.GetValue() + (unit.TotalSchemeCost.GetValue() * unit.SafeUnits));
@@ -244,7 +244,7 @@ namespace ProValLS.BusinessRules
 					    decimal loanAdjustment = 0;
 						string loanAdjustmentReason = "";
 						decimal capitalContribution = 0;
-						foreach (var unit in Appraisal.UnitTypes.Where((unit) => (bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue().ptID == product.ptID))
+						foreach (var unit in Appraisal.UnitTypes.Where((unit) => (bool)unit.IsValid && unit.DrabetroProductTypeObject.GetValue() != null && unit.DrabetroProductTypeObject.GetValue().ptID == product.ptID))
 						{
 							marketValue += ((unit.MarketValue.GetValue() * unit.SafeUnits) ?? 0);
 
