@@ -339,6 +339,8 @@ namespace ProValLS.BusinessRules
             
             if (parent is AnswerLightBase)
                 return (parent as AnswerLightBase);
+            if (!(parent is cProValBase))
+                parent = this;
 
             if ((parent as cProValBase).CustomProperties.ContainsKey(property))
             {
