@@ -232,7 +232,7 @@ namespace ProValLS.BusinessRules
 
                 while (repeatLoop && totalCrossSubsidyToSpend > 0m)
                 {
-                    repeatLoop = false;
+                    repeatLoop = true;
 
                     totalCrossSubsidyToSpend = totalCrossSubsidyRemaining;
 
@@ -1048,7 +1048,7 @@ namespace ProValLS.BusinessRules
                     interestCoverAtEndOfScheme = value;
                 }
 
-                if (item.GetYear() <= Appraisal.DiscountPeriod.GetValue() && value < Appraisal.TargetInterestCover.GetValue())
+                if (item.GetYear() <= Appraisal.DiscountPeriod.GetValue() && value >= Appraisal.TargetInterestCover.GetValue())
                 {
                     interestCoverIsMetYears++;
                 }
