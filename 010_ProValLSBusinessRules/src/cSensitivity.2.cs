@@ -815,19 +815,20 @@ namespace ProValLS.BusinessRules
                     return;
                 }
 
+                double? prevY1 = y1[0], prevY2 = y2[0];
                 for (int j = 0; j < numInputs; j++)
                 {
-                    if (y1[0] == null)
+                    if (prevY1 == null)
                     {
                         x1[j] = inputs[j];
                         y1[0] = outputs[0];
                     }
-                    else if (y2[0] == null)
+                    else if (prevY2 == null)
                     {
                         x2[j] = inputs[j];
                         y2[0] = outputs[0];
                     }
-                    else if (Math.Abs(y1[0].Value - mid) < Math.Abs(y2[0].Value - mid))
+                    else if (Math.Abs(prevY1.Value - mid) < Math.Abs(prevY2.Value - mid))
                     {
                         x2[j] = inputs[j];
                         y2[0] = outputs[0];
@@ -839,6 +840,8 @@ namespace ProValLS.BusinessRules
                     }
                 }
             }
+
+            setAnswers(numInputs, input, output, input_answers, output_answers);
         }
 
         private void SetValues(object initialValue, AnswerLightBase source, cSensitivityScenarioInputOutputItem io, SensitivityScenarioTypes type, bool isDelta)
