@@ -82,7 +82,7 @@ namespace ProValLS.BusinessRules
     SubsidySource.SetValue(null);
     return;
    }
-   if (SubsidySource.GetValue() != null && !SubsidySource.GetValue().ssName.IsEquivalentTo(curName))
+   if (SubsidySource.GetValue() == null || !SubsidySource.GetValue().ssName.IsEquivalentTo(curName))
    {
     SubsidySource.SetValue(cProValBase.AllSubsidySources[curName]);
     if (SubsidySource.GetValue() == null)
