@@ -581,7 +581,7 @@ namespace ProValLS.BusinessRules {
             }
 
             item.SetOtherCapitalReceipts(otherCapitalValue);
-            OtherCapitalReceiptsArray[(12 * (year - 1)) + 11] = item.GetOtherCapitalReceipts();
+            OtherCapitalReceiptsArray[initialOffsetMonths + (12 * (year - 1)) + 11] = item.GetOtherCapitalReceipts();
         }
 
         /// <summary>
@@ -1147,7 +1147,7 @@ namespace ProValLS.BusinessRules {
         [System.Xml.Serialization.XmlIgnore]
         public ILTCFItem this[DateTime date] {
             get {
-                byte year = (byte)(Unit.HandoverDate.GetValue().Year - Appraisal.LongTermCashflowStart.GetValue().Year);
+                byte year = (byte)(date.Year - Appraisal.LongTermCashflowStart.GetValue().Year);
                 return InternalItems[Unit.GetLongTermYear(year)];
             }
         }
