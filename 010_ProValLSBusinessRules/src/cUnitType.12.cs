@@ -54,7 +54,7 @@ namespace ProValLS.BusinessRules
                 {
                     // The HandOverDate should not go beyond the TCIRentMultipliers.
                     // Otherwise this is likely an erroneous setup.
-                    int yearOffset = year - trm.trmYearEnd;
+                    int yearOffset = Math.Max(0, year - trm.trmYearEnd);
                     InternalPointRent.SetValue(TotalInternalPoints.GetValue() * LandscapeHelper.Inflation.Inflate(multiplier * Converter.AsDecimal(trm.trmInternalRentMultiplier), cAppraisalSharedProperies.Configuration.InternalAnnualTCIRentMultiplierIncrease, (byte)yearOffset));
                     OfficialPointRent.SetValue(TotalOfficialPoints.GetValue() * LandscapeHelper.Inflation.Inflate(multiplier * Converter.AsDecimal(trm.trmOfficialRentMultiplier), cAppraisalSharedProperies.Configuration.OfficialAnnualTCIRentMultiplierIncrease, (byte)yearOffset));
 
