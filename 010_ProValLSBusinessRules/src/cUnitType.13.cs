@@ -244,7 +244,7 @@ namespace ProValLS.BusinessRules
             this.RLV_Grant.SetValue(grantTotal);
         }
 
-        [DependsOn(6117), DependsOn(6104), DependsOn(6105), Affects(6104)]
+        [DependsOn(6117), DependsOn(6104), DependsOn(6105), Affects(6106)]
         public void CalculateRLV_FeesInterest()
         {
             this.RLV_FeesInterestTotal.SetValue(this.RLV_TotalIncome.GetValue() * this.RLV_Proffit.GetValue()
