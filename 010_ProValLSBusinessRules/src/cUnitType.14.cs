@@ -205,6 +205,8 @@ namespace ProValLS.BusinessRules
         [DependsOn((int)eQuestions.MarketValue)]
         [DependsOn((int)eQuestions.AffordabilityActualEarnings)]
         [DependsOn((int)eQuestions.AffordabilityEarningsMultiplier)]
+        [DependsOn((int)eQuestions.AffordabilityGrossRentPA)]
+        [DependsOn((int)eQuestions.AffordabilityServiceChargePA)]
         [Affects((int)eQuestions.AffordabilityAffordableEquityShareOnEarnings)]
         public void CalculateAffordabilityAffordableEquityShareOnEarnings()
         {
@@ -236,6 +238,7 @@ namespace ProValLS.BusinessRules
 
         [DependsOn((int)eQuestions.AffordabilityAPR)]
         [DependsOn((int)eQuestions.AffordabilityRepaymentTerm)]
+        [DependsOn((int)eQuestions.MarketValue)]
         [Affects((int)eQuestions.AffordabilityOutrightSaleCostPW)]
         public void CalculateAffordabilityOutrightSaleCostPW()
         {
