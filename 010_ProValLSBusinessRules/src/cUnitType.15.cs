@@ -120,7 +120,7 @@ namespace ProValLS.BusinessRules
         public void CalculateBedroomDistribution()
         {
             int SmallestOvershoot = Math.Max(0, Persons.GetValue().GetValueOrDefault() - Bedrooms.GetValue());
-            if (DoubleBedrooms.GetValue() < Persons.GetValue() ||
+            if (DoubleBedrooms.GetValue() < SmallestOvershoot ||
                 (DoubleBedrooms.GetValue() > Bedrooms.GetValue()))
                 DoubleBedrooms.SetValue(SmallestOvershoot);
         }
