@@ -293,14 +293,17 @@ namespace ProValLS.BusinessRules
 			if (GrossArea.GetValue() == 0m)
 				return 0m;
 
+			// Cached commercial rents exclude the rent-free period
+			var useCache = ignoreRentFreePeriod || InitialRentFreePeriod.GetValue() <= 0;
+
 			if (isNet)
 			{
-				if (netComRents[year] != null)
+				if (useCache && netComRents[year] != null)
 					return netComRents[year] ?? 0;
 			}
 			else
 			{
-				if (comRents[year] != null)
+				if (useCache && comRents[year] != null)
 					return comRents[year] ?? 0;
 			}
 
@@ -345,10 +348,13 @@ namespace ProValLS.BusinessRules
 				}
 			}
 
-			if (isNet)
-				netComRents[year] = value;
-			else
-				comRents[year] = value;
+			if (useCache)
+			{
+				if (isNet)
+					netComRents[year] = value;
+				else
+					comRents[year] = value;
+			}
 
 			return value;
 		}
@@ -406,7 +412,7 @@ namespace ProValLS.BusinessRules
 				for (var plsYear = 0; plsYear < yearlyPayments.Count; plsYear++)
 				{
 					if (frequency == Frequency.Daily)
-						periodsPerYear = DateTime.IsLeapYear(startDate.Year + plsYear) ? 366 : 365;
+						periodsPerYear = (startDate.AddYears(plsYear + 1) - startDate.AddYears(plsYear)).Days;
 
 					var payment = yearlyPayments[plsYear];
 					if (frequency != Frequency.Weekly)
@@ -599,6 +605,9 @@ namespace ProValLS.BusinessRules
 			if (LongTermLoanSource == null)
 				CalculateLongTermLoanSource();
 
+			if (LongTermLoanSource == null)
+				return Appraisal.LoanRateChange;
+
 			var rate = 0m;
 			lock (LongTermLoanSource)
 			{
@@ -614,7 +623,7 @@ namespace ProValLS.BusinessRules
 						finalYearRateValue = rateVal.Value.GetValue();
 					}
 
-					if (finalYearRateExists == false)
+					if (finalYearRateExists == false && LongTermLoanSource.LoanRates.Any())
 						LongTermLoanSource.LoanRates.SetValueForYear(Helper.MAX_LTCF_YEARS, finalYearRateValue);
 
 					if (LongTermLoanSource.LoanRates.Any() == false)
