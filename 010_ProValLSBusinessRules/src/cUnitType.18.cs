@@ -183,7 +183,7 @@ namespace ProValLS.BusinessRules
         {
             decimal val = 0;
 
-            if (year > GroundRentsSoldAtEndOfYearX)
+            if (GroundRentsSoldAtEndOfYearX.GetValue().GetValueOrDefault() != 0 && year > GroundRentsSoldAtEndOfYearX)
             {
                 val = 0;
             }
