@@ -140,6 +140,7 @@ namespace ProValLS.BusinessRules
 								month.Handovers = -(openingDevelopmentBalance + actulCostsThisMonth);
 							else
 							{
+								month.MonthlyDevelopmentInterestRate = monthlyDevelopmentInterestRate;
 								decimal interestThisMonth = actulCostsThisMonth * (month.MonthlyDevelopmentInterestRate ?? 0M);
 								openingDevelopmentBalance += actulCostsThisMonth + interestThisMonth;
 								month.Handovers = -openingDevelopmentBalance;
