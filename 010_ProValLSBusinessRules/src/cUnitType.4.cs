@@ -566,7 +566,7 @@ namespace ProValLS.BusinessRules
         return;
       }
 
-      if (LTCF.GetYear1(GetYear1MonthsOffset()) == null)
+      if (LTCF == null || LTCF.GetYear1(GetYear1MonthsOffset()) == null)
       {
         return;
       }
