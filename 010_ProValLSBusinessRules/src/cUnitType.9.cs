@@ -164,7 +164,8 @@ namespace ProValLS.BusinessRules
             }
 
             var sizePoint = LandscapeHelper.Helper.GetFirst(cProValBase.AllSizePoints.Values.Where(
-                q => q.spUnitType.IndexOf(GrossArea.Value < 39.0M ? "small flat/bedsit" : (Flat == true ? "flat" : "house"), StringComparison.OrdinalIgnoreCase) > -1).OrderBy(q => q.spMaxArea));
+                q => q.spUnitType.IndexOf(GrossArea.Value < 39.0M ? "small flat/bedsit" : (Flat == true ? "flat" : "house"), StringComparison.OrdinalIgnoreCase) > -1
+                    && Converter.AsDecimal(q.spMaxArea) >= GrossArea.GetValue()).OrderBy(q => q.spMaxArea));
 
             if (sizePoint == null)
             {
