@@ -167,7 +167,7 @@ namespace ProValLS.BusinessRules
             var year1GrossRentPlusServiceChargesAndGroundRent = Year1GrossRentPlusServiceChargesAndGroundRent.GetValue();
             decimal denominator = TotalSchemeCost - (TotalSubsidy.GetValue() + InitialSales.GetValue());
 
-            GrossYieldOnCost.SetValue((year1GrossRentPlusServiceChargesAndGroundRent / denominator).GetValueOrDefault());
+            GrossYieldOnCost.SetValue(year1GrossRentPlusServiceChargesAndGroundRent.Divide(denominator).GetValueOrDefault());
         }
 
         /// <summary>
@@ -443,7 +443,8 @@ namespace ProValLS.BusinessRules
         {
             lock (ComRentPerFt2PerYear)
             {
-                while (ComRentPerM2PerYear.Count() < ComRentPerFt2PerYear.Count())
+                var numToAdd = ComRentPerFt2PerYear.Count();
+                while (0 < numToAdd-- && ComRentPerM2PerYear.Count() < ComRentPerFt2PerYear.Count())
 
                 {
                     for (int manualEntryIndex = 0; manualEntryIndex < ComRentPerFt2PerYear.Count(); manualEntryIndex++)
