@@ -195,6 +195,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(AnswerIDs.SalesPercentAtOutset)]
         [DependsOn(AnswerIDs.MarketValue)]
         [DependsOn(AnswerIDs.Commercial)]
+        [DependsOn(AnswerIDs.InitialSales)]
         [Affects(AnswerIDs.InitialCommercialSales)]
         public void CalculateInitialCommercialSales()
         {
@@ -345,7 +346,7 @@ namespace ProValLS.BusinessRules
         #region UnitAcq
 
         [DependsOn(AnswerIDs.UnitAcqCostBaseYear)]
-        [Affects(AnswerIDs.UnitAcqCostBaseYear)]
+        [Affects(AnswerIDs.UnitAcqCostBaseYearEnd)]
         public void CalculateUnitAcqCostBaseYearEnd()
         {
             if (String.IsNullOrEmpty(this.UnitAcqCostBaseYear.GetValue()))
