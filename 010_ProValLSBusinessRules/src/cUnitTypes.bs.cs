@@ -384,7 +384,7 @@ namespace ProValLS.BusinessRules
         private static int? NormaliseStaircasingYear(int? staircasingYear, int handoverYear)
         {
             // Nullable value out of range => null
-            if (staircasingYear < 2 || (staircasingYear > Helper.MAX_LTCF_YEARS && staircasingYear < handoverYear))
+            if (staircasingYear < 1 || (staircasingYear > Helper.MAX_LTCF_YEARS && staircasingYear < handoverYear))
                 staircasingYear = null;
             else if (staircasingYear > Helper.MAX_LTCF_YEARS)
                 staircasingYear -= handoverYear;
@@ -398,7 +398,7 @@ namespace ProValLS.BusinessRules
             {
                 OtherCapitalReceiptsList = new ToYears(this, GetType().GetProperty(nameof(OtherCapitalReceiptsList)), (int)DataLinkEnum.Questions.UnitType_OtherCapitalReceiptsList);
             }
-            else if (Appraisal.CapitalReceiptList == null)
+            if (Appraisal.CapitalReceiptList == null)
             {
                 OtherCapitalReceiptsList.Clear();
                 return;
@@ -435,7 +435,7 @@ namespace ProValLS.BusinessRules
                         add = GetAllocation(item.Allocation.GetValue(), item.AppliesTo.GetValue(), item.AmountReceived.GetValue() ?? 0.0M);
                     }
                 }
-                int year1 = item.YearOfReceipt.GetValue() ?? 1;
+                int year1 = item?.YearOfReceipt.GetValue() ?? 1;
                 if (year1 < 1)
                 {
                     year1 = 1;
