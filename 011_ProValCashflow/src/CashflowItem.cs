@@ -346,6 +346,10 @@ namespace ProValCashflow
                     : all;
                 property.SetValue(this, indexes.Sum(i => (decimal)property.GetValue(items[i]) * (weights?[i] ?? 1)));
             }
+            if (inSequence)
+            {
+                MaximumLoan = items.Max(item => item.MaximumLoan);
+            }
             SumLines(SubsidyValues, items.Select(item => item.SubsidyValues));
             SumLines(AcquisitionValues, items.Select(item => item.AcquisitionValues));
             SumLines(WorksValues, items.Select(item => item.WorksValues));
