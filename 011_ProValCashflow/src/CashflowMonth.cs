@@ -41,7 +41,7 @@ namespace ProValCashflow
 
 			if(MonthlyLongTermInterestRate.HasValue)
 			{
-				LongTermInterest = Math.Min(0, MonthlyLongTermInterestRate.Value * (this.OpeningLongTermBalance - Handovers + InitialSale));
+				LongTermInterest = MonthlyLongTermInterestRate.Value * (this.OpeningLongTermBalance - Handovers + InitialSale);
 			}
 			else
 			{
