@@ -469,7 +469,7 @@ namespace Landscape.ProVal
                     Appraisal.SetProject(trashProject);
 
                 Connection.Context.DeleteAllSnapshotsByAppraisalID(appraisalId);
-                Connection.Context.DeleteAppraisal(appraisalId, trashProject.pID);
+                Connection.Context.DeleteAppraisal(appraisalId, trashProject?.pID ?? Guid.Empty);
                 Appraisal.aDeleted = true;
             }
             catch (Exception ex)
