@@ -65,6 +65,7 @@ namespace Landscape.ProVal
                 IEditableAppraisal appraisal = node.Tag as IEditableAppraisal; // SQL Appraisal items derive from IEditableAppraisal - default tenure items do not
                 if (appraisal == null)
                 {
+                    if (!cUnitType.TenureAppraisalIDs.ContainsKey(node.ID)) continue;
                     Guid appID = cUnitType.TenureAppraisalIDs[node.ID];
                     appraisal = Connection.Context.Appraisals.FirstOrDefault(entity => entity.aID == appID);
                 }
@@ -468,8 +469,8 @@ namespace Landscape.ProVal
                 {
                     string name = String.Format("{0} (Read Only)", appraisal.Name);
                     appToEdit = appraisal.Clone(name);
-                    Connection.SubmitChanges(Connection.Context, true); // the copy is written once, here: Load reads it from the database (snapshot, audit)
                     appToEdit.aIsActive = false;
+                    Connection.SubmitChanges(Connection.Context, true); // the copy is written once, here: Load reads it from the database (snapshot, audit)
                 }
                 appToEdit.OpenInReadOnlyMode = true;
             }
