@@ -336,7 +336,6 @@ namespace Landscape.ProVal {
 				if (Tag is Appraisal) {
 					if (IsTenureProcessed == true) {
 						IsTenureProcessed = false;
-						return;
 					}
 
 					var isDefaultAppraisal = (Tag as Appraisal).aIsDefault;
