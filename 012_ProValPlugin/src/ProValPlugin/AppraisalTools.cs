@@ -177,7 +177,7 @@ namespace ProValPlugin
                                 xml.Append(string.Format(@"
         <Curve Name=""{0}"">
             {1}
-        </Curve>", curve.cName, points.ToString()));
+        </Curve>", Sanitise(curve.cName, true), points.ToString()));
                             }
                         }
                         xml.Append(@"
@@ -246,7 +246,7 @@ namespace ProValPlugin
                             foreach (var dc in ds.Components)
                             {
                                 xml.Append(string.Format(@"
-            <DepreciationComponent dcName=""{0}"" dcPercent=""{1}"" dcLife=""{2}"" />", dc.dcName, dc.dcPercent, dc.dcLife));
+            <DepreciationComponent dcName=""{0}"" dcPercent=""{1}"" dcLife=""{2}"" />", Sanitise(dc.dcName, true), dc.dcPercent, dc.dcLife));
                             }
                             xml.Append(@"
         </DepreciationSet>");
@@ -275,7 +275,7 @@ namespace ProValPlugin
             {
                 var sequence = Connection.Context.AppraisalQuestionSequences.SingleEntity(s => s.aqsQuestionID == question.aqID && s.aqsTypeID == new Guid("0C92B53C-2DA1-48FB-81B5-5536FD855283"));
                 xml.Append(string.Format(@"
-        <Question aqQuestion=""{0}"" aqAnswerType=""{1}"" aqFqName=""{2}"" aqMeasurementUnit=""{3}"" aqValidationFormula=""{4}"" aqComments=""{5}"" aqHelpUrl=""{6}"" aqReadOnlyFormula=""{7}"" aqAnswerVariesByYear=""{8}"" aqFormat=""{9}"" aqProtected=""{10}"" aqVisibilityFormula=""{11}"" aqAnswerRequierdFormula=""{12}"" aqDefaultAnswer=""{13}"" aqTotalFormula=""{14}"" aqMaxLength=""{15}"" aqIsKeyPreview=""{16}"" aqIsKeySummary=""{17}"" aqMinValue=""{18}"" aqMaxValue=""{19}"" aqValidationMessage=""{20}"" aqKeySummaryOrder=""{21}"" aqEnableValidation=""{22}"" aqsTypeID=""{23}"" aqsSectionID=""{24}"" aqsOrder=""{25}"" />",
+        <Question aqQuestion=""{0}"" aqAnswerType=""{1}"" aqFqName=""{2}"" aqMeasurementUnit=""{3}"" aqValidationFormula=""{4}"" aqComments=""{5}"" aqHelpUrl=""{6}"" aqReadOnlyFormula=""{7}"" aqAnswerVariesByYear=""{8}"" aqFormat=""{9}"" aqProtected=""{10}"" aqVisibilityFormula=""{11}"" aqAnswerRequiredFormula=""{12}"" aqDefaultAnswer=""{13}"" aqTotalFormula=""{14}"" aqMaxLength=""{15}"" aqIsKeyPreview=""{16}"" aqIsKeySummary=""{17}"" aqMinValue=""{18}"" aqMaxValue=""{19}"" aqValidationMessage=""{20}"" aqKeySummaryOrder=""{21}"" aqEnableValidation=""{22}"" aqsTypeID=""{23}"" aqsSectionID=""{24}"" aqsOrder=""{25}"" />",
     Sanitise(question.aqQuestion, true),
     question.aqAnswerType,
     Sanitise(question.aqFqName, true),
