@@ -116,8 +116,8 @@ namespace ProValPlugin
                 var payloadCredentials = new Dictionary<string, string>();
                 payloadCredentials.Add("email", Username);
                 payloadCredentials.Add("password", Password);
-                var result = fetch(Newtonsoft.Json.JsonConvert.SerializeObject(null), BASE_WEBSITE_URL + "IMPORTAPPRAISALS");
-                return true;
+                var result = fetch(Newtonsoft.Json.JsonConvert.SerializeObject(payloadCredentials), BASE_WEBSITE_URL + "IMPORTAPPRAISALS");
+                return result != null;
             }
             catch (WrongCredentialsException err)
             {
