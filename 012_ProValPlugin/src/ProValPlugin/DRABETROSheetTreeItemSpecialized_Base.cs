@@ -80,7 +80,7 @@ namespace ProValPlugin
                 if (panel == null)
                     break;
 
-                if (panel.ToValue > toyears[i])
+                if (i < toyears.Count && panel.ToValue > toyears[i])
                 {
                     DRABETROSheetTreeItem row = InsertChildren(i, (byte)i);
                     row.Question = question;
