@@ -175,7 +175,7 @@ namespace ProValPlugin
                 var rents = unit.ResRentPerWeek;
                 if (rents == null)
                 {
-                    return null;
+                    continue;
                 }
                 List<cRent> LtcAmount = rents.OrderBy(c => c.Year.GetValue()).ToList();
                 foreach (var amount in LtcAmount)
