@@ -317,6 +317,7 @@ namespace ProValPlugin
                             var subsidyValue = list2[i];
                             if (subsidyValue != null)
                             {
+                                subsidyValue.PropertyChanged -= subsidy_PropertyChanged;
                                 subsidyValue.PropertyChanged += subsidy_PropertyChanged;
 
                                 DRABETROSheetTreeItem item = null;
