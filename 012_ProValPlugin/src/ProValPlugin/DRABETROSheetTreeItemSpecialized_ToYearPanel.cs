@@ -472,7 +472,9 @@ namespace ProValPlugin
                 }
 
                 c.SetOneWayBinding(FrameworkElement.ToolTipProperty, q, "LocalisedHelp");
+                c.DRABETROComboChanged -= cell_DRABETROComboChanged;
                 c.DRABETROComboChanged += cell_DRABETROComboChanged;
+                c.ValueChanged -= cell_ValueChanged;
                 c.ValueChanged += cell_ValueChanged;
 
                 if (!string.IsNullOrEmpty(q.aqTotalFormula))
