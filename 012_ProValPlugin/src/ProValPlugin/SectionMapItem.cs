@@ -234,7 +234,7 @@ namespace ProValPlugin
 
                     ItemID = This.QuestionID.Value;
                     Display = This.QuestionName;
-                    IsInput = allQuestions.ContainsKey(This.QuestionID.Value) ? allQuestions[This.QuestionID.Value].IsAlwaysReadOnly : false;
+                    IsInput = allQuestions.ContainsKey(This.QuestionID.Value) ? !allQuestions[This.QuestionID.Value].IsAlwaysReadOnly : false;
                     Parent = parent as SectionMapItem;
                 }
             }
