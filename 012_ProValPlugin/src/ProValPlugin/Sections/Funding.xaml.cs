@@ -133,6 +133,7 @@ namespace ProValPlugin.Sections
 
         public void Initialise()
         {
+            if (Appraisal == null) return;
             Appraisal.SubsidyChanged += Appraisal_SubsidyChanged;
             Appraisal.UseCalculatedTCIHasChanged += Appraisal_UseCalculatedTCIHasChanged;
             this.CalculateSubsidySourcesTable();
@@ -141,6 +142,7 @@ namespace ProValPlugin.Sections
 
         private void Appraisal_UseCalculatedTCIHasChanged(object sender, EventArgs e)
         {
+            if (CurrentDispatcher == null) return;
 
             CurrentDispatcher.Invoke(new ReCalc(RebuildGrid));
         }
@@ -198,6 +200,7 @@ namespace ProValPlugin.Sections
 
         internal void RebuildGrid()
         {
+            if (Appraisal == null) return;
             Appraisal.CalculateUsedFundingSources();
 
             RebuildGrid(sheetTotal, AnalysisType.Total);
