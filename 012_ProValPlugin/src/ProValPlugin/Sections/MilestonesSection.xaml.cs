@@ -71,6 +71,8 @@ namespace ProValPlugin.Sections
         {
             Debug.WriteToLog(() => { return string.Format("NewMilestone clicked"); });
             (ProVal as cBusinessAppraisal).DevCashflow.Milestones.AddNewMilestone();
+            lbMilestones.UpdateLayout();
+            OnMouseEnter(null);
         }
 
         private void SortEvents_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -89,7 +91,7 @@ namespace ProValPlugin.Sections
         protected override void OnMouseEnter(MouseEventArgs e)
         {
             base.OnMouseEnter(e);
-            if (!areAlreadyListeningToValueChanged)
+            if (lbMilestones != null)
             {
                 List<DRABETROCombo> combos = new List<DRABETROCombo>(8);
                 VisualTreeHelperEx.FindAllVisualChildByType(lbMilestones, combos);
@@ -100,6 +102,7 @@ namespace ProValPlugin.Sections
                     {
                         if (c.Name.Contains("PART_Combo_"))
                         {
+                            c.ValueChanged -= c_ValueChanged;
                             c.ValueChanged += c_ValueChanged;
                         }
                     }
