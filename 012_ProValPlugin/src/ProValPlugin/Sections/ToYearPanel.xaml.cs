@@ -92,7 +92,7 @@ namespace ProValPlugin.Sections
             decimal year;
             if (!decimal.TryParse(e.NewValue.ToString(), out year))
                 return;
-            ToValue = (short)Math.Max(FromValue, Math.Min(ToMaxValue, (int)year));
+            ToValue = (short)(int)Math.Max(FromValue, Math.Min(ToMaxValue, year));
         }
     }
 }
