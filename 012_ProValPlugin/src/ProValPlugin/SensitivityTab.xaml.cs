@@ -379,7 +379,7 @@ namespace ProValPlugin
         }
         private void cbScenario_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Load();
+            this.Dispatcher.BeginInvoke(new Action(() => Load()));
         }
         #endregion
     }
