@@ -213,6 +213,8 @@ namespace DRABETRO.BL.Core
 
              if (type == typeof(DateTime) || type == typeof(DateTime?))
              {
+                 if (v == null)
+                     return null;
                  DateTime? date = (DateTime?)(object)v.Value;
                  if (date != null)
                      return string.Format("{0}", date.Value.ToString(CultureInfo.GetCultureInfoByIetfLanguageTag("ja")));
