@@ -1157,7 +1157,7 @@ namespace DRABETRO.BL.Core
                 {
                     if (ForceReadOnly)
                     {
-                        IsCompulsory.Value = true;
+                        IsCompulsory.Value = false;
                         return;
                     }
                     if (_compulsory_delegate != null)
@@ -1379,7 +1379,7 @@ namespace DRABETRO.BL.Core
                     ValidationText.Value = validationMessage;
                     ValidationReason = ValidationReason.Benchmark;
                 }
-                else
+                else if (ValidationReason != ValidationReason.Formula)
                 {
                     HasWarnings.Value = false;
                 }
@@ -1463,8 +1463,16 @@ namespace DRABETRO.BL.Core
                     CheckBenchmark();
                     if (ExtraValidation != null)
                     {
-                        ValidationText.Value = ExtraValidation();
-                        HasWarnings.Value = (ValidationText.Value != null);
+                        var extraText = ExtraValidation();
+                        if (extraText != null)
+                        {
+                            ValidationText.Value = extraText;
+                            HasWarnings.Value = true;
+                        }
+                        else if (ValidationReason == ValidationReason.None)
+                        {
+                            HasWarnings.Value = false;
+                        }
                     }
                 }
             }
