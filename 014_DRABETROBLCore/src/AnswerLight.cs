@@ -92,7 +92,10 @@ namespace DRABETRO.BL.Core
                 return null;
             var theType = typeof(T);
             if (theType == typeof(decimal) || theType == typeof(decimal?) || theType == typeof(float) || theType == typeof(float?) || theType == typeof(double) || theType == typeof(double?))
-                return string.Format("{0}", v.Value == null && serializeZeros ? "0" : string.Format("{0:#.#######}", v.Value));
+            {
+                var formatted = string.Format("{0:#.#######}", v.Value);
+                return string.Format("{0}", (v.Value == null || formatted.Length == 0) && serializeZeros ? "0" : formatted);
+            }
             else
             {
                 if (theType == typeof(DateTime) || theType == typeof(DateTime?))
@@ -154,7 +157,7 @@ namespace DRABETRO.BL.Core
         {
             try
             {
-                var a2 = obj as Answer<T>;
+                var a2 = obj as AnswerLight<T>;
                 if (a2 == null) return false;
                 if (GetValue() == null) return false;
                 return GetValue().Equals(a2.GetValue());
