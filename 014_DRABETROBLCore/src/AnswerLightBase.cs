@@ -238,7 +238,7 @@ namespace DRABETRO.BL.Core
 		{
 			Type disposeableType = typeof(IDisposable);
 
-			PropertyInfo[] props = GetType().GetProperties();
+			PropertyInfo[] props = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
 			foreach (PropertyInfo p in props)
 			{
 				if (disposeableType.IsAssignableFrom(p.PropertyType) && (p.GetSetMethod() != null))
