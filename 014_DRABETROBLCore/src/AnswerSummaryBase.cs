@@ -142,8 +142,8 @@ namespace DRABETRO.BL.Core
 		{
 			try
 			{
-				Answer<T> answer = obj as Answer<T>;
-				if (answer == (Answer<T>)null)
+				AnswerSummary<T> answer = obj as AnswerSummary<T>;
+				if (answer == (AnswerSummary<T>)null)
 					return false;
 
 				if (GetValue() == null)
