@@ -426,7 +426,7 @@ namespace System
                 factor = Math.Pow(1 + (double)rate, (double)(--nper));
             }
 
-            while (nper >= 1)
+            while (nper >= (paymentsAtStart ? 1 : 0))
             {
                 fv += pmt * (decimal)factor;
                 factor = Math.Pow(1 + (double)rate, (double)(--nper));
@@ -472,7 +472,7 @@ namespace System
 
         public static decimal GoalSeek(decimal guess, Func<decimal, decimal> function, decimal target, decimal tolerance)
         {
-            decimal deviation = 10 / tolerance;
+            decimal deviation = tolerance * 10;
 
             for (int i = 0; i < 10; i++)
             {
@@ -499,7 +499,7 @@ namespace System
                 }
                 else
                 {
-                    guess += deviation / 2;
+                    deviation /= 2;
                 }
             }
 
@@ -536,7 +536,7 @@ namespace System
                 factor = Math.Pow(1 + (double)rate, (double)(--nper));
             }
 
-            while (nper >= 1)
+            while (nper >= (paymentsAtStart ? 0 : 1))
             {
                 pv += pmt / (decimal)factor;
                 factor = Math.Pow(1 + (double)rate, (double)(--nper));
