@@ -269,14 +269,14 @@ namespace DRABETRO.BL.Core
 
 				if (typeof(T) == typeof(bool))
 				{
-					if (sourceString == "1") sourceString = "true";
-					else if (sourceString == "0" || string.IsNullOrEmpty(sourceString)) sourceString = "false";
+					if (sourceString == "1") source = sourceString = "true";
+					else if (sourceString == "0" || string.IsNullOrEmpty(sourceString)) source = sourceString = "false";
 				}
 
 				if (typeof(T) == typeof(int) || typeof(T) == typeof(int?))
 				{
 					if (sourceString.Contains('.'))
-						source = sourceString.Substring(0, sourceString.IndexOf('.'));
+						source = sourceString = sourceString.Substring(0, sourceString.IndexOf('.'));
 				}
 
 				if (typeof(T) == typeof(decimal) || typeof(T) == typeof(double) || typeof(T) == typeof(int) || typeof(T) == typeof(byte) || typeof(T) == typeof(short))
@@ -359,7 +359,11 @@ namespace DRABETRO.BL.Core
 								else
 									Value = (T)(object)System.DateTime.Parse((string)source, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
 							}
-							catch (Exception) { }
+							catch (Exception ex)
+							{
+								HelperFuncs.Writeline(ex);
+								return false;
+							}
 						}
 					}
 				}
