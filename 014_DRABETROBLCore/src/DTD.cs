@@ -197,14 +197,14 @@ namespace DRABETRO.BL.Core
 				Type[] generics = type.GetGenericArguments();
 				if (generics.Length == 2)
 				{
-					return string.Format("{0}_{1}_{2}", type.Name.Substring(0, type.Name.Length - 2), generics[0], generics[1]);
+					return XmlConvert.EncodeLocalName(string.Format("{0}_{1}_{2}", type.Name.Substring(0, type.Name.Length - 2), generics[0], generics[1]));
 				}
 				else if (generics.Length == 1)
 				{
-					return string.Format("{0}_{1}s", type.Name.Substring(0, type.Name.Length - 2), generics[0]);
+					return XmlConvert.EncodeLocalName(string.Format("{0}_{1}s", type.Name.Substring(0, type.Name.Length - 2), generics[0]));
 				}
 			}
-			return string.Format("{0}", type.FullName);
+			return XmlConvert.EncodeLocalName(string.Format("{0}", type.FullName));
 		}
 
 		private static string xsdSchema_getType(Type type)
@@ -254,13 +254,13 @@ namespace DRABETRO.BL.Core
 			}
 			else if ((type == typeof(Guid) || type == typeof(Guid?)))
 			{
-				return "ID";
+				return "string";
 			}
 			else if(type == typeof(AnswerBase))
 			{
-				return "AnswerBase";
+				return "anyType";
 			}
-			return type.Name;
+			return "anyType";
 		}
 	}
 }
