@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace DRABETRO.BL.Core
 {
@@ -79,7 +80,7 @@ namespace DRABETRO.BL.Core
                 if (text.Contains("?"))
                 {
                     text = text.Replace("? per week", "£ per week");
-                    text = text.Replace("m?", "m²");
+                    text = Regex.Replace(text, @"(?<![A-Za-z])m\?", "m²");
                 }
 
             }
