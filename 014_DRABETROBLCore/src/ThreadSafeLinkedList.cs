@@ -476,7 +476,7 @@ namespace DRABETRO.BL.Core
             {
                 for (Node<T> node = this._first; node != null; node = node.Next)
                 {
-                    if ((node.Value != null) && item.Equals(node.Value))
+                    if ((node.Value != null) && node.Value.Equals(item))
                         return node;
                 }
             }
