@@ -116,12 +116,13 @@ namespace DRABETRO.BL.Core
             _LastTime = DateTime.Now;
             if (UndoStack.Count > 0)
             {
+                ActionBase undone = null;
                 try
                 {
                     int count = UndoStack.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        ActionBase undone = UndoStack.Pop();
+                        undone = UndoStack.Pop();
                         if (undone != null)
                         {
                             undone.Revert();
@@ -130,11 +131,17 @@ namespace DRABETRO.BL.Core
                             {
                                 break;
                             }
+                            undone = null;
                         }
                     }
                 }
                 catch (Exception)
                 {
+                    if (undone != null)
+                    {
+                        UndoStack.Push(undone);
+                    }
+                    return false;
                 }
                 return true;
             }
