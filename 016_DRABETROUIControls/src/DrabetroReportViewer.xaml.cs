@@ -196,6 +196,11 @@ namespace DRABETRO.UI.Controls
 
 		private string getHtml()
 		{
+			if (string.IsNullOrEmpty(_lastUrl))
+			{
+				return _html;
+			}
+
 			string html = "";
 
 			LoggingWebClient c = new LoggingWebClient("HTML Report");
