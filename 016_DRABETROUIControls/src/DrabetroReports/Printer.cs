@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Windows;
 
 namespace DRABETRO.UI.Controls.DrabetroReports
@@ -34,11 +35,17 @@ namespace DRABETRO.UI.Controls.DrabetroReports
 
             try
             {
-                StreamWriter input = process.StandardInput;
+                StreamWriter input = new StreamWriter(process.StandardInput.BaseStream, new UTF8Encoding(false));
                 input.AutoFlush = true;
                 input.Write(html);
                 input.Close();
-                process.WaitForExit(15000);
+                if (!process.WaitForExit(15000))
+                {
+                    process.Kill();
+                    throw new IOException("PDF conversion did not finish in time.");
+                }
+                if (process.ExitCode != 0)
+                    throw new IOException("PDF conversion failed with exit code " + process.ExitCode + ".");
             }
             finally
             {
