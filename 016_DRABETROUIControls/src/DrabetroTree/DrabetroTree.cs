@@ -316,9 +316,9 @@ namespace DRABETRO.UI.Controls.DrabetroTree
 
                     ItemTargeted.AddNode(ItemToDrag);
                 }
-
-                FinishDragOperation();
             }
+
+            FinishDragOperation();
         }
 
         protected override void OnDrop(DragEventArgs e)
@@ -330,7 +330,10 @@ namespace DRABETRO.UI.Controls.DrabetroTree
 
             IDrabetroTree container = GetNearestContainer(e.OriginalSource as UIElement);
 
-            if (container != null)
+            if ((container != null) &&
+                (container != ItemToDrag) &&
+                container.IsValidDropTarget(ItemToDrag) &&
+                !IsChildOf(ItemToDrag, container as DependencyObject))
             {
                 ItemTargeted = container;
                 e.Effects = DragDropEffects.Move;
