@@ -95,8 +95,14 @@ namespace DRABETRO.UI.Controls {
         }
         public override bool Equals(object obj) {
             if (obj == null) return (false);
-            if (!(obj is fcRowGuid))
-                obj = new fcRowGuid(obj);
+            if (!(obj is fcRowGuid)) {
+                try {
+                    obj = new fcRowGuid(obj);
+                }
+                catch {
+                    return (false);
+                }
+            }
             return (id.Equals((obj as fcRowGuid).id));
         }
         public byte[] ToByteArray() {
