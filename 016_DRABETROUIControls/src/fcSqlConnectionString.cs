@@ -345,7 +345,9 @@ namespace DRABETRO.UI.Controls {
                 if (addr == null) { return null; }
                 int i = addr.IndexOf('\\');
                 if (i < 0) { return null; }
-                return addr.Substring(i + 1);
+                int j = addr.IndexOf(',', i);
+                if (j < 0) { return addr.Substring(i + 1); }
+                return addr.Substring(i + 1, j - i - 1);
             }
             set {
                 SetAddress(Protocol, Server, Port, value);
@@ -357,8 +359,8 @@ namespace DRABETRO.UI.Controls {
             b.Clear();
             if (protocol != null && protocol.Length > 0) { b.AppendFormat("{0}:", protocol); }
             b.Append(serverNameOrIPaddress);
-            if (tcpPort > 0 && tcpPort != 1433) { b.AppendFormat(",{0}", tcpPort); }
             if (serviceInstance != null && serviceInstance.Length > 0) { b.AppendFormat(@"\{0}", serviceInstance); }
+            if (tcpPort > 0 && tcpPort != 1433) { b.AppendFormat(",{0}", tcpPort); }
             Address = b.ToString();
         }
         #endregion
@@ -413,8 +415,9 @@ namespace DRABETRO.UI.Controls {
                         }
                     }
                     if (c == '"') {
-                        if (val.Length == 0 && !wasQuoted) {
+                        if (val.Trim().Length == 0 && !wasQuoted) {
                             wasQuoted = true;
+                            val = string.Empty;
                             continue;
                         } else if (wasLastInQuote) {
                             wasLastInQuote = false;
@@ -424,10 +427,13 @@ namespace DRABETRO.UI.Controls {
                             wasLastInQuote = true;
                             continue;
                         }
-                    } else if (c == ';' && !wasQuoted && !wasLastInQuote) {
-                        this[key] = val;
+                    } else if (c == ';' && (!wasQuoted || wasLastInQuote)) {
+                        if (wasQuoted) { val = val.Substring(0, val.Length - 1); } else { val = val.Trim(); }
+                        this[key.Trim()] = val;
                         newKey = true;
                         key = string.Empty;
+                        wasQuoted = false;
+                        wasLastInQuote = false;
                         continue;
                     } else {
                         wasLastInQuote = false;
@@ -435,7 +441,8 @@ namespace DRABETRO.UI.Controls {
                     }
                 }
                 if (!newKey) {
-                    this[key] = val;
+                    if (wasQuoted && wasLastInQuote) { val = val.Substring(0, val.Length - 1); } else if (!wasQuoted) { val = val.Trim(); }
+                    this[key.Trim()] = val;
                 }
                 this.EndUpdate();
             }
@@ -489,6 +496,10 @@ namespace DRABETRO.UI.Controls {
             set {
                 if (_Aliases.ContainsKey(key)) {
                     PropertyInfo prop = _Aliases[key];
+                    if (prop.PropertyType == typeof(bool) && value is string) {
+                        string s = ((string)value).Trim().ToLowerInvariant();
+                        if (s == "yes" || s == "sspi") { value = true; } else if (s == "no") { value = false; }
+                    }
                     value = Convert.ChangeType(value, prop.PropertyType);
                     prop.SetValue(this, value, _NullArray);
                     return;
@@ -508,6 +519,7 @@ namespace DRABETRO.UI.Controls {
         #region Helper methods
         private string GetApplicationName() {
             Assembly a = Assembly.GetEntryAssembly();
+            if (a == null) { return null; }
             foreach (Attribute attr in a.GetCustomAttributes(true)) {
                 if (attr is AssemblyProductAttribute) { return (attr as AssemblyProductAttribute).Product; }
                 if (attr is AssemblyTitleAttribute) { return (attr as AssemblyTitleAttribute).Title; }
