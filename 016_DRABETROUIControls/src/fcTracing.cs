@@ -64,6 +64,7 @@ namespace DRABETRO.UI.Controls {
                 return null;
             }
             set {
+                if (errors == null) { errors = new StringBuilder(); }
                 errors.Length = 0;
                 if(value != null) {
                     errors.Append(value);
@@ -137,6 +138,12 @@ namespace DRABETRO.UI.Controls {
                 LandscapeHelper.International.MessageBox.Show(International.LocalisedWithComment("Proval LS is running out of memory. Please re-start ProVal LS. If this problem continues please contact DRABETRO.", "Message shown when ProVal runs out of memory."));
             }
             if (e.ExceptionObject == null || e.ExceptionObject is Exception) { LogError(e.ExceptionObject as Exception); }
+            if (e.IsTerminating) {
+                try {
+                    SaveErrorLog();
+                } catch (Exception) {
+                }
+            }
         }
         #endregion
 
