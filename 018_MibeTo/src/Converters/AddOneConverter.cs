@@ -30,7 +30,7 @@ namespace MibeTo.Converters
             int? tryConvert = System.Converter.TryConvert<int>(value);
             if (tryConvert != null)
             {
-                return tryConvert + 1;
+                return tryConvert - 1;
             }
             return value;
         }
