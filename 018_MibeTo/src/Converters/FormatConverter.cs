@@ -234,7 +234,7 @@ namespace MibeTo.Converters
 
                 if (parameterArray.Count() == 7)
                 {
-                    double? scaleValue = Converter.TryConvert<double>(parameterArray[6]);
+                    double scaleValue = Converter.TryConvert<double>(parameterArray[6], 1);
 
                     string format = parameterArray[0];
                     if (format.Contains("%"))
@@ -249,7 +249,7 @@ namespace MibeTo.Converters
                             return value;
                         }
                         object decimalValue = Parse(stringValue, typeof(decimal), format);
-                        if (decimalValue is decimal)
+                        if (decimalValue is decimal && !stringValue.Contains("/"))
                         {
                             return Converter.Divide((decimal)decimalValue, (decimal)scaleValue);
                         }
@@ -406,7 +406,7 @@ namespace MibeTo.Converters
                 if (character == currentLetter)
                 {
                     letterCount++;
-                    if (letterCount > 2 && letters.Count > 0 && letters[letters.Count - 1] == 'd')
+                    if (letterCount >= 2 && letters.Count > 0 && letters[letters.Count - 1] == 'd')
                     {
                         letters[letters.Count - 1] = ' ';
                     }
