@@ -34,7 +34,7 @@ namespace MibeTo.Converters
             }
             else
             {
-                return value.ToString();
+                return value?.ToString() ?? String.Empty;
             }
         }
 
