@@ -21,7 +21,7 @@ namespace MibeTo.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == parameter)
+            if (Equals(value, parameter))
             {
                 return true;
             }
