@@ -109,8 +109,8 @@ namespace MibeTo
 
             if (Visibility != Visibility.Visible)
             {
-                //control is currently not visible therefore I need to reinitilise always to 0.
-                NumSectionsLoaded = 0;
+                //control is currently not visible therefore I need to reinitilise the displayed value to 0.
+                this.Value = 0;
                 this.Visibility = System.Windows.Visibility.Visible;
             }
             this.Value = (double)NumSectionsLoaded / NumSections * 100;
