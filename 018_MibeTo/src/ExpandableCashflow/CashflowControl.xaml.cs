@@ -25,7 +25,7 @@ namespace ExpandableCashflow
 
         void CashflowControl_KeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key == Key.C) && Keyboard.IsKeyDown(Key.LeftCtrl))
+            if ((e.Key == Key.C) && Keyboard.IsKeyDown(Key.LeftCtrl) && Data != null)
             {
                 // We're COPYING INTO the clipboard
                 Clipboard.SetText(ExportData());
