@@ -55,7 +55,7 @@ namespace ExpandableCashflow
             string strValue = String.Format("{0}", value);
             foreach (char i in strValue)
             {
-                if ((i >= '0' && i <= '9') || i == '-' || i == '.')
+                if ((i >= '0' && i <= '9') || i == '-' || CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.IndexOf(i) >= 0)
                 {
                     sValue += i;
                 }
