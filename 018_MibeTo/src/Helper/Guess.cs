@@ -30,7 +30,7 @@ namespace MibeTo.Helper
 
             for (int item = 0; item < data.Length; item++)
 			{
-				string test = data[item];
+				string test = data[item].ToLower();
 
                 if (input == test)
                 {
@@ -80,7 +80,7 @@ namespace MibeTo.Helper
 							break;
 						}
 
-                        if (test.Replace(" ", "").Contains(input.Replace(" ", "").Substring(start, length)))
+                        if (start + length <= input.Replace(" ", "").Length && test.Replace(" ", "").Contains(input.Replace(" ", "").Substring(start, length)))
                         {
                             if (level > length - start - 1)
                             {
