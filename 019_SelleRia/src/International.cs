@@ -246,11 +246,13 @@ namespace SelleRia
 							var contents = stream.ReadToEnd();
 							if (string.IsNullOrEmpty(contents)) {
 								completion?.Invoke(_availableLanguges, null);
+								completion = null;
 								return;
 							}
 
 							if (string.IsNullOrEmpty(contents)) {
 								completion?.Invoke(_availableLanguges, null);
+								completion = null;
 								return;
 							}
 
@@ -280,6 +282,7 @@ namespace SelleRia
 				}
 			} catch(Exception ex) {
 				completion?.Invoke(new string[] { }, ex);
+				completion = null;
 			} finally {
 				if (_availableLanguges == null) {
 					_availableLanguges = new List<string>();
@@ -291,7 +294,7 @@ namespace SelleRia
 			if (!Directory.Exists(path)) return;
 
 			foreach (var file in System.IO.Directory.EnumerateFiles(path)) {
-				if (System.IO.Path.GetExtension(file).Equals(".drabetroLanguage", StringComparison.InvariantCultureIgnoreCase)) {
+				if (System.IO.Path.GetExtension(file).Equals(".sdslanguage", StringComparison.InvariantCultureIgnoreCase)) {
 					var languageFileWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(file);
 					if (!_availableLanguges.Contains(languageFileWithoutExtension)) _availableLanguges.Add(languageFileWithoutExtension);
 				}
