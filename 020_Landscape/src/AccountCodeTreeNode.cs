@@ -108,6 +108,7 @@ namespace Landscape
             { 
                 var c = ((node as AccountCodeTreeNode).Code);
                 c.AccountCode1 = this.Code;
+                (node as AccountCodeTreeNode).ParentItem = this;
                 if (this.IsNodeLoaded)
                     this.Items.Add(node);
                
