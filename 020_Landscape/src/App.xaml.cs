@@ -205,7 +205,7 @@ namespace Landscape
             string LastArg = null;
             foreach (string arg in args)
             {
-                var parts = arg.Split('=');
+                var parts = arg.Split(new[] { '=' }, 2);
                 var argument = parts[0].Replace("/", "").Trim().ToLower();
 
                 if (parts.Length > 0 && argument.Contains("connectionstring"))
