@@ -11,7 +11,7 @@ namespace Landscape
         /// </summary>
         public static IHost2 GetHost(DependencyObject element)
         {
-            for (var e = element; e != null; e = VisualTreeHelper.GetParent(e) ?? LogicalTreeHelper.GetParent(e))
+            for (var e = element; e != null; e = (e is Visual || e is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(e) : null) ?? LogicalTreeHelper.GetParent(e))
                 if (e is IHost2)
                     return (IHost2)e;
             return System.Windows.Application.Current.MainWindow as IHost2;
