@@ -19,6 +19,7 @@ namespace Landscape
             {
                 _token = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Token"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSigned"));
             }
         }
 
