@@ -169,6 +169,7 @@ namespace Landscape
         {
             int cnt = 1;
             List<Appraisal> appraisals = Connection.Context.Appraisals.Filter(a => a.GetAppraisalXml(false) == null).ToList();
+            this._StopConvertionProcess = false;
 
             this.Dispatcher.BeginInvoke(new Action(() => { this.StartConvertionProcess(appraisals.Count); }));
 
@@ -374,10 +375,10 @@ namespace Landscape
             {
                 switch (this.Data.Type)
                 {
-                    case GlobalTypes.Date: this.ShowText = true; this.ShowCheckBox = false; this.ShowDate = false; break;
+                    case GlobalTypes.Date: this.ShowText = false; this.ShowCheckBox = false; this.ShowDate = true; break;
                     case GlobalTypes.Double: this.ShowText = true; this.ShowCheckBox = false; this.ShowDate = false; break;
-                    case GlobalTypes.Integer: this.ShowText = false; this.ShowCheckBox = false; this.ShowDate = true; break;
-                    case GlobalTypes.Float: this.ShowText = false; this.ShowCheckBox = true; this.ShowDate = false; break;
+                    case GlobalTypes.Integer: this.ShowText = true; this.ShowCheckBox = false; this.ShowDate = false; break;
+                    case GlobalTypes.Float: this.ShowText = true; this.ShowCheckBox = false; this.ShowDate = false; break;
                 }
             }
         }
