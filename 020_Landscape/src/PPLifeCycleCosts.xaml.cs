@@ -194,7 +194,8 @@ namespace Landscape
 
         private void Add_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Manager.AddDetail();
+            if (Manager != null)
+                Manager.AddDetail();
         }
 
 
