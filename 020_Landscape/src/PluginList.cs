@@ -36,13 +36,13 @@ namespace Landscape
                                         plugin = (IPlugin)type.GetProperty("Instance").GetValue(null, null);
                                         Add(plugin);
                                         plugin.Container = container;
-                                        container.AddStatus(string.Format(International.LocalisedWithComment("Loaded {0}", "Status when a plugin is loaded. Plugin name is inserted at {0}."), plugin.PluginName));
+                                        if (container != null) container.AddStatus(string.Format(International.LocalisedWithComment("Loaded {0}", "Status when a plugin is loaded. Plugin name is inserted at {0}."), plugin.PluginName));
                                     }
                                     catch (Exception ex)
                                     {
                                         LandscapeHelper.DebugOnlyBase.Break();
                                         Converter.WriteToLog(() => ex.ToString());
-                                        if (plugin != null)
+                                        if (plugin != null && container != null)
                                         {
                                             container.AddStatus(string.Format(International.LocalisedWithComment("Failed to load {0}", "Status when a plugin fails to load. Plugin name is inserted at {0}."), plugin.PluginName));
                                         }
@@ -53,7 +53,7 @@ namespace Landscape
                         catch (Exception ex)
                         {
                             LandscapeHelper.DebugOnlyBase.Break();
-                            container.AddStatus(ex.Message);
+                            if (container != null) container.AddStatus(ex.Message);
                         }
                     }
                 }
