@@ -237,7 +237,7 @@ namespace Landscape
             foreach (var item in items)
             {
                 var menu = item as MenuItem;
-                if (menu == null) DebugOnlyBase.Break();
+                if (menu == null) continue;
 
                 SetContextMenuVisibility(parent, menu.Items);
 
