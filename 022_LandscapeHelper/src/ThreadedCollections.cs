@@ -119,7 +119,7 @@ namespace Landscape.Helper
 		}
 		public static void ClearCategoryListener(this object o, string category)
 		{
-			Landscape.Helper.ThreadedCollections.old.LightBindingSource.Tracer.WriteLine(o, category);
+			Landscape.Helper.ThreadedCollections.old.LightBindingSource.Tracer.ClearCategory(category);
 		}
 	}
 }
