@@ -68,5 +68,15 @@ namespace Landscape.Tests
             decimal monthly = Cashflow.GetMonthlyRate(0.12m);
             Assert.Equal(0.12, Math.Pow(1 + (double)monthly, 12) - 1, 9);
         }
+
+        [Fact]
+        public void ADiscountedCashflowStopsAtTheEndDate()
+        {
+            var flows = new SortedDictionary<DateTime, decimal> { [Start.AddYears(1)] = 100m, [Start.AddYears(2)] = 200m, [Start.AddYears(3)] = 300m };
+
+            var discounted = Cashflow.DiscountCashflow(0m, Start, Start.AddYears(2), flows);
+
+            Assert.Equal(new Dictionary<DateTime, decimal> { [Start.AddYears(1)] = 100m }, discounted.Flows);
+        }
     }
 }
