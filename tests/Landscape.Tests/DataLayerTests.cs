@@ -101,5 +101,12 @@ namespace Landscape.Tests
 			// a port that is no number: the default port
 			Assert.Equal(1433, new fcSqlConnectionString("Server=" + host + ",abc;Database=Working").Port);
 		}
+
+		[Fact]
+		public void ARegionsInflationRunsFromTheFirstYearToTheLastYear()
+		{
+			// 2018 and 2019 of a deflation-exempt region: 2% and 4%, the years that Region.GetInflation(year) gives without data
+			Assert.Equal(1.02 * 1.04, new Region(false).GetInflation(2018, 2019, Interfaces.DeflationExemptionStatus.Exempt), 9);
+		}
 	}
 }
