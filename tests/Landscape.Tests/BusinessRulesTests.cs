@@ -71,6 +71,23 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void AYearAddedAfterALookUpIsUsedByTheNextOne()
+        {
+            var rates = new ToYears(null, 6364);
+            rates.SetValueForYear(20, 0.02m);
+            var year5 = new ToYear(rates, 6364);
+            year5.Year.SetValue(5);
+            year5.Value.SetValue(0.03m);
+            Assert.Equal(0.02m, rates.GetValueForYear(3));
+
+            rates.Add(year5);
+            Assert.Equal(0.03m, rates.GetValueForYear(3));
+
+            rates.AddNew(); // a year not yet taken, placed by its year
+            Assert.Equal(4, rates.Count);
+        }
+
+        [Fact]
         public void ManualSpreadingComesBackMonthByMonth()
         {
             // a cost spread by hand: only the months with an amount are written, with the count of months
