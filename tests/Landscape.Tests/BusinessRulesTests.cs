@@ -88,6 +88,13 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void FundingYearEndOfADateOrASpreadsheetSerial()
+        {
+            Assert.Equal(2023, ProValLS.BusinessRules.Helper.GetFundingYearEnd("2022-12-31 00:00:00.00000"));
+            Assert.Equal(2017, ProValLS.BusinessRules.Helper.GetFundingYearEnd("42736")); // 1 January 2017
+        }
+
+        [Fact]
         public void ManualSpreadingComesBackMonthByMonth()
         {
             // a cost spread by hand: only the months with an amount are written, with the count of months
