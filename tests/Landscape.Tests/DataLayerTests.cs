@@ -108,5 +108,15 @@ namespace Landscape.Tests
 			// 2018 and 2019 of a deflation-exempt region: 2% and 4%, the years that Region.GetInflation(year) gives without data
 			Assert.Equal(1.02 * 1.04, new Region(false).GetInflation(2018, 2019, Interfaces.DeflationExemptionStatus.Exempt), 9);
 		}
+
+		[Fact]
+		public void AConnectionStringWithSpacesAndYesIsRead()
+		{
+			var read = new fcSqlConnectionString("Server=db1; Database=Working; Trusted_Connection=yes; Min Pool Size=100");
+
+			Assert.Equal("Working", read.Database);
+			Assert.True(read.TrustedConnection);
+			Assert.Contains("min pool size=100;", read.ConnectionString);
+		}
 	}
 }
