@@ -593,15 +593,24 @@ namespace ProValLS.BusinessRules
             var amount = UnitTotalWorksCosts_GrossTotal.GetValue() ?? 0.0m;
             UpdateCashflowUnitWorksTotals(Cashflow, amount);
 
+            foreach (var loan in LoansWithCashflows)
+            {
+                var totalAmount = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name)
+                    .Sum(unit => ((decimal)unit.SafeUnits) * (unit.UnitWorksCost_GrossTotal.GetValue() ?? 0M));
+                UpdateCashflowUnitWorksTotals(loan.Cashflow, totalAmount);
+            }
+
+            foreach (var unit in UnitTypes)
+            {
+                UpdateCashflowUnitWorksTotals(unit.Cashflow, unit.UnitWorksCost_GrossTotal.GetValue() ?? 0.0m);
+            }
+
             foreach (var cost in GetAllWorksCosts())
             {
                 UpdateOrAddAllocatedWksCashflowRowsForCost(cost, Cashflow, this);
 
                 foreach (var loan in LoansWithCashflows)
                 {
-                    var totalAmount = UnitTypes.Where(unit => unit.LongTermLoanSource.Name == loan.Name)
-                        .Sum(unit => ((decimal)unit.SafeUnits) * (unit.UnitWorksCost_GrossTotal.GetValue() ?? 0M));
-                    UpdateCashflowUnitWorksTotals(loan.Cashflow, totalAmount);
                     UpdateOrAddAllocatedWksCashflowRowsForCost(cost, loan.Cashflow, loan);
                 }
 
@@ -609,8 +618,6 @@ namespace ProValLS.BusinessRules
                 {
                     var unit1 = unit;
 
-                    var under = unit1.UnitWorksCost_GrossTotal.GetValue() ?? 0.0m;
-                    UpdateCashflowUnitWorksTotals(unit1.Cashflow, under);
                     UpdateOrAddAllocatedWksCashflowRowsForCost(cost, unit1.Cashflow, unit1);
                 }
             }
