@@ -550,7 +550,7 @@ namespace ProValCashflow
                 repaidDate = year.GetCashflowYear();
                 repaymentYear = year.GetYear();
             }
-            return null;
+            return repaymentYear;
         }
 
         public void CalculateCumulativeBreakevenYears(out byte? first, out byte? last, int monthsOffset)
