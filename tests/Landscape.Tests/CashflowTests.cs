@@ -178,6 +178,18 @@ namespace Landscape.Tests
             Assert.InRange(FinancialCalculations.Cashflow.FastNPV(cashflow.IRR.Value, flows.First().Key, null, flows), -1m, 1m);
         }
 
+        [Fact]
+        public void LoanClearedByTheFirstSaleIsRepaidInYear1()
+        {
+            // the sale covers the balance handed over: no long term year closes with a loan
+            var cashflow = UnitCashflow(1000m, 1100m, 100m);
+            Month(cashflow, 2024, 9).Handovers = 1030.301m;
+            cashflow.Recalculate();
+
+            Assert.Equal((byte?)1, cashflow.CalculateLoanRepaymentYear(out DateTime? repaid, 5));
+            Assert.Equal(new DateTime(2024, 9, 1), repaid);
+        }
+
         class SpreadCost : IManualSpreadingItem
         {
             public void GenerateManualSpreadingData() { }
