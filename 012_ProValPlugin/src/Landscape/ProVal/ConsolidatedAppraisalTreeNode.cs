@@ -312,7 +312,7 @@ namespace Landscape.ProVal
                 }
 
                 Connection.Context.DeleteAllSnapshotsByAppraisalID(appID);
-                Connection.Context.DeleteAppraisal(appID, trash.pID);
+                Connection.Context.DeleteAppraisal(appID, trash?.pID ?? Guid.Empty);
 
                 Appraisal.aDeleted = true;
             }
