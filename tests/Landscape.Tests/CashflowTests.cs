@@ -188,6 +188,33 @@ namespace Landscape.Tests
 
             Assert.Equal((byte?)1, cashflow.CalculateLoanRepaymentYear(out DateTime? repaid, 5));
             Assert.Equal(new DateTime(2024, 9, 1), repaid);
+		}
+
+		[Fact]
+        public void InterestIsEarnedOnAPositiveLongTermBalance()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m);
+            cashflow.Recalculate();
+            var month = Month(cashflow, 2025, 1);
+            month.OpeningLongTermBalance = 1000m;
+            month.Handovers = 0m;
+
+            month.CalculateInterest();
+
+            Assert.Equal(5m, month.LongTermInterest);                      // 0.5% of the balance in hand
+            Assert.Equal(month.DevelopmentInterest + 5m, month.Interest);
+        }
+
+        [Fact]
+        public void LongTermYearTakesTheLargestLoanOfItsMonths()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m);
+            cashflow.Recalculate();
+            var months = cashflow.Months.Skip(5).Take(12).ToList();
+            for (int i = 0; i < months.Count; i++)
+                months[i].MaximumLoan = 100m + i;
+
+            Assert.Equal(111m, cashflow.GetYear1(5).GetMaximumLoan());
         }
 
         class SpreadCost : IManualSpreadingItem
