@@ -120,6 +120,32 @@ namespace Landscape.Tests
 		}
 
 		[Fact]
+		public void TheRequiredAnswerFormulaOfAUserDefinedQuestionIsExportedUnderTheNameTheImportReads()
+		{
+			var appraisal = new Appraisal(false) { aID = Guid.NewGuid(), aName = "Mill Lane" };
+			appraisal.SetAppraisalXml("<cBusinessAppraisal><Name Value=\"Mill Lane\" /></cBusinessAppraisal>");
+			var session = LandscapeDBDataContext.Default;
+			var sessionUser = Connection.CurrentUser;
+			var context = new LandscapeDBDataContext(new System.Data.SqlClient.SqlConnection("Server=" + Environment.MachineName + ";Database=Working;Integrated Security=true"));
+			Rows(context.AppraisalQuestions,
+				new AppraisalQuestion(false) { aqID = Guid.NewGuid(), aqFqName = "cBusinessAppraisal.UserDefined.Grant", aqQuestion = "Grant", aqAnswerRequiredFormula = "=true", aqProtected = false });
+			Rows(context.AppraisalQuestionSequences);
+			LandscapeDBDataContext.Default = context;
+			Connection.CurrentUser = new User(false) { uID = Guid.NewGuid(), uName = "alice" };
+			try
+			{
+				var export = XElement.Parse(AppraisalTools.Export(appraisal, Formats.XML));
+				var question = Assert.Single(export.Element("UserDefinedQuestions").Elements("Question"));
+				Assert.Equal("=true", (string)question.Attribute("aqAnswerRequiredFormula"));
+			}
+			finally
+			{
+				LandscapeDBDataContext.Default = session;
+				Connection.CurrentUser = sessionUser;
+			}
+		}
+
+		[Fact]
 		public void TheReportWebServerAnswersAReportRequestOnThisMachine()
 		{
 			// it takes port 1234 (or the first free one below); where another process on this machine (another test run)
