@@ -288,6 +288,15 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void AForcedReadOnlyAnswerStaysNotCompulsoryWhenItsCompulsoryFormulaIsRecalculated()
+        {
+            var calc = new EngineCalc(null);
+            calc.Net.ForceReadOnly = true;
+            calc.Net.OnCalcIsCompulsory();
+            Assert.False(calc.Net.IsCompulsory.Value);
+        }
+
+        [Fact]
         public void DependsOnWithThreeIdsFiresOnEachOfThem()
         {
             var worker = new CalculationWorker(null);
