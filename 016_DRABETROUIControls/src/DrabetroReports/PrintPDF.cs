@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace DRABETRO.UI.Controls
@@ -34,13 +35,16 @@ namespace DRABETRO.UI.Controls
                 {
                     Task copy = process.StandardOutput.BaseStream.CopyToAsync(output);
                     process.StandardError.ReadToEndAsync();
-                    using (StreamWriter input = process.StandardInput)
+                    using (StreamWriter input = new StreamWriter(process.StandardInput.BaseStream, new UTF8Encoding(false)))
                         input.Write(html.Replace("£", "&pound;"));
 
                     if (process.WaitForExit((int)(timeoutSeconds * 1000)))
                         copy.Wait();
                     else
+                    {
                         process.Kill();
+                        throw new IOException("PDF conversion did not finish in time.");
+                    }
                 }
             }
             finally
