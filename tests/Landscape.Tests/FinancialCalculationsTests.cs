@@ -63,6 +63,14 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void EachOfThreeYearlyPaymentsCountsInTheFutureAndPresentValue()
+        {
+            // ExtraMath (014): 100 a year for three years at 10%, paid at the end of each year, then at the start
+            Assert.Equal(331m, Math.Round(ExtraMath.Fv(0.10m, 3m, 100m), 6));                 // 121 + 110 + 100
+            Assert.Equal(273.553719m, Math.Round(ExtraMath.Pv(0.10m, 3m, 100m, true), 6));   // 100 + 90.91 + 82.64
+        }
+
+        [Fact]
         public void AMonthlyRateCompoundsToTheYearlyRate()
         {
             decimal monthly = Cashflow.GetMonthlyRate(0.12m);
