@@ -327,6 +327,14 @@ namespace Landscape.Tests
             Assert.Equal(8m, calc.Total.GetValue());
             Assert.Equal(1, calc.TotalRuns);
         }
+
+        [Fact]
+        public void ABooleanIsReadFromOne()
+        {
+            var flag = new Bindable<bool>(null);
+            Assert.True(flag.Parse("1"));
+            Assert.True(flag.Value);
+        }
     }
 
     // JobPool.Disable is the program's one switch for every pool, and the workers the pools start are shared by the
