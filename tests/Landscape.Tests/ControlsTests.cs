@@ -43,5 +43,15 @@ namespace Landscape.Tests
             Assert.Contains("--page-width 210mm --page-height 297mm --grayscale - -", written);
             Assert.Contains("<p>&pound;5</p>", written);
         }
+
+        [Fact]
+        public void AQuotedValueEndsAtItsClosingQuote()
+        {
+            // the report query's connection (fcSql) reads the session's connection string, which quotes a value holding ';'
+            var connection = new fcSqlConnectionString("Data Source=srv;Password=\"a;b\";Initial Catalog=Landscape");
+
+            Assert.Equal("a;b", connection.Password);
+            Assert.Equal("Landscape", connection.Database);
+        }
     }
 }
