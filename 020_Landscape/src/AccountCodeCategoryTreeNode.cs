@@ -76,6 +76,7 @@ namespace Landscape
 				var accountCode = (node as AccountCodeTreeNode).Code;
 				accountCode.AccountCodeCategory = Category;
 				accountCode.AccountCode1 = null;
+				(node as AccountCodeTreeNode).ParentItem = this;
 				if (IsNodeLoaded)
 					Items.Add(node);
 			}
