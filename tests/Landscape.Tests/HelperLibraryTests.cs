@@ -19,6 +19,19 @@ namespace Landscape.Tests
             Assert.Empty(category);
         }
 
+        [Fact]
+        public void ClearCategoryListenerClearsTheTraceItemsOfItsCategory()
+        {
+            var category = new TraceCollection(LightBindingSource.Tracer, (int)TraceCollection.Props.MySelf) { Category = "listener" };
+            LightBindingSource.Tracer.Add(category);
+            category.Add(new TraceItem { Text = "select 1" });
+
+            "caller".ClearCategoryListener("listener");
+
+            LightBindingSource.Tracer.Remove(category);
+            Assert.Empty(category);
+        }
+
         private class Owner : LightBindingSource
         {
             public const int ItemsID = 7;
