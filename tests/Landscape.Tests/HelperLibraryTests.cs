@@ -32,6 +32,12 @@ namespace Landscape.Tests
             Assert.Empty(category);
         }
 
+        [Fact]
+        public void GuessFindsNoMatchForAnInputWithASpaceInsteadOfThrowing()
+        {
+            Assert.Equal(-1, MibeTo.Helper.Guess.Best("a b", new[] { "xyz" }));
+        }
+
         private class Owner : LightBindingSource
         {
             public const int ItemsID = 7;
