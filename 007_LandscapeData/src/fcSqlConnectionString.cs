@@ -620,8 +620,8 @@ namespace Landscape.Data
                 int i = temp.IndexOf('\\');
                 if (i < 0)
                     return null;
-                else
-                    return temp.Substring(i + 1);
+                int j = temp.IndexOf(',', i);
+                return j < 0 ? temp.Substring(i + 1) : temp.Substring(i + 1, j - i - 1);
             }
             set
             {
@@ -646,11 +646,11 @@ namespace Landscape.Data
 
             sb.Append(serverNameOrIPaddress);
 
-            if (tcpPort > 0 && tcpPort != TDSPort && (!sb.ToString().Contains(string.Format(",{0}", tcpPort))))
-                sb.AppendFormat(",{0}", tcpPort);
-
             if (serviceInstance != null && serviceInstance.Length > 0 && !serverNameOrIPaddress.EndsWith(serviceInstance))
                 sb.AppendFormat( "\\{0}", serviceInstance);
+
+            if (tcpPort > 0 && tcpPort != TDSPort && (!sb.ToString().Contains(string.Format(",{0}", tcpPort))))
+                sb.AppendFormat(",{0}", tcpPort);
 
             this.Address = sb.ToString();
         }
