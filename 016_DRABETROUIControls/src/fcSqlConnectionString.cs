@@ -164,14 +164,14 @@ namespace DRABETRO.UI.Controls {
             set { if (value == _loadBalanceTimeout) { return; } _loadBalanceTimeout = value; OnChange(); }
         }
 
-        [SqlConnectionPropertyAlias("max pool size")]
+        [SqlConnectionPropertyAlias("max pool size"),
+        DefaultValue(100)]
         public int MaxPoolSize {
             get { return _maxPoolSize; }
             set { if (value == _maxPoolSize) { return; } _maxPoolSize = value; OnChange(); }
         }
 
-        [SqlConnectionPropertyAlias("min pool size"),
-        DefaultValue(100)]
+        [SqlConnectionPropertyAlias("min pool size")]
         public int MinPoolSize {
             get { return _minPoolSize; }
             set { if (value == _minPoolSize) { return; } _minPoolSize = value; OnChange(); }
