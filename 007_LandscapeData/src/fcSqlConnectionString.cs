@@ -271,6 +271,7 @@ namespace Landscape.Data
         }
 
         [SqlConnectionPropertyAlias("max pool size")]
+        [DefaultValue(100)]
         public int MaxPoolSize
         {
             get { return this._maxPoolSize; }
@@ -284,7 +285,6 @@ namespace Landscape.Data
         }
 
         [SqlConnectionPropertyAlias("min pool size")]
-        [DefaultValue(100)]
         public int MinPoolSize
         {
             get { return this._minPoolSize; }
@@ -620,8 +620,8 @@ namespace Landscape.Data
                 int i = temp.IndexOf('\\');
                 if (i < 0)
                     return null;
-                else
-                    return temp.Substring(i + 1);
+                int j = temp.IndexOf(',', i);
+                return j < 0 ? temp.Substring(i + 1) : temp.Substring(i + 1, j - i - 1);
             }
             set
             {
@@ -646,11 +646,11 @@ namespace Landscape.Data
 
             sb.Append(serverNameOrIPaddress);
 
-            if (tcpPort > 0 && tcpPort != TDSPort && (!sb.ToString().Contains(string.Format(",{0}", tcpPort))))
-                sb.AppendFormat(",{0}", tcpPort);
-
             if (serviceInstance != null && serviceInstance.Length > 0 && !serverNameOrIPaddress.EndsWith(serviceInstance))
                 sb.AppendFormat( "\\{0}", serviceInstance);
+
+            if (tcpPort > 0 && tcpPort != TDSPort && (!sb.ToString().Contains(string.Format(",{0}", tcpPort))))
+                sb.AppendFormat(",{0}", tcpPort);
 
             this.Address = sb.ToString();
         }
@@ -820,6 +820,9 @@ namespace Landscape.Data
         /// <returns>The value's boolean representation.</returns>
         private bool ToBool(Object value)
         {
+            String text = (value as String)?.Trim();
+            if (String.Compare(text, "yes", true) == 0 || String.Compare(text, "sspi", true) == 0)
+                return true;
             return Converter.TryConvert(value, false);
         }
 
@@ -838,11 +841,16 @@ namespace Landscape.Data
             }
             set
             {
-                key = key.ToLower();
+                key = key.Trim().ToLower();
                 if (_Aliases.ContainsKey(key))
                 {
                     PropertyInfo property = _Aliases[key];
-                    value = Convert.ChangeType(value, property.PropertyType);
+                    if (property.PropertyType == typeof(bool))
+                        value = ToBool(value);
+                    else if (property.PropertyType == typeof(int))
+                        value = ToInt(value);
+                    else
+                        value = Convert.ChangeType(value, property.PropertyType);
                     property.SetValue(this, value, _NullArray);
                     return;
                 }

@@ -288,6 +288,15 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void AForcedReadOnlyAnswerStaysNotCompulsoryWhenItsCompulsoryFormulaIsRecalculated()
+        {
+            var calc = new EngineCalc(null);
+            calc.Net.ForceReadOnly = true;
+            calc.Net.OnCalcIsCompulsory();
+            Assert.False(calc.Net.IsCompulsory.Value);
+        }
+
+        [Fact]
         public void DependsOnWithThreeIdsFiresOnEachOfThem()
         {
             var worker = new CalculationWorker(null);
@@ -317,6 +326,14 @@ namespace Landscape.Tests
 
             Assert.Equal(8m, calc.Total.GetValue());
             Assert.Equal(1, calc.TotalRuns);
+        }
+
+        [Fact]
+        public void ABooleanIsReadFromOne()
+        {
+            var flag = new Bindable<bool>(null);
+            Assert.True(flag.Parse("1"));
+            Assert.True(flag.Value);
         }
     }
 

@@ -178,6 +178,45 @@ namespace Landscape.Tests
             Assert.InRange(FinancialCalculations.Cashflow.FastNPV(cashflow.IRR.Value, flows.First().Key, null, flows), -1m, 1m);
         }
 
+        [Fact]
+        public void LoanClearedByTheFirstSaleIsRepaidInYear1()
+        {
+            // the sale covers the balance handed over: no long term year closes with a loan
+            var cashflow = UnitCashflow(1000m, 1100m, 100m);
+            Month(cashflow, 2024, 9).Handovers = 1030.301m;
+            cashflow.Recalculate();
+
+            Assert.Equal((byte?)1, cashflow.CalculateLoanRepaymentYear(out DateTime? repaid, 5));
+            Assert.Equal(new DateTime(2024, 9, 1), repaid);
+		}
+
+		[Fact]
+        public void InterestIsEarnedOnAPositiveLongTermBalance()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m);
+            cashflow.Recalculate();
+            var month = Month(cashflow, 2025, 1);
+            month.OpeningLongTermBalance = 1000m;
+            month.Handovers = 0m;
+
+            month.CalculateInterest();
+
+            Assert.Equal(5m, month.LongTermInterest);                      // 0.5% of the balance in hand
+            Assert.Equal(month.DevelopmentInterest + 5m, month.Interest);
+        }
+
+        [Fact]
+        public void LongTermYearTakesTheLargestLoanOfItsMonths()
+        {
+            var cashflow = UnitCashflow(1000m, 400m, 100m);
+            cashflow.Recalculate();
+            var months = cashflow.Months.Skip(5).Take(12).ToList();
+            for (int i = 0; i < months.Count; i++)
+                months[i].MaximumLoan = 100m + i;
+
+            Assert.Equal(111m, cashflow.GetYear1(5).GetMaximumLoan());
+        }
+
         class SpreadCost : IManualSpreadingItem
         {
             public void GenerateManualSpreadingData() { }
