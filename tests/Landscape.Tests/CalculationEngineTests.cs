@@ -126,7 +126,7 @@ namespace Landscape.Tests
     }
 
     // The attribute forms that the business rules of 010 write with their ID constants:
-    // [DependsOn(id, id, id, ...)] (cUnitType.AnswersAndOnCosts.cs) and [Affects(collection, property)] (cAppraisalSharedProperies.5).
+    // [DependsOn(id, id, id, ...)] (cUnitType.AnswersAndOnCosts.cs) and [Affects(collection, property)] (cAppraisalSharedProperies.RatesRlvAndAreas.cs).
     public class IdFormsCalc : CalculatorBase
     {
         public IdFormsCalc(CalculationWorker worker) : base(null, null, 1, worker) { }
