@@ -50,7 +50,6 @@ namespace ProValLS.BusinessRules
 
         /// <summary>
         /// All internal methods to work with Units change to work with SafeUnits - nullable property is kept for client/html
-        /// Issue 363
         /// </summary>
         public int SafeUnits
         {

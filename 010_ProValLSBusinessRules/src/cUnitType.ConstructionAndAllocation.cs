@@ -42,7 +42,7 @@ namespace ProValLS.BusinessRules
         }
 
         /// <summary>
-        /// BUG4019 Cannot be made an override as we do not have a base distribution
+        /// Cannot be made an override as we do not have a base distribution
         /// </summary>			
         [DependsOn(5991)]
         [DependsOn(6027)]
@@ -452,7 +452,7 @@ namespace ProValLS.BusinessRules
 
 
         /// <summary>
-        /// BUG4019 Cannot be made an override as we do not have a base distribution
+        /// Cannot be made an override as we do not have a base distribution
         /// </summary>	
         [Affects(5957)]
         public void CalculateAllocatedSubsidy()

@@ -145,7 +145,7 @@ namespace DRABETRO.UI.Controls
 
 		private string Replace(string str)
 		{
-			//bug 251.  Clean up xslt data to get rid of extraneous whitespace characters at the start of the document
+			// Clean up xslt data to get rid of extraneous whitespace characters at the start of the document
 			str = str?.Replace("&#xD;&#xA;", "");
 			if (string.IsNullOrEmpty(str))
 				return str;
@@ -166,7 +166,7 @@ namespace DRABETRO.UI.Controls
 			_RunBy = runBy;
 			_CreatedOn = createdOn;
 
-			//bug 251.  Clean up xslt data to get rid of extraneous whitespace characters at the start of the document
+			// Clean up xslt data to get rid of extraneous whitespace characters at the start of the document
 
 			_html = Replace(html);
 			_xml = xml;
@@ -265,7 +265,7 @@ namespace DRABETRO.UI.Controls
 			{
 				using (SaveFileDialog dialog = new SaveFileDialog())
 				{
-					//default should be appraisal name.  bug 83.
+					//default should be appraisal name.
 					dialog.FileName = _defaultName + ".xml";
 					dialog.CheckFileExists = false;
 					dialog.CheckPathExists = true;
@@ -300,7 +300,7 @@ namespace DRABETRO.UI.Controls
 			{
 				using (SaveFileDialog dialog = new SaveFileDialog())
 				{
-					//default should be appraisal name.  bug 83.
+					//default should be appraisal name.
 					dialog.FileName = _defaultName + ".html";
 					dialog.CheckFileExists = false;
 					dialog.CheckPathExists = true;
@@ -359,7 +359,7 @@ namespace DRABETRO.UI.Controls
 			}
 			using (SaveFileDialog dialog = new SaveFileDialog())
 			{
-				//default should be appraisal name.  bug 83.
+				//default should be appraisal name.
 				dialog.FileName = _defaultName + ".xml";
 				dialog.CheckFileExists = false;
 				dialog.CheckPathExists = true;
@@ -387,10 +387,10 @@ namespace DRABETRO.UI.Controls
 			}
 			if (!string.IsNullOrEmpty(excel))
 			{
-					// bug 261 - remove components of excel file that Excel just can't handle - NaN and Infinity
+					// Remove components of excel file that Excel just can't handle - NaN and Infinity
 					excel = excel.Replace("Infinity", "").Replace("NaN", "");
 
-					//bug 255 - excel report run by & created on data not readable by excel        
+					// Excel report run by & created on data not readable by excel        
 					excel = Replace(excel);
 
 					using (StreamWriter writer = new StreamWriter(path))
@@ -426,7 +426,7 @@ namespace DRABETRO.UI.Controls
 
 			using (SaveFileDialog dialog = new SaveFileDialog())
 			{
-				//default should be appraisal name.  bug 83.
+				//default should be appraisal name.
 				dialog.FileName = _defaultName + ".pdf";
 				dialog.CheckFileExists = false;
 				dialog.CheckPathExists = true;

@@ -386,7 +386,7 @@ namespace Landscape
                     if ((Connection.CurrentUser.IsReadOnly(Shared.MenusAndTabsPermissions.NEW_CONSOLIDATIONS).GetValueOrDefault() == true ||
                         Connection.CurrentUser.IsHidden(Shared.MenusAndTabsPermissions.NEW_CONSOLIDATIONS).GetValueOrDefault() == true )
                         || ParentIsRecent(parent) || (this.Node_IsReadOnly) || IsADefaultFolder(this))
-                        menu.Visibility = menu is SecuredMenuItem ? (menu as SecuredMenuItem).DefaultVisibility : Visibility.Visible; //Addressing support ticket#95-361
+                        menu.Visibility = menu is SecuredMenuItem ? (menu as SecuredMenuItem).DefaultVisibility : Visibility.Visible;
                     else
                     {
                         if (this is ProjectTreeNodeDefault || IsTrashOrInsideTrashFolder(this))
@@ -502,7 +502,6 @@ namespace Landscape
                 Project.pParentID = null;
                 Save();
 
-            //--> bug# 69-468 
                 string query = @"
 Update      Projects
 Set         pParentID = null
@@ -735,7 +734,6 @@ where       pID = {0}";
             if (!(newParent is Landscape.ProVal.ConsolidatedAppraisalTreeNode))
             {
                 Save();
-                // support ticket#150-223
                 if (this.Node_IsReadOnly || ((nodeToRemove is Landscape.Plugin.TreeNode) && (nodeToRemove as Landscape.Plugin.TreeNode).Node_IsReadOnly))
                 {
                     string message = string.Format("{0} has been copied (not moved) because it is read only", nodeToRemove);

@@ -38,7 +38,7 @@ namespace Landscape.ProVal
 
             // dummy child until the node is populated.
             Items.Add(null);
-            // Issue 1104 - DRABETROTreeView has added "PreviewKeyDown" and "HandleKeyDown" translations to the SELECTED node. There was no handling of
+            // DRABETROTreeView has added "PreviewKeyDown" and "HandleKeyDown" translations to the SELECTED node. There was no handling of
             // the case where the selected node can be a ConsolidatedAppraisalTreeNode. So need to check for Delete and ESC here otherwise these commands
             // will remain un-handled and will bubble up to the WebContainer where they are handled incorrectly.
             PreviewKeyDown += new KeyEventHandler(AppraisalTreeNode_PreviewKeyDown);
@@ -51,7 +51,7 @@ namespace Landscape.ProVal
 
         private void AppraisalTreeNode_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Issue 1104 - if the user hits the delete key, then need to look up the tree to find the StackPanel (tag = Landscape.Plugin.Container)
+            // If the user hits the delete key, then need to look up the tree to find the StackPanel (tag = Landscape.Plugin.Container)
             // from there we can get ask for the selected nodes which will be passed back to us to process.
             if (e.Key == System.Windows.Input.Key.Delete)
             {
@@ -62,7 +62,7 @@ namespace Landscape.ProVal
             }
             else if (e.Key == System.Windows.Input.Key.Escape)
             {
-                // Issue 1233 - if user hits ESC and there is a pending "Cut" operation, then ESC to cancel the Cut.
+                // If user hits ESC and there is a pending "Cut" operation, then ESC to cancel the Cut.
                 if (IsCut)
                 {
                     IsCut = false;
@@ -182,7 +182,7 @@ namespace Landscape.ProVal
                 return;
             }
 
-            // Issue 1258 - trying to add an appraisal that has different showCashflow setting to the 
+            // Trying to add an appraisal that has different showCashflow setting to the 
             // appraisal already in a consolidation so let the user know that it's not allowed
             bool? FirstCashflowSetting = Landscape.ProVal.Plugin.GetShowCombinedCashflowAttributeValue((app as AppraisalTreeNode).Appraisal.GetAppraisalXml(false), "cBusinessAppraisal");
             bool? 		ConsolidationCashflowSetting = Landscape.ProVal.Plugin.GetShowCombinedCashflowAttributeValue(this.Appraisal.GetAppraisalXml(false), "cConsolidation");
@@ -219,7 +219,7 @@ namespace Landscape.ProVal
             // force submit.
             Connection.SubmitChanges(Connection.Context, true);
 
-            // Issue 1270 - table update requirement (PC Load) for the function: 
+            // Table update requirement (PC Load) for the function: 
             // dbo.CalculateNetConsolidationLinkFees.
             // Run it in here - no need to wait for recalculation because it updates all PC's for the
             // relevant consolidationAppraisal and sourceAppraisals
@@ -304,7 +304,7 @@ namespace Landscape.ProVal
 
                 Project trash = Project.Trash;
 
-                // Issue 1182 - this setting of the project MUST be done first as it
+                // This setting of the project MUST be done first as it
                 // broadcasts a message to remove the appraisal from the UI
                 if (trash != null)
                 {
@@ -362,7 +362,7 @@ namespace Landscape.ProVal
                             Connection.Context.DeleteOnSubmit(cons);
                             submit = true;
 
-                            // Issue 1270 - table update requirement (PC Load) for the function: 
+                            // Table update requirement (PC Load) for the function: 
                             // dbo.CalculateNetConsolidationLinkFees.
                             // Run it in here - no need to wait for recalculation because it updates 
                             // all consolidation PC's for the relevant consolidationAppraisal
@@ -395,13 +395,13 @@ namespace Landscape.ProVal
                     submit = true;
                 }
 
-                // issue 1066 - get changes written immediately (v.important for DataFind)
+                // Get changes written immediately (v.important for DataFind)
                 if (submit)
                 {
                     Connection.SubmitChanges(Connection.Context, true);
                 }
 
-                // Issue 1270 - table update requirement (PC Load) for the function: 
+                // Table update requirement (PC Load) for the function: 
                 // dbo.CalculateNetConsolidationLinkFees.
                 // Run it in here - no need to wait for recalculation because it updates 
                 // all consolidation PC's for the relevant consolidationAppraisal
