@@ -690,7 +690,7 @@ namespace ProValLS.BusinessRules
 
         [DependsOn(5312, 6038)]
         [Affects(5572)]
-        [Affects(5570)]     // PA-187072 CURRENT #1828 LOAN REPAYMENT DATE
+        [Affects(5570)]     // LOAN REPAYMENT DATE
         [ExternalDependency(ExternalDependency.Sources.DataLink, DataLinkEnum.Questions.TennantPaysAtEndOfMonth)]
         public void CalculateLoanRepaymentDate()
         {
@@ -701,7 +701,7 @@ namespace ProValLS.BusinessRules
         }
 
 
-        [Affects(5718)]     // PA-187072 CURRENT #1828 Peak Loan Date
+        [Affects(5718)]     // Peak Loan Date
         public void CalculatePeakLoanDate()
         {
             if (this.GetLTCF().PeakLoanYear > 0)
@@ -752,7 +752,7 @@ namespace ProValLS.BusinessRules
         [Affects(5714)]        // PEAK DEBT DATE
         public void CalculatePeakCumulativeDebtDate()
         {
-            DateTime? yearCashflowDate = null;    // PA-187072 Current #1828 Peak Debt Date
+            DateTime? yearCashflowDate = null;    // Peak Debt Date
             decimal cumDebt = 0;
             decimal peakCumDebt = 0;
             int cumDebtYear = 1;

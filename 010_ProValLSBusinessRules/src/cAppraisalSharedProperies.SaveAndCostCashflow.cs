@@ -306,7 +306,7 @@ namespace ProValLS.BusinessRules
             if (!forceSaveEvenIfReadOnly && IsReadOnly) return false; // If appraisal being viewed via Appraisal Archive (in read only mode), the underlying appraisal should not be saved - so exit
             if (Appraisal == null) return false; // If appraisal is part of a consolidation, it does not need to save.  The outer consolidation will do the saving.
             if (IsPartOfConsolidation) return false;
-            if (!FinishedLoading) return false; // If user is Saving while it is still loading. TFS 16966
+            if (!FinishedLoading) return false; // If user is Saving while it is still loading.
 
             // disable saving hack as occurring after a new appraisal saved from branch
             // the appraisal is also saved, overwritting changes

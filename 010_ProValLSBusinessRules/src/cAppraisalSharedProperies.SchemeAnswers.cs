@@ -138,7 +138,7 @@ namespace ProValLS.BusinessRules
         /// Gets or sets a variable of type decimal named AlternativeUserSpecifiedNpvNetRent
         /// </summary>
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         public Answer<decimal> AlternativeUserSpecifiedNpvNetRent { get; internal set; }
@@ -154,7 +154,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [11]
         /// <remarks>
-        /// 03/01/2023 - FB21979
+        /// 03/01/2023
         /// 
         /// </remarks>
         [PropIDAttribute(5074)]
@@ -166,7 +166,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [12]
         /// <remarks>
-        /// 03/01/2023 - FB21979
+        /// 03/01/2023
         /// 
         /// </remarks>
         [PropIDAttribute(5073)]
@@ -328,7 +328,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [36]
         /// <remarks>
-        /// 02/02/2023 - FB21979
+        /// 02/02/2023
         /// <list type="table"/>
         /// </remarks>
         [PropIDAttribute(5075)]
@@ -340,7 +340,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [37]
         /// <remarks>
-        /// 02/02/2023 - FB21979
+        /// 02/02/2023
         /// <list type="table"/>
         /// </remarks>
         [PropIDAttribute(5076)]
@@ -370,8 +370,8 @@ namespace ProValLS.BusinessRules
 
         #region answer [43]
         /// <remarks>
-        /// 13/01/2023 - FB21979
-        /// <div> Update RegionName for consistency FB25580 March 2020</div>
+        /// 13/01/2023
+        /// <div> Update RegionName for consistency March 2020</div>
         /// </remarks>
         [PropIDAttribute(5727)]
         /// <summary>
@@ -390,7 +390,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [48]
         /// <remarks>
-        /// 25/11/2022 - FB23688
+        /// 25/11/2022
         /// <div> Maintain a list of valid inflation base years per product.
         /// </div>
         /// </remarks>
@@ -411,7 +411,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [51]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5690)]
@@ -423,7 +423,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [52]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5676)]
@@ -435,7 +435,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [53]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5502)]
@@ -447,7 +447,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [54]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5500)]
@@ -459,7 +459,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [55]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5498)]
@@ -481,7 +481,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [56]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5503)]
@@ -493,7 +493,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [57]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5501)]
@@ -505,7 +505,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [58]
         /// <remarks>
-        /// 09/12/2022 - FB21979
+        /// 09/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5499)]
@@ -533,7 +533,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [61]
         /// <remarks>
-        /// 11/05/2023 - FB26213
+        /// 11/05/2023
         /// </remarks>
         [PropIDAttribute(5847)]
         /// <summary>
@@ -544,7 +544,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [65]
         /// <remarks>
-        /// 11/05/2023 - FB26213
+        /// 11/05/2023
         /// </remarks>
         [PropIDAttribute(5876)]
         /// <summary>
@@ -587,7 +587,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [75]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5871)]
@@ -599,7 +599,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [76]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5722)]
@@ -611,7 +611,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [77]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5733)]
@@ -623,7 +623,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [78]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5170)]
@@ -635,7 +635,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [79]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5882)]
@@ -647,7 +647,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [80]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5883)]
@@ -659,7 +659,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [81]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5148)]
@@ -671,7 +671,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [82]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5861)]
@@ -683,7 +683,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [83]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5862)]
@@ -695,7 +695,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [84]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5907)]
@@ -707,7 +707,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [85]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5908)]
@@ -719,7 +719,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [86]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5864)]
@@ -731,7 +731,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [87]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5863)]
@@ -743,7 +743,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [88]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5842)]
@@ -755,7 +755,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [89]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5905)]
@@ -767,7 +767,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [90]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5146)]
@@ -779,7 +779,7 @@ namespace ProValLS.BusinessRules
 
         #region answer [91]
         /// <remarks>
-        /// 13/12/2022 - FB21979
+        /// 13/12/2022
         /// 
         /// </remarks>
         [PropIDAttribute(5149)]

@@ -33,7 +33,6 @@ namespace ProValLS.BusinessRules
 		private Interfaces.IRentCaps _rentCapper;
 
 		#region Dependency Graph
-		//PROVAL-424, PROVAL-425, and PROVAL-426
 		public void ComputeGraphicalDependency(DRABETRO.BL.Core.AnswerLightBase inputQuestion, DRABETRO.BL.Core.AnswerLightBase outputQuestion, IDependencyPlotter plotter, int multiplier)
 		{
 			System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback(computeGraphicalDependency), new List<object>() { inputQuestion, outputQuestion, plotter, multiplier });

@@ -157,7 +157,6 @@ namespace ProValLS.BusinessRules
             int propID)
             : base(parent, parentProperty, propID)
         {
-            // LS-16103
             ShowControls.SetValue(true);
             HeaderWidth.SetValue(170);
 

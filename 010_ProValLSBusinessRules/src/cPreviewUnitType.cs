@@ -25,7 +25,6 @@ namespace ProValLS.BusinessRules
         /// <summary>
         /// The website/UnitType has to persist through calculations - and we have to pass it from App to Backend server
         /// - since sometimes we don't translate it to string name - lets keep it in hash and reserve it from here
-        /// PBI#198175
         /// </summary>
         [XmlIgnore]
         public int DwellingID;

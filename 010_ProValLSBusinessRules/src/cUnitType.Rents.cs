@@ -307,7 +307,6 @@ namespace ProValLS.BusinessRules
 					return comRents[year] ?? 0;
 			}
 
-			//	LIVE-2476
 			byte lastYearOfFixedRents = 0;
 			if (RentReviewPeriod.GetValue() != 0)
 				lastYearOfFixedRents = (byte)(year - ((year - 1) % RentReviewPeriod.GetValue()));
@@ -438,7 +437,6 @@ namespace ProValLS.BusinessRules
 						if (date >= applyTenantBinderGrowthDate)
 							payment = inflatedPayment;
 
-						//	LIVE-2323
 						var sales = 1.0m;
 						if (useSalesPerMonthForRentList)
 						{
@@ -533,7 +531,6 @@ namespace ProValLS.BusinessRules
 
 					var realDay = Math.Ceiling(weekCount * 12m / weeksPerYear);
 
-					//	LIVE-2323
 					var sales = 1.0m;
 					if (useSalesPerMonthForRentList)
 					{

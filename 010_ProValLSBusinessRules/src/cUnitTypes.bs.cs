@@ -101,8 +101,8 @@ namespace ProValLS.BusinessRules
                 {
                     int? sellAtEndOfYear = StaircasingSellAtEndOfYear.GetValue();
                     if (sellAtEndOfYear == null || sellAtEndOfYear == 0 || sellAtEndOfYear > deferInitialSaleYears + occupancyOffset / 12)
-                    { //PV-5137: For Court cases the capital is received at the occupancy start 
-                        decimal initialSalesAmount = GetSales(yearOfFirstSale, true); //PV-5166 initial sales for formula based YearOfFirstSale
+                    { // For Court cases the capital is received at the occupancy start 
+                        decimal initialSalesAmount = GetSales(yearOfFirstSale, true); // Initial sales for formula based YearOfFirstSale
                         cReceiptsList.Add(handoverDate.AddYears(deferInitialSaleYears).AddMonths(occupancyOffset), initialSalesAmount);
                         salesStreams.initialSalesStream[saleMonthOffset] = initialSalesAmount;
                         salesStreams.salesProportionStream[saleMonthOffset] = salesPercentAtOutset;

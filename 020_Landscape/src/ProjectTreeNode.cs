@@ -115,7 +115,7 @@ namespace Landscape
 
         public Project Project { get; set; }
 
-        /// <remarks>Product#64-349 ValLS Folder - Delete of a Sharing User Folder
+        /// <remarks>ValLS Folder - Delete of a Sharing User Folder
         /// You should only be able to delete a folder if is owned by you, not on owned by someoneelse
         /// </remarks>
         public bool CanDelete
@@ -184,12 +184,12 @@ namespace Landscape
         /// <summary>
         /// Occurs when the context menu is opening.
         /// </summary>
-        /// <remarks>Product#64-125	ValLS Operation
+        /// <remarks>ValLS Operation
         /// If we are read only user, then disable all current tree context menu of Project Folder only. Date : 21 July, 2017.
         /// ASPR Application can be filterd as per global app roles.
         /// </remarks>
         /// <remarks>
-        /// Product#74-580 ValLS Trash can create folders 
+        /// ValLS Trash can create folders 
         /// If the menu item for New Folder is Project Folder should be visible on Tenure Default Folder.</remarks>
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
@@ -423,7 +423,7 @@ namespace Landscape
                 else if (menu.Name == "ctxNew" || menu.Name == "ctxPaste" || menu.Name == "ctxCopyStructure")
                 {
                     //don't show menu on tenure's template root folder
-                    //always hide new menu on recent folder - Suppport #64-996
+                    //always hide new menu on recent folder
                     if (ParentIsRecent(parent))
                         menu.Visibility = Visibility.Collapsed;
                     else
@@ -855,7 +855,7 @@ where           aID = {2}";
         {
             if (currentProject == null) currentProject = Connection.DefaultProject;
 
-            // simple tweak #5705 - ValLS Card Name Duplication loop
+            // ValLS Card Name Duplication loop
             int counter = 1;
             var allNames = Connection.Context.Appraisals.Filter(app => app.aName.StartsWith(name) && app.aProjectID == currentProject.pID).Select(app => app.aName);
             string temp = name;
