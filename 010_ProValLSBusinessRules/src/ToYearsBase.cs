@@ -83,13 +83,13 @@ namespace ProValLS.BusinessRules
             int year = 1;
             while (ContainsToYear((short)year)) { year++; }
             return AddNew((short)year,
-                (int?)null);
+                null);
         }
 
         public T AddNew(short year)
         {
             return AddNew(year,
-                (int?)null);
+                null);
         }
 
         public T AddNew(short year, int? idx)

@@ -224,12 +224,12 @@ namespace ProValLS.BusinessRules
                 }
                 else
                 {
-                    VatAmount.SetValue((decimal?)0m);
+                    VatAmount.SetValue(0m);
                 }
             }
             else
             {
-                VatAmount.SetValue((decimal?)null);
+                VatAmount.SetValue(null);
             }
         }
 

@@ -274,12 +274,12 @@ namespace Landscape.ProVal
 
     public static IEnumerable<Interfaces.IReport> RootAppraisalReports
     {
-      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Standard || r.rType == 2); }
+      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Standard || r.rType == ReportType.APPRAISAL_AND_CONSOLIDATION); }
     }
 
     public static IEnumerable<Interfaces.IReport> RootConsolidationReports
     {
-      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Combine || r.rType == 2); }
+      get { return GetChildReports(null).Where(r => r.rType == (byte)ProValPlugin.WebServer.Providers.ReportProvider.ReportType.Combine || r.rType == ReportType.APPRAISAL_AND_CONSOLIDATION); }
     }
 
     public static IEnumerable<Interfaces.IReport> RootMultiSelectReports
