@@ -2307,10 +2307,10 @@ namespace ProValLS.BusinessRules
             string strHelpValue = SelleRia.International.LocalisedWithComment("All public subsidy can be spread from here, Expand the 'Subsidy' node to spread individual subsidy sources."
               , "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.Subsidy"] is IQuestion vq)
+            if (cProValBase.AllQuestionData["DevCashflow.Subsidy"] is IQuestion subsidyQuestion)
             {
-                strHeaderValue = vq.LocalisedQuestion;
-                strHelpValue = vq.LocalisedHelp;
+                strHeaderValue = subsidyQuestion.LocalisedQuestion;
+                strHelpValue = subsidyQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem subsidy = CreateItem(_GuidSubsidy,
@@ -2331,10 +2331,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Acquisition Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("All acquisition costs can be spread from here, Expand the 'Acquisition' node to spread individual cost lines or unit costs.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.AcquisitionCosts"] is IQuestion uc)
+            if (cProValBase.AllQuestionData["DevCashflow.AcquisitionCosts"] is IQuestion acquisitionQuestion)
             {
-                strHeaderValue = uc.LocalisedQuestion;
-                strHelpValue = uc.LocalisedHelp;
+                strHeaderValue = acquisitionQuestion.LocalisedQuestion;
+                strHelpValue = acquisitionQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem acquisition = CreateItem(_GuidAcquisition,
@@ -2355,10 +2355,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Unit Acquisition Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("To spread all the acquisition costs defined at the unit level, click the spread button.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.UnitAcquisitionCosts"] is IQuestion ui)
+            if (cProValBase.AllQuestionData["DevCashflow.UnitAcquisitionCosts"] is IQuestion unitAcquisitionQuestion)
             {
-                strHeaderValue = ui.LocalisedQuestion;
-                strHelpValue = ui.LocalisedHelp;
+                strHeaderValue = unitAcquisitionQuestion.LocalisedQuestion;
+                strHelpValue = unitAcquisitionQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem unitAcquisitions = CreateSubItem(_GuidAcquisitionUnits,
@@ -2382,10 +2382,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Works Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("All works costs can be spread from here, Expand the 'Works' node to spread individual cost lines or unit costs.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.WorksCosts"] is IQuestion wi)
+            if (cProValBase.AllQuestionData["DevCashflow.WorksCosts"] is IQuestion worksQuestion)
             {
-                strHeaderValue = wi.LocalisedQuestion;
-                strHelpValue = wi.LocalisedHelp;
+                strHeaderValue = worksQuestion.LocalisedQuestion;
+                strHelpValue = worksQuestion.LocalisedHelp;
             }
 
 
@@ -2407,10 +2407,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Unit Works Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("To spread all the works costs defined at the unit level, click the spread button.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.UnitWorksCosts"] is IQuestion dl)
+            if (cProValBase.AllQuestionData["DevCashflow.UnitWorksCosts"] is IQuestion unitWorksQuestion)
             {
-                strHeaderValue = dl.LocalisedQuestion;
-                strHelpValue = dl.LocalisedHelp;
+                strHeaderValue = unitWorksQuestion.LocalisedQuestion;
+                strHelpValue = unitWorksQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem unitWorks = CreateSubItem(_GuidWorksUnits,
@@ -2434,10 +2434,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Fees Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("All fees can be spread from here, Expand the 'Fees' node to spread individual cost lines or unit costs.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.FeeCosts"] is IQuestion usc)
+            if (cProValBase.AllQuestionData["DevCashflow.FeeCosts"] is IQuestion feesQuestion)
             {
-                strHeaderValue = usc.LocalisedQuestion;
-                strHelpValue = usc.LocalisedHelp;
+                strHeaderValue = feesQuestion.LocalisedQuestion;
+                strHelpValue = feesQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem fees = CreateItem(_GuidFees,
@@ -2458,10 +2458,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment(_UnitFeesName, "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("To spread all the fees defined at the unit level, click the spread button.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.UnitFeeCosts"] is IQuestion usfc)
+            if (cProValBase.AllQuestionData["DevCashflow.UnitFeeCosts"] is IQuestion unitFeesQuestion)
             {
-                strHeaderValue = usfc.LocalisedQuestion;
-                strHelpValue = usfc.LocalisedHelp;
+                strHeaderValue = unitFeesQuestion.LocalisedQuestion;
+                strHelpValue = unitFeesQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem fees4 = CreateSubItem(_GuidFeesUnits,
@@ -2498,10 +2498,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Other Costs", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("All other costs can be spread from here, Expand the 'Other Costs' node to spread individual cost lines or unit costs.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.OtherCosts"] is IQuestion usfcf)
+            if (cProValBase.AllQuestionData["DevCashflow.OtherCosts"] is IQuestion otherCostsQuestion)
             {
-                strHeaderValue = usfcf.LocalisedQuestion;
-                strHelpValue = usfcf.LocalisedHelp;
+                strHeaderValue = otherCostsQuestion.LocalisedQuestion;
+                strHelpValue = otherCostsQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem others = CreateItem(_GuidOther,
@@ -2522,10 +2522,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment(_UnitOtherCostsName, "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("To spread all the other costs defined at the unit level, click the spread button.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.UnitOtherCosts"] is IQuestion fsa)
+            if (cProValBase.AllQuestionData["DevCashflow.UnitOtherCosts"] is IQuestion unitOtherCostsQuestion)
             {
-                strHeaderValue = fsa.LocalisedQuestion;
-                strHelpValue = fsa.LocalisedHelp;
+                strHeaderValue = unitOtherCostsQuestion.LocalisedQuestion;
+                strHelpValue = unitOtherCostsQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem unitOtherCosts = CreateSubItem(_GuidOtherUnits,
@@ -2549,10 +2549,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Handovers", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("All units hand over their total cost to managament on their handover date (end of month), defined in Section A: Addition Attributes. If that unit also has sales at the outset then this is shown seperately.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.Handovers"] is IQuestion risk)
+            if (cProValBase.AllQuestionData["DevCashflow.Handovers"] is IQuestion handoversQuestion)
             {
-                strHeaderValue = risk.LocalisedQuestion;
-                strHelpValue = risk.LocalisedHelp;
+                strHeaderValue = handoversQuestion.LocalisedQuestion;
+                strHelpValue = handoversQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem handovers = CreateItem(_GuidHandovers,
@@ -2575,10 +2575,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Cashflow & Interest", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("Expand this row to show details of monthly cashflow and interest calculations.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.CashflowAndInterest"] is IQuestion investorCall)
+            if (cProValBase.AllQuestionData["DevCashflow.CashflowAndInterest"] is IQuestion cashflowAndInterestQuestion)
             {
-                strHeaderValue = investorCall.LocalisedQuestion;
-                strHelpValue = investorCall.LocalisedHelp;
+                strHeaderValue = cashflowAndInterestQuestion.LocalisedQuestion;
+                strHelpValue = cashflowAndInterestQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem cashflowinterest = CreateItem(_GuidCashflowAndInterest,
@@ -2603,10 +2603,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Cashflow", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("This row details the total income/expenditure for each month in the development period.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.Cashflow"] is IQuestion taylor)
+            if (cProValBase.AllQuestionData["DevCashflow.Cashflow"] is IQuestion cashflowQuestion)
             {
-                strHeaderValue = taylor.LocalisedQuestion;
-                strHelpValue = taylor.LocalisedHelp;
+                strHeaderValue = cashflowQuestion.LocalisedQuestion;
+                strHelpValue = cashflowQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem cashflow = CreateItem(_GuidCashflow,
@@ -2631,10 +2631,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Interest", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("This row details the total interest generated in this month. For the purpose of calculating interest cashflow transactions are considered to be spread evenly throughout the month.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.Interest"] is IQuestion urm)
+            if (cProValBase.AllQuestionData["DevCashflow.Interest"] is IQuestion interestQuestion)
             {
-                strHeaderValue = urm.LocalisedQuestion;
-                strHelpValue = urm.LocalisedHelp;
+                strHeaderValue = interestQuestion.LocalisedQuestion;
+                strHelpValue = interestQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem interest = CreateItem(_GuidInterest,
@@ -2659,10 +2659,10 @@ namespace ProValLS.BusinessRules
             strHeaderValue = SelleRia.International.LocalisedWithComment("Cumulative Cashflow", "development cashflow:");
             strHelpValue = SelleRia.International.LocalisedWithComment("The total cashflow so far during the development (including interest and handovers). If all money has been spread then the final Cumulative cashflow should be {0}0.", "development cashflow:");
 
-            if (cProValBase.AllQuestionData["DevCashflow.CumulativeCashflow"] is IQuestion jams)
+            if (cProValBase.AllQuestionData["DevCashflow.CumulativeCashflow"] is IQuestion cumulativeCashflowQuestion)
             {
-                strHeaderValue = jams.LocalisedQuestion;
-                strHelpValue = jams.LocalisedHelp;
+                strHeaderValue = cumulativeCashflowQuestion.LocalisedQuestion;
+                strHelpValue = cumulativeCashflowQuestion.LocalisedHelp;
             }
 
             cDevCashflowItem cumulative = CreateItem(_GuidCumulativeCashflow,
