@@ -149,8 +149,8 @@ namespace ProValLS.BusinessRules
         internal static int GetPRAYearsInDeficit(IEnumerable<cUnitType> unitSet, out int countDeficitYears, out int peakDeficitYear)
         {
             int StartYear = 0; // this variable not used
-            var btilde = new cUnitSummaryData(null, -1, null);
-            btilde.CalculatePRASurplusAndDeficitYears(unitSet, out countDeficitYears, out StartYear, out peakDeficitYear);
+            var summaryData = new cUnitSummaryData(null, -1, null);
+            summaryData.CalculatePRASurplusAndDeficitYears(unitSet, out countDeficitYears, out StartYear, out peakDeficitYear);
             return countDeficitYears;
         }
 
