@@ -165,7 +165,10 @@ namespace Interfaces
             get { return rName; }
         }
 
-        public string TagName { get; set; }
+        public string TagName
+        {
+            get { return rTagName; }
+        }
 
         XslCompiledTransform IReport.HtmlTransformer { get; set; }
 

@@ -33,5 +33,16 @@ namespace Landscape.Tests
 
             Assert.Equal("Rent: 100", output.ToString());
         }
+
+        [Fact]
+        public void AnImportedReportGivesItsTagName()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            new System.Xml.Linq.XElement("drabetroReport", new System.Xml.Linq.XAttribute("name", "Rents"), new System.Xml.Linq.XElement("tagName", "rents")).Save(file);
+            var report = System.Linq.Enumerable.Single(Interfaces.ReportData.ExtractReportData(file));
+            System.IO.File.Delete(file);
+
+            Assert.Equal("rents", report.TagName);
+        }
     }
 }
