@@ -732,6 +732,14 @@ namespace ProValLS.BusinessRules
                     adjustments.Add(unit.ID.GetValue(), unit.GetAllocation(nameof(cUnitType.NetFloorAreaM2), nameof(Functions.KindOfUnits.Residential), GrossResFloorArea.GetValue() - NetResFloorArea.GetValue()));
                 }
             }
+
+            foreach (cUnitType unit in ValidUnits)
+            {
+                if (adjustments.ContainsKey(unit.ID.GetValue()))
+                {
+                    unit.AdditionalArea.SetValue(adjustments[unit.ID.GetValue()]);
+                }
+            }
         }
 
 
