@@ -777,6 +777,11 @@ namespace ProValLS.BusinessRules
                     adjustments.Add(unit, unit.GetAllocation(nameof(cUnitType.NetFloorAreaM2), nameof(Functions.KindOfUnits.Commercial), GrossComFloorArea.GetValue() - NetComFloorArea.GetValue()));
                 }
             }
+
+            foreach (var adjustment in adjustments)
+            {
+                adjustment.Key.AdditionalArea.SetValue(adjustment.Value);
+            }
         }
     }
 }
