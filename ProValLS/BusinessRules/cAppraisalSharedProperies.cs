@@ -290,7 +290,7 @@ namespace ProValLS.BusinessRules
         [Affects(5670)]
         public void CalculateMaxAnnualDeficitPerRentedUnit()
         {
-            MaxAnnualDeficitPerRentedUnit.SetValue(MaxAnnualDeficit.GetValue() / NumberOfRentedUnits.GetValue());
+            MaxAnnualDeficitPerRentedUnit.SetValue(MaxAnnualDeficit.GetValue().Divide(NumberOfRentedUnits.GetValue()));
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace ProValLS.BusinessRules
         [Affects(5669)]
         public void CalculateMaxAnnualDeficitPerPersonInRentedUnits()
         {
-            MaxAnnualDeficitPerPersonInRentedUnits.SetValue(MaxAnnualDeficit.GetValue() / NumberOfPersonsInRentedUnits.GetValue());
+            MaxAnnualDeficitPerPersonInRentedUnits.SetValue(MaxAnnualDeficit.GetValue().Divide(NumberOfPersonsInRentedUnits.GetValue()));
         }
 
         /// <summary>
