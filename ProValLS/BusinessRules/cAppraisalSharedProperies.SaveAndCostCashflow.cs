@@ -114,9 +114,8 @@ namespace ProValLS.BusinessRules
 
         ~cAppraisalSharedProperies()
         {
-            if (Appraisal != null) Save(); // The Appraisal list may exist without a parent appraisal. Such as:
-            // 1. adding a new appraisal to the list (to see the appraisal number) but not filling it in
-            // 2. deleting an appraisal in the appraisal list
+            // no save here: the finalizer thread may not show a dialog nor use the appraisal's data context, and what a
+            // collected appraisal holds may be stale (the window saves on close, the save worker while it is open)
             quit = true;
         }
 
