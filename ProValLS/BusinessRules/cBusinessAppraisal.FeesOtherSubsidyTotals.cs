@@ -582,7 +582,7 @@ namespace ProValLS.BusinessRules
         [DependsOn(5312)]
         [DependsOn(5312, 6358)]
         [DependsOn(5815)]
-        [DependsOn(5312, 6162)]
+        [DependsOn(5312, 6163)]
         [DependsOn(5312, 6223)]
         [Affects(5145)]
         public void CalculateTotalAcqCostExVat()
@@ -591,7 +591,7 @@ namespace ProValLS.BusinessRules
             foreach (var unit in this.ValidUnits)
             {
                 temp +=
-                unit.UnitAcquisitionCost_Inflated.GetValue().GetValueOrDefault()
+                unit.UnitAcquisitionCost_Total.GetValue().GetValueOrDefault()
                 * (Decimal)unit.Units.GetValue().GetValueOrDefault();
             }
             this.TotalAcqCostExVat.SetValue
