@@ -1588,10 +1588,10 @@ namespace ProValLS.BusinessRules
                     var repaymentYear = 1 + actualRepaymentYear;
 
                     maxRepaymentYear = Math.Max(maxRepaymentYear, repaymentYear.Value);
-                    if (maxRepaymentYear < 1)
-                        return null;
-                    return maxRepaymentYear;
                 }
+                if (maxRepaymentYear < 1)
+                    return null;
+                return maxRepaymentYear;
             }
             return null;
         }
