@@ -373,5 +373,26 @@ namespace Landscape.Tests
                 pool.Dispose();
             }
         }
+
+        [Fact]
+        public void AChangeReachesASubscriberOnceWithTheBindableAsSender()
+        {
+            var bindable = new Bindable<int>(null);
+            var senders = new System.Collections.Generic.List<object>();
+            bindable.PropertyChanged += (sender, e) => senders.Add(sender);
+            if (BindableHelper.eventsQueue == null)
+                BindableHelper.eventsQueue = new EventsQueue();
+            JobPool.Disable = false;
+            try
+            {
+                bindable.Value = 3;
+            }
+            finally
+            {
+                JobPool.Disable = true;
+            }
+            BindableBase.ProcessEventsNow();
+            Assert.Equal(new object[] { bindable }, senders);
+        }
     }
 }

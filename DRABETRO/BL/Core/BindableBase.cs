@@ -410,7 +410,7 @@ namespace DRABETRO.BL.Core
 				{
 					foreach (System.ComponentModel.PropertyChangedEventHandler handler in this.delegates.ToArray())
 					{
-						if (handler.Target != null)
+						if (handler.Target == this)
 						{
 							var eventarg = new EventQueueArgs(handler, handler.Target, e);
 							if (!BindableHelper.eventsQueue.Contains(eventarg))
@@ -442,7 +442,7 @@ namespace DRABETRO.BL.Core
 				{
 					foreach (System.ComponentModel.PropertyChangingEventHandler handler in this.delegatesChanging.ToArray())
 					{
-						if (handler.Target != null)
+						if (handler.Target == this)
 						{
 							var eventarg = new EventQueueArgs(handler, handler.Target, e);
 							if (!BindableHelper.eventsQueue.Contains(eventarg))
