@@ -329,6 +329,13 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void TheSummaryFactoryMakesASummary()
+        {
+            var calc = new EngineCalc(null);
+            Assert.IsType<AnswerSummary<decimal>>(AnswerSummary<decimal>.Create(calc, null, 1));
+        }
+
+        [Fact]
         public void ABooleanIsReadFromOne()
         {
             var flag = new Bindable<bool>(null);

@@ -16,9 +16,9 @@ namespace DRABETRO.BL.Core
 
 	public class AnswerSummary<T> : AnswerSummaryBase
 	{
-		public static Answer<T> Create(ICalculator parent, PropertyInfo parentProperty,  int propID)
+		public static AnswerSummary<T> Create(ICalculator parent, PropertyInfo parentProperty,  int propID)
 		{
-			return new Answer<T>(parent, parentProperty, propID);
+			return new AnswerSummary<T>(parent, parentProperty, propID);
 		}
 		public Bindable<T> DefaultValue { get; set; }
 
