@@ -288,6 +288,19 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void RepeatPerformsTheLastActionAgain()
+        {
+            var undo = new EngineUndoRedo();
+            var calc = new EngineCalc(null);
+            calc.Net.SetValue(10m);
+            undo.Record(calc.Net, 0m, 10m);
+            calc.Net.SetValue(4m);
+
+            undo.Repeat();
+            Assert.Equal(10m, calc.Net.GetValue());
+        }
+
+        [Fact]
         public void AForcedReadOnlyAnswerStaysNotCompulsoryWhenItsCompulsoryFormulaIsRecalculated()
         {
             var calc = new EngineCalc(null);

@@ -88,6 +88,7 @@ namespace DRABETRO.BL.Core
         {
             if (UndoStack.Count > 0)
             {
+                UndoStack.Peek().Perform();
                 Do(UndoStack.Peek());
             }
         }
