@@ -257,7 +257,7 @@ namespace ProValLS.BusinessRules
         {
             foreach (T ty in this)
             {
-                ty.Value.SetValue(ty.Value.GetValue() + amt);
+                ty.Value.SetValue(isPercent ? ty.Value.GetValue() * (1 + (amt / 100)) : ty.Value.GetValue() + amt);
             }
         }
 

@@ -88,6 +88,15 @@ namespace Landscape.Tests
         }
 
         [Fact]
+        public void RatesAdjustedByAPercentageGrowByThatShare()
+        {
+            var rates = new ToYears(null, 6364);
+            rates.SetValueForYear(5, 200m);
+            rates.AdjustBy(10m, true);
+            Assert.Equal(220m, rates.GetValueForYear(5));
+        }
+
+        [Fact]
         public void FundingYearEndOfADateOrASpreadsheetSerial()
         {
             Assert.Equal(2023, ProValLS.BusinessRules.Helper.GetFundingYearEnd("2022-12-31 00:00:00.00000"));
