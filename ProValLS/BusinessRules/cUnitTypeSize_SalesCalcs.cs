@@ -299,7 +299,7 @@ namespace ProValLS.BusinessRules
                         continue;
                     }
 
-                    decimal sales = initialSales * (decimal)incrementalSaleVolume / (decimal)unitTotal;
+                    decimal sales = (numberOfYearsToDefer > 0 ? this.GetSales(yearOfFirstSale, true) : initialSales) * (decimal)incrementalSaleVolume / (decimal)unitTotal;
 
                     timedSalesValueList.Add(handoverDate.AddMonths(monthTotalOffsetSinceMonth0 - this.Appraisal.InitialSaleOffset), sales);
 
