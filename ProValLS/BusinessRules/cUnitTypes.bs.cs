@@ -81,7 +81,7 @@ namespace ProValLS.BusinessRules
                     int saleMonthOffset = deferInitialSaleYears * 12 + occupancyOffset + count - 1 + Appraisal.InitialSaleOffset;
                     if (saleMonthOffset >= Appraisal.InitialSaleOffset && saleMonthOffset < salesStreams.initialSalesStream.Length) // initial sale offset is 1 month deferral plus 1 year re 30 year bias
                     {
-                        decimal amount = initialSales * (salesThisMonth) / units;
+                        decimal amount = (deferInitialSaleYears > 0 ? GetSales(yearOfFirstSale, true) : initialSales) * (salesThisMonth) / units;
                         salesStreams.initialSalesStream[saleMonthOffset] = amount;
                         decimal percentAtOutset = (salesPercentAtOutset==1)?1:salesPercentAtOutset;
                         decimal actualpercent = percentAtOutset * (salesThisMonth) / units;
