@@ -217,10 +217,6 @@ namespace Landscape.Data
             {
                 if ((this._tmID.IsEquivalentTo(value) == false))
                 {
-                    if (this._Group.HasLoadedOrAssignedValue)
-                    {
-                        throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
-                    }
                     this._tmID = value;
                     base.OnChange(486, value);
                 }
@@ -239,6 +235,10 @@ namespace Landscape.Data
             {
                 if ((this._tmGroup.IsEquivalentTo(value) == false))
                 {
+                    if (this._Group.HasLoadedOrAssignedValue)
+                    {
+                        throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
+                    }
                     this._tmGroup = value;
                     base.OnChange(487, value);
                 }

@@ -110,6 +110,16 @@ namespace Landscape.Tests
 		}
 
 		[Fact]
+		public void AMultipliersIDIsSetAfterItsGroupButItsGroupIDIsNot()
+		{
+			var multiplier = new TCIMultiplier(false) { Group = new MultiplierGroup(false) { mgID = ParentID } };
+			multiplier.tmID = ProjectID;
+
+			Assert.Equal(ProjectID, multiplier.tmID);
+			Assert.Throws<System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException>(() => multiplier.tmGroup = ProjectID);
+		}
+
+		[Fact]
 		public void AConnectionStringWithSpacesAndYesIsRead()
 		{
 			var read = new fcSqlConnectionString("Server=db1; Database=Working; Trusted_Connection=yes; Min Pool Size=100");
