@@ -971,7 +971,7 @@ where           aID = {2}";
 
             if (this.Node_IsLink)
             {
-                var link = Connection.Context.ProjectLinks.SingleEntity(l => l.plSourceID == Project.pID);
+                var link = Connection.Context.ProjectLinks.SingleEntity(l => l.plSourceID == Project.pID && l.plDestinationID == ParentNode.ID);
                 if (link != null)
                 {
                     Connection.Context.DeleteOnSubmit(link);

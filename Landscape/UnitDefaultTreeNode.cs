@@ -300,7 +300,7 @@ namespace Landscape
 
             if (Node_IsLink)
             {
-                Data.ProjectLink projectLink = LandscapeHelper.Helper.GetFirst(Landscape.Data.Connection.Context.ProjectLinks.Filter(pl => pl.plSourceID == Project.pID));
+                Data.ProjectLink projectLink = LandscapeHelper.Helper.GetFirst(Landscape.Data.Connection.Context.ProjectLinks.Filter(pl => pl.plSourceID == Project.pID && pl.plDestinationID == ParentNode.ID));
 
                 if (projectLink != null)
                 {
