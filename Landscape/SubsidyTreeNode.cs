@@ -67,12 +67,6 @@ namespace Landscape
             {
                 Items.Clear();
 
-                var subsidies = Manager.Context.SubsidySources.OrderBy(ss => ss.ssOrder);
-                foreach (SubsidySource subsidy in subsidies)
-                {
-                    CreateSubsidy(subsidy, this);
-                }
-
                 IsNodeLoaded = true;
             }
             catch (Exception)
