@@ -56,7 +56,17 @@ namespace Landscape.Business.Data
             if (LifeCycleCost == null) return null;
             var detail = LifeCycleCostDetail.Create(LifeCycleCost, SelleRia.International.LocalisedWithComment("New Item", "Default name for a new life cycle cost item"), parent, Context);
             var data = new LifeCycleCostData(this, detail);
-            Add(data);
+            if (parent == null)
+                Add(data);
+            else
+            {
+                // the last sub-detail of the parent: after the parent and the sub-details already under it
+                var under = new HashSet<System.Guid?> { parent.lccdID };
+                int index = IndexOf(this.First(d => d.Detail == parent)) + 1;
+                while (index < Count && under.Contains(this[index].Detail.lccdParentID))
+                    under.Add(this[index++].Detail.lccdID);
+                Insert(index, data);
+            }
             return data;
         }
 
